@@ -1,0 +1,17 @@
+namespace Lantedor.Mobile.Core.Data
+{
+    /// <summary>
+    /// Enum that indicates the specific type of Serializer
+    /// </summary>
+    public enum SerializerType
+    {
+        /// <summary>
+        /// Serializer type for Xml 
+        /// </summary>
+        Xml,
+        /// <summary>
+        /// Serializer type for Wcf DataCotract 
+        /// </summary>
+        DataContract
+    }
+}

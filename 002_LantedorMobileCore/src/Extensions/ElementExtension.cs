@@ -1,0 +1,8 @@
+namespace Lantedor.Mobile.Core.Extensions;
+
+/// <summary>
+/// Extensions for <see cref="Element"/> class.
+/// </summary>
+public static class ElementExtension
+{
+}

@@ -1,0 +1,10 @@
+using Lantedor.FeedbackLoop;
+
+namespace Lantedor.Mobile.Core.FeedbackLoop;
+
+/// <summary>
+/// Triggered when a cancel error occurs.
+/// </summary>
+public sealed record CancelEvent : IEvent
+{
+}

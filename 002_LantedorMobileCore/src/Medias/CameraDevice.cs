@@ -1,0 +1,11 @@
+namespace Lantedor.Mobile.Core.Medias
+{
+    /// <summary>
+    /// Which camera a capture should use, front facing or rear.
+    /// </summary>
+    public enum CameraDevice
+    {
+        Front,
+        Rear
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using Lantedor.PasswordStrengthMeter.Net;
+
+namespace Lantedor.Mobile.Core.Services;
+
+public interface IPasswordStrengthService
+{
+    /// <summary>
+    /// userInputs may be null; when given, its words lower the rated strength.
+    /// </summary>
+    public PasswordStrengthMeter EvaluatePasswordStrength(string password, IEnumerable<string> userInputs = null);
+}

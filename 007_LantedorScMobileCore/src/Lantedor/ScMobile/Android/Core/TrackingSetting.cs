@@ -1,0 +1,19 @@
+using System.Runtime.Serialization;
+
+namespace Lantedor.ScMobile.Android.Core
+{
+    [DataContract]
+    public class TrackingSetting
+    {
+        [DataMember]
+        public bool IsTrackingEnabled { get; set; }
+
+        /// <summary>
+        /// A newly built setting has tracking switched on.
+        /// </summary>
+        public TrackingSetting()
+        {
+            IsTrackingEnabled = true;
+        }
+    }
+}

@@ -1,0 +1,729 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Lantedor.Mobile.Core;
+using Lantedor.Mobile.Core.Data;
+using Lantedor.Mobile.Core.Diagnostics;
+using Lantedor.Mobile.Core.Http;
+using Lantedor.Mobile.Core.IoC;
+using Lantedor.Mobile.Core.RestApi;
+using Lantedor.ScMobile.Core.RestCommands.Xml;
+
+namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video
+{
+    /// <summary>
+    /// Implementation of IVideoStreamDecoder
+    /// </summary>
+    public class VideoStreamDecoder : GetStreamResult, IVideoStreamDecoder
+    {
+        /// <summary>
+        /// Keywords for the stream from the call
+        /// </summary>
+        private const string BoundaryEntry = "boundary=";
+        private const string ContentLengthHeader = "Content-Length: ";
+        private const string EventTypeHeader = "Event-Type:";
+        /// <summary>
+        /// The header names are matched as raw bytes, so the match is case-sensitive and must
+        /// include the exact spacing, such as the space after "Content-Length:".
+        /// </summary>
+        private static readonly byte[] ContentLengthHeaderAsBytes = Encoding.UTF8.GetBytes(ContentLengthHeader);
+        private static readonly byte[] EventTypeHeaderAsBytes = Encoding.UTF8.GetBytes(EventTypeHeader);
+        private static readonly byte[] NewLineAsBytes = Encoding.UTF8.GetBytes("\r\n");
+
+        /// <summary>
+        /// The boundary as a string defined in the stream content-type
+        /// </summary>
+        private string m_boundary;
+
+        /// <summary>
+        /// The boundary defined in the stream transformed in a byte array for faster processing
+        /// </summary>
+        private byte[] m_boundaryBytes;
+
+        /// <summary>
+        /// Whenever the stream is read, it copies it in the buffer before extracting the needed information.
+        /// The buffer has the size of 250 to insure that all useful data is in the first request (see IProtocol documentation for details)
+        /// </summary>
+        private readonly byte[] m_boundaryBuffer = new byte[250];
+
+        /// <summary>
+        /// The cancellationtokensource used to stop the stream decoder
+        /// </summary>
+        private CancellationTokenSource m_cancellationTokenSource;
+
+        /// <summary>
+        /// Lock object needed since the Start and Stop methods may be called from different threads
+        /// </summary>
+        private readonly object m_lock = new object();
+
+        /// <summary>
+        /// Task that started the thread that reads the stream
+        /// </summary>
+        private Task m_readStreamTask;
+
+        /// <summary>
+        /// Indicates whether the Stop operation is in progress
+        /// </summary>
+        private bool m_stopInProgress;
+
+        #region IVideoStreamDecoder
+
+        /// <summary>
+        /// Private GUID to be able to identify the object when debugging
+        /// </summary>
+        private Guid m_id;
+
+        /// <inheritdoc />
+        public StreamDecoderState State { get; private set; }
+
+        /// <inheritdoc />
+        public event EventHandler Closed;
+
+        /// <inheritdoc />
+        public event EventHandler<StreamDecoderErrorEventArgs> Error;
+
+        /// <inheritdoc />
+        public event EventHandler<StreamEventEventArgs> StreamEvent;
+
+        /// <summary>
+        /// Public constructor
+        /// </summary>
+        public VideoStreamDecoder()
+        {
+            // None is the only state Start accepts, so an instance can be started at most once and
+            // never restarted.
+            State = StreamDecoderState.None;
+            // private member to log information
+            m_id = Guid.NewGuid();
+        }
+
+        /// <inheritdoc />
+        protected override async void Dispose(bool disposing)
+        {
+            // async void means the caller of Dispose does not wait. base.Dispose runs only after
+            // StopAsync has completed, and is skipped if StopAsync throws.
+            try
+            {
+                await StopAsync().ConfigureAwait(false);
+                base.Dispose(disposing);
+            }
+            catch (Exception ex)
+            {
+                // Nothing else to be done as the stop is supposed to handle
+                // all possible exceptions
+                Logger.TraceWarning("exception while stopping video decoder: {0}", ex);
+            }
+        }
+
+        /// <inheritdoc />
+        public void Start()
+        {
+            // The lock also covers reading the XML error body below, so a concurrent StopAsync
+            // waits until Start returns.
+            lock (m_lock)
+            {
+                if (State != StreamDecoderState.None)
+                {
+                    throw new InvalidOperationException("Decoder already started");
+                }
+
+                m_cancellationTokenSource = new CancellationTokenSource();
+
+                // Only the first token that starts with boundary= or application/xml decides the
+                // outcome. Tokens of any other kind are skipped.
+                var contentTypeTokens = HttpResponseInformation.ContentType.Split(';');
+                foreach (var token in contentTypeTokens)
+                {
+                    if (token.StartsWith(BoundaryEntry, StringComparison.OrdinalIgnoreCase))
+                    {
+                        // The rest of the token becomes the boundary. It is later matched byte for
+                        // byte against the stream.
+                        m_boundary = token.Replace(BoundaryEntry, string.Empty);
+                        break;
+                    }
+                    // An XML content type means the server sent an error document instead of a
+                    // stream. The whole body is read synchronously, and State ends as Error.
+                    if (token.StartsWith("application/xml", StringComparison.OrdinalIgnoreCase))
+                    {
+                        string text;
+                        using (var sr = new StreamReader(HttpResponseInformation.ResponseStream))
+                        {
+                            text = sr.ReadToEnd();
+                        }
+
+                        try
+                        {
+                            var errorXml = XElement.Parse(text);
+                            // A first attribute equal to "fail" marks a server error. Its first
+                            // descendant is mapped to RspErrorXml.
+                            if (errorXml.FirstAttribute != null && errorXml.FirstAttribute.Value.Equals("fail"))
+                            {
+                                var rspErrorXml = errorXml.Descendants().First().ConvertToXmlObject<RspErrorXml>();
+                                var exception = new RestApiResponseException(rspErrorXml.ErrorCode, rspErrorXml.Message, false);
+                                HandleError(StreamDecoderErrorType.ServerError, exception);
+                            }
+                            else
+                            {
+                                HandleError(StreamDecoderErrorType.Unknown, new Exception(text));
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // A body that does not parse or map is still reported, with its raw
+                            // text as the message.
+                            HandleError(StreamDecoderErrorType.Unknown, new Exception(text));
+                        }
+
+                        return;
+                    }
+                }
+
+                if (string.IsNullOrEmpty(m_boundary))
+                {
+                    // A stop that started before a boundary was found is not reported as an error.
+                    // State stays None.
+                    if (m_stopInProgress)
+                    {
+                        Logger.TraceInformation("VideoStreamDecoder- Cancellation requested while starting the decoder ");
+                        return;
+                    }
+                    
+                    HandleError(StreamDecoderErrorType.NoBoundaryDetected, new Exception("Boundary not defined in header. ContentType received: " + HttpResponseInformation.ContentType));
+                    return;
+                }
+
+                // State must be Started before the task is queued, because StopAsync only cancels
+                // and awaits the reader when it sees Started.
+                State = StreamDecoderState.Started;
+
+                // Decoding runs on a thread-pool thread, so the Error, Closed and StreamEvent
+                // handlers are raised there, not on the caller of Start.
+                Action action = ReadStream;
+                m_readStreamTask = Task.Run(action);
+            }
+        }
+
+        /// <inheritdoc />
+        public async Task StopAsync()
+        {
+            var dispose = false;
+            lock (m_lock)
+            {
+                // A second concurrent call returns at once and does not wait for the reader to
+                // finish.
+                if (m_stopInProgress)
+                {
+                    return;
+                }
+
+                m_stopInProgress = true;
+                if (State == StreamDecoderState.Started)
+                {
+                    dispose = true;
+                    if (m_cancellationTokenSource != null)
+                    {
+                        m_cancellationTokenSource.Cancel();
+                    }
+                }
+            }
+
+            // Cancel the stream
+            HttpResponseInformation?.ResponseStream.Dispose();
+
+            // The response stream is disposed above so that a Read blocked in ReadStream returns
+            // or throws. The token alone is only checked between reads, so the awaited task could
+            // not finish otherwise.
+            if (dispose)
+            {
+                // ReadStream catches its own exceptions, so this await throws only if an event
+                // handler raised from those catch blocks throws.
+                await m_readStreamTask.ConfigureAwait(false);
+            }
+
+            // This is reset outside the lock, which lets a later StopAsync run again.
+            m_stopInProgress = false;
+
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Reads the stream until the buffer is filled
+        /// </summary>
+        private void ReadToBuffer(Stream stream, byte[] buffer, int offset, int nbBytesToRead)
+        {
+            // A negative offset means the first |offset| bytes are read and discarded before the
+            // buffer is filled from index 0. For example, -2 drops 2 bytes.
+            if (offset < 0)
+            {
+                var bytesToSkip = Math.Abs(offset);
+                var totalBytesRead = 0;
+                var bufferSkip = new byte[bytesToSkip];
+
+                do
+                {
+                    var bytesRead = stream.Read(bufferSkip, totalBytesRead, bufferSkip.Length - totalBytesRead);
+                    if (bytesRead == 0)
+                    {
+                        throw new EndOfStreamException();
+                    }
+                    totalBytesRead += bytesRead;
+                }
+                while (totalBytesRead < bytesToSkip);
+
+                offset = 0;
+            }
+
+            // Read may return fewer bytes than requested. The recursion repeats until the buffer
+            // is full to its end, one level per short read.
+            var nbBytes = stream.Read(buffer, offset, nbBytesToRead);
+            // A zero-byte read means the stream ended in the middle of a part.
+            // EndOfStreamException is an IOException, so ReadStream reports
+            // LostConnectionToServer.
+            if (nbBytes == 0 && nbBytesToRead > 0)
+            {
+                throw new EndOfStreamException();
+            }
+            if (nbBytes + offset < buffer.Length)
+            {
+                offset = offset + nbBytes;
+                ReadToBuffer(stream, buffer, offset, buffer.Length - offset);
+            }
+        }
+
+        /// <summary>
+        /// Reads the content of an event, starting with the bytes already in the boundary buffer
+        /// </summary>
+        private byte[] ReadContent(Stream stream, int dataPos, int totalBytesRead, int contentLength)
+        {
+            // This is negative when dataPos lies past the bytes read, because the blank line after
+            // the headers has not arrived yet. For example, totalBytesRead 100 and dataPos 102
+            // give -2.
+            var bytesAlreadyCopied = totalBytesRead - dataPos;
+            using (var content = new MemoryStream())
+            {
+                // Copy the bytes that we already have to the body we are trying to extract
+                if (bytesAlreadyCopied > 0)
+                {
+                    content.Write(m_boundaryBuffer, dataPos, bytesAlreadyCopied);
+                }
+
+                // Read the rest of the body as it arrives
+                var offset = Math.Min(bytesAlreadyCopied, 0);
+                // A negative offset makes the first chunk skip the missing header bytes; with -2
+                // the 2 bytes of the blank line are dropped. Later chunks start at 0.
+                while (content.Length < contentLength)
+                {
+                    // Chunks hold at most 250 bytes, and the last one is sized to the remainder,
+                    // so no byte of the next part is consumed. For example, 600 bytes with 150
+                    // already copied are read as 250 and then 200.
+                    var chunk = new byte[Math.Min(m_boundaryBuffer.Length, contentLength - (int)content.Length)];
+                    ReadToBuffer(stream, chunk, offset, chunk.Length);
+                    offset = 0;
+                    content.Write(chunk, 0, chunk.Length);
+                }
+
+                // This path is taken only when the body extends past the buffer, so the result is
+                // exactly contentLength bytes and nothing is left over for the next header.
+                return content.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Decodes the event and sends it to the parent.
+        /// </summary>
+        private void DecodeAndRaiseStreamEvent(string eventType, byte[] data)
+        {
+            // A null result raises no event, and the part is dropped.
+            var streamEvent = StreamEventDecoder.DecodeEvent(eventType, data);
+            if (streamEvent != null)
+            {
+                StreamEvent?.Invoke(this, new StreamEventEventArgs(streamEvent));
+
+                // StreamEvent is raised before Closed, so handlers see the closing event first.
+                // ReadStream then stops because State is Closed.
+                if (streamEvent is ClosingStreamEvent)
+                {
+                    Logger.TraceInformation("Video Decoder " + m_id + " ClosingStreamEvent received ");
+                    HandleStreamClosed();
+                }
+            }
+            else
+            {
+                Debugger.Break();
+            }
+        }
+
+
+        /// <summary>
+        /// Calls the Error event handler
+        /// </summary>
+        /// <param name="errorType"></param>
+        /// <param name="error"></param>
+        private void HandleError(StreamDecoderErrorType errorType, Exception error)
+        {
+            // Handlers run before State changes, so during the Error event State still holds its
+            // previous value.
+            Error?.Invoke(this, new StreamDecoderErrorEventArgs(errorType, error));
+
+            State = StreamDecoderState.Error;
+        }
+
+        /// <summary>
+        /// Calls the Closed event handler
+        /// </summary>
+        private void HandleStreamClosed()
+        {
+            // Handlers run before State changes. ReadStream tests State == Closed only after this
+            // returns.
+            Closed?.Invoke(this, EventArgs.Empty);
+
+            State = StreamDecoderState.Closed;
+        }
+
+        /// <summary>
+        /// Reads the response and process the events.
+        ///
+        /// The goal is to extract the content of the body of the response by using the boundary
+        /// AND the Content-Length header value.
+        ///
+        /// Protocol data:
+        /// BOUNDARY + CONTENT-LENGTH + CONTENT-LENGTH VALUE + DATA + BOUNDARY + CONTENT-LENGTH + ...
+        /// </summary>
+        private void ReadStream()
+        {
+            // This is set on the reader thread before any header search, which depends on it.
+            m_boundaryBytes = Encoding.UTF8.GetBytes(m_boundary);
+            byte[] bytesLeftInPreviousBuffer = null;
+
+            try
+            {
+                // This catches a stop requested between Start and the moment this task starts
+                // running.
+                m_cancellationTokenSource.Token.ThrowIfCancellationRequested();
+
+                while (true)
+                {
+                    int totalBytesRead = 0;
+
+                    // Bytes left over from the previous part are placed at the start of the
+                    // buffer, so its boundary and headers are kept.
+                    if (bytesLeftInPreviousBuffer != null && bytesLeftInPreviousBuffer.Length > 0)
+                    {
+                        // Copy the content of the previous buffer so that we don't lose the boundary
+                        Buffer.BlockCopy(bytesLeftInPreviousBuffer, 0, m_boundaryBuffer, 0, bytesLeftInPreviousBuffer.Length);
+
+                        // Read the following part of the stream to complete the buffer only if the header is not complete yet
+                        int previousDataPos;
+                        string previousEventType;
+                        int previousContentLength;
+                        // When the kept bytes already hold a full header, no read is done. A
+                        // complete part is then decoded without blocking until more data arrives.
+                        if (!TryExtractEventHeaderInformation(bytesLeftInPreviousBuffer.Length, out previousDataPos, out previousEventType, out previousContentLength))
+                        {
+                            totalBytesRead = HttpResponseInformation.ResponseStream.Read(m_boundaryBuffer, bytesLeftInPreviousBuffer.Length, m_boundaryBuffer.Length - bytesLeftInPreviousBuffer.Length);
+                            // A zero-byte read means the server ended the stream. This is reported
+                            // as Closed, and the kept bytes are discarded.
+                            if (totalBytesRead == 0)
+                            {
+                                HandleStreamClosed();
+                                return;
+                            }
+                        }
+
+                        totalBytesRead += bytesLeftInPreviousBuffer.Length;
+                    }
+                    else
+                    {
+                        // we do not have any bytes from the previous read, so read the stream as normal
+                        int bytesRead = 0;
+                        // The buffer is read up to 3 times while each read returns only 1 or 2
+                        // bytes, such as a lone CRLF, so that a header is not searched for in an
+                        // almost empty buffer.
+                        int numOfAttempts = 0;
+                        do
+                        {
+                            bytesRead = HttpResponseInformation.ResponseStream.Read(m_boundaryBuffer, totalBytesRead, m_boundaryBuffer.Length - totalBytesRead);
+                            totalBytesRead += bytesRead;
+                            numOfAttempts += 1;
+                        } while (bytesRead > 0 && bytesRead <= NewLineAsBytes.Length && numOfAttempts < 3);
+                        if (totalBytesRead == 0)
+                        {
+                            HandleStreamClosed();
+                            return;
+                        }
+                    }
+
+                    bytesLeftInPreviousBuffer = null;
+                    m_cancellationTokenSource.Token.ThrowIfCancellationRequested();
+
+                    // Get the metadata and the position
+                    int dataPos;
+                    string eventType;
+                    int contentLength;
+                    // If the header is incomplete, the bytes are kept and the buffer is refilled.
+                    // If the buffer is already full (250 bytes), they are dropped, and the next
+                    // read starts clean.
+                    if (!TryExtractEventHeaderInformation(totalBytesRead, out dataPos, out eventType, out contentLength))
+                    {
+                        // If there is no enough information to treat the event, copy it in the next read
+                        if (totalBytesRead < m_boundaryBuffer.Length)
+                        {
+                            // Keep the rest of the buffer in a temp object
+                            bytesLeftInPreviousBuffer = new byte[totalBytesRead];
+                            Buffer.BlockCopy(m_boundaryBuffer, 0, bytesLeftInPreviousBuffer, 0, totalBytesRead);
+                        }
+                        else
+                        {
+                            // That should not happen according the protocol documentation (but will happen if the header comes with new key/value)
+                            Logger.TraceWarning("Video Decoder " + m_id + " TryExtractEventHeaderInformation returned false. Dropping data because the header is not in the first 250 bytes. That should not happen...");
+                        }
+                        continue;
+                    }
+
+                    m_cancellationTokenSource.Token.ThrowIfCancellationRequested();
+
+                    // If the whole body is already in the buffer, it is copied and any remainder
+                    // is kept for the next header. Otherwise ReadContent reads the rest from the
+                    // stream.
+                    byte[] contentBytes;
+
+                    // if the total of bytes to read is smaller or equal to the amount of bytes we already got, our stream is in the m_boundaryBuffer
+                    if (dataPos + contentLength <= totalBytesRead)
+                    {
+                        // Declare the buffer that will receive the data
+                        contentBytes = new byte[contentLength];
+
+                        // Copy the bytes that we already have to the body we are trying to extract
+                        Buffer.BlockCopy(m_boundaryBuffer, dataPos, contentBytes, 0, contentLength);
+
+                        DecodeAndRaiseStreamEvent(eventType, contentBytes);
+
+                        if (State == StreamDecoderState.Closed)
+                        {
+                            return;
+                        }
+
+                        // if we have some bytes left on m_boundaryBuffer, copy it to bytesLeftInPreviousBuffer
+                        if (dataPos + contentLength < totalBytesRead)
+                        {
+                            // For example, totalBytesRead 250, dataPos 80 and contentLength 120
+                            // leave 50 bytes that begin the next part.
+                            var bytesLeftInPreviousBufferLength = totalBytesRead - contentLength - dataPos;
+                            
+                            bytesLeftInPreviousBuffer = new byte[bytesLeftInPreviousBufferLength];
+                            Buffer.BlockCopy(m_boundaryBuffer, contentLength + dataPos, bytesLeftInPreviousBuffer, 0, bytesLeftInPreviousBufferLength);
+                        }
+
+                    }
+                    else
+                    {
+                        // Read the exact amount of byte, starting with the bytes that we already have
+                        contentBytes = ReadContent(HttpResponseInformation.ResponseStream, dataPos, totalBytesRead, contentLength);
+
+                        // handle the event
+                        DecodeAndRaiseStreamEvent(eventType, contentBytes);
+
+                        if (State == StreamDecoderState.Closed)
+                        {
+                            return;
+                        }
+                        
+                    }
+
+                    m_cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                }
+            }
+            catch (TaskCanceledException)
+            {
+                // TaskCanceledException derives from OperationCanceledException, so it must be
+                // caught first. Both handlers report Closed only when Stop cancelled the token.
+                if (m_cancellationTokenSource.IsCancellationRequested)
+                {
+                    // Cancel has been requested aka the stream has been cancelled
+                    HandleStreamClosed();
+                    
+                }
+                else
+                {
+                    // Do nothing.
+                    // this exception is thrown internally by .net. Eat it silently
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                /*
+                 * Tasks supports a collaborative cancellation model. Code that wants to be cancellable should
+                 * periodically poll the token to see if cancellation has been requested.
+                 *
+                 * Task based cancellation exception only occurs when the task requested cancellation via a
+                 * cancellation token and the task has responded to the request by throwing an OperationCanceledException
+                 *
+                 * This is the expected way the stream will be decoder from now on
+                 */
+                if (m_cancellationTokenSource.IsCancellationRequested)
+                {
+                    // Cancel has been requested aka the stream has been cancelled
+                    HandleStreamClosed();
+
+                }
+                else
+                {
+                    // Do nothing.
+                    // this exception is thrown internally by .net. Eat it silently
+                }
+            }
+            catch (IOException ioex)
+            {
+                // This exception can only happen when the server crashed
+                // Raise the Error event
+                HandleError(StreamDecoderErrorType.LostConnectionToServer, ioex);
+            }
+            catch (WebException wex)
+            {
+                // Timeouts get their own error type, and every other WebException is reported as
+                // Unknown.
+                if (wex.Status.IsTimeout())
+                {
+                    HandleError(StreamDecoderErrorType.TimeoutError, wex);
+                }
+                else
+                {
+                    HandleError(StreamDecoderErrorType.Unknown, wex);
+                }
+            }
+            catch (Exception ex)
+            {
+                // If no proxy is registered, every remaining exception becomes an Error.
+                // Exceptions that the proxy classifies as closed end the stream as Closed instead.
+                var client = DependencyResolver.Container.CanResolve<IHttpStreamingClientProxy>() ? DependencyResolver.Container.Resolve<IHttpStreamingClientProxy>() : null;
+                // If not null, we parse to know if this exception is a CLOSED_BY_CLIENT or CLOSED_BY_SERVER error.
+                if (client != null && (client.IsClosedError(ex)))
+                {
+                    HandleStreamClosed();
+                }
+                else
+                {
+                    // other exception, raise the Error event
+                    HandleError(StreamDecoderErrorType.Unknown, ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tries to find the event type and the content length inside the buffer
+        /// </summary>
+        private  bool TryExtractEventHeaderInformation(int totalBytesRead, out int dataPos, out string eventType, out int contentLength)
+        {
+            // i carries over between the loops, so each header is searched for only after the
+            // previous match. The order must be boundary, Event-Type, Content-Length, then CRLF.
+            var i = 0;
+            var boundaryPos = -1;
+            var eventTypePos = -1;
+            var contentLengthPos = -1;
+
+            dataPos = -1;
+            eventType = null;
+            contentLength = -1;
+
+
+            // find the boundary
+            for (; i < totalBytesRead; i++)
+            {
+                // Near the end of the buffer, Take returns a shorter sequence, so a boundary cut
+                // off by the buffer end does not match.
+                if (m_boundaryBytes.SequenceEqual(m_boundaryBuffer.Skip(i).Take(m_boundaryBytes.Length)))
+                {
+                    boundaryPos = i;
+                    i += m_boundaryBytes.Length;
+
+                    break;
+                }
+            }
+
+            if (boundaryPos == -1)
+            {
+                return false;
+            }
+
+            // find the Event-Type header
+            for (; i < totalBytesRead; i++)
+            {
+                if (EventTypeHeaderAsBytes.SequenceEqual(m_boundaryBuffer.Skip(i).Take(EventTypeHeaderAsBytes.Length)))
+                {
+                    eventTypePos = i;
+                    i += EventTypeHeaderAsBytes.Length;
+
+                    break;
+                }
+            }
+
+            // A missing Content-Length does not return here. It is caught after the newline
+            // search.
+            if (eventTypePos == -1)
+            {
+                return false;
+            }
+
+            // find the Content-Length header
+            for (; i < totalBytesRead; i++)
+            {
+                if (ContentLengthHeaderAsBytes.SequenceEqual(m_boundaryBuffer.Skip(i).Take(ContentLengthHeaderAsBytes.Length)))
+                {
+                    contentLengthPos = i;
+                    i += ContentLengthHeaderAsBytes.Length;
+
+                    break;
+                }
+            }
+
+            // find the first new line
+            for (; i < totalBytesRead; i++)
+            {
+                // dataPos skips this CRLF and the blank line's CRLF (4 bytes). For example, if
+                // Content-Length starts at 40 with value "1234", the CRLF is at 60 and dataPos is
+                // 64.
+                if (NewLineAsBytes.SequenceEqual(m_boundaryBuffer.Skip(i).Take(NewLineAsBytes.Length)))
+                {
+                    dataPos = i + (NewLineAsBytes.Length * 2);
+                    break;
+                }
+            }
+
+            if (contentLengthPos == -1 || dataPos == -1)
+            {
+                return false;
+            }
+
+            // The event type runs from "Event-Type:" up to "Content-Length: ". Only its last 2
+            // characters are removed and nothing is trimmed, so a space after the colon is kept.
+            var eventTypeBytes = Encoding.UTF8.GetString(m_boundaryBuffer, eventTypePos, contentLengthPos - eventTypePos);
+            // This span reaches dataPos and so includes both CRLFs. For example, 24 bytes
+            // "Content-Length: 1234\r\n\r\n" give lengthString "1234\r\n".
+            var contentLengthBytes = Encoding.UTF8.GetString(m_boundaryBuffer, contentLengthPos, dataPos - contentLengthPos);
+
+            eventType = eventTypeBytes.Substring(EventTypeHeader.Length, eventTypeBytes.Length - EventTypeHeader.Length - 2);
+            string lengthString = contentLengthBytes.Substring(ContentLengthHeader.Length, contentLengthBytes.Length - ContentLengthHeader.Length - 2);
+            // int.Parse accepts the trailing CRLF because the default integer style allows
+            // trailing white space. A malformed value throws FormatException or OverflowException,
+            // which ReadStream reports as Unknown.
+            contentLength = int.Parse(lengthString, CultureInfo.InvariantCulture);
+            if (contentLength < 0)
+            {
+                // InvalidDataException is not an IOException, so ReadStream's general catch
+                // reports it.
+                throw new InvalidDataException("Invalid Content-Length received: " + lengthString);
+            }
+
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using Android.Content;
+using Android.Util;
+using Android.Views;
+using Lantedor.Mobile.Core.Android.Mvvm;
+using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
+using Lantedor.Sollarel.Mobile.Core.Utilities;
+
+namespace Lantedor.Sollarel.Android.Core
+{
+    public class CameraTileStateVisibilityNotConverter : IBindingConverter<CameraTileStateType, ViewStates>
+    {
+        private readonly ViewStates m_invisibleState;
+
+        private readonly CameraTileStateType[] m_states;
+
+        /// <summary>
+        /// Hidden states default to Gone, so the tile layout collapses the view instead of
+        /// reserving its space.
+        /// </summary>
+        public CameraTileStateVisibilityNotConverter(params CameraTileStateType[] states)
+            : this(ViewStates.Gone, states)
+        {
+        }
+
+        /// <summary>
+        /// This is the inverse of CameraTileStateVisibilityConverter: the listed states hide the
+        /// view and all others show it. A null list throws on the first Convert call.
+        /// </summary>
+        public CameraTileStateVisibilityNotConverter(ViewStates invisibleState, params CameraTileStateType[] states)
+        {
+            m_invisibleState = invisibleState;
+            m_states = states;
+        }
+
+        public ViewStates Convert(CameraTileStateType state)
+        {
+            if (m_states.Contains(state))
+            {
+                return m_invisibleState;
+            }
+
+            return ViewStates.Visible;
+        }
+    }
+}

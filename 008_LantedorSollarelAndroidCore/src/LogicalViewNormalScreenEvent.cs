@@ -1,0 +1,21 @@
+using Lantedor.Mobile.Core.Messaging;
+using Lantedor.Sollarel.Mobile.Core.ViewModels;
+
+namespace Lantedor.Sollarel.Android.Core
+{
+    /// <summary>
+    /// Message bus event used to request a normal screen event for a tile.
+    /// </summary>
+    class LogicalViewNormalScreenEvent : InternalMessage
+    {
+        /// <summary>
+        /// Tile whose normal (non-full-screen) layout is requested.
+        /// </summary>
+        public EntityTileViewModel TileViewModel { get; private set; }
+
+        public LogicalViewNormalScreenEvent(object sender, EntityTileViewModel tileViewModel) : base(sender)
+        {
+            TileViewModel = tileViewModel;
+        }
+    }
+}

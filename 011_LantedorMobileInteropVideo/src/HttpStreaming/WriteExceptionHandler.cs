@@ -1,0 +1,9 @@
+using System;
+
+namespace Lantedor.Mobile.Interop.Video.HttpStreaming
+{
+    /// <summary>
+    /// Called when an asynchronous write fails.
+    /// </summary>
+    public delegate void WriteExceptionHandler(Exception exception);
+}

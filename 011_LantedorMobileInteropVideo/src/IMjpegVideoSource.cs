@@ -1,0 +1,9 @@
+using Lantedor.Mobile.Common;
+
+namespace Lantedor.Mobile.Interop.Video
+{
+    internal interface IMjpegVideoSource
+    {
+        VideoFrameContent CurrentVideoFrame { get; }
+    }
+}

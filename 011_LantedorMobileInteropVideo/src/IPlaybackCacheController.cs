@@ -1,0 +1,9 @@
+using System;
+
+namespace Lantedor.Mobile.Interop.Video
+{
+    public interface IPlaybackCacheController : IDisposable
+    {
+        string CacheRootLocation { set; get; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using Lantedor.Mobile.Common.Messages;
+using Lantedor.Sdk;
+using Lantedor.Sdk.Media.Ptz;
+
+namespace Lantedor.Mobile.Interop.Video
+{
+    public interface IPtzCoordinateManager : IDisposable
+    {
+        PtzCommand GetPtzCommandFromCenterAndZoomPtzCommand(CenterAndZoomPtzCommand centerAndZoomPtzCommand);
+
+        void ControlPtz(PtzCommandType ptzCommandType, int arg1, int arg2);
+
+        void SetCoordinates(PtzCoordinatesType ptzCoordinatesType, Double pan, Double tilt, Double zoom);
+    }
+}
