@@ -1,0 +1,59 @@
+// Stand-in for android.content.pm (Mono.Android binding): the installed app's package information.
+using System;
+
+namespace Android.Content.PM
+{
+	public enum Permission
+	{
+		Denied = -1,
+		Granted = 0,
+	}
+
+	[Flags]
+	public enum ApplicationInfoFlags
+	{
+		None = 0,
+		System = 1,
+		Debuggable = 2,
+	}
+
+	public enum PackageInfoFlags
+	{
+		Activities = 1,
+		MetaData = 128,
+	}
+
+	/// <summary>The app is installed as a release (not debuggable) build.</summary>
+	public class ApplicationInfo : Java.Lang.Object
+	{
+		internal static readonly ApplicationInfo Instance = new ApplicationInfo();
+		public ApplicationInfoFlags Flags { get; set; }
+		public string PackageName => AppManifest.PackageName;
+	}
+
+	public class PackageInfo : Java.Lang.Object
+	{
+		public string PackageName { get; internal set; }
+		public string VersionName { get; internal set; }
+	}
+
+	public class NameNotFoundException : Android.Util.AndroidException
+	{
+		public NameNotFoundException(string message) : base(message) { }
+	}
+
+	public class PackageManager : Java.Lang.Object
+	{
+		internal static readonly PackageManager Instance = new PackageManager();
+
+		/// <summary>Only the app itself is installed.</summary>
+		public PackageInfo GetPackageInfo(string packageName, int flags) => GetPackageInfo(packageName, (PackageInfoFlags)flags);
+
+		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+		{
+			if (packageName != AppManifest.PackageName)
+				throw new NameNotFoundException(packageName);
+			return new PackageInfo { PackageName = packageName, VersionName = AppManifest.VersionName };
+		}
+	}
+}
