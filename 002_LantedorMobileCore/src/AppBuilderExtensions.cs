@@ -39,6 +39,8 @@ using Microsoft.Maui.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
+using ErrorEventArgs = Newtonsoft.Json.Serialization.ErrorEventArgs;
+using ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling;
 using BackwardCompatibleVersionConverter = Lantedor.Mobile.Core.Services.SerializationConverters.BackwardCompatibleVersionConverter;
 using Microsoft.Maui.Hosting;
 

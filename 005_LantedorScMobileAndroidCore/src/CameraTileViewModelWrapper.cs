@@ -11,9 +11,7 @@ namespace Lantedor.ScMobile.Android.Core
 	using global::Android.OS;
 	using global::Android.Runtime;
 	using global::Android.Widget;
-	using Lantedor.ScMobile.Android.Core.Resources;
 	using Lantedor.ScMobile.Core;
-	using Lantedor.ScMobile.Core.AlarmsServices;
 	using Lantedor.ScMobile.Core.Common;
 	using Lantedor.ScMobile.Core.Data.Idle;
 	using Lantedor.ScMobile.Core.Entities;

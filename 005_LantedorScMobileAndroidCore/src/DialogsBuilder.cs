@@ -2,8 +2,8 @@ namespace Lantedor.ScMobile.Android.Core
 {
     using System;
 
-    using Android.App;
-    using Android.Content;
+    using global::Android.App;
+    using global::Android.Content;
 
     using Lantedor.ScMobile;
 

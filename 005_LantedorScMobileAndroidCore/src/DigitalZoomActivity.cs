@@ -6,8 +6,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.Messages;
-using Lantedor.ScMobile.Core.Services;
 using System.Linq.Expressions;
 using Logger = Lantedor.Mobile.Core.Diagnostics.Logger;
 

@@ -5,10 +5,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Opengl;
 using Android.Widget;
-using Lantedor.Mobile.Core.Controllers.Settings;
-using Lantedor.Mobile.Core.Messages.Settings;
-using Lantedor.ScMobile.Android.Core.Tiles;
-using Lantedor.ScMobile.Core.Platform;
 
 namespace Lantedor.ScMobile.Android.Core
 {

@@ -4,8 +4,6 @@ using Android.Content;
 using Android.Views;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Entities;
-using Lantedor.ScMobile.Core.Extensions;
-using Lantedor.ScMobile.Core.Tile;
 using Lantedor.ScMobile.Core.ViewModels;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Diagnostics;

@@ -15,7 +15,6 @@ namespace Lantedor.ScMobile.Android.Core
 
     using Lantedor.Mobile.Core;
     using Lantedor.Mobile.Core.Android.Mvvm;
-    using Lantedor.Mobile.Core.Android.Platform;
     using Lantedor.Mobile.Core.Diagnostics;
     using Lantedor.Mobile.Core.IoC;
     using Lantedor.ScMobile.Core;

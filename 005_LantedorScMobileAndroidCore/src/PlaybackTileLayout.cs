@@ -18,7 +18,6 @@ using Lantedor.ScMobile.Core.Entities;
 using Lantedor.ScMobile.Core.RestCommands.Xml;
 using Action = System.Action;
 using Java.IO;
-using Lantedor.ScMobile.Extensions;
 using Math = System.Math;
 using Timer = System.Threading.Timer;
 

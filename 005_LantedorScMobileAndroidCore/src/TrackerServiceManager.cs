@@ -2,9 +2,9 @@ namespace Lantedor.ScMobile.Android.Core
 {
     using System;
 
-    using Android.App;
-    using Android.Gms.Analytics;
-    using Android.Gms.Analytics.HitBuilders;
+    using global::Android.App;
+    using global::Android.Gms.Analytics;
+    using global::Android.Gms.Analytics.HitBuilders;
 
     using Lantedor.Mobile.Core.IoC;
     using Lantedor.Mobile.Core.Tracking;
@@ -87,6 +87,24 @@ namespace Lantedor.ScMobile.Android.Core
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Stores the setting, then applies it to the analytics service.
+        /// </summary>
+        public System.Threading.Tasks.Task SetEnabledAsync(bool enabled)
+        {
+            this.IsEnabled = enabled;
+            this.StartTracking();
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Hits reach the analytics service only while tracking is enabled.
+        /// </summary>
+        public void StartTracking()
+        {
+            this.m_analytics.AppOptOut = !this.IsEnabled;
+        }
 
         /// <summary>
         /// Tells the tracking service to record an event hit.

@@ -24,6 +24,14 @@ namespace Lantedor.ScMobile.Android.Core
             this.NavigationProvider = navigationProvider;
         }
 
+        /// <summary>
+        /// The state to save with the screen (null: nothing to save); wrappers with state override it.
+        /// </summary>
+        public virtual string GetStateData()
+        {
+            return null;
+        }
+
         protected override void RunOnUiThread(System.Action action)
         {
             // On the main thread the action runs at once. From any other thread it goes to

@@ -60,7 +60,7 @@ namespace Lantedor.ScMobile.Core
             var name = streamEvent.EventTypeName;
             switch (name)
             {
-                case (MjpegFrameStreamEvent.MjpegFrame):
+                case (MjpegFrameStreamEvent.TypeName):
                     // The state change is requested before the frame is raised, so frame listeners
                     // already see the Streaming state.
                     context.SetNextState(CameraTileStateType.Streaming);
@@ -69,7 +69,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(evt.VideoFrameContent.Data, evt.VideoFrameContent.DateTime, evt.UtcOffsetInMinutes, evt.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case (VideoBlockedStreamEvent.VideoBlocked):
+                case (VideoBlockedStreamEvent.TypeName):
                     context.SetNextState(CameraTileStateType.CameraBlocked);
                     var videoblocked = streamEvent as VideoBlockedStreamEvent;
                     // A blocked camera still raises a frame with no image bytes, so the timestamp
@@ -77,7 +77,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(new byte[0], videoblocked.VideoFrameDateTime, videoblocked.UtcOffsetInMinutes, videoblocked.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case (PlayerStateStreamEvent.Type):
+                case (PlayerStateStreamEvent.TypeName):
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
                 default:

@@ -46,19 +46,19 @@ namespace Lantedor.ScMobile.Core
             var name = streamEvent.EventTypeName;
             switch (name)
             {
-                case (MjpegFrameStreamEvent.MjpegFrame):
+                case (MjpegFrameStreamEvent.TypeName):
                     context.SetNextState(CameraTileStateType.Streaming);
                     var mjpegEvt = streamEvent as MjpegFrameStreamEvent;
                     context.RaiseNewFrame(new VideoFrameData(mjpegEvt.VideoFrameContent.Data, mjpegEvt.VideoFrameContent.DateTime, mjpegEvt.UtcOffsetInMinutes, mjpegEvt.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case (VideoBlockedStreamEvent.VideoBlocked):
+                case (VideoBlockedStreamEvent.TypeName):
                     // While already blocked, further blocked events only refresh the timestamp and
                     // do not change state or complete.
                     var evt = streamEvent as VideoBlockedStreamEvent;
                     context.RaiseNewFrame(new VideoFrameData(new byte[0], evt.VideoFrameDateTime, evt.UtcOffsetInMinutes, evt.TimeZoneAbbreviation));
                     break;
-                case (PlayerStateStreamEvent.Type):
+                case (PlayerStateStreamEvent.TypeName):
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
                 default:

@@ -48,7 +48,7 @@ namespace Lantedor.ScMobile.Core
         {
             switch (streamEvent.EventTypeName)
             {
-                case MjpegFrameStreamEvent.Keyword:
+                case MjpegFrameStreamEvent.TypeName:
                     // The next state is set before the frame is raised, so the frame is shown
                     // under the Streaming state.
                     context.SetNextState(CameraTileStateType.Streaming);
@@ -56,7 +56,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(mjpegEvent.VideoFrameContent.Data, mjpegEvent.VideoFrameContent.DateTime, mjpegEvent.UtcOffsetInMinutes, mjpegEvent.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case VideoBlockedStreamEvent.Keyword:
+                case VideoBlockedStreamEvent.TypeName:
                     context.SetNextState(CameraTileStateType.CameraBlocked);
                     var videoBlockedEvent = streamEvent as VideoBlockedStreamEvent;
                     // A blocked camera has no image, so an empty byte array is raised to carry
@@ -64,10 +64,10 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(new byte[0], videoBlockedEvent.VideoFrameDateTime, videoBlockedEvent.UtcOffsetInMinutes, videoBlockedEvent.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case PlayerStateStreamEvent.Keyword:
+                case PlayerStateStreamEvent.TypeName:
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
-                case CameraInfoStreamEvent.Keyword:
+                case CameraInfoStreamEvent.TypeName:
                     var cameraInfoEvent = streamEvent as CameraInfoStreamEvent;
                     context.CameraTimeZoneId = cameraInfoEvent.TimeZoneId;
                     // Both conditions are required: an online report without a prior

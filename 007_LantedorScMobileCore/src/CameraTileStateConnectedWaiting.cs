@@ -45,7 +45,7 @@ namespace Lantedor.ScMobile.Core
         {
             switch (streamEvent.EventTypeName)
             {
-                case MjpegFrameStreamEvent.Keyword:
+                case MjpegFrameStreamEvent.TypeName:
                     // The first frame moves the tile to Streaming and is also displayed, so no
                     // frame is lost during the transition.
                     context.SetNextState(CameraTileStateType.Streaming);
@@ -53,7 +53,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(mjpegEvent.VideoFrameContent.Data, mjpegEvent.VideoFrameContent.DateTime, mjpegEvent.UtcOffsetInMinutes, mjpegEvent.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case VideoBlockedStreamEvent.Keyword:
+                case VideoBlockedStreamEvent.TypeName:
                     context.SetNextState(CameraTileStateType.CameraBlocked);
                     var videoBlockedEvent = streamEvent as VideoBlockedStreamEvent;
                     // The empty byte array marks a blocked frame; only its time information is
@@ -61,7 +61,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(new byte[0], videoBlockedEvent.VideoFrameDateTime, videoBlockedEvent.UtcOffsetInMinutes, videoBlockedEvent.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case PlayerStateStreamEvent.Keyword:
+                case PlayerStateStreamEvent.TypeName:
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
                 default:

@@ -44,11 +44,11 @@ namespace Lantedor.ScMobile.Core
         {
             switch (streamEvent.EventTypeName)
             {
-                case PlayerStateStreamEvent.Keyword:
+                case PlayerStateStreamEvent.TypeName:
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
                 // Frames are shown while no sequence is available, without leaving this state.
-                case MjpegFrameStreamEvent.Keyword:
+                case MjpegFrameStreamEvent.TypeName:
                     // We display this frame but don't complete since we do not need to transition to another state
                     var mjpegEvent = streamEvent as MjpegFrameStreamEvent;
                     context.RaiseNewFrame(new VideoFrameData(mjpegEvent.VideoFrameContent.Data, mjpegEvent.VideoFrameContent.DateTime, mjpegEvent.UtcOffsetInMinutes, mjpegEvent.TimeZoneAbbreviation));

@@ -55,12 +55,12 @@ namespace Lantedor.ScMobile.Core
             {
                 // Frames are shown in place; completing here would leave and re-enter Streaming on
                 // every frame.
-                case MjpegFrameStreamEvent.Keyword:
+                case MjpegFrameStreamEvent.TypeName:
                     // We display this frame but don't complete since we do not need to transition to another state
                     var mjpegEvent = streamEvent as MjpegFrameStreamEvent;
                     context.RaiseNewFrame(new VideoFrameData(mjpegEvent.VideoFrameContent.Data, mjpegEvent.VideoFrameContent.DateTime, mjpegEvent.UtcOffsetInMinutes, mjpegEvent.TimeZoneAbbreviation));
                     break;
-                case VideoBlockedStreamEvent.Keyword:
+                case VideoBlockedStreamEvent.TypeName:
                     // Blocking is the only stream event that leaves Streaming, apart from player
                     // state and CameraInfo events.
                     context.SetNextState(CameraTileStateType.CameraBlocked);
@@ -68,7 +68,7 @@ namespace Lantedor.ScMobile.Core
                     context.RaiseNewFrame(new VideoFrameData(new byte[0], videoBlockedEvent.VideoFrameDateTime, videoBlockedEvent.UtcOffsetInMinutes, videoBlockedEvent.TimeZoneAbbreviation));
                     Complete();
                     break;
-                case PlayerStateStreamEvent.Keyword:
+                case PlayerStateStreamEvent.TypeName:
                     HandlePlayerStateEvent(streamEvent as PlayerStateStreamEvent, context);
                     break;
                 default:

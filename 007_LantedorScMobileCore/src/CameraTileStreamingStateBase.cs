@@ -81,7 +81,7 @@ namespace Lantedor.ScMobile.Core
             // Stream information handled in all states inheriting from CameraTileStateStreamingBase
             switch (streamEvent.EventTypeName)
             {
-                case CameraInfoStreamEvent.Keyword:
+                case CameraInfoStreamEvent.TypeName:
                     var cameraInfoEvent = streamEvent as CameraInfoStreamEvent;
                     context.CameraTimeZoneId = cameraInfoEvent.TimeZoneId;
 
@@ -92,19 +92,19 @@ namespace Lantedor.ScMobile.Core
                         Complete();
                     }
                     break;
-                case ServerIdStreamEvent.Keyword:
+                case ServerIdStreamEvent.TypeName:
                     var serverIdEvent = streamEvent as ServerIdStreamEvent;
                     context.ServerId = serverIdEvent.ServerId;  
                     break;
-                case InstanceIdStreamEvent.Keyword:
+                case InstanceIdStreamEvent.TypeName:
                     var instanceIdEvent = streamEvent as InstanceIdStreamEvent;
                     context.InstanceId = instanceIdEvent.InstanceId;
                     Logger.TraceInformation("InstanceIdStreamEvent, InstanceId: {0}", instanceIdEvent.InstanceId);
                     break;
-                case KeepAliveStreamEvent.Keyword:
+                case KeepAliveStreamEvent.TypeName:
                     Logger.TraceDebug("KeepAliveStreamEvent for {0}", context.Camera.Guid);
                     break;
-                case VideoSequenceSkippedEvent.Keyword:
+                case VideoSequenceSkippedEvent.TypeName:
                     // Skipped sequences are only reported in playback; a live context ignores
                     // them.
                     var playbackContext = context as IPlaybackCameraTileContext;

@@ -56,8 +56,8 @@ namespace Lantedor.ScMobile.Core {
                 cfg.CreateMap<Credential, CredentialModel>();
                 cfg.CreateMap<CredentialModel, Credential>();
 
-                cfg.CreateMap<Configuration, ServerConfigurationModel>();
-                cfg.CreateMap<ServerConfigurationModel, Configuration>();
+                cfg.CreateMap<Common.Configuration, ServerConfigurationModel>();
+                cfg.CreateMap<ServerConfigurationModel, Common.Configuration>();
 
                 cfg.CreateMap<ServerConfigurations, ServerConfigurationsModel>();
                 cfg.CreateMap<ServerConfigurationsModel, ServerConfigurations>();
@@ -78,7 +78,9 @@ namespace Lantedor.ScMobile.Core {
                 // field into a new Camera or Door, so the result never shares the saved entity
                 // instance.
                 cfg.CreateMap<ISavedEntitySelectionProperties, IEntitySelectionProperties>()
-                    .ConvertUsing(source => {
+                    .ConvertUsing((source, _) => {
+                        // An empty tile has no selection; AutoMapper 8 and later hand that null to the converter.
+                        if (source == null) return null;
                         switch (source.Entity.EntityType) {
                             case EntityType.Camera: {
                                     // The "as" casts assume that the entity type and the concrete
@@ -122,7 +124,9 @@ namespace Lantedor.ScMobile.Core {
                 // form. Both switches have to cover the same entity types, or the round trip
                 // fails.
                 cfg.CreateMap<IEntitySelectionProperties, ISavedEntitySelectionProperties>()
-                    .ConvertUsing(source => {
+                    .ConvertUsing((source, _) => {
+                        // An empty tile has no selection; AutoMapper 8 and later hand that null to the converter.
+                        if (source == null) return null;
                         switch (source.Entity.EntityType) {
                             case EntityType.Camera: {
                                     var typedSource = source as CameraSelectionProperties;

@@ -1,15 +1,9 @@
 using System;
 using System.Linq;
-using Lantedor.Mobile.Core.Common;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.Resources;
 using Lantedor.ScMobile.Core.Common;
-using Lantedor.ScMobile.Core.Common.Logging;
-using Lantedor.ScMobile.Core.Data;
 using Lantedor.ScMobile.Core.Entities;
-using Lantedor.ScMobile.Core.Entities.Input;
 using Lantedor.ScMobile.Core.RestApi;
-using Lantedor.ScMobile.Core.ServicesAndHelpers;
 using Lantedor.ScMobile.Core.ViewModels;
 
 namespace Lantedor.ScMobile.Core

@@ -36,7 +36,7 @@ namespace Lantedor.Sollarel.Mobile.Core
             MapperConfiguration config = new MapperConfiguration(cfg =>
             {
                 cfg.CreateMap<NotificationSetting, NotificationScheduleModel>()
-                .ConvertUsing(source =>
+                .ConvertUsing((source, destination) =>
                 {
                     NotificationScheduleModel result = new NotificationScheduleModel
                     {
@@ -67,7 +67,7 @@ namespace Lantedor.Sollarel.Mobile.Core
                 // This is the reverse of the map above and copies the same four schedule fields; a
                 // field added to one direction must be added to the other too.
                 cfg.CreateMap<NotificationScheduleModel, NotificationSetting>()
-                .ConvertUsing(source =>
+                .ConvertUsing((source, destination) =>
                 {
                     NotificationSetting result = new NotificationSetting
                     {
@@ -92,7 +92,7 @@ namespace Lantedor.Sollarel.Mobile.Core
                 });
 
                 cfg.CreateMap<NotificationFeatureResult, NotificationFeatureModel>()
-                .ConvertUsing(source =>
+                .ConvertUsing((source, destination) =>
                 {
                     NotificationFeatureModel result = new NotificationFeatureModel
                     {

@@ -7,6 +7,7 @@ namespace Lantedor.Mobile.Interop.Video
     using Lantedor.Mobile.Resources;
     using Lantedor.Sdk;
     using Lantedor.Sdk.Entities;
+    using Camera = Lantedor.Sdk.Entities.Camera;
     using Lantedor.Sdk.Media;
     using System;
     using System.Linq;
@@ -438,7 +439,7 @@ namespace Lantedor.Mobile.Interop.Video
             m_videoSourceFilterBase.IsLiveCachingEnabled = false;
             // One-shot timer: period Infinite, so OnCheckState must re-arm it itself if it should
             // run again.
-            m_timerCheckState = new Timer(OnCheckState, null, TimerIntervalMs, Timeout.Infinite);
+            m_timerCheckState = new Timer(OnCheckState, null, TimerIntervalMs, System.Threading.Timeout.Infinite);
         }
 
         protected virtual void HandledBlockedVideo(IVideoStreamer streamer, VideoFrameContent frame)

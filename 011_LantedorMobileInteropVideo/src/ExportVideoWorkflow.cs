@@ -14,6 +14,7 @@ using Lantedor.Mobile.Common.Messages;
 using Lantedor.Mobile.Resources;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
+using Camera = Lantedor.Sdk.Entities.Camera;
 using Lantedor.Sdk.Media.Export;
 
 using AsfProfile = Lantedor.Mobile.Common.Messages.AsfProfile;

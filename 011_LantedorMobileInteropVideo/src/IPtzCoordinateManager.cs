@@ -2,6 +2,8 @@ using System;
 using Lantedor.Mobile.Common.Messages;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Media.Ptz;
+using PtzCommandType = Lantedor.Sdk.PtzCommandType;
+using PtzCoordinatesType = Lantedor.Sdk.Media.Ptz.PtzCoordinatesType;
 
 namespace Lantedor.Mobile.Interop.Video
 {

@@ -99,7 +99,7 @@ namespace Lantedor.Mobile.Interop.Video
                     // Closed or when no timer exists.
                     if (State != VideoSourceState.Closed && m_timerCheckState != null)
                     {
-                        m_timerCheckState.Change(TimerIntervalMs, Timeout.Infinite);
+                        m_timerCheckState.Change(TimerIntervalMs, System.Threading.Timeout.Infinite);
                     }
                 }
             }

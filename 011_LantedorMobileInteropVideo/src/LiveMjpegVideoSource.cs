@@ -107,7 +107,7 @@ namespace Lantedor.Mobile.Interop.Video
                 {
                     if (State != VideoSourceState.Closed && (m_timerCheckState != null))
                     {
-                        m_timerCheckState.Change(TimerIntervalMs, Timeout.Infinite);
+                        m_timerCheckState.Change(TimerIntervalMs, System.Threading.Timeout.Infinite);
                     }
                 }
             }

@@ -3,7 +3,6 @@ using Lantedor.Diagnostics.Logging;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Sdk;
-using Lantedor.Mobile.Interop.Common;
 using Lantedor.Mobile.Interop.Export;
 using Lantedor.Mobile.Interop.Interfaces;
 using Lantedor.Sdk.Media.Mobile;

@@ -169,7 +169,7 @@ namespace Lantedor.Mobile.Interop.Video
                     // itself once the source is closed.
                     if (State != VideoSourceState.Closed && (m_timerCheckState != null))
                     {
-                        m_timerCheckState.Change(TimerIntervalMs, Timeout.Infinite);
+                        m_timerCheckState.Change(TimerIntervalMs, System.Threading.Timeout.Infinite);
                     }
                 }
             }

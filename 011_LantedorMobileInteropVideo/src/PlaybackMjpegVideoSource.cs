@@ -217,7 +217,7 @@ namespace Lantedor.Mobile.Interop.Video
                     // after exceptions, until the source is closed.
                     if (State != VideoSourceState.Closed)
                     {
-                        if (m_timerCheckState != null) m_timerCheckState.Change(TimerIntervalMs, Timeout.Infinite);
+                        if (m_timerCheckState != null) m_timerCheckState.Change(TimerIntervalMs, System.Threading.Timeout.Infinite);
                     }
                 } // Executes even if we break out of the try block
             }

@@ -11,6 +11,7 @@ using Lantedor.Mobile.Interop.SecurityCenter;
 using Lantedor.Mobile.Resources;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
+using Camera = Lantedor.Sdk.Entities.Camera;
 using Lantedor.Sdk.Events;
 using Lantedor.Sdk.Events.Video;
 
@@ -147,10 +148,10 @@ namespace Lantedor.Mobile.Interop.Video
 				IPtzCoordinates ptzCooordinatesInfo = m_cameraEntity.GetPtzCooordinatesInfo();
 				// CenterAndZoom is turned into a coordinate command, so the camera must support
 				// coordinate control. The later type check would only see the converted command.
-				if (ptzCooordinatesInfo == null || !ptzCooordinatesInfo.UseCoordinatesControls || m_cameraEntity.PtzCapabilities == null || !IsPtzSupported(m_cameraEntity, genPtzCommandType.ControlPtzCoordinates))
+				if (ptzCooordinatesInfo == null || !ptzCooordinatesInfo.UseCoordinatesControls || m_cameraEntity.PtzCapabilities == null || !IsPtzSupported(m_cameraEntity, Lantedor.Sdk.PtzCommandType.ControlPtzCoordinates))
 				{
 					m_logger.TraceInformation("Ignoring ptz action {0}; It is not supported!", message);
-					message.PostFailure(new VideoException(VideoExceptionCode.OperatinNotSupported, new LanguageResourceInfo(10, genPtzCommandType.ControlPtzCoordinates, m_cameraEntity.Guid)));
+					message.PostFailure(new VideoException(VideoExceptionCode.OperatinNotSupported, new LanguageResourceInfo(10, Lantedor.Sdk.PtzCommandType.ControlPtzCoordinates, m_cameraEntity.Guid)));
 					MessageDispatcher.ClearCausality();
 					m_runDoPtzPort.Post(EmptyValue.SharedInstance);
 					return;
@@ -526,7 +527,7 @@ namespace Lantedor.Mobile.Interop.Video
 					if (validateEventAndGetCultureCommand.Result != null)
 					{
 						EnumerationAttribute enumerationAttribute = securityCenterEventType.GetEnumerationAttribute();
-						string activityTrailDescription = (enumerationAttribute != null) ? StringManager.GetString(validateEventAndGetCultureCommand.Result, enumerationAttribute.ResourceId) : Enum<SecurityCenterObjectType>.GetName(securityCenterEventType);
+						string activityTrailDescription = (enumerationAttribute != null) ? StringManager.GetString(validateEventAndGetCultureCommand.Result, enumerationAttribute.ResourceId) : Enum<SecurityCenterEventType>.GetName(securityCenterEventType);
 						ActivityTrailNotification activityTrailNotification;
 						if (action != null)
 						{

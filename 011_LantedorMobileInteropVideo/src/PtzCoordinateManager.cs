@@ -5,8 +5,11 @@ namespace Lantedor.Mobile.Interop.Video
     using Lantedor.Mobile.Common.Messages;
     using Lantedor.Sdk;
     using Lantedor.Sdk.Entities;
+    using Camera = Lantedor.Sdk.Entities.Camera;
     using Lantedor.Sdk.Media;
     using Lantedor.Sdk.Media.Ptz;
+    using PtzCommandType = Lantedor.Sdk.PtzCommandType;
+    using PtzCoordinatesType = Lantedor.Sdk.Media.Ptz.PtzCoordinatesType;
     using Point3DV2 = System.Windows.Media.Media3D.Point3D;
     using PointV2 = System.Windows.Point;
     using RectV2 = System.Windows.Rect;

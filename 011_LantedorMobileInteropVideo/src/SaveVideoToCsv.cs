@@ -9,7 +9,6 @@ using Lantedor;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Mobile.Common.Messages;
-using Lantedor.Mobile.Interop.Common;
 using Lantedor.Mobile.Interop.SecurityCenter;
 using Lantedor.Mobile.Interop.Interfaces;
 

@@ -5,7 +5,6 @@ using Lantedor.Diagnostics.Logging;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Mobile.Common.Messages;
-using Lantedor.Mobile.Interop.Common;
 using Lantedor.Mobile.Interop.Export;
 using Lantedor.Mobile.Interop.Interfaces;
 using Lantedor.Net.Streaming;

@@ -8,7 +8,7 @@ namespace Lantedor.Mobile.Interop.Video
     using System.Net;
     using Common.Ccr;
     using Common.Messages;
-    using Diagnostics.Logging;
+    using Lantedor.Diagnostics.Logging;
     using Net;
 
     /// <summary>

@@ -13,6 +13,8 @@ using Lantedor.Mobile.Resources;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
 using Lantedor.Sdk.Media;
+using Camera = Lantedor.Sdk.Entities.Camera;
+using PtzCommandType = Lantedor.Mobile.Common.Messages.PtzCommandType;
 using System.Web;
 using System.ServiceModel;
 using Lantedor.Mobile.Interop.SecurityCenter;

@@ -6,14 +6,14 @@ namespace Lantedor.Mobile.Net
     /// <summary>
     /// Helpers for inspecting X509Certificate2 extensions.
     /// </summary>
-    public class CertificatesExtensions
+    public static class CertificatesExtensions
     {
         /// <summary>
         /// Determines whether the certificate is self-signed.
         /// </summary>
         /// <param name="cert"></param>
         /// <returns></returns>
-        public static bool IsSelfSigned(X509Certificate2 cert)
+        public static bool IsSelfSigned(this X509Certificate2 cert)
         {
             // A certificate marked as a certificate authority is reported as self-signed even when
             // its issuer and subject differ.
@@ -36,7 +36,7 @@ namespace Lantedor.Mobile.Net
                 for (int i = 0, count = extensions.Count; i < count; i++)
                 {
                     X509Extension extension = extensions[i];
-                    if (extension.Oid.FriendlyName.Equals(friendlyName, System.StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(extension.Oid.FriendlyName, friendlyName, System.StringComparison.OrdinalIgnoreCase))
                         return extension;
                 }
             }

@@ -10,3 +10,5 @@ using System.Reflection;
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyVersion("3.2.0.0")]
 [assembly: AssemblyFileVersion("3.2.0.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantedor.Mobile.Server")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantedor.Server.Tests")]

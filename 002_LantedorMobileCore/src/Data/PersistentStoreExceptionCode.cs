@@ -6,6 +6,8 @@ namespace Lantedor.Mobile.Core.Data
     public enum PersistentStoreExceptionCode
     {
         IncorrectType,
-        TypeNotSupported
+        TypeNotSupported,
+        GeneralError,
+        NotSupportedSerializerType
     }
 }

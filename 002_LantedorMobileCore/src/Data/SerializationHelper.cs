@@ -46,7 +46,7 @@ namespace Lantedor.Mobile.Core.Data
         /// SystemXml uses XmlSerializer; any other value uses DataContractSerializer. The input
         /// must be a single well-formed element.
         /// </summary>
-        public static T ParseXml<T>(string data, SerializerType serializerType) where T : class {
+        public static T ParseXml<T>(this string data, SerializerType serializerType = default) where T : class {
             if (data == null) {
                 throw new ArgumentNullException("data");
             }
@@ -55,7 +55,9 @@ namespace Lantedor.Mobile.Core.Data
             }
 
             XElement element = XElement.Parse(data);
-            switch (serializerType) {
+            // A type without [DataContract] (a payload with an XmlRoot, an array) always goes through
+            // XmlSerializer, whatever serializer is asked for.
+            switch (typeof(T).IsDefined(typeof(DataContractAttribute), false) ? serializerType : SerializerType.SystemXml) {
                 case SerializerType.SystemXml:
                     return element.ConvertToXmlObject<T>();
                 default:
@@ -85,7 +87,7 @@ namespace Lantedor.Mobile.Core.Data
                     });
         }
 
-        public static XElement ToXml<T>(T value, SerializerType serializerType) where T : class {
+        public static XElement ToXml<T>(this T value, SerializerType serializerType = default) where T : class {
             if (value == null) {
                 throw new ArgumentNullException(nameof(value));
             }
@@ -93,7 +95,7 @@ namespace Lantedor.Mobile.Core.Data
             var buffer = new StringBuilder();
             XElement element;
 
-            if (serializerType == SerializerType.SystemXml) {
+            if (serializerType == SerializerType.SystemXml || !typeof(T).IsDefined(typeof(DataContractAttribute), false)) {
                 
                 var ns = new XmlSerializerNamespaces();
                 // An empty namespace mapping keeps XmlSerializer from adding its default xsi and

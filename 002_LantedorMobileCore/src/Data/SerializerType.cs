@@ -12,6 +12,13 @@ namespace Lantedor.Mobile.Core.Data
         /// <summary>
         /// Serializer type for Wcf DataCotract 
         /// </summary>
-        DataContract
+        DataContract,
+        SystemXml = Xml,
+        XmlSerializer = Xml,
+        Default = Xml,
+        BinarySerializer = Xml,
+        Cached = Xml,
+        DataContractSerializer = DataContract,
+        DataContractXml = DataContract
     }
 }

@@ -30,6 +30,12 @@ namespace Lantedor.Mobile.Core.Diagnostics
         /// <summary>
         /// Indicates that there should (MUST) really be no traces, but which could be used for debugging.
         /// </summary>
-        None = 4
+        None = 4,
+
+        DEBUG = Debug,
+        Verbose = Debug,
+        INFORMATION = Information,
+        WARNING = Warning,
+        ERROR = Error
     }
 }

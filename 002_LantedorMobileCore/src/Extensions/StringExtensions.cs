@@ -102,7 +102,7 @@ public static class StringExtensions
     /// </item>
     /// </list>
     /// </returns>
-    public static (TextErrorType Type, string Message) IsSecure(this string? stringInput)
+    public static (TextErrorType TextErrorType, string Message) IsSecure(this string? stringInput)
     {
         // Null and empty input are reported as valid.
         if (!string.IsNullOrEmpty(stringInput))

@@ -8,6 +8,11 @@ namespace Lantedor.Mobile.Core.Http
         NotNow,
         ThisTime,
         Always,
-        Never
+        Never,
+        Default = NotNow,
+        No = NotNow,
+        YesOnce = ThisTime,
+        Session = ThisTime,
+        YesAlways = Always
     }
 }

@@ -6,6 +6,10 @@ namespace Lantedor.Mobile.Core.Http
         /// Distinguishes a wrong protocol from a certificate that fails checks.
         /// </summary>
         WrongProtocol,
-        InvalidCertificate
+        InvalidCertificate,
+        CertificateNotVerified,
+        InvalidOrUnknownCertificate,
+        SecureSocketLayerRecordError,
+        FirstAttemptWithSelfSignedCertificate
     }
 }

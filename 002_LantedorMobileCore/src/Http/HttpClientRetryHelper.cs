@@ -34,7 +34,7 @@ namespace Lantedor.Mobile.Core.Http
         /// Throws if times is zero or less. With times = 3 the operation runs at most three times,
         /// and the last response is returned even when it is a failure code.
         /// </summary>
-        public static async Task<HttpResponseInformation> RetryOnExceptionAsync (int times, TimeSpan delay, string debugUri, Func<Task<HttpResponseInformation>> operation, CancellationToken? cancellationToken)
+        public static async Task<HttpResponseInformation> RetryOnExceptionAsync (int times, TimeSpan delay, string debugUri, Func<Task<HttpResponseInformation>> operation, CancellationToken? cancellationToken = null)
         {
             if (times <= 0) {
                 throw new ArgumentOutOfRangeException(nameof(times));

@@ -60,7 +60,7 @@ namespace Lantedor.Mobile.Core.Medias
             // the original extension.
             return photoResult with { Value = new DeviceMedia()
                         {
-                            Data = _imageProcessingService.Scale(photoResult.Value.Data, scalar, quality: options.CompressionQuality),
+                            Data = _imageProcessingService.Scale(photoResult.Value.Data, scalar, compressionQuality: options.CompressionQuality),
                             Extension = photoResult.Value.Extension
                         } };
         }

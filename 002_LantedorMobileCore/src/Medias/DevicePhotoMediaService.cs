@@ -8,6 +8,7 @@ using Lantedor.Mobile.Core.Services;
 using Microsoft.Maui.Media;
 
 using NativeMedia;
+using PermissionStatus = Lantedor.Mobile.Core.Permissions.PermissionStatus;
 
 namespace Lantedor.Mobile.Core.Medias
 {

@@ -1,6 +1,5 @@
 using Lantedor.Mobile.Core.Attributes;
 using Lantedor.Mobile.Core.Commands;
-using Lantedor.Mobile.Core.Exceptions;
 using Lantedor.Mobile.Core.Helpers;
 using Lantedor.Resources;
 using Microsoft.Maui.Controls;

@@ -110,7 +110,7 @@ public abstract class ViewModelBase<TModel> : ViewModelBase
     private T GetModel<T>()
     {
         // This check exists only in debug builds.
-        Debug.Assert(InstanceResolver is not null, $"{nameof(InstanceResolver)} is not available");
+        Debug.Assert(InstanceResolver.Current is not null, $"{nameof(InstanceResolver)} is not available");
         return InstanceResolver.Resolve<T>();
     }
 }

@@ -54,7 +54,7 @@ namespace Lantedor.Mobile.Core.Navigation
         /// <returns>True, if it blocks the navigation, else False.</returns>
         protected bool IsViewModelBlockingNavigation()
         {
-            return TopCurrentPage()?.BindingContext is ViewModelBase vm
+            return this.TopCurrentPage()?.BindingContext is ViewModelBase vm
                 && vm.OnAndroidBackButtonPressed();
         }
 

@@ -109,7 +109,7 @@ internal sealed class MobileCorePermission : IPermission
                 requestResult = await _threadService.InvokeOnMainThreadAsync(async () => await _mauiPermission.RequestAsync());
             }
         }
-        catch (TypeNotFoundException)
+        catch (PermissionException)
         {
             // This exception occurs when the user has not declared the required permissions in his app. Since we cannot differentiate challenges, we catch this here.
             var questionText = string.Format(ResourcesProvider.GetString("STE_MESSAGE_INFO_PERMISSION_APP_CONFIGURATION", false), $"'{_deviceInfoService.AppBuildPlatform}'", _permissionType.ToText(), _permissionType.ToText());

@@ -64,7 +64,7 @@ namespace Lantedor.Mobile.Core.RestApi
             {
                 var networkState = GetNetworkReachablabilityState();
                 // Any state other than Reachable fails fast, before a request is built.
-                if (networkState != NetworkReachabilityState.Reachable)
+                if (networkState != NetworkReachabilityState.Ok)
                 {
                     return new RestApiCommandResult<IHttpMultipartRequest>(new NetworkReachabilityException(networkState, "Network not reachable"));
                 }

@@ -200,7 +200,7 @@ namespace Lantedor.Mobile.Core.RestApi
 			try
 			{
 				var networkState = GetNetworkReachablabilityState();
-				if (networkState != NetworkReachabilityState.Reachable)
+				if (networkState != NetworkReachabilityState.Ok)
 				{
 					return new RestApiCommandResult<T>(new NetworkReachabilityException(networkState, "Network not reachable"));
 				}

@@ -1,4 +1,3 @@
-using Lantedor.Mobile.Core.Validation;
 
 namespace Lantedor.Mobile.Core.RestApi
 {

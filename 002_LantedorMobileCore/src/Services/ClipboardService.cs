@@ -16,5 +16,10 @@ namespace Lantedor.Mobile.Core.Services
             // Clipboard access is run on the main thread.
             return _threadService.InvokeOnMainThreadAsync(() => MicrosoftMauiAppModel.Clipboard.Default.SetTextAsync(text));
         }
+
+        public Task<string> GetTextAsync()
+        {
+            return _threadService.InvokeOnMainThreadAsync(() => MicrosoftMauiAppModel.Clipboard.Default.GetTextAsync());
+        }
     }
 }

@@ -22,6 +22,8 @@ namespace Lantedor.Mobile.Core.Services
 
         public DeviceOS DeviceOS => ConvertFrom(DeviceInfo.Platform);
 
+        public string AppBuildPlatform => DeviceInfo.Platform.ToString();
+
         public DeviceFormFactor FormFactor => ConvertFrom(DeviceInfo.Idiom);
 
         public DeviceEnvironment DeviceEnvironment => ConvertFrom(DeviceInfo.DeviceType);

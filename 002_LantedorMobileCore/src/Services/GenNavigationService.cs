@@ -4,6 +4,7 @@ using Lantedor.Mobile.Core.Extensions;
 using Lantedor.Mobile.Core.Navigation;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls;
+using NavigationMode = Lantedor.Mobile.Core.Navigation.NavigationMode;
 
 namespace Lantedor.Mobile.Core.Services;
 

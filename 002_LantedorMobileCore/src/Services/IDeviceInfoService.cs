@@ -6,6 +6,8 @@ namespace Lantedor.Mobile.Core.Services
     {
         DeviceEnvironment DeviceEnvironment { get; }
         DeviceOS DeviceOS { get; }
+
+        string AppBuildPlatform { get; }
         DeviceFormFactor FormFactor { get; }
         string Locale { get; }
         string Model { get; }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lantedor.PasswordStrengthMeter.Net;
 
 namespace Lantedor.Mobile.Core.Services;
 

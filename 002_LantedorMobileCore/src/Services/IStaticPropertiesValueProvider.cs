@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Lantedor.Mobile.Core.Exceptions;
 
 namespace Lantedor.Mobile.Core.Services
 {

@@ -259,7 +259,7 @@ internal sealed class ImageProcessingService : IImageProcessingService
     /// <summary>
     /// Decodes the whole image just to read its dimensions.
     /// </summary>
-    public (int Width, int Height) GetSize(byte[] content)
+    public (int width, int height) GetSize(byte[] content)
     {
         Guard.IsNotNull(content);
         using (SKBitmap bitmap = _bitmapService.Decode(content))

@@ -16,6 +16,7 @@ using Lantedor.Resources;
 using IdentityModel.Client;
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
+using IBrowser = IdentityModel.OidcClient.Browser.IBrowser;
 
 using Microsoft.Extensions.Logging;
 

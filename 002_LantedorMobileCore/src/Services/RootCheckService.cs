@@ -7,6 +7,6 @@ internal class RootCheckService : IRootCheckService
     public bool IsDeviceRootedOrJailBroken()
     {
         // Re-evaluated on every call, with nothing cached.
-        return RootCheck.IsRooted();
+        return Lantedor.Mobile.RootCheck.RootCheck.IsRooted();
     }
 }

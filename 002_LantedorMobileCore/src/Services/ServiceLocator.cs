@@ -25,7 +25,7 @@ internal sealed class ServiceLocator : IServiceLocator
     {
         switch (resolveBehavior)
         {
-            case LocateBehavior.CreateNewInstance:
+            case LocateBehavior.FindAllNewInstancesOnly:
                 // This mode bypasses both caches. The lazy enumerable resolves instances only when
                 // it is enumerated.
                 return _container.ResolveMany<T>(null, ResolveManyBehavior.AsLazyEnumerable);

@@ -20,7 +20,7 @@ namespace Lantedor.Mobile.Core.WebRtc
         /// Every map-based FromBindings uses the dictionary indexer. A binding value missing from
         /// the map throws KeyNotFoundException instead of mapping to a default.
         /// </summary>
-        public static ConnectionState FromBindings(PeerConnection.PeerConnectionState state)
+        public static ConnectionState FromBindings(this PeerConnection.PeerConnectionState state)
             => _connectionStateDict[state];
     }
 
@@ -37,7 +37,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             [PeerConnection.IceConnectionState.New]          = IceConnectionState.New
         };
 
-        public static IceConnectionState FromBindings(PeerConnection.IceConnectionState state)
+        public static IceConnectionState FromBindings(this PeerConnection.IceConnectionState state)
             => _iceConnectionStateDict[state];
     }
 
@@ -50,7 +50,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             [PeerConnection.IceGatheringState.Gathering] = IceGatheringState.Gathering,
             [PeerConnection.IceGatheringState.New]       = IceGatheringState.New
         };
-        public static IceGatheringState FromBindings(PeerConnection.IceGatheringState state)
+        public static IceGatheringState FromBindings(this PeerConnection.IceGatheringState state)
             => _iceGatheringStateDict[state];
     }
 
@@ -66,13 +66,13 @@ namespace Lantedor.Mobile.Core.WebRtc
             [SessionDescription.SdpType.Pranswer] = RtcSdpType.Pranswer
         };
 
-        public static RtcSdpType FromBindings(SessionDescription.SdpType sdpType)
+        public static RtcSdpType FromBindings(this SessionDescription.SdpType sdpType)
     => _sdpTypeDict[sdpType];
 
         /// <summary>
         /// Null passes through as null here. The other overloads do not check for null.
         /// </summary>
-        public static RtcSessionDescription FromBindings(SessionDescription sessionDescription)
+        public static RtcSessionDescription FromBindings(this SessionDescription sessionDescription)
             => sessionDescription is null ? null : new RtcSessionDescription(FromBindings(sessionDescription.Type), sessionDescription.Description);
     }
 
@@ -88,7 +88,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             [PeerConnection.SignalingState.Stable]            = SignalingState.Stable
         };
 
-        public static SignalingState FromBindings(PeerConnection.SignalingState signalingState)
+        public static SignalingState FromBindings(this PeerConnection.SignalingState signalingState)
             => _signalingStateDict[signalingState];
     }
 
@@ -98,10 +98,10 @@ namespace Lantedor.Mobile.Core.WebRtc
         /// The argument order differs between the two types. RtcIceCandidate takes candidate, mid
         /// and index, while IceCandidate takes mid, index and candidate.
         /// </summary>
-        public static RtcIceCandidate FromBindings(IceCandidate iceCandidate)
+        public static RtcIceCandidate FromBindings(this IceCandidate iceCandidate)
             => new(iceCandidate.Sdp, iceCandidate.SdpMid, iceCandidate.SdpMLineIndex);
 
-        public static IceCandidate ToBindings(RtcIceCandidate candidate)
+        public static IceCandidate ToBindings(this RtcIceCandidate candidate)
             => new IceCandidate(candidate.SdpMid, candidate.SdpMLineIndex, candidate.Candidate);
     }
 
@@ -111,7 +111,7 @@ namespace Lantedor.Mobile.Core.WebRtc
         /// The cast throws InvalidCastException if the track's native object is not an Android
         /// MediaStreamTrack.
         /// </summary>
-        public static MediaStreamTrack ToBindings(IMediaStreamTrack track)
+        public static MediaStreamTrack ToBindings(this IMediaStreamTrack track)
             => (MediaStreamTrack)track.NativeMediaStreamTrack;
 
         static readonly Dictionary<MediaStreamTrack.State, ReadyState> _readyStateDict = new()
@@ -120,7 +120,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             [MediaStreamTrack.State.Live]   = ReadyState.Live
         };
 
-        public static ReadyState FromBindings(MediaStreamTrack.State state) => _readyStateDict[state];
+        public static ReadyState FromBindings(this MediaStreamTrack.State state) => _readyStateDict[state];
     }
 
     public static partial class Conversions
@@ -129,34 +129,34 @@ namespace Lantedor.Mobile.Core.WebRtc
         /// Each call wraps the native object in a new instance. Two conversions of the same sender
         /// give distinct wrappers, so reference equality does not hold.
         /// </summary>
-        public static IRtcRtpSender FromBindings(RtpSender sender)
+        public static IRtcRtpSender FromBindings(this RtpSender sender)
             => new RtcRtpSenderImpl(sender);
 
-        public static IRtcDtmfSender FromBindings(DtmfSender sender)
+        public static IRtcDtmfSender FromBindings(this DtmfSender sender)
             => new RtcDtmfSenderImpl(sender);
 
-        public static IMediaStreamTrack FromBindings(MediaStreamTrack track) => new MediaStreamTrackImpl(track);
+        public static IMediaStreamTrack FromBindings(this MediaStreamTrack track) => new MediaStreamTrackImpl(track);
 
         /// <summary>
         /// This is a linear reverse lookup that relies on the mapped values being unique. First
         /// throws InvalidOperationException when the type has no entry.
         /// </summary>
-        public static SessionDescription.SdpType ToBindings(RtcSdpType sdpType)
+        public static SessionDescription.SdpType ToBindings(this RtcSdpType sdpType)
             => _sdpTypeDict.Where(kvp => kvp.Value == sdpType).First().Key;
 
-        public static SessionDescription ToBindings(RtcSessionDescription sessionDescription)
+        public static SessionDescription ToBindings(this RtcSessionDescription sessionDescription)
             => new(ToBindings(sessionDescription.Type), sessionDescription.Sdp);
 
-        public static IMediaStream FromBindings(MediaStream stream)
+        public static IMediaStream FromBindings(this MediaStream stream)
             => new MediaStreamImpl(stream);
 
-        public static RtcDataChannel FromBindings(DataChannel dataChannel)
+        public static RtcDataChannel FromBindings(this DataChannel dataChannel)
             => new RtcDataChannel(dataChannel);
     }
 
     public static partial class Conversions
     {
-        public static PeerConnection.IceServer ToBindings(RtcIceServer iceServer)
+        public static PeerConnection.IceServer ToBindings(this RtcIceServer iceServer)
         {
             var builder = PeerConnection.IceServer.InvokeBuilder(iceServer.Urls);
             // A null or empty username or credential is left unset rather than set to an empty
@@ -175,7 +175,7 @@ namespace Lantedor.Mobile.Core.WebRtc
 
     public static partial class Conversions
     {
-        public static PeerConnection.RTCConfiguration ToBindings(RtcConfiguration configuration)
+        public static PeerConnection.RTCConfiguration ToBindings(this RtcConfiguration configuration)
             => new (configuration.IceServers.Select(ToBindings).ToArray());
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Lantedor.Mobile.Core.Mvvm;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.Mobile.Core.Patterns;
 
 namespace Lantedor.Mobile.Core.Android.Mvvm
 {

@@ -5,7 +5,6 @@ using Android.OS;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.ScMobile.Android.Core.Common.Threading;
 using Lantedor.ScMobile.Core.Common;
 
 

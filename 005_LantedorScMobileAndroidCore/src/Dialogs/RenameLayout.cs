@@ -71,7 +71,7 @@ namespace Lantedor.ScMobile.Android.Core.Dialogs
             base.Dispose(disposing);
         }
 
-        protected override void OnCreate(Android.OS.Bundle bundle)
+        protected override void OnCreate(global::Android.OS.Bundle bundle)
         {
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.rename_layout_dialog);

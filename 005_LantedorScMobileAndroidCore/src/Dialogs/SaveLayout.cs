@@ -11,10 +11,8 @@ using Android.Widget;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.ScMobile.Android.Core.Activities;
-using Lantedor.ScMobile.Android.Core.Common.Extensions;
 using Lantedor.ScMobile.Android.Core.Controls.SavedLayoutsBrowser;
 using Lantedor.ScMobile.Android.Core.ViewModels.SavedLayouts;
-using Lantedor.ScMobile.Android.Core.IntentParsing;
 
 #endregion
 

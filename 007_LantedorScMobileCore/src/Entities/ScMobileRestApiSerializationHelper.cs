@@ -10,13 +10,13 @@ namespace Lantedor.ScMobile.Core.Entities
     {
         private static readonly EntityXmlSerializer Serializer = new EntityXmlSerializer();
 
-        public static Entity XmlDeserialize(XElement xelement)
+        public static Entity XmlDeserialize(this XElement xelement)
         {
             // The root must be camera, area or door, or ArgumentException is thrown.
             return Serializer.Deserialize<Entity>(xelement);
         }
 
-        public static DoorSide XmlDeserializeDoorSide(XElement xelement)
+        public static DoorSide XmlDeserializeDoorSide(this XElement xelement)
         {
             // Each call throws InvalidOperationException if a required element or attribute is
             // missing.

@@ -8,7 +8,6 @@ using Lantedor.Mobile.Core.Data;
 using Lantedor.Mobile.Core.Http;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.Entities.Automapper;
-using Lantedor.ScMobile.Core.Entities.Entities;
 using Lantedor.ScMobile.Core.RestApi;
 using Lantedor.ScMobile.Core.RestCommands.Xml;
 

@@ -3,7 +3,6 @@ using System.Globalization;
 
 using Lantedor.Mobile.Core.Http;
 using Lantedor.ScMobile.Core.Authentication;
-using Lantedor.ScMobile.Core.Entities.Entities;
 using Lantedor.ScMobile.Core.RestApi;
 
 namespace Lantedor.ScMobile.Core.RestCommands

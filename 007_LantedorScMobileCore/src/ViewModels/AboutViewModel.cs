@@ -1,5 +1,4 @@
 using System;
-using Lantedor.Mobile.Core.Common;
 using Lantedor.ScMobile.Core.Common;
 using GTimer = System.Timers.Timer;
 

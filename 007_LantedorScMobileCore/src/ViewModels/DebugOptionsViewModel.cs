@@ -1,9 +1,4 @@
-using Lantedor.ScMobile.Core.Common.Extensions;
-using Lantedor.ScMobile.Core.Events;
-using Lantedor.ScMobile.Core.Services;
 using System;
-using Lantedor.Mobile.Core.Common;
-using Lantedor.Mobile.Core.Common.Extensions;
 
 namespace Lantedor.ScMobile.Core.ViewModels
 {

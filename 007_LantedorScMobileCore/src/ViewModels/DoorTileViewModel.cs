@@ -10,6 +10,7 @@ using Lantedor.ScMobile.Core.RestCommands.Camera;
 using Lantedor.ScMobile.Core.RestCommands.Door;
 using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door;
 using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
+using Lantedor.ScMobile.Core.RestCommands.Xml;
 using Lantedor.ScMobile.Core.RestCommands.Xml.Door;
 using Lantedor.ScMobile.Core.ViewModels.DoorTile;
 using Lantedor.ScMobile.Core.ViewModels.DoorTile.States;
@@ -810,7 +811,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
 
             // Flattens the attached entities of every door side. Aggregate throws when there are
             // no door sides at all.
-            var cameras = camResult.Result.DoorSides.Select((side) => side.AttachedEntities).Aggregate((c, n) => c.Concat(n)).ToList();
+            var cameras = camResult.Result.DoorSides.Select((side) => side.AttachedEntities).Aggregate((c, n) => c.Concat(n).ToList()).ToList();
 
             if (cameras.Any())
             {

@@ -88,7 +88,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                 return false;
             }
 
-            string responseStr = await MobileFrontEndProxy.DeleteDeviceRegistrationAsync(
+            var responseStr = await MobileFrontEndProxy.DeleteDeviceRegistrationAsync(
                 deviceRegistration.DeviceRegistrationId);
 
             // A null response means the server delete did not succeed, so the stored setting is

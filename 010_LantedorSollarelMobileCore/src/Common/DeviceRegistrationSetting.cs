@@ -28,7 +28,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         {
             // Unset values read as an empty string, never null.
             get => m_encryptedId != null ? m_encryptedId.DecryptedContent : string.Empty;
-            set => m_encryptedId = new SensitiveString(value);
+            set => m_encryptedId = new SensitiveString(value, false);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public string PushChannel
         {
             get => m_encryptedPushChannel != null ? m_encryptedPushChannel.DecryptedContent : string.Empty;
-            set => m_encryptedPushChannel = new SensitiveString(value);
+            set => m_encryptedPushChannel = new SensitiveString(value, false);
         }
 
     }

@@ -1,27 +1,20 @@
 using AutoMapper;
 using Lantedor.Mobile.Core;
-using Lantedor.Mobile.Core.Configuration;
 using Lantedor.Mobile.Core.Data;
 using Lantedor.Mobile.Core.Diagnostics;
-using Lantedor.Mobile.Core.IO;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.Mobile.Core.RestApi;
 using Lantedor.Mobile.Core.Security;
-using Lantedor.Mobile.Core.Utilities;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.Sollarel.Mobile.Core;
 using Lantedor.Sollarel.Mobile.Core.Authentication.V2;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Lantedor.Sollarel.Mobile.Core.Common.Notifications;
-using Lantedor.Sollarel.Mobile.Core.CrossPlatform;
-using Lantedor.Sollarel.Mobile.Core.Permission;
 using Lantedor.Sollarel.Mobile.Core.RestApi;
 using Lantedor.Sollarel.Mobile.Core.RestCommands.Notifications;
 using Lantedor.Sollarel.Mobile.Core.RestCommands.STS;
-using Lantedor.Sollarel.Mobile.Core.RestCommands.Users;
-using Lantedor.Sollarel.Security.Notifications.Contracts;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -32,6 +25,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
+using DependencyAttribute = Lantedor.Mobile.Core.IoC.DependencyAttribute;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
@@ -386,7 +380,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             // reflects the new value.
             set
             {
-                m_mobileKey = new PasswordString(value, isEncrypted: false);
+                m_mobileKey = new PasswordString(value, contentIsEncrypted: false);
             }
         }
 
@@ -405,7 +399,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             }
             set
             {
-                m_mobileKey = new PasswordString(value, isEncrypted: true);
+                m_mobileKey = new PasswordString(value, contentIsEncrypted: true);
             }
         }
 

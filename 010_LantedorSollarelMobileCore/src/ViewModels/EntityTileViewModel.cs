@@ -57,7 +57,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels
 
                 // True only when the server reports the time-zone capability; older servers
                 // without it fall back to false here.
-                return mobileServerInfo.IsApiAvailable(ServerApiCapabilities.ServerSideTimeZoneInfo);
+                return mobileServerInfo.IsApiAvailable(ServerApiCapabilities.TimezoneInfoQuery);
             }
         }
 

@@ -57,7 +57,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             private set
             {
                 // This method converts if necessary the caller Id from IPv6 to IPv4.
-                m_callerId = value.TranslateCallerIdFromIpv4();
+                m_callerId = HttpListenerContextExtension.TranslateCallerIdFromIpv4(value);
             }
         }
 
@@ -273,7 +273,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             // This means a HTTP error occurred.
             if((int)ex.Code > 200 && (int)ex.Code < 500)
             {
-                SendHttpError(ex.Code);
+                SendHttpError((HttpStatusCode)ex.Code);
                 return;
             }
 

@@ -3,9 +3,6 @@ using System.Xml.Serialization;
 
 using Lantedor.Mobile.Common;
 using Lantedor.Mobile.Common.Languages;
-using Lantedor.Mobile.Common.Messages.Protocols.Pap;
-using Lantedor.Mobile.Net.SDL.Notification;
-using Lantedor.Mobile.Utility;
 
 namespace Lantedor.Mobile.Net.Pap
 {

@@ -1,7 +1,6 @@
 using System.Net;
 
 using Lantedor.Mobile.Common.Messages;
-using Lantedor.Mobile.Protocols;
 using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Mobile.Common.Ccr;
 

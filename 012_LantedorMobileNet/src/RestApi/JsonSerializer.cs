@@ -88,12 +88,12 @@ namespace Lantedor.Mobile.Net.RestApi
 				throw new InvalidOperationException( @"Nonarray node must be closed first!" );
 
             // Each element or closing line ends with a separator followed by the newline that
-            // AppendLine adds, so on Windows the separator sits three characters from the end and
-            // is dropped here before the array closes.
-            if (m_stringBuilder[m_stringBuilder.Length - 3] == ElementSeperatorChar)
+            // AppendLine adds, so the separator sits just before that newline and is dropped here
+            // before the array closes.
+            if (m_stringBuilder[m_stringBuilder.Length - 1 - Environment.NewLine.Length] == ElementSeperatorChar)
             {
                 //We need to remove the last ',' we have put
-                m_stringBuilder.Remove(m_stringBuilder.Length - 3, 1);
+                m_stringBuilder.Remove(m_stringBuilder.Length - 1 - Environment.NewLine.Length, 1);
             }
 
             // The closing bracket always carries a trailing separator; the enclosing node's
@@ -177,20 +177,20 @@ namespace Lantedor.Mobile.Net.RestApi
 			// member.
 			if ( m_nodes.Count > 0 && m_nodes.Peek().IsArrayNode )
 			{
-			    if (m_stringBuilder[m_stringBuilder.Length - 3] == ElementSeperatorChar)
+			    if (m_stringBuilder[m_stringBuilder.Length - 1 - Environment.NewLine.Length] == ElementSeperatorChar)
 			    {
 			        //We need to remove the last ',' we have put
-			        m_stringBuilder.Remove(m_stringBuilder.Length - 3, 1);
+			        m_stringBuilder.Remove(m_stringBuilder.Length - 1 - Environment.NewLine.Length, 1);
 			    }
 
 			    m_stringBuilder.AppendLine(NodeEndingChar.ToString(CultureInfo.InvariantCulture) + ElementSeperatorChar);
 			}
 			else
 			{
-                if (m_stringBuilder[m_stringBuilder.Length - 3] == ElementSeperatorChar)
+                if (m_stringBuilder[m_stringBuilder.Length - 1 - Environment.NewLine.Length] == ElementSeperatorChar)
                 {
                     //We need to remove the last ',' we have put
-                    m_stringBuilder.Remove(m_stringBuilder.Length - 3, 1);
+                    m_stringBuilder.Remove(m_stringBuilder.Length - 1 - Environment.NewLine.Length, 1);
                 }
 
 				// Closing a nested node appends a separator for the next sibling, but closing the

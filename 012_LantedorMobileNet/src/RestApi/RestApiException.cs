@@ -14,7 +14,7 @@ namespace Lantedor.Mobile.Net.RestApi
 	{
 		/// <summary>
 		/// Holds the code behind Code; the serialization constructor writes it directly so the
-		/// setter's NoError check is skipped on deserialization.
+		/// setter's ClientNoError check is skipped on deserialization.
 		/// </summary>
 		private RestApiCode m_code;
 
@@ -29,9 +29,9 @@ namespace Lantedor.Mobile.Net.RestApi
 			}
 			private set
 			{
-				// NoError is not a valid code for an exception, so setting it breaks into an
+				// ClientNoError is not a valid code for an exception, so setting it breaks into an
 				// attached debugger; the value is still stored.
-				if (value == RestApiCode.NoError)
+				if (value == RestApiCode.ClientNoError)
 				{
 					DebuggerHelper.Break();
 				}

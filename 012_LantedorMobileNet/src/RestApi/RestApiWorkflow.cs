@@ -45,14 +45,14 @@ namespace Lantedor.Mobile.Net.RestApi
 		private HttpStreamingConfiguration m_httpStreamingConfiguration;
 		private MessageQueue m_queue;
 		private readonly MessagePort<RestApiConfiguration> m_restApiConfigPort = new MessagePort<RestApiConfiguration>();
-		private readonly UriTemplateTable m_securedUriTemplates = new UriTemplateTable();
+		private readonly UriTemplateMatcher m_securedUriTemplates = new UriTemplateMatcher();
 		/// <summary>
 		/// Set once a secured template is added, so routing can skip matching against an empty
 		/// table.
 		/// </summary>
 		private bool m_securedUriTemplatesHasElements;
 		private MessagePort<UpdateHealthMonitor> m_updateHealthMonitorPort;
-		private readonly UriTemplateTable m_uriTemplates = new UriTemplateTable();
+		private readonly UriTemplateMatcher m_uriTemplates = new UriTemplateMatcher();
 		/// <summary>
 		/// Set once an open template is added; MatchSingle is only tried when this is true.
 		/// </summary>

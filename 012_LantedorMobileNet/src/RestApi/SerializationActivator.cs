@@ -4,7 +4,7 @@ namespace Lantedor.Mobile.Net.RestApi
     {
         public static string[] AcceptedContentTypes = { "application/xml", "application/jsonrequest" };
 
-        public static ICustomSerializer Get(string[] acceptedTypes, int capacity, bool rspStatusSuccess)
+        public static ICustomSerializer Get(string[] acceptedTypes, int capacity = 256, bool rspStatusSuccess = true)
         {
             if (acceptedTypes != null)
             {

@@ -21,6 +21,7 @@ namespace Lantedor.Mobile.Net.RestApi
 		internal const string CameraRootName = @"camera";
 		internal const string DoorRootName = @"door";
         internal const string DoorSideRootName = @"doorSide";
+        internal const string DoorSideEntityRootName = @"doorside";
 	    internal const string EntitiesRootName = @"entities";
 		internal const string EntityRootName = @"unknownTypeEntity";
 		internal const string TriggerEntityRootName = @"triggerentity";
@@ -408,7 +409,7 @@ namespace Lantedor.Mobile.Net.RestApi
             if (serializer == null)
                 throw new ArgumentNullException("serializer");
 
-            serializer.BeginNode(DoorSideRootName);
+            serializer.BeginNode(DoorSideEntityRootName);
             {
                 serializer.AddAttribute(DefaultObjectGuidKey, doorSide.Guid);
                 serializer.AddElement(DefaultObjectStatusKey, doorSide.IsOnline ? DefaultObjectStatusOnlineValue : DefaultObjectStatusOfflineValue);
@@ -426,7 +427,7 @@ namespace Lantedor.Mobile.Net.RestApi
         }
 
 
-		public static void Serialize( IEnumerable<AlarmInstance> alarmInstances, ICustomSerializer serializer, System.Globalization.CultureInfo cultureInfo )
+		public static void Serialize( this IEnumerable<AlarmInstance> alarmInstances, ICustomSerializer serializer, System.Globalization.CultureInfo cultureInfo )
 		{
 			if ( alarmInstances == null )
 				return;
@@ -448,7 +449,7 @@ namespace Lantedor.Mobile.Net.RestApi
 		/// Only areas, cameras, doors and alarms are written; other object types are silently
 		/// skipped. Null or empty input writes nothing, not even the array node.
 		/// </summary>
-		public static void Serialize( IEnumerable<ISecurityCenterObject> securityCenterObjects, ICustomSerializer serializer )
+		public static void Serialize( this IEnumerable<ISecurityCenterObject> securityCenterObjects, ICustomSerializer serializer )
 		{
 			if ( serializer == null )
 				throw new ArgumentNullException( "serializer" );

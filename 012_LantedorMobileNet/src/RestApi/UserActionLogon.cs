@@ -533,13 +533,11 @@ namespace Lantedor.Mobile.Net.RestApi
                         deviceToken = tokenNode.Value;
                     }
 
-                    // For Android, the generic token is always replaced by gcmtoken; if gcmtoken
-                    // is absent the token ends up null even when a token element was sent.
+                    // For Android, gcmtoken replaces the generic token when it is sent; the apps
+                    // send the token in the token element.
                     if (deviceType == MobileDeviceType.Android)
                     {
                         XElement gcmtokenNode = device.Element("gcmtoken");
-
-                        deviceToken = null;
 
                         if (gcmtokenNode != null)
                         {

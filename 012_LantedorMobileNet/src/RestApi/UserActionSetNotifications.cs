@@ -202,9 +202,8 @@ namespace Lantedor.Mobile.Net.RestApi
 
                 if (deviceInfo.DeviceType == MobileDeviceType.Android)
                 {
-                    // For Android, only the gcmtoken attribute counts; a plain token attribute is
-                    // dropped.
-                    token = null;
+                    // For Android, the gcmtoken attribute replaces the token attribute when it is
+                    // sent.
                     attribute = xml.Attribute("gcmtoken");
                     if (attribute != null)
                     {

@@ -136,8 +136,8 @@ namespace Lantedor.Mobile.Net.RestApi
                 throw new ArgumentNullException("value");
             }
 
-            //removing ">\r\n" from the last char of string.
-            m_stringBuilder.Insert(m_stringBuilder.Length - 3,
+            //inserting before the ">" and the line end (AppendLine's NewLine) that end the string.
+            m_stringBuilder.Insert(m_stringBuilder.Length - 1 - Environment.NewLine.Length,
                 string.Format(CultureInfo.InvariantCulture,
                               AttributesFormat,
                               SecurityElement.Escape(key),

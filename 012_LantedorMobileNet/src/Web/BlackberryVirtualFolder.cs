@@ -6,7 +6,6 @@ using System.Net;
 using System.Web;
 using Lantedor.Mobile.Common;
 using Lantedor.Mobile.Common.Configuration;
-using Lantedor.Mobile.Common.Monitoring;
 using System.Text.RegularExpressions;
 
 namespace Lantedor.Mobile.Net.Web

@@ -254,8 +254,8 @@ namespace Lantedor.Mobile.Net.Web
                 urlLocalPath = urlLocalPath.Substring(baseUri.Length);
                 result = NormalizedConfiguration.PhysicalPath + urlLocalPath;
             }
-            // URL separators are converted so the result is a Windows path under PhysicalPath.
-            result = result.Replace('/', '\\');
+            // URL separators are converted so the result is a path under PhysicalPath.
+            result = result.Replace('/', Path.DirectorySeparatorChar);
 
             return result;
         }
@@ -345,10 +345,10 @@ namespace Lantedor.Mobile.Net.Web
 
             installDir = NormalizePhysicalPath(installDir);
 
-            // Check physical path if the path start with .\
-            if (physicalPath.StartsWith(".\\", StringComparison.OrdinalIgnoreCase))
+            // Check physical path if the path start with .\ (./ on Unix)
+            if (physicalPath.StartsWith("." + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
-                physicalPath = installDir + physicalPath.Substring(".\\".Length, physicalPath.Length - ".\\".Length);
+                physicalPath = installDir + physicalPath.Substring(2, physicalPath.Length - 2);
             }
 
             return NormalizePhysicalPath(physicalPath);
@@ -368,9 +368,9 @@ namespace Lantedor.Mobile.Net.Web
             }
 
             // PhysicalPath should terminates with a directory separator
-            if (physicalPath.EndsWith("\\", StringComparison.OrdinalIgnoreCase) == false)
+            if (physicalPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase) == false)
             {
-                physicalPath = physicalPath + "\\";
+                physicalPath = physicalPath + Path.DirectorySeparatorChar;
             }
 
             return physicalPath;

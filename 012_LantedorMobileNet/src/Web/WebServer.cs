@@ -9,7 +9,6 @@ using Lantedor.Mobile.Common;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Mobile.Common.Messages;
-using Lantedor.Mobile.Protocols;
 using Lantedor.Mobile.AspNetHost;
 using Lantedor.Mobile.Net.SDL;
 using Lantedor.Mobile.Common.AspNetMonitor;
@@ -260,7 +259,7 @@ namespace Lantedor.Mobile.Net.Web
             };
             // This changes the Monitor folder object held by m_configuration, not a copy, so the
             // physical path is forced whatever the configuration held.
-            webAdminHostSettings.VirtualFolderConfig.PhysicalPath = @".\WebPages\WebAdmin";
+            webAdminHostSettings.VirtualFolderConfig.PhysicalPath = Path.Combine(".", "WebPages", "WebAdmin");
             m_aspNetHost = AspNetServerBaseHost.CreateHost<AspNetServerWebAdminHost, AspAssemblyLoader.WebAdminStub>(webAdminHostSettings);
             m_aspNetHost.Start(m_crossAppDomainTaskManager);
 

@@ -7,7 +7,6 @@ namespace Android
 		public sealed class String
 		{
 			public const int Cancel = 17039360;
-			public const int Ok = 17039370;
 		}
 	}
 

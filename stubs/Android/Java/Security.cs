@@ -186,12 +186,6 @@ namespace Java.Security
 			}
 		}
 
-		public bool ContainsAlias(string alias)
-		{
-			CheckLoaded();
-			return File.Exists(PathOf(alias, ".p12")) || File.Exists(PathOf(alias, ".key"));
-		}
-
 		public void DeleteEntry(string alias)
 		{
 			CheckLoaded();
@@ -258,17 +252,11 @@ namespace Java.Util
 	{
 		readonly DateTimeOffset m_value;
 
-		public Date() { m_value = DateTimeOffset.Now; }
-
 		/// <summary>Deprecated Java constructor: year minus 1900, month from 0, local time.</summary>
 		public Date(int year, int month, int date)
 		{
 			m_value = new DateTimeOffset(new DateTime(year + 1900, 1, 1).AddMonths(month).AddDays(date - 1));
 		}
-
-		public Date(long milliseconds) { m_value = DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).ToLocalTime(); }
-
-		public long Time => m_value.ToUnixTimeMilliseconds();
 
 		internal DateTimeOffset ToDateTimeOffset() => m_value;
 	}

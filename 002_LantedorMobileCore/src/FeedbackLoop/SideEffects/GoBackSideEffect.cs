@@ -30,6 +30,6 @@ public sealed class GoBackSideEffect
     /// </summary>
     /// <param name="executionContext">The execution context.</param>
     /// <returns>Task.</returns>
-    public Task Execute(ExecutionContext executionContext) => _threadService.InvokeOnMainThreadAsync(() => _navigationService.GoBackAsync(dispatcherShellDetailPage: true));
+    public Task Execute(ExecutionContext executionContext) => _threadService.InvokeOnMainThreadAsync(() => _navigationService.GoBackAsync());
 
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.Mobile.Core.Http;
@@ -14,5 +15,7 @@ namespace Lantedor.Mobile.Core.RestApi.Requests
 		/// <param name="cancellationToken">Object used to register for cancellation notification.</param>
 		/// <returns>The raw request that can be manipulated before sending it.</returns>
 		Task<IHttpMultipartRequest> RetrieveRequestAsync(CancellationToken? cancellationToken = null);
+
+		IDictionary<string, IEnumerable<string>> RequestHeaders { get; }
 	}
 }

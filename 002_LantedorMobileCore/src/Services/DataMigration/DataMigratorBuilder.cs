@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using Lantedor.Mobile.Core.Services.Analytics;
 
 namespace Lantedor.Mobile.Core.Services.DataMigration;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Diagnostics;
 using Lantedor.Mobile.Core.Services.Analytics;
 
 namespace Lantedor.Mobile.Core.Services.DataMigration;

@@ -21,11 +21,11 @@ internal sealed class SecureStorageMigrator : ISecureStorageService
 		// "Old" is the legacy store and "new" is the platform secure storage. The legacy store's
 		// synchronous Remove and Set are wrapped in Task.Run to fit the async delegates.
 		var migratorBuilder = dataMigratorBuilderFactory.CreateDataMigratorBuilder<string, string>(
-			getOldData: (key) => _legacySecureStorage.GetAsync(key),
-			getNewData: (key) => _secureStorageService.GetAsync(key),
-			removeOldData: (key) => Task.Run(() => _legacySecureStorage.Remove(key)),
-			setOldData: (key, stringToStore) => Task.Run(() => _legacySecureStorage.Set(key, stringToStore)),
-			setNewData: (key, stringToStore) => _secureStorageService.SetAsync(key, stringToStore)
+			originalDatumRetriever: (key) => _legacySecureStorage.GetAsync(key),
+			newDatumRetriever: (key) => _secureStorageService.GetAsync(key),
+			originalDatumRemover: (key) => Task.Run(() => _legacySecureStorage.Remove(key)),
+			originalDatumSetter: (key, stringToStore) => Task.Run(() => _legacySecureStorage.Set(key, stringToStore)),
+			newDatumSetter: (key, stringToStore) => _secureStorageService.SetAsync(key, stringToStore)
 		);
 		// Reads and writes go through the migrator built with this status rather than straight to
 		// either store.

@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Lantedor.Mobile.Core;
-using Lantedor.Mobile.Core.Maps;
 using Lantedor.Mobile.Core.Diagnostics;
 
 using Javax.Net.Ssl;

@@ -1,4 +1,3 @@
-using Lantedor.Mobile.Core.Android.Messaging;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.ScMobile.Core;
 using System;

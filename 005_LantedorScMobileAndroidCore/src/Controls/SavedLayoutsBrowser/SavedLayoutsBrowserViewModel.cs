@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.ScMobile.Android.Core.Controls.LayoutSelector;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.Common;
-using Lantedor.ScMobile.Core.Common.Cameras;
 using Lantedor.ScMobile.Core.Tracking;
 
 #endregion

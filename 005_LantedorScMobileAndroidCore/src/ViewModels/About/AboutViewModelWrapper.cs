@@ -4,7 +4,6 @@ using Android.Widget;
 using Lantedor.Mobile.Core;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.ScMobile.Core;
-using Lantedor.Mobile.Extensions;
 using Lantedor.ScMobile.Core.ViewModels;
 
 namespace Lantedor.ScMobile.Android.Core.ViewModels.About

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using Lantedor.ScMobile.Core.Entities;
-using Lantedor.ScMobile.Core.Helpers;
 
 namespace Lantedor.ScMobile.Core.RestCommands.Xml
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lantedor.ScMobile.Core.Entities;
 using System.Xml;
-using Lantedor.ScMobile.Core.Helpers;
 
 namespace Lantedor.ScMobile.Core.RestCommands.Xml
 {

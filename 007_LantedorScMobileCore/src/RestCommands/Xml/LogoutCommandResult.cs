@@ -1,4 +1,3 @@
-using Lantedor.Mobile.Core.Utils;
 using System.Xml.Serialization;
 
 namespace Lantedor.ScMobile.Core.RestCommands.Xml

@@ -193,7 +193,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
             // The accounts request runs first; on failure its result is returned as is and the
             // stored credentials stay unchanged.
-            var result = await PortalApi.GetClientAccountsAsync(credentials, cancellationToken: cancellationToken);
+            var result = await PortalApi.GetClientAccountsAsync(credentials, null, cancellationToken: cancellationToken);
 
             if (result.Succeeded)
             {
@@ -280,9 +280,9 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
             var command = new LoginCommand(new ScMobileLoginCredentials(
                 credential.UserName,
                 credential.Password,
-                useCache: true,
-                allowSelfSigned: false,
-                serverUrl: serverUrl));
+                passwordVerified: true,
+                pushAlarms: false,
+                serverUri: serverUrl));
 
             // The trace call is started and not awaited, so its failures never block or fail the
             // login; TraceAccountLogonAsync also catches its own exceptions.
@@ -509,9 +509,9 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 var loginInfo = new ScMobileLoginCredentials(
                     credentialResult.Result.Credential.UserName,
                     credentialResult.Result.Credential.Password,
-                    useCache: true,
-                    allowSelfSigned: false,
-                    serverUrl: serverUrl);
+                    passwordVerified: true,
+                    pushAlarms: false,
+                    serverUri: serverUrl);
 
                 // Uses the shared token source, so the login is abandoned once every waiter has
                 // gone.

@@ -4,7 +4,7 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.RestApi;
 using Lantedor.Mobile.Core.RestApi.Commands;
-using Lantedor.Mobile.Core.RestApi.Result;
+using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.RestCommands;

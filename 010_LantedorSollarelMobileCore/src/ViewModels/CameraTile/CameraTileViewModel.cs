@@ -2,7 +2,7 @@ using Lantedor.Mobile.Core.Data;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.Mobile.Core.RestApi;
-using Lantedor.ScMobile.Core;
+using TimeZoneHelper = Lantedor.ScMobile.Core.TimeZoneHelper;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.Entities;
@@ -11,7 +11,6 @@ using Lantedor.ScMobile.Core.RestCommands.Camera;
 using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Lantedor.Sollarel.Mobile.Core.RestApi;
-using Lantedor.Sollarel.Mobile.Core.RestCommands.Mobile;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 using System;
 using System.Collections.Generic;
@@ -880,7 +879,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
             switch (streamDecoderErrorEventArgs.ErrorType)
             {
-                case StreamDecoderErrorType.ClientError:
+                case StreamDecoderErrorType.LostConnectionToServer:
                     SetErrorState(CameraTileFailureReason.LostConnection);
                     break;
                 case StreamDecoderErrorType.ServerError:
@@ -896,7 +895,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                         SetErrorState(CameraTileFailureReason.ServerError);
                     }
                     break;
-                case StreamDecoderErrorType.MissingBoundry:
+                case StreamDecoderErrorType.NoBoundaryDetected:
                     SetErrorState(CameraTileFailureReason.NoBoundary);
                     break;
                 default:

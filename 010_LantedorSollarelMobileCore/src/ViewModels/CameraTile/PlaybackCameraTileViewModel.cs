@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.Mobile.Core.Diagnostics;
-using Lantedor.Mobile.Core.Engine;
 using Lantedor.Mobile.Core.RestApi;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.Entities;

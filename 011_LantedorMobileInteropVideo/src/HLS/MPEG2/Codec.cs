@@ -15,5 +15,6 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
         DIRAC,
         DVBS,
         ID3,
+        InvalidCodec,
     }
 }

@@ -29,5 +29,13 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
         Corrupted        = 4096,
         TopFieldFirst    = 8192,
         BottomFieldFirst = 16384,
+        /// <summary>
+        /// Key frame: the muxer reads key frames through TypeI.
+        /// </summary>
+        Key              = TypeI,
+        /// <summary>
+        /// Frame carrying its own PTS and DTS, not a key frame.
+        /// </summary>
+        PtsDts           = 32768,
     };
 }

@@ -57,8 +57,8 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="fps"></param>
-        public Mpeg2TsMuxer(int fps)
+        /// <param name="fps">Starting frame rate (15 when not given); the muxer measures it from the frames.</param>
+        public Mpeg2TsMuxer(int fps = 15)
         {
             m_fps = fps;
 

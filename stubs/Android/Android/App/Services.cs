@@ -21,19 +21,12 @@ namespace Android.App
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance)
-		{
-			Id = id;
-			Name = name;
-			Importance = importance;
-		}
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 
 		public string Id { get; }
-		public string Name { get; }
-		public NotificationImportance Importance { get; }
-		public Android.Net.Uri Sound { get; private set; }
 
-		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { Sound = sound; }
+		/// <summary>Nothing plays sounds on this device: the setting is accepted.</summary>
+		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { }
 	}
 
 	public class NotificationChannelGroup : Java.Lang.Object
@@ -55,12 +48,6 @@ namespace Android.App
 		{
 			lock (m_channels)
 				m_channels.TryAdd(channel.Id, channel);
-		}
-
-		public NotificationChannel GetNotificationChannel(string channelId)
-		{
-			lock (m_channels)
-				return m_channels.TryGetValue(channelId, out var channel) ? channel : null;
 		}
 	}
 }

@@ -20,6 +20,7 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		public const string AudioService = "audio";
+		public const string ConnectivityService = "connectivity";
 		public const string InputMethodService = "input_method";
 		public const string KeyguardService = "keyguard";
 		public const string NotificationService = "notification";
@@ -35,6 +36,7 @@ namespace Android.Content
 		public virtual PackageManager PackageManager => PackageManager.Instance;
 		public virtual ApplicationInfo ApplicationInfo => ApplicationInfo.Instance;
 		public virtual Resources Resources => Resources.Instance;
+		public virtual Android.OS.Looper MainLooper => Android.OS.Looper.MainLooper;
 
 		public virtual Java.IO.File FilesDir => new Java.IO.File(DataFolder.Sub("files"));
 
@@ -60,6 +62,7 @@ namespace Android.Content
 			switch (name)
 			{
 				case AudioService: return new Android.Media.AudioManager();
+				case ConnectivityService: return new Android.Net.ConnectivityManager();
 				case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
 				case KeyguardService: return new Android.App.KeyguardManager();
 				case NotificationService: return new Android.App.NotificationManager();

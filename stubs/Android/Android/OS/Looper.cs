@@ -9,7 +9,6 @@ namespace Android.OS
 	public sealed class Looper : Java.Lang.Object
 	{
 		static readonly Lazy<Looper> s_main = new Lazy<Looper>(() => new Looper("main"));
-		[ThreadStatic] static Looper t_current;
 		readonly BlockingCollection<Action> m_queue = new BlockingCollection<Action>();
 		readonly System.Threading.Thread m_thread;
 
@@ -21,15 +20,12 @@ namespace Android.OS
 
 		public static Looper MainLooper => s_main.Value;
 
-		public static Looper MyLooper() => t_current;
-
 		internal bool IsCurrentThread => System.Threading.Thread.CurrentThread == m_thread;
 
 		internal void Enqueue(Action action) => m_queue.Add(action);
 
 		void Loop()
 		{
-			t_current = this;
 			foreach (var action in m_queue.GetConsumingEnumerable())
 			{
 				try

@@ -33,7 +33,7 @@ namespace Android.Security.Keystore
 		KeyGenParameterSpec() { }
 
 		public string KeystoreAlias { get; private set; }
-		public int KeySize { get; private set; } = 256;
+		public int KeySize => 256;
 
 		public sealed class Builder : Java.Lang.Object
 		{
@@ -52,7 +52,6 @@ namespace Android.Security.Keystore
 			public Builder SetUserAuthenticationRequired(bool required) => this;
 			public Builder SetInvalidatedByBiometricEnrollment(bool invalidate) => this;
 			public Builder SetRandomizedEncryptionRequired(bool required) => this;
-			public Builder SetKeySize(int keySize) { m_spec.KeySize = keySize; return this; }
 			public KeyGenParameterSpec Build() => m_spec;
 		}
 	}

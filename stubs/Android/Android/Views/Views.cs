@@ -39,15 +39,6 @@ namespace Android.Views
 		/// <summary>The window token of the activity the view belongs to.</summary>
 		public IBinder WindowToken => (Context as Android.App.Activity)?.Window.Token;
 
-		public bool IsFocused => (Context as Android.App.Activity)?.CurrentFocus == this;
-
-		public bool RequestFocus()
-		{
-			if (Context is Android.App.Activity activity)
-				activity.CurrentFocus = this;
-			return Context is Android.App.Activity;
-		}
-
 		public void ClearFocus()
 		{
 			if (Context is Android.App.Activity activity && activity.CurrentFocus == this)

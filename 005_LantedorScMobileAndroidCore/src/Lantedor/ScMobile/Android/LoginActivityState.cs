@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using Lantedor.Mobile.Core.Data;
-using Lantedor.Mobile.Core.Logging;
 
 namespace Lantedor.ScMobile.Android
 {

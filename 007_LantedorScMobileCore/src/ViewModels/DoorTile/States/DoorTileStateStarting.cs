@@ -28,14 +28,14 @@ namespace Lantedor.ScMobile.Core.ViewModels.DoorTile.States
         #region Interface Implementations
 
         /// <summary>
-        /// Only NotInitialized is refused from here; every other known state may follow Starting,
+        /// Only None is refused from here; every other known state may follow Starting,
         /// including Starting again.
         /// </summary>
         public override bool IsTransitionAllowed(DoorTileStateType state, IDoorTileContext context)
         {
             switch (state)
             {
-                case DoorTileStateType.NotInitialized:
+                case DoorTileStateType.None:
                     Logger.TraceWarning("State transition from {0} to {1} refused", StateType, state);
                     return false;
 

@@ -24,7 +24,7 @@ namespace Lantedor.ScMobile.Core.ViewModels.DoorTile.States
         {
             switch (state)
             {
-                case DoorTileStateType.NotInitialized:
+                case DoorTileStateType.None:
                 case DoorTileStateType.Starting:
                 case DoorTileStateType.Streaming:
                 case DoorTileStateType.Stopped:

@@ -71,13 +71,13 @@ namespace Lantedor.ScMobile.Core.ViewModels.DoorTile.States
 
         /// <summary>
         /// Streaming may restart, stop or fail, but cannot re-enter itself or go back to
-        /// NotInitialized.
+        /// None.
         /// </summary>
         public override bool IsTransitionAllowed(DoorTileStateType state, IDoorTileContext context)
         {
             switch (state)
             {
-                case DoorTileStateType.NotInitialized:
+                case DoorTileStateType.None:
                 case DoorTileStateType.Streaming:
                     Logger.TraceWarning("State transition from {0} to {1} refused", StateType, state);
                     return false;

@@ -25,12 +25,12 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
             var state = playerStateEvent.PlayerState;
             switch (state)
             {
-                case PlayerState.NoVideo:
+                case PlayerState.NoVideoSequenceAvailable:
                     context.SetNextState(CameraTileStateType.NoVideo);
                     Complete();
                     break;
 
-                case PlayerState.EndOfStream:
+                case PlayerState.EndReached:
                     context.SetNextState(CameraTileStateType.EndReached);
                     Complete();
                     break;

@@ -19,9 +19,9 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             switch (playerStateEvent.PlayerState)
             {
-                // Playing with no frame yet goes to ConnectedWaiting, not Streaming. Only a real
+                // ConnectedWaitingForVideo with no frame yet goes to ConnectedWaiting, not Streaming. Only a real
                 // frame moves the tile to Streaming.
-                case PlayerState.Playing:
+                case PlayerState.ConnectedWaitingForVideo:
                     context.SetNextState(CameraTileStateType.ConnectedWaiting);
                     Complete();
                     break;
@@ -29,11 +29,11 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                     context.SetNextState(CameraTileStateType.Buffering);
                     Complete();
                     break;
-                case PlayerState.NoVideo:
+                case PlayerState.NoVideoSequenceAvailable:
                     context.SetNextState(CameraTileStateType.NoVideo);
                     Complete();
                     break;
-                case PlayerState.EndOfStream:
+                case PlayerState.EndReached:
                     context.SetNextState(CameraTileStateType.EndReached);
                     Complete();
                     break;

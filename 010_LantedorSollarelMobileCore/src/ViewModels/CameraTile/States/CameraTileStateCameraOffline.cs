@@ -7,12 +7,12 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
 {
     /// <summary>
     /// Tile state while the camera is offline. It returns to ConnectedWaiting only after both a
-    /// Playing player state and a camera info event that reports the camera online.
+    /// ConnectedWaitingForVideo player state and a camera info event that reports the camera online.
     /// </summary>
     public class CameraTileStateCameraOffline : CameraTileStreamingStateBase
     {
         /// <summary>
-        /// True once Playing arrived while offline. It is cleared whenever a camera info event does
+        /// True once ConnectedWaitingForVideo arrived while offline. It is cleared whenever a camera info event does
         /// not lead back to ConnectedWaiting.
         /// </summary>
         private bool m_receivedConnectedWaitingState;
@@ -25,7 +25,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         public override void HandlePlayerStateEvent(PlayerStateStreamEvent playerStateEvent, ICameraTileContext context)
         {
             // allows delayed receiving of ConnectedWaiting state to be able jump back to Streaming state when the camera is back online.
-            if (playerStateEvent.PlayerState == PlayerState.Playing)
+            if (playerStateEvent.PlayerState == PlayerState.ConnectedWaitingForVideo)
             {
                 m_receivedConnectedWaitingState = true;
                 return;
@@ -59,8 +59,8 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                     // The zone id is stored on every camera info event, whether or not the state
                     // changes.
                     context.CameraTimeZoneId = cameraInfoStreamEvent.TimeZoneId;
-                    // Playing must come before the online report. If the online report comes
-                    // first, the flag stays false, and a later Playing alone waits for the next
+                    // ConnectedWaitingForVideo must come before the online report. If the online report comes
+                    // first, the flag stays false, and a later ConnectedWaitingForVideo alone waits for the next
                     // camera info event.
                     if (cameraInfoStreamEvent.IsOnline && m_receivedConnectedWaitingState)
                     {

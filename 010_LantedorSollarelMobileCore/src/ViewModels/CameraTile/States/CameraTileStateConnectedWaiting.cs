@@ -21,9 +21,9 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
             var state = playerStateEvent.PlayerState;
             switch (state)
             {
-                // Playing and EndOfStream are not handled here. The base class logs and drops
+                // Streaming and EndReached are not handled here. The base class logs and drops
                 // them.
-                case PlayerState.NoVideo:
+                case PlayerState.NoVideoSequenceAvailable:
                     context.SetNextState(CameraTileStateType.NoVideo);
                     Complete();
                     break;

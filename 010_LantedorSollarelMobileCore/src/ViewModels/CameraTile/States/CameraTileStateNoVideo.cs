@@ -5,7 +5,7 @@ using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
 {
     /// <summary>
-    /// State shown while the player reports no video; a Playing or Buffering player state moves the
+    /// State shown while the player reports no video; a Streaming or Buffering player state moves the
     /// tile back to streaming or buffering.
     /// </summary>
     public class CameraTileStateNoVideo : CameraTileStreamingStateBase
@@ -18,7 +18,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             switch (playerStateEvent.PlayerState)
             {
-                case PlayerState.Playing:
+                case PlayerState.Streaming:
                     context.SetNextState(CameraTileStateType.Streaming);
                     Complete();
                     break;

@@ -18,7 +18,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             switch (playerStateEvent.PlayerState)
             {
-                case PlayerState.Opening:
+                case PlayerState.ConnectedWaitingForVideo:
                     context.SetNextState(CameraTileStateType.ConnectedWaiting);
                     Complete();
                     break;

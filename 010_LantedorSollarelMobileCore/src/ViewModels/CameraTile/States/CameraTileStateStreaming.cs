@@ -19,7 +19,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             switch (playerStateEvent.PlayerState)
             {
-                case PlayerState.Opening:
+                case PlayerState.ConnectedWaitingForVideo:
                     context.SetNextState(CameraTileStateType.ConnectedWaiting);
                     Complete();
                     break;
@@ -29,7 +29,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                     Complete();
                     break;
 
-                case PlayerState.NoVideo:
+                case PlayerState.NoVideoSequenceAvailable:
                     context.SetNextState(CameraTileStateType.NoVideo);
                     Complete();
                     break;

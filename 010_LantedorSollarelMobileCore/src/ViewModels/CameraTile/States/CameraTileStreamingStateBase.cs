@@ -46,7 +46,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             switch (playerStateEvent.PlayerState)
             {
-                case PlayerState.Stopped:
+                case PlayerState.Closed:
                     context.SetNextState(CameraTileStateType.Stopped);
                     Complete();
                     break;

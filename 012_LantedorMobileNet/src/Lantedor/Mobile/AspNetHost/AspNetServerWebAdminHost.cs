@@ -265,7 +265,7 @@ namespace Lantedor.Mobile.AspNetHost
 
             lock (m_timers)
             {
-                m_timers.Add(new Timer(OnRemoveListenerPrefix, oldPrefix, 2000, Timeout.Infinite));
+                m_timers.Add(new Timer(OnRemoveListenerPrefix, oldPrefix, 2000, System.Threading.Timeout.Infinite));
             }
         }
 

@@ -366,10 +366,10 @@ namespace Lantedor.Mobile.AspNetHost
                 mappedPath = m_host.NormalizedPhysicalPath + path;
             }
 
-            mappedPath = mappedPath.Replace('/', '\\');
-            // A drive root such as "C:\" keeps its backslash. Any other trailing backslash is
+            mappedPath = mappedPath.Replace('/', Path.DirectorySeparatorChar);
+            // A drive root such as "C:\" keeps its backslash. Any other trailing separator is
             // removed.
-            if (mappedPath.EndsWith("\\", StringComparison.OrdinalIgnoreCase) && !mappedPath.EndsWith(":\\", StringComparison.OrdinalIgnoreCase))
+            if (mappedPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase) && !mappedPath.EndsWith(":\\", StringComparison.OrdinalIgnoreCase))
             {
                 mappedPath = mappedPath.Substring(0, mappedPath.Length - 1);
             }

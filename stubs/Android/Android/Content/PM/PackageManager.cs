@@ -17,18 +17,11 @@ namespace Android.Content.PM
 		Debuggable = 2,
 	}
 
-	public enum PackageInfoFlags
-	{
-		Activities = 1,
-		MetaData = 128,
-	}
-
 	/// <summary>The app is installed as a release (not debuggable) build.</summary>
 	public class ApplicationInfo : Java.Lang.Object
 	{
 		internal static readonly ApplicationInfo Instance = new ApplicationInfo();
 		public ApplicationInfoFlags Flags { get; set; }
-		public string PackageName => AppManifest.PackageName;
 	}
 
 	public class PackageInfo : Java.Lang.Object
@@ -47,9 +40,7 @@ namespace Android.Content.PM
 		internal static readonly PackageManager Instance = new PackageManager();
 
 		/// <summary>Only the app itself is installed.</summary>
-		public PackageInfo GetPackageInfo(string packageName, int flags) => GetPackageInfo(packageName, (PackageInfoFlags)flags);
-
-		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+		public PackageInfo GetPackageInfo(string packageName, int flags)
 		{
 			if (packageName != AppManifest.PackageName)
 				throw new NameNotFoundException(packageName);

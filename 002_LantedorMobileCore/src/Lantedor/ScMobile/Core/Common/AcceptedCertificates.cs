@@ -115,7 +115,7 @@ namespace Lantedor.ScMobile.Core.Common
 			{
 				List<AcceptedCertificate> accepted;
 				return AcceptedCertificateCollections.TryGetValue(hostname.ToLowerInvariant(), out accepted)
-					&& accepted.Any(c => c.Thumbprint.SequenceEqual(certificate.Thumbprint));
+					&& accepted.Any(c => c.Thumbprint.SequenceEqual(certificate.Thumbprint) && c.AcceptedType == certificate.AcceptedType);
 			}
 			catch (Exception)
 			{

@@ -1,0 +1,7 @@
+namespace Lantedor.Mobile.Core.Events;
+
+public enum AppLifeCycleStep
+{
+    OnSleep,
+    OnResume,
+}

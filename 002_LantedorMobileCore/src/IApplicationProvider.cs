@@ -1,0 +1,8 @@
+namespace Lantedor.Mobile.Core;
+
+public interface IApplicationProvider
+{
+    Page MainPage { get; }
+
+    Page CurrentPage { get; }
+}

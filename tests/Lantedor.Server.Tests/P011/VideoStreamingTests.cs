@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Lantedor.Mobile.Common.Messages;
+using Camera = Lantedor.Sdk.Entities.Camera;
+using Lantedor.Sdk.Media.Export;
+using Xunit;
+
+namespace Lantedor.Server.Tests.P011
+{
+    /// <summary>The mobile video jobs through the streaming port, as the ScMobile client streams and decodes them.</summary>
+    [Collection("video011")]
+    public class VideoStreamingTests
+    {
+        private readonly VideoServerFixture m_server;
+
+        public VideoStreamingTests(VideoServerFixture server)
+        {
+            m_server = server;
+        }
+
+        [Fact]
+        public void LiveMjpegStreamSendsTheEventsTheClientDecodes()
+        {
+            string session = VideoServerFixture.Login("admin");
+            using (HttpWebResponse response = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, session, "version=2"))
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("multipart/x-mixed-replace;boundary=--jYTmUnGxUKjudOos", response.ContentType);
+                Stream stream = response.GetResponseStream();
+
+                List<StreamEvent> first = Enumerable.Range(0, 4).Select(i => StreamEvent.Read(stream)).ToList();
+                Assert.Equal(new[] { "instanceid", "serverid", "camerainfo", "playerstate" }, first.Select(e => e.Type));
+                Guid.ParseExact(first[0].Reader.ReadText(), "N");
+                Assert.Equal(VideoServerFixture.ServerId, first[1].Reader.ReadText());
+                Assert.NotEmpty(first[2].Reader.ReadText());
+                Assert.Equal(1, first[2].Reader.ReadByte());
+
+                for (int i = 0; i < 2; i++)
+                {
+                    StreamEvent frame = StreamEvent.ReadNext(stream, "mjpegframe");
+                    DateTime time = frame.Reader.ReadTime().Value;
+                    Assert.InRange(time, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                    frame.Reader.ReadInt32();
+                    frame.Reader.ReadText();
+                    byte[] jpeg = frame.Reader.ReadBlock();
+                    Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2).ToArray());
+                }
+            }
+        }
+
+        [Fact]
+        public void PlaybackStartsAtTheTimeAndFollowsPauseSeekAndPlay()
+        {
+            string session = VideoServerFixture.Login("admin");
+            DateTime start = DateTime.UtcNow.AddHours(-2);
+            using (HttpWebResponse response = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, session,
+                "version=2&start=" + start.ToString("s", CultureInfo.InvariantCulture)))
+            {
+                Stream stream = response.GetResponseStream();
+                string instance = StreamEvent.Read(stream).Reader.ReadText();
+                Assert.InRange(StreamEvent.ReadNext(stream, "mjpegframe").Reader.ReadTime().Value, start.AddMinutes(-1), start.AddMinutes(1));
+
+                string playback = "Cameras/" + instance + "/Playback/";
+                Assert.Equal("ok", VideoServerFixture.Post(playback + "Pause", string.Empty, session));
+                DateTime seek = DateTime.UtcNow.AddHours(-1);
+                Assert.Equal("ok", VideoServerFixture.Post(playback + "Seek",
+                    "<playbackseek><seekbeforegap>false</seekbeforegap><timestamp>" + seek.ToString("s", CultureInfo.InvariantCulture) + "</timestamp></playbackseek>", session));
+                Assert.Equal("ok", VideoServerFixture.Post(playback + "Play", string.Empty, session));
+
+                DateTime frameTime = DateTime.MinValue;
+                for (int i = 0; i < 100 && Math.Abs((frameTime - seek).TotalMinutes) > 1; i++)
+                {
+                    frameTime = StreamEvent.ReadNext(stream, "mjpegframe").Reader.ReadTime().Value;
+                }
+                Assert.InRange(frameTime, seek.AddMinutes(-1), seek.AddMinutes(1));
+            }
+        }
+
+        [Fact]
+        public void PtzPresetFromTheLiveStreamMovesTheCameraWithThePrivilege()
+        {
+            string admin = VideoServerFixture.Login("admin");
+            string viewer = VideoServerFixture.Login("viewer");
+            string ptz = "Cameras/" + VideoServerFixture.ParkingPtz.ToString("N") + "?RouteTo=" + VideoServerFixture.ServerId;
+            using (HttpWebResponse adminStream = VideoServerFixture.OpenStream(VideoServerFixture.ParkingPtz, admin, "version=2"))
+            using (HttpWebResponse viewerStream = VideoServerFixture.OpenStream(VideoServerFixture.ParkingPtz, viewer, "version=2"))
+            {
+                StreamEvent.ReadNext(adminStream.GetResponseStream(), "mjpegframe");
+                StreamEvent.ReadNext(viewerStream.GetResponseStream(), "mjpegframe");
+
+                Assert.Equal("fail", VideoServerFixture.Post(ptz, "<ptz><preset>1</preset></ptz>", viewer));
+                Assert.Equal("ok", VideoServerFixture.Post(ptz, "<ptz><preset>1</preset></ptz>", admin));
+                var camera = (Camera)m_server.Engine.GetEntity(VideoServerFixture.ParkingPtz);
+                Assert.Equal(90, camera.PtzPosition.Pan, 1);
+                Assert.Equal(-20, camera.PtzPosition.Tilt, 1);
+            }
+        }
+
+        [Fact]
+        public void UnknownCameraAndMissingPlaybackPrivilegeAreRefused()
+        {
+            string viewer = VideoServerFixture.Login("viewer");
+            using (HttpWebResponse unknown = VideoServerFixture.OpenStream(Guid.NewGuid(), viewer, "version=2"))
+            {
+                Assert.Contains("<error", new StreamReader(unknown.GetResponseStream()).ReadToEnd());
+            }
+            using (HttpWebResponse playback = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, viewer,
+                "version=2&start=" + DateTime.UtcNow.AddHours(-1).ToString("s", CultureInfo.InvariantCulture)))
+            {
+                Assert.Contains("<error", new StreamReader(playback.GetResponseStream()).ReadToEnd());
+            }
+        }
+    }
+
+    /// <summary>Export of a camera's video over a time range, through the export workflow's ports.</summary>
+    [Collection("video011")]
+    public class VideoExportTests
+    {
+        private static readonly Guid Admin = new Guid("5f1c0f0e-0000-4000-8000-000000000001");
+        private readonly VideoServerFixture m_server;
+
+        public VideoExportTests(VideoServerFixture server)
+        {
+            m_server = server;
+        }
+
+        [Fact]
+        public void ExportOfATimeRangeReportsProgressUntilItsFileIsReady()
+        {
+            DateTime end = DateTime.UtcNow.AddMinutes(-30);
+            var export = new DoExportVideoAction("export-session", Admin, "admin", VideoServerFixture.Lobby, end.AddSeconds(-5), end, new ExportVideoFormatG64(), Guid.Empty);
+            m_server.Server.Ports.Get<DoExportVideoAction>().Post(export);
+            Answered(() => export.IsCompleted);
+            Assert.Null(export.Error);
+
+            ProgressExportVideo progress = null;
+            for (int i = 0; i < 100 && (progress == null || progress.State != ExportVideoState.Completed); i++)
+            {
+                var ask = new GetExportVideoProgressAction(export.Result.ExportId, Admin);
+                m_server.Server.Ports.Get<GetExportVideoProgressAction>().Post(ask);
+                Answered(() => ask.IsCompleted);
+                progress = ask.Result;
+                Assert.NotEqual(ExportVideoState.Failed, progress.State);
+                System.Threading.Thread.Sleep(200);
+            }
+            Assert.Equal(ExportVideoState.Completed, progress.State);
+
+            var path = new GetExportVideoFilePathAction(export.Result.ExportId, Admin);
+            m_server.Server.Ports.Get<GetExportVideoFilePathAction>().Post(path);
+            Answered(() => path.IsCompleted);
+            Assert.True(new FileInfo(path.Result.PhysicalFileName).Length > 0);
+        }
+
+        private static void Answered(Func<bool> isCompleted)
+        {
+            for (int i = 0; i < 200 && !isCompleted(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.True(isCompleted(), "answered");
+        }
+    }
+
+    /// <summary>One part of the event stream (boundary, Event-Type and Content-Length lines) and its binary fields.</summary>
+    internal sealed class StreamEvent
+    {
+        public string Type;
+        public EventReader Reader;
+
+        public static StreamEvent Read(Stream stream)
+        {
+            Assert.Equal("--jYTmUnGxUKjudOos", ReadLine(stream));
+            var part = new StreamEvent();
+            int length = 0;
+            string line;
+            while ((line = ReadLine(stream)).Length > 0)
+            {
+                if (line.StartsWith("Event-Type:", StringComparison.Ordinal))
+                {
+                    part.Type = line.Substring("Event-Type:".Length);
+                }
+                else if (line.StartsWith("Content-Length: ", StringComparison.Ordinal))
+                {
+                    length = int.Parse(line.Substring("Content-Length: ".Length), CultureInfo.InvariantCulture);
+                }
+            }
+            var data = new byte[length];
+            for (int read = 0; read < length;)
+            {
+                int count = stream.Read(data, read, length - read);
+                Assert.True(count > 0, "stream ended inside a part");
+                read += count;
+            }
+            if (length > 0)
+            {
+                Assert.Equal(string.Empty, ReadLine(stream));
+            }
+            part.Reader = new EventReader(data);
+            return part;
+        }
+
+        public static StreamEvent ReadNext(Stream stream, string type)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                StreamEvent part = Read(stream);
+                if (part.Type == type)
+                {
+                    return part;
+                }
+            }
+            throw new InvalidOperationException("no " + type + " event");
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            var line = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) != '\n')
+            {
+                Assert.True(b >= 0, "stream ended");
+                if (b != '\r')
+                {
+                    line.Append((char)b);
+                }
+            }
+            return line.ToString();
+        }
+    }
+
+    /// <summary>The client's field decoding: little-endian, texts and blocks after an int32 length, times in ms since 1970 (-1: none).</summary>
+    internal sealed class EventReader : BinaryReader
+    {
+        public EventReader(byte[] data) : base(new MemoryStream(data))
+        {
+        }
+
+        public string ReadText()
+        {
+            return Encoding.UTF8.GetString(ReadBlock());
+        }
+
+        public byte[] ReadBlock()
+        {
+            return ReadBytes(ReadInt32());
+        }
+
+        public DateTime? ReadTime()
+        {
+            long milliseconds = ReadInt64();
+            return milliseconds == -1 ? (DateTime?)null : new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+        }
+    }
+}
