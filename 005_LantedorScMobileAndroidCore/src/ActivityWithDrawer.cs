@@ -9,6 +9,7 @@ using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.StartupParams;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
+using Lantedor.ScMobile.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,8 +97,8 @@ namespace Lantedor.ScMobile.Android.Core
                 var currentFragment = this.CurrentFragment;
                 if (currentFragment != null)
                 {
-                    //If the fragment has handled the back button, we stop here
-                    if (currentFragment.OnBackButtonPressed())
+                    // The fragment handles the back key (it returns nothing)
+                    currentFragment.OnBackButtonPressed();
                     {
                         return;
                     }
@@ -105,7 +106,7 @@ namespace Lantedor.ScMobile.Android.Core
             }            
         }
 
-        public override void OnConfigurationChanged(Configuration newConfig)
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
             // Lets the toggle update its indicator for the new configuration.

@@ -12,7 +12,6 @@ using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Entities;
 using Lantedor.ScMobile.Core.TilePatterns;
 using Lantedor.ScMobile.Core.ViewModels;
-using Abs=Lantedor.ScMobile.Core.Abs;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;

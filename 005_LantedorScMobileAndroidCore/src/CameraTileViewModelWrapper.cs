@@ -13,7 +13,6 @@ namespace Lantedor.ScMobile.Android.Core
 	using global::Android.Widget;
 	using Lantedor.ScMobile.Core;
 	using Lantedor.ScMobile.Core.Common;
-	using Lantedor.ScMobile.Core.Data.Idle;
 	using Lantedor.ScMobile.Core.Entities;
 	using Lantedor.ScMobile.Core.RestCommands.Xml;
 	using Lantedor.ScMobile.Core.ViewModels;
@@ -1192,13 +1191,13 @@ namespace Lantedor.ScMobile.Android.Core
                             {
                                 // SnapshotPath is appended as text, so it needs its leading and
                                 // trailing slashes.
-                                string targetPath = Path.Combine(externalStorageRootPath + SnapshotPath);
+                                string targetPath = System.IO.Path.Combine(externalStorageRootPath + SnapshotPath);
                                 if (!Directory.Exists(targetPath))
                                 {
                                     Directory.CreateDirectory(targetPath);
                                 }
 
-                                string filePath = Path.Combine(targetPath, fileName);
+                                string filePath = System.IO.Path.Combine(targetPath, fileName);
                                 // A file with the same name is replaced. If it cannot be deleted,
                                 // the existing file counts as success.
                                 if (File.Exists(filePath))

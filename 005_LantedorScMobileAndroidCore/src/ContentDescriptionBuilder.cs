@@ -106,7 +106,7 @@ namespace Lantedor.ScMobile.Android.Core
                 isPtz = camera.IsPtz;
                 // A camera with a known Status reports its own IsOnline. With no status yet,
                 // isStreaming is used instead, so a streaming camera counts as online.
-                isOnline = camera.Status.HasValue ? camera.IsOnline : isStreaming;
+                isOnline = camera.Status != null ? camera.IsOnline : isStreaming;
             }
             else
             {
@@ -114,7 +114,7 @@ namespace Lantedor.ScMobile.Android.Core
                 // known. All others count as online, and isPtz stays false for anything that is
                 // not a camera.
                 var canBeOffline = entity as IEntityCanFallOffline;
-                if (canBeOffline != null && canBeOffline.Status.HasValue)
+                if (canBeOffline != null && canBeOffline.Status != null)
                 {
                     // If the entity can fall offline, take the IsOnline property
                     isOnline = canBeOffline.IsOnline;

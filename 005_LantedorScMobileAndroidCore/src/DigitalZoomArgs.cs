@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Util;
 
 using Math = System.Math;
-using GM = Lantedor.Mobile.Core.Mathematics;
 using SD = System.Drawing;
 
 namespace Lantedor.ScMobile.Android.Core

@@ -10,7 +10,7 @@ namespace Lantedor.ScMobile.Android.Core
     /// </summary>
     internal class DigitalZoomOnEvent : InternalMessage
     {
-        public DigitalZoomOnEvent(object sender, CameraTileViewModel tileViewModel, CameraSelectionProperties cameraSelectionProperties, bool liveOverviewEnabled) : base(sender)
+        public DigitalZoomOnEvent(object sender, CameraTileViewModel tileViewModel, CameraSelectionProperties cameraSelectionProperties, bool liveOverviewEnabled = false) : base(sender)
         {
             TileViewModel = tileViewModel;
             CameraSelectionProperties = cameraSelectionProperties;

@@ -1,5 +1,6 @@
 using Android.Graphics;
 using Lantedor.Mobile.Core.Data;
+using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Entities;
 using System;
 using System.Xml.Serialization;

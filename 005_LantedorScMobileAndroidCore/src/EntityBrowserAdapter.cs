@@ -7,7 +7,9 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Data;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.ScMobile.Core.Common;
+using Lantedor.ScMobile.Core;
+using Lantedor.ScMobile.Core.Authentication;
+using Lantedor.ScMobile.Core.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +21,7 @@ namespace Lantedor.ScMobile.Android.Core
 	/// <summary>
 	/// Base class that represents a generic <see cref="EntityBrowserAdapter"/>
 	/// </summary>
-	public abstract class EntityBrowserAdapter : ArrayAdapter<ISollarelEntity>, IEntityActionsManager
+	public class EntityBrowserAdapter : ArrayAdapter<IEntity>, IEntityActionsManager
 	{
 		#region Fields 
 		/// <summary>
@@ -112,7 +114,7 @@ namespace Lantedor.ScMobile.Android.Core
 		/// <summary>
 		/// Gets the authenticator provider
 		/// </summary>
-		public ISollarelAuthenticationProvider AuthenticatorProvider { get; set; }
+		public IAuthenticationProvider AuthenticatorProvider { get; set; }
 
 		/// <summary>
 		/// Gets the count of items in the collection.
@@ -152,6 +154,11 @@ namespace Lantedor.ScMobile.Android.Core
 		/// <param name="viewModel">Entity browser view model that provides the data</param>
 		/// <param name="browser">Browser instance associated to this adapter</param>
 		/// <param name="entityBrowserItemLayoutId">Layout id for an entity item in the browser</param>
+		public EntityBrowserAdapter(Activity context, IEntityBrowserViewModel viewModel, IEntityBrowser browser)
+			: this(context, viewModel, browser, Resource.Layout.entitybrowser_listitem)
+		{
+		}
+
 		protected EntityBrowserAdapter(Activity context, IEntityBrowserViewModel viewModel, IEntityBrowser browser, int entityBrowserItemLayoutId)
 			: base(context, entityBrowserItemLayoutId, viewModel.Items)  
 		{
@@ -205,7 +212,7 @@ namespace Lantedor.ScMobile.Android.Core
 
 			PersistentStore = DependencyResolver.Container.Resolve<IPersistentStore>();
 
-			AuthenticatorProvider = DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>();
+			AuthenticatorProvider = DependencyResolver.Container.Resolve<IAuthenticationProvider>();
 
 			m_thumbnailsAddedOrUpdatedHandler = new MessageBusHandler<ThumbnailAddedOrUpdatedMessage>(OnThumbnailsAddedOrUpdated);
 
@@ -293,12 +300,12 @@ namespace Lantedor.ScMobile.Android.Core
 		/// <summary>
 		/// Get the next page of entities
 		/// </summary>
-		public async Task<string> LoadNextPage()
+		public async Task<string> LoadNextPage(string searchQuery)
 		{
 			// A local copy keeps the view model in use even if Dispose sets m_viewModel to null
 			// during the await.
 			IEntityBrowserViewModel vm = m_viewModel;
-			if (!await vm.GetNextPage())
+			if (!await vm.GetNextPage(searchQuery))
 			{
 				// Returns null on success and an error message otherwise, so callers test for null
 				// rather than for an empty string.
@@ -312,35 +319,28 @@ namespace Lantedor.ScMobile.Android.Core
 		/// Select entity action, select a camera or navigate into an entity if possible
 		/// </summary>
 		/// <param name="sollarelEntity">Target</param>
-		public virtual void Select(ISollarelEntity sollarelEntity)
+		public virtual void Select(IEntity entity)
 		{
-			if (sollarelEntity == null)
+			if (entity == null)
 				return;
 
-			// A SecurityCenter entity is a camera, so it is selected rather than navigated into.
-			if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenter)
+			// A camera is selected rather than navigated into.
+			var camera = entity as Camera;
+			if (camera != null)
 			{
-				var camera = sollarelEntity as SollarelSecurityCenterEntity;
-
-				if (camera != null && m_viewModel.Selector.CanSelect(camera.SecurityCenterEntity))
+				if (m_viewModel.Selector.CanSelect(camera))
 				{
 					// Default selection is live. If there's a primary camera, the selection takes the same mode (live / playback).
 					var otherCamera = m_viewModel.Selector.SelectedItems.FirstOrDefault();
-
-					// otherCamera is a key/value pair, so FirstOrDefault on an empty selection
-					// yields a null Value and not a null pair. This picks live unless the first
-					// selected camera is in playback, for example one playback camera makes the
-					// new one playback too.
 					var properties = (otherCamera.Value == null || ((CameraSelectionProperties)otherCamera.Value).IsLive)
-						? new CameraSelectionProperties(camera.SecurityCenterEntity, true, DateTime.MinValue, m_viewModel.CurrentMobileConnectionId)
-						: new CameraSelectionProperties(camera.SecurityCenterEntity, false, DateTime.MinValue, m_viewModel.CurrentMobileConnectionId);
-
+						? new CameraSelectionProperties(camera, true, new DateTimeInformation(DateTime.MinValue, null))
+						: new CameraSelectionProperties(camera, false, new DateTimeInformation(DateTime.MinValue, null));
 					m_viewModel.Selector.SelectItem(properties);
 				}
 			}
-			else if (m_viewModel.CanNavigate(sollarelEntity))
+			else if (m_viewModel.CanNavigate(entity))
 			{
-				m_viewModel.Navigate(sollarelEntity);
+				m_viewModel.Navigate(entity);
 				// Navigate clears the items, so the view is refreshed before the browser reloads.
 				NotifyDataSetChanged();
 				m_entityBrowser.Refresh();
@@ -348,8 +348,57 @@ namespace Lantedor.ScMobile.Android.Core
 		}
 
 		/// <summary>
-		/// Get the thumbnail associated with the entity id
+		/// One row per entity: its thumbnail or type icon, its name, and for a selected camera the
+		/// player mode (live or playback).
 		/// </summary>
+		public override View GetView(int position, View convertView, ViewGroup parent)
+		{
+			View itemView = convertView ?? m_context.LayoutInflater.Inflate(Resource.Layout.entitybrowser_listitem, parent, false);
+			var key = itemView.Tag?.ToString();
+			if (key == null)
+			{
+				key = Guid.NewGuid().ToString();
+				itemView.Tag = new Java.Lang.String(key);
+			}
+
+			if (!m_viewHolders.TryGetValue(key, out EntityViewHolder viewHolder))
+			{
+				viewHolder = new EntityViewHolder(null,
+					itemView.FindViewById<RelativeLayout>(Resource.Id.EntityBrowserItemLayout),
+					itemView.FindViewById<ImageView>(Resource.Id.EntityImage),
+					itemView.FindViewById<ImageView>(Resource.Id.EntitySyncImage),
+					itemView.FindViewById<RelativeLayout>(Resource.Id.EntitySelected),
+					itemView.FindViewById<TextView>(Resource.Id.EntityText),
+					itemView.FindViewById(Resource.Id.EntityBrowserImageAndText),
+					itemView.FindViewById<TextView>(Resource.Id.PlayerModeTextView),
+					this);
+				m_viewHolders.Add(key, viewHolder);
+			}
+
+			IEntity item = m_viewModel.Items[position];
+			viewHolder.Entity = item;
+			viewHolder.EntityTextView.Text = item.Name;
+			var thumbnail = GetThumbnail(item.Guid, viewHolder.ThumbnailBitmap);
+			if (thumbnail != null)
+			{
+				viewHolder.ThumbnailBitmap = thumbnail;
+				viewHolder.EntityImageView.SetImageBitmap(thumbnail);
+			}
+			else
+			{
+				viewHolder.EntityImageView.SetImageResource(item.GetIconResourceId());
+			}
+			viewHolder.EntityImageView.ContentDescription = ContentDescriptionBuilder.From(item, thumbnail != null);
+
+			if (m_viewModel.Selector.SelectedItems.TryGetValue(item.Guid, out IEntitySelectionProperties selectionProperties))
+			{
+				viewHolder.PlayerModeTextView.Text = selectionProperties is CameraSelectionProperties cameraSelectionProperties
+					&& cameraSelectionProperties.IsLive ? Application.Context.GetString(Resource.String.LabelLive) : Application.Context.GetString(Resource.String.LabelPlayback);
+			}
+			viewHolder.SelectorView.Visibility = m_viewModel.Selector.SelectedItems.ContainsKey(item.Guid) ? ViewStates.Visible : ViewStates.Gone;
+			return itemView;
+		}
+
 		protected Bitmap GetThumbnail(Guid entityId, Bitmap bitmapToRecycle)
 		{
 			// An empty id never has a thumbnail, so this returns null without calling the
@@ -361,7 +410,7 @@ namespace Lantedor.ScMobile.Android.Core
 				{
 					lock (m_thumbnailsLock)
 					{
-						Guid serverConfigId = AuthenticatorProvider.CurrentSollarelCredentials.ServerConfigId;
+						Guid serverConfigId = AuthenticatorProvider.CurrentCredentials.ServerConfigId;
 
 						var thumbnailBytes = ThumbnailProvider.GetThumbnail(serverConfigId, entityId);
 

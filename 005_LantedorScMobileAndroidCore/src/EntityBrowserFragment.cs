@@ -822,14 +822,14 @@ namespace Lantedor.ScMobile.Android.Core
 
             if (searchView == null)
             {
-                throw new InvalidOperationException("{0} is null".InvariantFormat("m_searchView"));
+                throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} is null", "m_searchView"));
             }
 
             TextView filterView = this.m_filterText;
 
             if (filterView == null)
             {
-                throw new InvalidOperationException("{0} is null".InvariantFormat("m_filterText"));
+                throw new InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} is null", "m_filterText"));
             }
 
             string queryString = this.m_queryString;

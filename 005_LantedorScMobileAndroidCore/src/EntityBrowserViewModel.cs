@@ -1,3 +1,4 @@
+using Lantedor.ScMobile.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -373,7 +374,7 @@ namespace Lantedor.ScMobile.Android.Core
             // NoError leaves the previous message untouched; a REST API error shows the server's
             // message verbatim, other reasons their description.
             var type = result.GetFailureReason();
-            if (type != RestCallFailureReason.NoError)
+            if (type != RestCallFailureReason.None)
             {
                 if (type == RestCallFailureReason.RestApiError)
                 {

@@ -1,3 +1,4 @@
+using Lantedor.ScMobile.Core;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,6 +15,8 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.ScMobile.Core.Common;
+using Lantedor.ScMobile.Android.Core.Controls.SaveLayout;
+using Lantedor.ScMobile.Android.Core.Controls.SavedLayoutsBrowser;
 using Lantedor.ScMobile.Core.Entities;
 using Lantedor.ScMobile.Core.Tracking;
 using Lantedor.ScMobile.Core.TilePatterns;
@@ -48,6 +51,12 @@ namespace Lantedor.ScMobile.Android.Core
         private readonly TimeSpan              m_updateResolutionInterval = TimeSpan.FromSeconds(10);
       
         private readonly SubscriptionToken m_tokenEntityDropped;
+        private readonly ILayoutSelector m_layoutSelector;
+        private readonly MessageBusHandler<SaveLayoutEvent> m_handlerSaveLayout;
+        private readonly SubscriptionToken m_tokenSaveLayout;
+        private readonly MessageBusHandler<EntitiesUnselectedEvent> m_handlerEntitiesUnselected;
+        private readonly SubscriptionToken m_tokenEntitiesUnselected;
+        private Guid m_layoutId;
 
         private readonly SubscriptionToken m_tokenEntitySelected;
 
@@ -109,7 +118,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             get
             {
-                var state = new LiveMonitoringState();
+                var state = new LiveMonitoringState { LayoutId = m_layoutId };
                 // Snapshots the id-to-entity map, not the live view models, so state can be saved
                 // while stopped. Dictionary order is not id order.
                 state.TileStates = new SerializableTileState[m_tileEntities.Count()];
@@ -165,6 +174,17 @@ namespace Lantedor.ScMobile.Android.Core
         #region  Constructors
 
         /// <inheritdoc />
+        public LiveMonitoringViewModel(INavigationProvider navigationProvider, IEntitySelector selector, ILayoutSelector layoutSelector) : this(navigationProvider, selector)
+        {
+            // The saved layouts: saving the tiles as a layout, and clearing the selected layout
+            // with the tiles.
+            m_layoutSelector = layoutSelector;
+            m_handlerSaveLayout = new MessageBusHandler<SaveLayoutEvent>(OnSaveLayout);
+            m_tokenSaveLayout = RequestsBus.Subscribe(m_handlerSaveLayout);
+            m_handlerEntitiesUnselected = new MessageBusHandler<EntitiesUnselectedEvent>(OnEntitiesUnselected);
+            m_tokenEntitiesUnselected = RequestsBus.Subscribe(m_handlerEntitiesUnselected);
+        }
+
         public LiveMonitoringViewModel(INavigationProvider navigationProvider, IEntitySelector selector) :base(navigationProvider)
         {
             if (navigationProvider == null)
@@ -204,16 +224,18 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 if (disposing)
                 {
-                    RequestsBus.Unsubscribe(m_tokenEntitySelected);
+                    RequestsBus.Unsubscribe<EntitySelectedEvent>(m_tokenEntitySelected);
                     m_tokenEntitySelected.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenEntityUnselected);
+                    RequestsBus.Unsubscribe<EntityUnselectedEvent>(m_tokenEntityUnselected);
                     m_tokenEntityUnselected.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenOrientationChanged);
+                    RequestsBus.Unsubscribe<OrientationChangedEvent>(m_tokenOrientationChanged);
                     m_tokenOrientationChanged.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenEntityDropped);
+                    RequestsBus.Unsubscribe<EntityDroppedEvent>(m_tokenEntityDropped);
+                    m_tokenSaveLayout?.Dispose();
+                    m_tokenEntitiesUnselected?.Dispose();
                     m_tokenEntityDropped.Dispose();
 
                     m_currentTileViewModels.ForEach(t =>
@@ -238,13 +260,13 @@ namespace Lantedor.ScMobile.Android.Core
         /// <inheritdoc />
         public void OnReturnFromDigitalZoom(DigitalZoomState digitalZoomResult)
         {
-            if (digitalZoomResult.StreamType == DigitalZoomState.TileState.Empty)
+            if (digitalZoomResult.StreamType == DigitalZoomState.TileState.None)
             {
                 RequestsBus.Publish(new EntityUnselectedEvent(this, digitalZoomResult.CameraSelectionProperties.Entity));
             }
             else if (digitalZoomResult.StreamType == DigitalZoomState.TileState.Playback)
             {
-                RequestsBus.Publish(new SwitchToPlaybackEvent(this,digitalZoomResult.CameraSelectionProperties.Entity as Camera, digitalZoomResult.CameraSelectionProperties.ConnectionId, digitalZoomResult.CameraSelectionProperties.LastTimestamp, digitalZoomResult.LiveOverviewEnabled));
+                RequestsBus.Publish(new SwitchToPlaybackEvent(this,digitalZoomResult.CameraSelectionProperties.Entity as Camera, digitalZoomResult.CameraSelectionProperties.LastTimeInformation?.DateTime ?? DateTime.MinValue, digitalZoomResult.LiveOverviewEnabled));
             }
         }
 
@@ -257,7 +279,7 @@ namespace Lantedor.ScMobile.Android.Core
             }
             else if (fullScreenResult.TileState == FullScreenState.State.Playback)
             {
-                RequestsBus.Publish(new SwitchToPlaybackEvent(this,fullScreenResult.Entity as Camera, fullScreenResult.ConnectionId, fullScreenResult.UtcTimestamp));
+                RequestsBus.Publish(new SwitchToPlaybackEvent(this,fullScreenResult.Entity as Camera, fullScreenResult.UtcTimestamp));
             }
         }
 
@@ -401,7 +423,7 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 // An entity already shown in a tile is ignored, so a camera never occupies two
                 // tiles.
-                if (m_tileEntities.Any(tm => tm.Value.Item1.Entity.Guid.Equals(selectedEvent.EntitySelectionProperty.Entity.Guid)))
+                if (m_tileEntities.Any(tm => tm.Value.Item1.Entity.Guid.Equals(selectedEvent.Entity.Guid)))
                 {
                     return;
                 }
@@ -411,7 +433,7 @@ namespace Lantedor.ScMobile.Android.Core
                 {
                     try
                     {
-                        Log.Debug(TAG, $"Adding {selectedEvent.EntitySelectionProperty.Entity.Guid}");
+                        Log.Debug(TAG, $"Adding {selectedEvent.Entity.Guid}");
 
                         // Note: this is an hardcoded workaround to prevent undesired pixelation...
                         if (m_tileEntities.Count() >= Pattern.TileCount)
@@ -451,7 +473,7 @@ namespace Lantedor.ScMobile.Android.Core
                         // The tile is built with a fresh selection property with plugged set and
                         // DateTime.MinValue, keeping only the entity and connection id from the
                         // event.
-                        var selectionProperty = new CameraSelectionProperties(selectedEvent.EntitySelectionProperty.Entity, plugged: true, DateTime.MinValue, selectedEvent.EntitySelectionProperty.ConnectionId);
+                        var selectionProperty = new CameraSelectionProperties(selectedEvent.Entity, true, new DateTimeInformation(DateTime.MinValue));
                         var tvm = TileViewModelFactory.Build(NavigationProvider, selectionProperty, RequestsBus);
                         AddTileModel(tileIndex, tvm);
     
@@ -477,7 +499,7 @@ namespace Lantedor.ScMobile.Android.Core
                         tileIndex = Enumerable.Range(1, MaxSelectionAllowed).Where(i => !m_tileEntities.ContainsKey(i)).OrderBy(i => i).First();
                     }
 
-                    m_tileEntities.Add(tileIndex, Tuple.Create(selectedEvent.EntitySelectionProperty, DateTime.UtcNow));
+                    m_tileEntities.Add(tileIndex, (Tuple.Create((IEntitySelectionProperties)new CameraSelectionProperties(selectedEvent.Entity, true, new DateTimeInformation(DateTime.MinValue)), DateTime.UtcNow)));
                 }
             }
             finally
@@ -684,8 +706,7 @@ namespace Lantedor.ScMobile.Android.Core
                             {
                                 if (t.EntitySelectionProperties.Entity.Guid.Equals(switchToLive.OriginalCamera.Guid))
                                 {
-                                    t.EntitySelectionProperties = new CameraSelectionProperties(switchToLive.LatestCamera, true,
-                                        DateTime.MinValue, switchToLive.LatestCameraConnectionId);
+                                    t.EntitySelectionProperties = new CameraSelectionProperties(switchToLive.LatestCamera, true, new DateTimeInformation(DateTime.MinValue));
                                 }
                             });
                         }
@@ -710,9 +731,7 @@ namespace Lantedor.ScMobile.Android.Core
                         Enumerable.Range(0, state.TileStates.Length)
                             .ForEach(i =>
                             {
-                                var cameraSelectionProperties = new CameraSelectionProperties(
-                                    switchToLive.OriginalCamera, true, DateTime.MinValue,
-                                    switchToLive.LatestCameraConnectionId);
+                                var cameraSelectionProperties = new CameraSelectionProperties(switchToLive.OriginalCamera, true, new DateTimeInformation(DateTime.MinValue));
                                 state.TileStates[i] = new SerializableTileState
                                 {
                                     TileId = i + 1,
@@ -746,6 +765,14 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         /// <inheritdoc />
+        /// <summary>
+        /// The live monitoring page shows live tiles.
+        /// </summary>
+        public bool IsLiveTileShowing()
+        {
+            return true;
+        }
+
         public bool OnBack()
         {
             // Always return false, LiveMonitoring view is back button ready since it does not have its own "back" UI navigation.
@@ -824,6 +851,7 @@ namespace Lantedor.ScMobile.Android.Core
                 state = new LiveMonitoringState();
             }
 
+            m_layoutId = state.LayoutId;
             m_tileEntities.Clear();
             // Disposed without Stop, unlike OnStop and ClearTile.
             m_currentTileViewModels.ForEach(kv => kv.Item2.Dispose());
@@ -845,6 +873,60 @@ namespace Lantedor.ScMobile.Android.Core
                     m_tileEntities.Add(t.TileId, Tuple.Create(t.EntitySelectionProperties, t.Timestamp));
                 }
             );
+        }
+
+        /// <summary>
+        /// Shows the tiles of a saved layout in place of the current ones; the entity selection
+        /// follows the tiles.
+        /// </summary>
+        public void LoadTileLayout(SavedTileLayoutModel layout)
+        {
+            var wasStarted = m_isStarted;
+            if (wasStarted)
+            {
+                OnStop();
+            }
+
+            Initialize(new LiveMonitoringState
+            {
+                LayoutId = layout.LayoutId,
+                TileStates = layout.TileStates
+                    .Where(t => t.EntitySelectionProperties != null)
+                    .Select(t => new SerializableTileState { TileId = t.TileId, EntitySelectionProperties = t.EntitySelectionProperties, Timestamp = t.Timestamp })
+                    .ToArray()
+            });
+            Selector.UpdateSelectedItems(m_tileEntities.Values.ToDictionary(v => v.Item1.Entity.Guid, v => v.Item1));
+
+            if (wasStarted)
+            {
+                OnStart();
+            }
+        }
+
+        /// <summary>
+        /// Opens the save layout dialog with the tiles shown now.
+        /// </summary>
+        private void OnSaveLayout(SaveLayoutEvent e)
+        {
+            var tileStates = m_tileEntities
+                .Select(kv => new TileStateModel { TileId = kv.Key, EntitySelectionProperties = kv.Value.Item1, Timestamp = kv.Value.Item2 })
+                .ToArray();
+            var key = Guid.NewGuid().ToString();
+            DependencyResolver.Container.Resolve<IObjectRelay>().Register(key, new SaveLayoutDialogIntentParameters(tileStates, m_layoutSelector), 15);
+            var parameters = new List<IntentParameter> { new IntentParameter(IntentParameterType.RelayedObjectKey, key) };
+            NavigationProvider.ExecuteOnUIThread(() => NavigationProvider.NavigateToActivity(DependencyResolver.Container.Resolve<ICommonViewsProvider>().SaveLayoutType, parameters));
+        }
+
+        /// <summary>
+        /// Clears every tile; the saved layout shown is no longer selected.
+        /// </summary>
+        private void OnEntitiesUnselected(EntitiesUnselectedEvent e)
+        {
+            m_currentTileViewModels.Select(t => t.Item1).ToList().ForEach(i => ClearTile(i, raiseCollectionChanged: false));
+            m_tileEntities.Keys.ToList().ForEach(i => ClearTile(i, raiseCollectionChanged: false));
+            m_layoutId = Guid.Empty;
+            m_layoutSelector?.UnselectItem();
+            RaiseTileModelsCollectionChangedEvent();
         }
 
         private void RaiseTileModelsCollectionChangedEvent()
@@ -872,6 +954,12 @@ namespace Lantedor.ScMobile.Android.Core
             [XmlArray("tilestates")]
             [XmlArrayItem(typeof(SerializableTileState), ElementName = "tilestate")]
             public SerializableTileState[] TileStates { get; set; }
+
+            /// <summary>
+            /// Gets or sets the saved layout shown (Guid.Empty: none).
+            /// </summary>
+            [XmlElement("layoutid")]
+            public Guid LayoutId { get; set; }
 
             #endregion
 
@@ -921,13 +1009,13 @@ namespace Lantedor.ScMobile.Android.Core
 
                     // Deserialised on every get, so each read returns a new instance. Initialize's
                     // replacement assigns through the setter.
-                    return CameraSelectionPropertiesHelper.XmlDeserialize(Content);
+                    return EntitySelectionPropertiesHelper.XmlDeserialize(Content);
                 }
                 set
                 {
                     // Anything other than CameraSelectionProperties is passed on as null by the
                     // cast.
-                    Content = value != null ? CameraSelectionPropertiesHelper.XmlSerialize(value as CameraSelectionProperties) : null;
+                    Content = value != null ? EntitySelectionPropertiesHelper.XmlSerialize(value as CameraSelectionProperties) : null;
                 }
             }
 

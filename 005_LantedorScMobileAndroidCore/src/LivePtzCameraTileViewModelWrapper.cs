@@ -25,7 +25,7 @@ namespace Lantedor.ScMobile.Android.Core
     /// so at most one PTZ command or preset runs at a time, and the controls are disabled while it
     /// does.
     /// </summary>
-    public class LivePtzCameraTileViewModelWrapper : LiveCameraTileViewModelWrapper, ILivePtzCameraTileViewModelWrapper
+    public class LivePtzCameraTileViewModelWrapper : LiveCameraTileViewModelWrapper, ILivePtzCameraTileViewModelWrapper, IPtzGesturesListener, IPtzPresetsCommandListener
     {
         #region Events
 

@@ -735,7 +735,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// Only records whether a finger is down, so the auto-hide timer can postpone hiding. The
         /// base result is returned so children still get the touches.
         /// </summary>
-        public override bool OnInterceptTouchEvent(MotionEvent ev)
+        public override bool OnInterceptTouchEvent(global::Android.Views.MotionEvent ev)
         {
             if (ev.Action == MotionEventActions.Down)
             {

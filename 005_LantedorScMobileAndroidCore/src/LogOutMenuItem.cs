@@ -1,68 +1,61 @@
 using System;
 using System.Threading.Tasks;
+using Android.App;
 using Android.Content;
-using Android.OS;
 using Android.Views;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.RestApi;
 using Lantedor.ScMobile.Core.Authentication;
 using Lantedor.ScMobile.Core.StartupParams;
-using Lantedor.ScMobile.Core.Common;
-using Lantedor.Mobile.Core.Data;
 
 namespace Lantedor.ScMobile.Android.Core
 {
     /// <summary>
-    /// Menu entry that unregisters the device from push notifications before logging out, then
-    /// returns to the login page.
+    /// Drawer item that logs the user out of the Security Center server after a confirmation, then
+    /// returns to the login screen.
     /// </summary>
     public class LogOutMenuItem : NavMenuItem
     {
-        public override bool Enabled => true;
+        private const int LogOutMenuItemId = 1009;
 
         /// <summary>
-        /// Shown only while Sollarel credentials exist; re-evaluated on every read, so it follows
-        /// the current login state.
+        /// Shown only while logged in (the server connection exists).
         /// </summary>
         public override bool Visible
         {
             get
             {
-                CurrentSollarelCredentials sollarelCredentials =
-                    DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>()?.CurrentSollarelCredentials;
-                return sollarelCredentials != null;
+                var authProvider = DependencyResolver.Container.Resolve<IAuthenticationProvider>() as IScMobileAuthenticationProvider;
+                return authProvider?.ConnectionInfo != null;
             }
         }
 
+        public override bool Enabled => true;
+
         public LogOutMenuItem(INavigationProvider navProvider)
-            : base(navProvider, (int)NavMenu.LogOut, Resource.String.MenuLogOut, 0, ShowAsAction.Never)
+            : base(navProvider, LogOutMenuItemId, Resource.String.MenuLogOut, 0, ShowAsAction.Never)
         {
         }
 
         public override void OnExecute()
         {
-            MessageBox.Create(
-                NavigationProvider.CurrentContext,
-                Resource.String.MessageLogOutConfirmation,
-                Resource.String.LabelLogOutConfirmationTitle,
-                Resource.Drawable.warning,
-                Resource.String.LabelYesButton,
-                OnLogout,
-                Resource.String.LabelNoButton,
-                (senderX, argsX) => { })
+            new AlertDialog.Builder(NavigationProvider.CurrentContext)
+                .SetIcon(Resource.Drawable.warning)
+                .SetTitle(Resource.String.LabelLogOutConfirmationTitle)
+                .SetMessage(Resource.String.MessageLogOutConfirmation)
+                .SetPositiveButton(Resource.String.LabelYesButton, OnLogout)
+                .SetNegativeButton(Resource.String.LabelNoButton, (senderX, argsX) => { })
                 .Show();
         }
 
         /// <summary>
-        /// Async void because it is a dialog click handler; exceptions past the catch below would
-        /// not be observed by any caller.
+        /// Async void because it is a dialog click handler; a failed logout is only logged, and the
+        /// login screen opens either way.
         /// </summary>
         private async void OnLogout(object sender, DialogClickEventArgs args)
         {
             ProgressDialog dialog = new ProgressDialog(NavigationProvider.CurrentContext);
-            // Not cancelable so the user cannot interact while the registration delete is in
-            // flight.
+            // Not cancelable so the user cannot interact while the server is told.
             dialog.SetCancelable(false);
             dialog.SetTitle(Resource.String.LabelLogOutProgress);
             dialog.SetMessage(NavigationProvider.CurrentContext.GetString(Resource.String.LabelPleaseWait));
@@ -70,88 +63,27 @@ namespace Lantedor.ScMobile.Android.Core
 
             // Startup parameters are reset before anything else, even if logging out fails later.
             DependencyResolver.Container.Resolve<IStartupParamProvider>().Reset();
-            var authProvider = DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>();
-            var deviceRegistrationHelper = DependencyResolver.Container.Resolve<IDeviceRegistrationHelper>();
-            var persistentStore = DependencyResolver.Container.Resolve<IPersistentStore>();
-            DeviceRegistrationSetting registrationIdSetting =
-                persistentStore.Load<DeviceRegistrationSetting>(DeviceRegistrationSetting.StoreKey);
-
             try
             {
-                // With no stored registration there is nothing to unregister, so logout goes ahead
-                // directly in the else branch.
-                if (!string.IsNullOrEmpty(registrationIdSetting?.DeviceRegistrationId))
+                var result = await DependencyResolver.Container.Resolve<IAuthenticationProvider>().LogoutAsync();
+                if (!result.Succeeded)
                 {
-                    bool deleteRegTokenResult =
-                        await deviceRegistrationHelper.DeleteDeviceRegistrationAsync(
-                            DeviceRegistrationPlatformEnum.Android);
-
-                    // Logout only proceeds once the server delete succeeded; on failure the stored
-                    // registration should remain and the finally block reports an error.
-                    if (deleteRegTokenResult)
-                    {
-                        // Not awaited; the continuation only logs when the task faults, because
-                        // both completion and cancellation are excluded.
-                        authProvider.LogoutAsync().ContinueWith(
-                            t => { Logger.TraceDebug(t.Exception.ToString()); },
-                            TaskContinuationOptions.NotOnRanToCompletion |
-                            TaskContinuationOptions.NotOnCanceled);
-                    }
-                    else
-                    {
-                        Logger.TraceWarning(
-                            "Could not complete device registration delete.");
-                    }
-                }
-                else
-                {
-                    Logger.TraceWarning(
-                        "Could not find a device registration to delete in persistence.");
-                    
-                    authProvider.LogoutAsync().ContinueWith(
-                        t => { Logger.TraceDebug(t.Exception.ToString()); },
-                        TaskContinuationOptions.NotOnRanToCompletion |
-                        TaskContinuationOptions.NotOnCanceled);
+                    Logger.TraceWarning("Logout failed: {0}", result.Error);
                 }
             }
             catch (Exception ex)
             {
-                Logger.TraceError("OnLogout exception caught.{0}",ex);
+                Logger.TraceError("OnLogout exception caught.{0}", ex);
             }
             finally
             {
                 dialog.Dismiss();
-                // Reloaded rather than reusing the earlier value: success is judged by whether the
-                // delete cleared the persisted registration, not by the branch taken above.
-                registrationIdSetting = persistentStore.Load<DeviceRegistrationSetting>(DeviceRegistrationSetting.StoreKey);
-                if (string.IsNullOrEmpty(registrationIdSetting?.DeviceRegistrationId))
-                {
-                    // Pending notifications belong to the session being left, so they are cleared
-                    // before navigating to login.
-                    NotificationsHelper.ClearAllNotifications(NavigationProvider.CurrentContext);
-                    var viewsProvider = DependencyResolver.Container.Resolve<ICommonViewsProvider>();
-                    NavigationProvider.NavigateToActivity(viewsProvider.LoginPageType, true);
-                }
-                else
-                {
-                    Logger.TraceError(
-                        "Could not complete log out. User remains logged in");
-                    
-                    MessageBox.Create(
-                            NavigationProvider.CurrentContext,
-                            Resource.String.LabelErrorLoggingOut,
-                            Resource.String.MessageError,
-                            Resource.Drawable.warning,
-                            Resource.String.ButtonOk,
-                            (senderX, argsX) => { })
-                        .Show();
-                }
+                NavigationProvider.NavigateToActivity(DependencyResolver.Container.Resolve<ICommonViewsProvider>().LoginPageType, true);
             }
         }
 
         /// <summary>
-        /// Skips the confirmation and notification unregistration; any failure is swallowed so
-        /// navigation to login always happens.
+        /// Skips the confirmation; any failure is swallowed so navigation to login always happens.
         /// </summary>
         public void LogoutForcefully()
         {

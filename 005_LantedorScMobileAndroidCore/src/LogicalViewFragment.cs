@@ -216,7 +216,7 @@ namespace Lantedor.ScMobile.Android.Core
             }
         }
 
-        public override void OnConfigurationChanged(Configuration newConfig)
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
             // ScreenWidthDp is in dp while Resize expects pixels, hence the conversion.
@@ -255,16 +255,16 @@ namespace Lantedor.ScMobile.Android.Core
 
             // These tokens come from the constructor subscriptions. Nothing in this class
             // subscribes again afterwards.
-            ViewModel.RequestsBus.Unsubscribe(m_tokenDragEnteredTile);
+            ViewModel.RequestsBus.Unsubscribe<EntityDragEnteredEvent>(m_tokenDragEnteredTile);
             m_tokenDragEnteredTile.Dispose();
 
-            ViewModel.RequestsBus.Unsubscribe(m_tokenTouchInterceptionExemption);
+            ViewModel.RequestsBus.Unsubscribe<SetTouchInterceptionExemptionEvent>(m_tokenTouchInterceptionExemption);
             m_tokenTouchInterceptionExemption.Dispose();
 
-            ViewModel.RequestsBus.Unsubscribe(m_tokenLayoutSelected);
+            ViewModel.RequestsBus.Unsubscribe<LayoutSelectedEvent>(m_tokenLayoutSelected);
             m_tokenLayoutSelected.Dispose();
 
-            ViewModel.RequestsBus.Unsubscribe(m_tokenLayoutUnselected);
+            ViewModel.RequestsBus.Unsubscribe<LayoutUnselectedEvent>(m_tokenLayoutUnselected);
             m_tokenLayoutUnselected.Dispose();
 
             // ensure the ViewModel is disposed
@@ -392,7 +392,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // In landscape the grid already sits beside the open browser. Only in other
             // orientations is the pane closed, to uncover the tiles during a drag.
-            if (IsSlidingPanelOpened() && Resources.Configuration.Orientation != Orientation.Landscape)
+            if (IsSlidingPanelOpened() && Resources.Configuration.Orientation != global::Android.Content.Res.Orientation.Landscape)
             {
                 // auto-hide on drag of the entity
                 m_slidingPanel.ClosePane();
@@ -587,7 +587,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             var slideOffset = m_lastSlideOffset;
             var availableWidth = screenWidthPixels == 0 ? m_slidingPanel.Width : screenWidthPixels;
-            if (Resources.Configuration.Orientation == Orientation.Landscape)
+            if (Resources.Configuration.Orientation == global::Android.Content.Res.Orientation.Landscape)
             {
                 // The open/close handlers reset the offset to 1, so a closed panel subtracts
                 // nothing, an open one subtracts the full browser width, and a panel mid-slide
@@ -655,7 +655,7 @@ namespace Lantedor.ScMobile.Android.Core
             var browserFragmentType = GetCurrentBrowserFragmentIdentifier();
             switch (browserFragmentType)
             {
-                case BrowserFragmentIdentifier.EntityFilter:
+                case BrowserFragmentIdentifier.Entities:
                     UpdateNavigationButtonForOpenedSlidingPanelAndEntityListFragment();
                     break;
                 case BrowserFragmentIdentifier.SavedLayouts:

@@ -6,7 +6,9 @@ using Android.Content;
 
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
+using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Common;
+using Lantedor.ScMobile.Core.ViewModels;
 using Lantedor.ScMobile.Core.ViewModels;
 using Lantedor.ScMobile.Core.ViewModels;
 
@@ -76,7 +78,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// the grid untouched. PTZ is started without a result, so it never comes back through
         /// here.
         /// </summary>
-        public void OnActivityResult(Result resultCode, Intent data, ContextualActivityRequestCode requestCode)
+        public void OnFullScreenResult(Result resultCode, Intent data, ContextualActivityRequestCode requestCode)
         {
             if (resultCode == Result.Ok && data != null)
             {
@@ -125,7 +127,7 @@ namespace Lantedor.ScMobile.Android.Core
             DependencyResolver.Container.Resolve<IObjectRelay>().Register<EntityTileViewModel>(e.TileViewModel.Entity.Guid.ToString(), e.TileViewModel, 15);
             // The tile's connection id and video timestamp travel with the state so the
             // full-screen view can continue the same stream at the same point.
-            var fullScreenState = new FullScreenState { Entity = e.TileViewModel.Entity, TileState = tileState , UtcTimestamp = e.VideoTimestamp , StartStream = true , IsPaused = isPaused , ConnectionId = e.TileViewModel.ConnectionId };
+            var fullScreenState = new FullScreenState { Entity = e.TileViewModel.Entity, TileState = tileState , UtcTimestamp = e.VideoTimestamp , StartStream = true , IsPaused = isPaused };
             var intentArgs = new List<IntentParameter>();
             intentArgs.Add(new IntentParameter(IntentParameterType.FullScreenEntity, fullScreenState.Serialize()));
 
@@ -133,7 +135,7 @@ namespace Lantedor.ScMobile.Android.Core
 
             // The grid is stopped only after the activity is launched; it is resumed through
             // OnActivityResult when the full-screen view returns.
-            NavigationProvider.StartActivityForResult(commonViewProvider.FullScreenPageType, intentArgs, ContextualActivityRequestCode.FullScreen);
+            NavigationProvider.StartActivityForResult(commonViewProvider.FullScreenType, intentArgs, ContextualActivityRequestCode.FullScreen);
             MonitoringViewModel.OnStop();
         }
 
@@ -178,7 +180,7 @@ namespace Lantedor.ScMobile.Android.Core
             ICommonViewsProvider commonViewProvider = DependencyResolver.Container.Resolve<ICommonViewsProvider>();
             // Unlike full screen and digital zoom, no result is requested, so returning from PTZ
             // does not go through OnActivityResult.
-            NavigationProvider.NavigateToActivity(commonViewProvider.PtzModePageType, intentArgs, false);
+            NavigationProvider.NavigateToActivity(commonViewProvider.PtzModeActivityType, intentArgs, false);
             MonitoringViewModel.OnStop();
         }
 
@@ -187,11 +189,10 @@ namespace Lantedor.ScMobile.Android.Core
         /// </summary>
         /// <param name="viewModelEntityBrowser"></param>
         /// <param name="viewModelMonitoring"></param>
-        public void InitializeChildViewModels(IEntityBrowserViewModel viewModelEntityBrowser, IMonitoringViewModel viewModelMonitoring)
+        public void InitializeChildViewModels(IMonitoringViewModel viewModelMonitoring)
         {
             // Must be called before any bus event or activity result arrives, because the handlers
             // call MonitoringViewModel without a null check.
-            EntityBrowserViewModel = viewModelEntityBrowser;
             MonitoringViewModel = viewModelMonitoring;
         }
     }

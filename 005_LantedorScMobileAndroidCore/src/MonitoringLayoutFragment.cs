@@ -111,6 +111,8 @@ namespace Lantedor.ScMobile.Android.Core
                     viewModelWrapper.CreateDefaultBindingSet()
                         .BindAction<IMonitoringFragmentViewModel>(OnMonitoringViewModelChanged,
                             vm => vm.MonitoringFragmentViewModel, (() => m_monitoringLayoutParent != null));
+                    // The binding acts on changes only: a model already there is shown now.
+                    if (viewModel.MonitoringFragmentViewModel != null && m_monitoringLayoutParent != null) OnMonitoringViewModelChanged(viewModel.MonitoringFragmentViewModel);
                 }
             }
         }

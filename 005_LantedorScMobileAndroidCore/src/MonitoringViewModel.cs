@@ -95,7 +95,7 @@ namespace Lantedor.ScMobile.Android.Core
                     (m_monitoringFragmentViewModel as IDisposable)?.Dispose();
                     m_monitoringFragmentViewModel = null;
 
-                    RequestsBus.Unsubscribe(m_tokenLayoutSelected);
+                    RequestsBus.Unsubscribe<LayoutSelectedEvent>(m_tokenLayoutSelected);
                     m_tokenLayoutSelected.Dispose();
                 }
             }

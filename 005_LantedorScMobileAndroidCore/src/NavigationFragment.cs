@@ -1,3 +1,4 @@
+using Lantedor.ScMobile.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,6 +156,11 @@ namespace Lantedor.ScMobile.Android.Core
         public virtual bool IsLiveTileShowing()
         {
             return false;
+        }
+
+        public void SetActivityResult(string result)
+        {
+            NavigationProvider.SetActivityResult(result);
         }
 
         public void NavigateBack()

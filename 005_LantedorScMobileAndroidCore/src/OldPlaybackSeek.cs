@@ -247,43 +247,43 @@ namespace Lantedor.ScMobile.Android.Core
 
             m_datePicker = FindViewById<DatePicker>(Resource.Id.DatePicker);
             m_datePicker.DateTime = m_datePicker.DateTime;
-            bindingSet.BindOneWay(m_datePicker).For(t => t.DateTime).To(vm => vm.SeekTime);
+            bindingSet.BindOneWay(m_datePicker, t => t.DateTime, vm => vm.SeekTime);
 
             m_textDate = FindViewById<Button>(Resource.Id.TextDate);
             m_textDate.Text = m_textDate.Text;
-            bindingSet.BindOneWay(m_textDate).For(t => t.Text).To(vm => vm.SeekTime).With(m_shortDateConverter);
+            bindingSet.BindOneWay(m_textDate, t => t.Text, vm => vm.SeekTime, m_shortDateConverter);
             m_textDate.Click += OnTextDateClick;
 
             m_seekButton = FindViewById<Button>(Resource.Id.SeekButton);
             m_seekButton.Click += OnSeekButtonClick;
             m_seekButton.Enabled = m_seekButton.Enabled; // Magical line that seems to trigger WPF like binding...
-            bindingSet.BindOneWay(m_seekButton).For(b => b.Enabled).To(vm => vm.SeekEnabled);
+            bindingSet.BindOneWay(m_seekButton, b => b.Enabled, vm => vm.SeekEnabled);
 
             m_doneButton = FindViewById<Button>(Resource.Id.DoneButton);
             m_doneButton.Click += OnDoneButtonClick;
 
             m_textTime = FindViewById<Button>(Resource.Id.TextTime);
             m_textTime.Text = m_textTime.Text;
-            bindingSet.BindOneWay(m_textTime).For(t => t.Text).To(vm => vm.SeekTime).With(m_longTimeConverter);
+            bindingSet.BindOneWay(m_textTime, t => t.Text, vm => vm.SeekTime, m_longTimeConverter);
             m_textTime.Click += OnTextTimeClick;
             m_textTime.Enabled = m_textTime.Enabled; // Magical line that seems to trigger WPF like binding...
-            bindingSet.BindOneWay(m_textTime).For(b => b.Enabled).To(vm => vm.SeekEnabled);
+            bindingSet.BindOneWay(m_textTime, b => b.Enabled, vm => vm.SeekEnabled);
 
             m_timePicker = FindViewById<TimePickerWithSeconds>(Resource.Id.TimePicker);
             m_timePicker.Time = m_timePicker.Time;
-            bindingSet.BindOneWay(m_timePicker).For(t => t.Time).To(vm => vm.SeekTime);
+            bindingSet.BindOneWay(m_timePicker, t => t.Time, vm => vm.SeekTime);
 
             m_textTimeAbbreviation = FindViewById<TextView>(Resource.Id.TextTzAbbreviation);
             m_textTimeAbbreviation.Text = m_textTimeAbbreviation.Text;
-            bindingSet.BindOneWay(m_textTimeAbbreviation).For(t => t.Text).To(vm => vm.TimeZoneId).With(m_tzAbbreviationConverter);
+            bindingSet.BindOneWay(m_textTimeAbbreviation, t => t.Text, vm => vm.TimeZoneId, m_tzAbbreviationConverter);
 
             m_timeSelection = FindViewById<OldTimeSelection>(Resource.Id.TimeSelection);
-            bindingSet.BindOneWay(m_timeSelection).For(t => t.SelectedTime).To(vm => vm.SeekTime);
+            bindingSet.BindOneWay(m_timeSelection, t => t.SelectedTime, vm => vm.SeekTime);
             // Both BindAction handlers are gated on !m_disposed, because they touch views that
             // Dispose sets to null.
-            bindingSet.BindAction((Action<DateTime?>)((t) => { m_timeSelection.StartInvalidTime = t; })).For(vm => vm.StartInvalidTime).With(() => { return !m_disposed; });
-            bindingSet.BindOneWay(m_timeSelection).For(t => t.TimeSelectable).To(vm => vm.SeekEnabled);
-            bindingSet.BindAction(OnSequenceQueryStateChanged).For(vm => vm.SequenceQueryState).With(() => { return !m_disposed; });
+            bindingSet.BindAction((Action<DateTime?>)((t) => { m_timeSelection.StartInvalidTime = t; }), vm => vm.StartInvalidTime, () => { return !m_disposed; });
+            bindingSet.BindOneWay(m_timeSelection, t => t.TimeSelectable, vm => vm.SeekEnabled);
+            bindingSet.BindAction<AvailableRecordingQueryResult>(OnSequenceQueryStateChanged, vm => vm.SequenceQueryState, () => { return !m_disposed; });
             // Applied once by hand so the icon and recorded ranges match the current query state
             // before any change is raised.
             OnSequenceQueryStateChanged(ViewModel.SequenceQueryState);

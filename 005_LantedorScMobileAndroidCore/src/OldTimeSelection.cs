@@ -290,7 +290,7 @@ namespace Lantedor.ScMobile.Android.Core
             base.OnVisibilityChanged( changedView, visibility );
         }
 
-        public override bool OnTouchEvent( MotionEvent e )
+        public override bool OnTouchEvent( global::Android.Views.MotionEvent e )
         {
             if ( e.Action == MotionEventActions.Down
             ||   e.Action == MotionEventActions.Move )

@@ -189,7 +189,7 @@ namespace Lantedor.ScMobile.Android.Core {
                 // The original entity, when it is a Camera, is preferred. Otherwise the current
                 // camera is used.
                 var originalEntity = OriginalEntity as Camera ?? camera;
-                RequestBus.Publish(new SwitchToLiveEvent(this, originalEntity, camera, CameraSelectionProperty.ConnectionId, false));
+                RequestBus.Publish(new SwitchToLiveEvent(this, originalEntity, camera, Guid.Empty, false));
             }
         }
 
@@ -223,7 +223,6 @@ namespace Lantedor.ScMobile.Android.Core {
             var listParams = new List<IntentParameter> {
                 new IntentParameter(IntentParameterType.SerializedEntity, EntityModelSerializationHelper.XmlSerialize(Entity)),
                 new IntentParameter(IntentParameterType.RelayedObjectKey, key),
-                new IntentParameter(IntentParameterType.MobileServerConnectionId, CameraSelectionProperty.ConnectionId.ToString()),
                 new IntentParameter(IntentParameterType.FrameTimeServerSideTimezoneId, cameraTimeZoneId)
             };
 
@@ -275,7 +274,6 @@ namespace Lantedor.ScMobile.Android.Core {
             var intentParams = new List<IntentParameter> {
                 new IntentParameter(IntentParameterType.SerializedEntity, EntityModelSerializationHelper.XmlSerialize(Entity)),
                 new IntentParameter(IntentParameterType.RelayedObjectKey, key),
-                new IntentParameter(IntentParameterType.MobileServerConnectionId, CameraSelectionProperty.ConnectionId.ToString()),
             };
             // Get frame local time
             var time = InternalModel.LastReceivedFrameTimeInformation;
@@ -309,7 +307,7 @@ namespace Lantedor.ScMobile.Android.Core {
             var camera = Entity as Camera;
             var originalEntity = OriginalEntity as Camera ?? camera;
             // This is the same as clearing the tile, but with the flag set to true.
-            RequestBus.Publish(new SwitchToLiveEvent(this, originalEntity, camera, CameraSelectionProperty.ConnectionId, true));
+            RequestBus.Publish(new SwitchToLiveEvent(this, originalEntity, camera, Guid.Empty, true));
         }
 
         private void OnJumpBackCommand() {
@@ -347,6 +345,7 @@ namespace Lantedor.ScMobile.Android.Core {
                 // false here.
                 model.Seek(false, seekTimeUtc, false)
                     .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                VideoSeekRequestSentEvent?.Invoke(this, seekTimeUtc);
             }
         }
 
@@ -385,7 +384,7 @@ namespace Lantedor.ScMobile.Android.Core {
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
             // The time ranges of all video sequences are flattened into one list. They are not
             // merged here.
-            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(vs => availablePlaybackSequences.AddRange(vs.TimeRanges));
+            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(vs => availablePlaybackSequences.AddRange(vs.VideoSequenceTimeRanges));
             m_timelineDataQueryState.RecordingSequences = availablePlaybackSequences;
             UpdateTimelineDataIfReady();
         }
@@ -455,6 +454,7 @@ namespace Lantedor.ScMobile.Android.Core {
             var seekTimeUtc = new DateTime(cursorPositionUtc.Year, cursorPositionUtc.Month, cursorPositionUtc.Day, cursorPositionUtc.Hour, cursorPositionUtc.Minute, cursorPositionUtc.Second, DateTimeKind.Utc);
             InternalModel.Seek(seekTimeUtc, false)
                 .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            VideoSeekRequestSentEvent?.Invoke(this, seekTimeUtc);
         }
 
         private void OnTimelineDataQueryCanceled() {
@@ -564,7 +564,29 @@ namespace Lantedor.ScMobile.Android.Core {
             if (model != null) {
                 // Unlike the timeline release, this seek passes true as its second flag.
                 model.Seek(timeToJumpTo, true).ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                VideoSeekRequestSentEvent?.Invoke(this, timeToJumpTo);
             }
+        }
+
+        /// <summary>
+        /// Raised when a seek request is sent for the tile, with the UTC time sought.
+        /// </summary>
+        public event EventHandler<DateTime> VideoSeekRequestSentEvent;
+
+        /// <summary>
+        /// The tile's view model is attached and streaming or about to.
+        /// </summary>
+        public bool IsActive => ViewModel != null && ViewModel.IsActive;
+
+        /// <summary>
+        /// Opens the add bookmark dialog for the playback camera; the view model goes by reference
+        /// through the object relay.
+        /// </summary>
+        protected override void OnDisplayAddBookmarkDialogCommand() {
+            string relayKey = Guid.NewGuid().ToString();
+            DependencyResolver.Container.Resolve<IObjectRelay>().Register(relayKey, ViewModel);
+            var addBookmarkParams = new List<IntentParameter> { new IntentParameter(IntentParameterType.RelayedObjectKey, relayKey) };
+            NavigationProvider.NavigateToActivity(DependencyResolver.Container.Resolve<ICommonViewsProvider>().AddBookmarkType, addBookmarkParams);
         }
 
         public void ShowLiveOverview() {
@@ -572,7 +594,7 @@ namespace Lantedor.ScMobile.Android.Core {
                 // The overview opens a live selection of the same camera at the current time and
                 // connection.
                 var liveCameraModel =
-                    new LiveOverviewModelWrapper(NavigationProvider, new CameraSelectionProperties(Entity, true, DateTime.Now, CameraSelectionProperty.ConnectionId, true, false),
+                    new LiveOverviewModelWrapper(NavigationProvider, new CameraSelectionProperties(Entity, true, new DateTimeInformation(DateTime.Now), true),
                         RequestBus);
                 LiveOverviewViewModel = liveCameraModel;
                 RaiseExplicitPropertyChanged(nameof(LiveOverviewViewModel));
@@ -580,7 +602,7 @@ namespace Lantedor.ScMobile.Android.Core {
             }
         }
 
-        public override void Stop() {
+        public new void Stop() {
             // This field is never assigned in this class; the overview wrapper lives in
             // LiveOverviewViewModel.
             if (m_liveOverviewViewModelWrapper != null) {
@@ -610,7 +632,7 @@ namespace Lantedor.ScMobile.Android.Core {
             // seek dialog.
             TimelineVisible = ((EntityTileViewModel)viewModel).ServerSideTimeZoneInfoAvailable;
 
-            if (PersistentStore.Load<LiveOverviewSetting>(LiveOverviewSetting.StoreKey).IsDefaultOverviewEnabled) {
+            if (DependencyResolver.Container.Resolve<ISecurityCenterPersistentStore>().DefaultLiveTileOverview.IsDefaultOverviewEnabled) {
                 ShowLiveOverview();
             }
         }
@@ -621,7 +643,7 @@ namespace Lantedor.ScMobile.Android.Core {
                     if (ViewModel.Frame != null) {
                         // The last frame time is stored so streaming resumes from where it
                         // stopped.
-                        CameraSelectionProperty.LastTimestamp = ViewModel.Frame.Timestamp;
+                        CameraSelectionProperty.LastTimeInformation = new DateTimeInformation(ViewModel.Frame.Timestamp);
                     }
                     IsPaused = false;
                     base.ResumeStreaming(resolution);

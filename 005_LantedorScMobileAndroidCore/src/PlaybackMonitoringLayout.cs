@@ -1,3 +1,4 @@
+using Lantedor.ScMobile.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

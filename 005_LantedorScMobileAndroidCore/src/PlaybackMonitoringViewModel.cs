@@ -81,7 +81,7 @@ namespace Lantedor.ScMobile.Android.Core
                     OriginalEntity = m_originalEntity,
                     LatestEntity = m_tileViewModel.Entity,
                     IsPaused = m_tileViewModel.IsPaused,
-                    ConnectionId = m_tileViewModel.CameraSelectionProperty.ConnectionId
+                    ConnectionId = Guid.Empty
                 };
 
                 var videoData = m_tileViewModel.LastFrameReceived;
@@ -165,9 +165,9 @@ namespace Lantedor.ScMobile.Android.Core
                         m_tileViewModel.Dispose();
                     }
 
-                    RequestsBus.Unsubscribe(m_tokenEntityDropped);
-                    RequestsBus.Unsubscribe(m_tokenEntitySelected);
-                    RequestsBus.Unsubscribe(m_tokenEntityUnselected);
+                    RequestsBus.Unsubscribe<EntityDroppedEvent>(m_tokenEntityDropped);
+                    RequestsBus.Unsubscribe<EntitySelectedEvent>(m_tokenEntitySelected);
+                    RequestsBus.Unsubscribe<EntityUnselectedEvent>(m_tokenEntityUnselected);
                 }
             }
 
@@ -193,7 +193,7 @@ namespace Lantedor.ScMobile.Android.Core
                         this,
                         digitalZoomResult.CameraSelectionProperties.Entity as Camera,
                         digitalZoomResult.CameraSelectionProperties.Entity as Camera,
-                        digitalZoomResult.CameraSelectionProperties.ConnectionId));
+                        Guid.Empty));
                     break;
                 case DigitalZoomState.TileState.Playback: 
 
@@ -223,13 +223,13 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // Playback resumes only when the full screen asked to start the stream and it was not
             // paused there. Otherwise the tile is left as it is.
-            if (fullScreenResult.TileState == FullScreenState.State.None)
+            if (fullScreenResult.TileState == FullScreenState.State.Empty)
             {
                 RequestsBus.Publish(new EntityUnselectedEvent(this, fullScreenResult.Entity));
             }
             else if (fullScreenResult.TileState == FullScreenState.State.Live)
             {
-                RequestsBus.Publish(new SwitchToLiveEvent(this, fullScreenResult.Entity as Camera, fullScreenResult.Entity as Camera, fullScreenResult.ConnectionId));
+                RequestsBus.Publish(new SwitchToLiveEvent(this, fullScreenResult.Entity as Camera, fullScreenResult.Entity as Camera, Guid.Empty));
             }
             else if (fullScreenResult.StartStream == true && fullScreenResult.IsPaused == false)
             {
@@ -262,7 +262,7 @@ namespace Lantedor.ScMobile.Android.Core
                     // A paused playback tile of the same camera is kept as it is. Any other tile
                     // is replaced.
                     if (!existingViewModel.IsLive
-                        && existingViewModel.StateType == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Paused
+                        && existingViewModel.StateType == CameraTileStateType.Paused
                         && existingViewModel.Entity.Guid.Equals(m_latestEntity.Guid))
                     {
                         
@@ -302,12 +302,7 @@ namespace Lantedor.ScMobile.Android.Core
 
                 if (existingViewModel == null)
                 {
-                    var selP = new CameraSelectionProperties(
-                        m_latestEntity,
-                        isLive: false,
-                        selectedPlaybackTimestamp: m_latestTimestamp,
-                        connectionId: m_latestConnectionId,
-                        displayStreamButton: false);
+                    var selP = new CameraSelectionProperties(m_latestEntity, false, new DateTimeInformation(m_latestTimestamp));
 
                     // With isLive false and CameraSelectionProperties, the factory builds a
                     // PlaybackCameraTileViewModelWrapper, so the cast matches.
@@ -332,12 +327,7 @@ namespace Lantedor.ScMobile.Android.Core
                 // This dictionary is new and holds a single key, so Add cannot meet a duplicate.
                 selectionProperties.Add(
                     m_latestEntity.Guid,
-                    new CameraSelectionProperties(
-                        m_latestEntity,
-                        isLive: false,
-                        selectedPlaybackTimestamp: m_latestTimestamp,
-                        connectionId: m_latestConnectionId,
-                        displayStreamButton: false) { });
+                    new CameraSelectionProperties(m_latestEntity, false, new DateTimeInformation(m_latestTimestamp)) { });
             }
             else
             {
@@ -356,7 +346,7 @@ namespace Lantedor.ScMobile.Android.Core
             if (tileViewModel != null)
             {
                 var state = tileViewModel.StateType;
-                m_initiallyPaused = state == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Paused;
+                m_initiallyPaused = state == CameraTileStateType.Paused;
 
                 m_latestEntity = tileViewModel.Entity;
                 var lastFrameReceived = tileViewModel.LastFrameReceived;
@@ -376,7 +366,7 @@ namespace Lantedor.ScMobile.Android.Core
         private void OnCameraSelected(EntitySelectedEvent selectedEvent)
         {
             m_initiallyPaused = false; // always start a camera if the user chooses a different one
-            ReplacePlaybackCamera(selectedEvent.EntitySelectionProperty);
+            ReplacePlaybackCamera(new CameraSelectionProperties(selectedEvent.Entity, false, new DateTimeInformation(m_latestTimestamp)));
         }
 
         private void OnEntityDropped(EntityDroppedEvent droppedEvent)
@@ -394,7 +384,7 @@ namespace Lantedor.ScMobile.Android.Core
             var camera = tileViewModel.Entity as Camera;
             var originalCamera = m_originalEntity as Camera;
 
-            tileViewModel.RequestBus.Publish(new SwitchToLiveEvent(this, originalCamera, camera, tileViewModel!.CameraSelectionProperty.ConnectionId, false));
+            tileViewModel.RequestBus.Publish(new SwitchToLiveEvent(this, originalCamera, camera, Guid.Empty, false));
         }
 
         /// <summary>
@@ -469,7 +459,7 @@ namespace Lantedor.ScMobile.Android.Core
             // switches so going back to live can refer to it.
             m_originalEntity = m_latestEntity = playE.PlaybackCamera;
             m_latestTimestamp = playE.UtcPlaybackTimestamp;
-            m_latestConnectionId = playE.CameraConnectionId;
+            m_latestConnectionId = Guid.Empty;
             m_requestedLiveTileOverview = playE.LiveTileOverview;
         }
 
@@ -497,6 +487,14 @@ namespace Lantedor.ScMobile.Android.Core
         /// This returns true when back was handled by switching to live. It returns false when
         /// there is no tile or bus, so the caller handles back.
         /// </summary>
+        /// <summary>
+        /// The playback page shows a playback tile, not live tiles.
+        /// </summary>
+        public bool IsLiveTileShowing()
+        {
+            return false;
+        }
+
         public bool OnBack()
         {
             var messageBus = this.RequestsBus;
@@ -505,7 +503,7 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 var camera = tileViewModel.Entity as Camera;
                 var originalCamera = m_originalEntity as Camera;
-                RequestsBus.Publish(new SwitchToLiveEvent(this, originalCamera, camera, tileViewModel!.CameraSelectionProperty.ConnectionId));
+                RequestsBus.Publish(new SwitchToLiveEvent(this, originalCamera, camera, Guid.Empty));
                 return true;
             }
 
@@ -541,11 +539,7 @@ namespace Lantedor.ScMobile.Android.Core
                 }
             }
 
-            var selP = new CameraSelectionProperties(entitySelectionProperties.Entity,
-                isLive: false,
-                selectedPlaybackTimestamp: viewModelTimestamp,
-                connectionId: entitySelectionProperties.ConnectionId,
-                displayStreamButton: false);
+            var selP = new CameraSelectionProperties(entitySelectionProperties.Entity, false, new DateTimeInformation(viewModelTimestamp));
 
             var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
             newTileViewModel.OriginalEntity = m_originalEntity;
@@ -553,7 +547,7 @@ namespace Lantedor.ScMobile.Android.Core
             TileViewModel = newTileViewModel;
             m_latestTimestamp = viewModelTimestamp;
             m_latestEntity = newTileViewModel.Entity;
-            m_latestConnectionId = entitySelectionProperties.ConnectionId;
+            m_latestConnectionId = Guid.Empty;
         }
 
         #endregion

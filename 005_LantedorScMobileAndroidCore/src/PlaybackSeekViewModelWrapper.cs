@@ -152,7 +152,7 @@ namespace Lantedor.ScMobile.Android.Core
         public PlaybackSeekViewModelWrapper(
             INavigationProvider navigationProvider, Camera camera,
             DateTime defaultSeekTimeLocalToDeviceUtc, string cameraSecurityCenterTimezoneId,
-            Action<DateTime> callback, Guid connectionId, double availableWidthPixels)
+            Action<DateTime> callback, double availableWidthPixels)
             : base(navigationProvider)
         {
             m_availableWidthPixels = availableWidthPixels;
@@ -161,7 +161,7 @@ namespace Lantedor.ScMobile.Android.Core
             // three result lists are filled.
             m_sequenceQueryState = new TimelineDataQueryResult(TimelineDataQueryState.None, DateTime.MinValue, DateTime.MinValue);
 
-            m_viewModel = new PlaybackCameraTileViewModel(camera, new DateTime(), connectionId);
+            m_viewModel = new PlaybackCameraTileViewModel(camera, new DateTime());
             m_viewModel.CameraTimeZoneId = cameraSecurityCenterTimezoneId;
 
             // A default DateTime means no seek time was supplied, so the seek starts at the
@@ -231,19 +231,8 @@ namespace Lantedor.ScMobile.Android.Core
         private void OnQueryCameraPlaybackSequencesRestApiSuccess(CameraPlaybackSequencesCommandResult cameraPlaybackSequencesCommandResult, DateTime utcQueryFrom, DateTime utcQueryTo)
         {
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
-            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(seq =>
-            {
-                seq.TrackSequences.Boundaries.ForEach(range =>
-                {
-                    // Ranges no longer than BlockMinimumDuration are dropped, so only blocks of
-                    // some minimum length are drawn.
-                    if (range.EndTime -
-                        range.StartTime > TimelineContainerViewWrapper.BlockMinimumDuration)
-                    {
-                        availablePlaybackSequences.Add(range);
-                    }
-                });
-            });
+            // The time ranges of all video sequences are flattened into one list.
+            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(seq => availablePlaybackSequences.AddRange(seq.VideoSequenceTimeRanges));
             m_sequenceQueryState.RecordingSequences = availablePlaybackSequences;
 
             UpdateTimelineDataIfReady();

@@ -999,7 +999,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// </summary>
         /// <param name="ev">Even args.</param>
         /// <returns>True if the parent view should not handle these events.</returns>
-        public override bool OnInterceptTouchEvent(MotionEvent ev)
+        public override bool OnInterceptTouchEvent(global::Android.Views.MotionEvent ev)
         {
             // This only records the touch state for the controls timer. The base result is
             // returned, so interception is unchanged.

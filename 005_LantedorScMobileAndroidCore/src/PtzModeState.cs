@@ -1,5 +1,6 @@
 using System.Xml.Serialization;
 using Lantedor.Mobile.Core.Data;
+using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Entities;
 
 namespace Lantedor.ScMobile.Android.Core
@@ -15,8 +16,18 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // The XML form is built from CameraSelectionProperties on each read, so the two
             // properties always stay in step.
-            get => CameraSelectionPropertiesHelper.XmlSerialize(CameraSelectionProperties);
-            set => CameraSelectionProperties = CameraSelectionPropertiesHelper.XmlDeserialize(value);
+            get => EntitySelectionPropertiesHelper.XmlSerialize(CameraSelectionProperties);
+            set => CameraSelectionProperties = EntitySelectionPropertiesHelper.XmlDeserialize(value) as CameraSelectionProperties;
+        }
+
+        /// <summary>
+        /// The camera in PTZ mode, selected live (PTZ works on live video).
+        /// </summary>
+        [XmlIgnore]
+        public IEntity Entity
+        {
+            get => CameraSelectionProperties?.Entity;
+            set => CameraSelectionProperties = new CameraSelectionProperties(value, true, new DateTimeInformation(System.DateTime.MinValue, null));
         }
 
         [XmlIgnore]

@@ -10,7 +10,7 @@ using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.Tracking;
 using Lantedor.ScMobile.Core.ViewModels;
-using Lantedor.ScMobile.Core.ViewModels;
+using Lantedor.ScMobile.Core.Entities;
 
 namespace Lantedor.ScMobile.Android.Core
 {

@@ -13,11 +13,15 @@ namespace Lantedor.ScMobile.Android.Core
 
         public CameraSelectionProperties CameraSelectionProperties { get; private set; }
 
-        public StartPtzModeEvent(object sender, EntityTileViewModel tileViewModel, CameraSelectionProperties cameraSelectionProperties)
+        /// <summary>
+        /// Without a selection, the tile's camera is selected live (PTZ works on live video).
+        /// </summary>
+        public StartPtzModeEvent(object sender, EntityTileViewModel tileViewModel, CameraSelectionProperties cameraSelectionProperties = null)
             : base(sender)
         {
             TileViewModel = tileViewModel;
-            CameraSelectionProperties = cameraSelectionProperties;
+            CameraSelectionProperties = cameraSelectionProperties
+                ?? new CameraSelectionProperties(tileViewModel.Entity, true, new DateTimeInformation(System.DateTime.MinValue, null));
         }
     }
 }

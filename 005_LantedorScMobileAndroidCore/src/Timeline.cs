@@ -379,7 +379,7 @@ namespace Lantedor.ScMobile.Android.Core
 			}
 		}
 
-		protected override void OnConfigurationChanged(Configuration newConfig)
+		protected override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
 		{
 			// A null list makes the next OnDraw schedule a rebuild.
 			m_tickMarkers = null; // There's a chance our tick markers won't fit anymore

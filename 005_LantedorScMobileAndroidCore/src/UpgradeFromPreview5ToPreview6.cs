@@ -1,5 +1,6 @@
 namespace Lantedor.ScMobile.Android.Core
 {
+    using Lantedor.ScMobile.Core;
     using System;
     using System.Xml.Linq;
 

@@ -10,6 +10,9 @@ namespace Lantedor.ScMobile.Android.Phone {
 		
 		public class String {
 			
+			// Used by LogOutMenuItem; added (no aapt value existed for it).
+			public const int LabelErrorLoggingOut = 2131034354;
+			
 			// aapt resource value: 0x7f0a00dc
 			public const int AddBookmarkTitle = 2131034332;
 			

@@ -18,6 +18,8 @@ namespace Lantedor.ScMobile.Core
         /// </summary>
         public string TimeZoneId { get; private set; }
 
+        public DateTimeInformation(DateTime dateTime) : this(dateTime, null) { }
+
         /// <summary>
         /// Initializes a new instance of type <see cref="DateTimeInformation"/>
         /// </summary>

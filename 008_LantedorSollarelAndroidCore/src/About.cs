@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Lantedor.Mobile.Core.Android;
-using Lantedor.Mobile.Core.Android.Binding;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.IoC;
 using System;

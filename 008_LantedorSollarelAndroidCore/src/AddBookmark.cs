@@ -5,11 +5,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Lantedor.Mobile.Core.Android;
-using Lantedor.Mobile.Core.Android.Binding;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Sollarel.Mobile.Core.Services;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 
 namespace Lantedor.Sollarel.Android.Core

@@ -177,7 +177,7 @@ namespace Lantedor.Sollarel.Android.Core
                     ICommonViewsProvider viewsProvider = DependencyResolver.Container.Resolve<ICommonViewsProvider>();
                     // The session is cleared before the login page starts, so the new page never
                     // sees the stale credentials.
-                    DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>().ForceLogout(pauseSync: false);
+                    DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>().ForceLogout(false);
 
                     // The application context has no task of its own, so NewTask is needed when
                     // starting an activity from it.

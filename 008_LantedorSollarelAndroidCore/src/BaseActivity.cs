@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,19 +14,13 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Lantedor.Mobile.Core.Android.Services;
 using Lantedor.Mobile.Core.Data;
-using Lantedor.Mobile.Core.Feedback;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.Missions;
 using Lantedor.ScMobile.Core.Common;
-using Lantedor.Sollarel.Android.Base.Common;
 using Lantedor.Sollarel.Android.Core.Menu;
 using Lantedor.Sollarel.Android.Core.Notifications;
-using Lantedor.Sollarel.Android.Core.Settings;
 using Lantedor.Sollarel.Mobile.Core;
 using Lantedor.Mobile.Core.Android.Data;
-using Lantedor.Sollarel.Mobile.Core.Cameras;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Exception = System.Exception;
 
@@ -99,7 +94,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             // Register the view provider here.
             ViewsProvider = DependencyResolver.Container.Resolve<ICommonViewsProvider>();
-            CurrentEntityBrowserLevel = SollarelEntityBrowserLevel.Sites;
+            CurrentEntityBrowserLevel = SollarelEntityBrowserLevel.UserSites;
         }
 
         public Context CurrentContext => this;

@@ -49,7 +49,7 @@ namespace Lantedor.Sollarel.Android.Core
 		public SollarelEntityBrowserLevel CurrentLevel
 		{
 			// Site is the default level when no list model is set.
-			get { return m_entityListModel != null ? m_entityListModel.CurrentLevel : SollarelEntityBrowserLevel.Site; }
+			get { return m_entityListModel != null ? m_entityListModel.CurrentLevel : SollarelEntityBrowserLevel.ClientAccounts; }
 		}
 
 		/// <summary>
@@ -184,17 +184,17 @@ namespace Lantedor.Sollarel.Android.Core
 		{
 			switch (entity.SollarelEntityType)
 			{
-				case SollarelEntityType.Site:
+				case SollarelEntityType.UserSite:
 					var siteEntity = entity as SollarelUserSiteEntity;
 
 					return Lantedor.Mobile.Core.Data.SerializationHelper.ToXml(siteEntity).ToString();
 
-				case SollarelEntityType.Client:
+				case SollarelEntityType.ClientAccount:
 					var clientAccountEntity = entity as SollarelClientAccountEntity;
 
 					return Lantedor.Mobile.Core.Data.SerializationHelper.ToXml(clientAccountEntity).ToString();
 
-				case SollarelEntityType.SecurityCenter:
+				case SollarelEntityType.SecurityCenterEntity:
 
 					var sdkEntity = entity as SollarelSecurityCenterEntity;
 					// A SecurityCenter-typed entity of another class serializes to an empty
@@ -224,7 +224,7 @@ namespace Lantedor.Sollarel.Android.Core
 		public bool CanNavigate(ISollarelEntity item)
 		{
 			
-			if (item.SollarelEntityType == SollarelEntityType.Site)
+			if (item.SollarelEntityType == SollarelEntityType.UserSite)
 			{
 				// The direct casts assume that an entity's type value always matches its class; if
 				// not, an InvalidCastException is thrown.
@@ -236,7 +236,7 @@ namespace Lantedor.Sollarel.Android.Core
 				return item.CanHaveChildren;
 			}
 
-			if (item.SollarelEntityType == SollarelEntityType.Client)
+			if (item.SollarelEntityType == SollarelEntityType.ClientAccount)
 			{
 				if (!((SollarelClientAccountEntity) item).IsAccessibleByParentAccount)
 				{

@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,7 +108,7 @@ namespace Lantedor.Sollarel.Android.Core
             // m_disposed turns any later Dispose call into a no-op.
             if (!m_disposed)
             {
-                EventsBus.Unsubscribe(m_tokenCameraScheduleLoadCanceled);
+                EventsBus.Unsubscribe<CameraScheduleLoadCanceledEvent>(m_tokenCameraScheduleLoadCanceled);
                 m_tokenCameraScheduleLoadCanceled.Dispose();
                 m_disposed = true;
             }

@@ -76,7 +76,7 @@ namespace Lantedor.Sollarel.Android.Core
         
         protected override void OnDestroy()
         {
-            NotificationSettingsViewFragment.RequestsBus.Unsubscribe(m_tokenNotificationDirtyStateChanged);
+            NotificationSettingsViewFragment.RequestsBus.Unsubscribe<NotificationDirtyStateChanged>(m_tokenNotificationDirtyStateChanged);
             m_tokenNotificationDirtyStateChanged.Dispose();
             base.OnDestroy();
         }

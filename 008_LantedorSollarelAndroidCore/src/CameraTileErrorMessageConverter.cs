@@ -1,6 +1,5 @@
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.ScMobile.Core;
-using Lantedor.Sollarel.Mobile.Core.Utilities;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 
 namespace Lantedor.Sollarel.Android.Core

@@ -8,10 +8,11 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Lantedor.ScMobile.Core;
-using Lantedor.Sollarel.Mobile.Core.Utilities;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
+using CameraTileStateBase = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileStateBase;
+using CameraTileStateError = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileStateError;
+using CameraTileFailureReason = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileFailureReason;
 
-using AppResources = Lantedor.Sollarel.Mobile.Core.Resources.AppResources;
 using Lantedor.Mobile.Core.Android.Mvvm;
 
 namespace Lantedor.Sollarel.Android.Core
@@ -37,39 +38,39 @@ namespace Lantedor.Sollarel.Android.Core
 
                 switch (error.Reason)
                 {
-                    case CameraTileFailureReason.Playback_ServerNotAvailable:
+                    case CameraTileFailureReason.ServerError:
                         resourceId = Resource.String.CameraTileServerError;
                         break;
 
-                    case CameraTileFailureReason.Playback_ResolutionNotFound:
+                    case CameraTileFailureReason.NoBoundary:
                         resourceId = Resource.String.CameraTileNoBoundary;
                         break;
 
-                    case CameraTileFailureReason.General_NetworkNotReachable:
+                    case CameraTileFailureReason.NetworkNotReachable:
                         resourceId = Resource.String.RestFailureNetworkNotReachable;
                         break;
 
-                    case CameraTileFailureReason.General_ConnectionLost:
+                    case CameraTileFailureReason.LostConnection:
                         resourceId = Resource.String.CameraTileConnectionLost;
                         break;
 
-                    case CameraTileFailureReason.General_ServerInvalidCertificate:
+                    case CameraTileFailureReason.InvalidServerCertificate:
                         resourceId = Resource.String.RestFailureInvalidServerCertificate;
                         break;
 
-                    case CameraTileFailureReason.General_ServerNotUnauthorized:
+                    case CameraTileFailureReason.InvalidCredentials:
                         resourceId = Resource.String.RestFailureUnauthorized;
                         break;
 
-                    case CameraTileFailureReason.General_ServerCannotBeContacted:
+                    case CameraTileFailureReason.CannotContactServer:
                         resourceId = Resource.String.RestFailureCannotContactServer;
                         break;
 
-                    case CameraTileFailureReason.Failure_InsufficientPrivilegesLive:
+                    case CameraTileFailureReason.InsufficientLivePrivileges:
                         resourceId = Resource.String.CameraTileInsufficientLivePrivileges;
                         break;
 
-                    case CameraTileFailureReason.Failure_InsufficientPrivilegesPlayback:
+                    case CameraTileFailureReason.InsufficientPlaybackPrivileges:
                         resourceId = Resource.String.CameraTileInsufficientPlaybackPrivileges;
                         break;
 

@@ -3,8 +3,6 @@ using System.Globalization;
 using Android.App;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
-using Lantedor.Sollarel.Mobile.Core.Utilities;
-using Lantedor.Sollarel.Mobile.Core.Resources;
 
 namespace Lantedor.Sollarel.Android.Core
 {
@@ -24,14 +22,14 @@ namespace Lantedor.Sollarel.Android.Core
 
             switch (source.StateType)
             {
-                case CameraTileStateType.Initializing:
+                case CameraTileStateType.Starting:
                     result = Application.Context.GetString(Resource.String.LabelCameraInitializing);
                     break;
 
                 // Initialized shares the connecting text, since the tile is still waiting on the
                 // server at that point.
-                case CameraTileStateType.Connecting:
-                case CameraTileStateType.Initialized:
+                case CameraTileStateType.Contacting:
+                case CameraTileStateType.None:
                     result = Application.Context.GetString(Resource.String.LabelCameraContactingServer);
                     break;
 
@@ -41,15 +39,15 @@ namespace Lantedor.Sollarel.Android.Core
                     result = Application.Context.GetString(Resource.String.LabelCameraPleaseWait);
                     break;
 
-                case CameraTileStateType.Offline:
+                case CameraTileStateType.CameraOffline:
                     result = Application.Context.GetString(Resource.String.LabelCameraOffline);
                     break;
 
-                case CameraTileStateType.PlaybackEnd:
+                case CameraTileStateType.Stopped:
                     result = Application.Context.GetString(Resource.String.LabelCameraStreamStopped);
                     break;
 
-                case CameraTileStateType.NotStarted:
+                case CameraTileStateType.CameraBlocked:
                     result = Application.Context.GetString(Resource.String.LabelCameraStreamBlocked);
                     break;
 
@@ -67,7 +65,7 @@ namespace Lantedor.Sollarel.Android.Core
                     result = Application.Context.GetString(Resource.String.LabelCameraNoVideo);
                     break;
 
-                case CameraTileStateType.Playback:
+                case CameraTileStateType.EndReached:
                     result = Application.Context.GetString(Resource.String.LabelCameraEndReached);
                     break;
 

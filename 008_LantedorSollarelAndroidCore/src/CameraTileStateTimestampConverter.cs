@@ -4,7 +4,6 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.Widget;
 using Lantedor.Mobile.Core.Android.Mvvm;
-using Lantedor.Mobile.Core.Android.Utilities;
 using Lantedor.ScMobile.Core;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 

@@ -5,7 +5,6 @@ using Android.Util;
 using Android.Views;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
-using Lantedor.Sollarel.Mobile.Core.Utilities;
 
 namespace Lantedor.Sollarel.Android.Core
 {

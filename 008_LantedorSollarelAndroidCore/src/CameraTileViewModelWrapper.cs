@@ -6,8 +6,6 @@ namespace Lantedor.Sollarel.Android.Core
     using System.Threading.Tasks;
     using Lantedor.Mobile.Core;
     using Lantedor.Mobile.Core.Android.Mvvm;
-    using Lantedor.Mobile.Core.Android.Receivers;
-    using Lantedor.Mobile.Core.Common;
     using Lantedor.Mobile.Core.Diagnostics;
     using Lantedor.Mobile.Core.IoC;
     using Lantedor.Mobile.Core.Messaging;
@@ -18,9 +16,13 @@ namespace Lantedor.Sollarel.Android.Core
     using Lantedor.ScMobile.Core.RestCommands;
     using Lantedor.ScMobile.Core.Tracking;
     using Lantedor.Sollarel.Android.Core.Common;
-    using Lantedor.Sollarel.Mobile.Core.Messages;
     using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
     using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
+    using VideoFrameData = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.VideoFrameData;
+    using CameraTileStateBase = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileStateBase;
+    using CameraTileStateType = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType;
+    using StateChangedEventArgs = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.StateChangedEventArgs;
+    using FrameReceivedEventArgs = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.FrameReceivedEventArgs;
     using global::Android.App;
     using global::Android.Content;
     using global::Android.Content.PM;
@@ -340,7 +342,7 @@ namespace Lantedor.Sollarel.Android.Core
                     var viewModel = this.ViewModel;
 
                     // Reports Initialized while no view model is attached.
-                    return viewModel == null ? CameraTileStateType.Initialized : viewModel.StateType;
+                    return viewModel == null ? CameraTileStateType.None : viewModel.StateType;
                 }
             }
         }
@@ -393,10 +395,10 @@ namespace Lantedor.Sollarel.Android.Core
             get
             {
                 var stateType = this.StateType;
-                return stateType != CameraTileStateType.Forbidden
-                    && stateType != CameraTileStateType.NotFound
-                    && stateType != CameraTileStateType.ServerSideStreamingError
-                    && stateType != CameraTileStateType.NetworkError;
+                return stateType != CameraTileStateType.Error
+                    && stateType != CameraTileStateType.Error
+                    && stateType != CameraTileStateType.Error
+                    && stateType != CameraTileStateType.Error;
             }
         }
 
@@ -804,7 +806,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                 // When video starts streaming, the stream is matched to the current view size,
                 // except in digital zoom.
-                if (eventArgs.StateType == CameraTileStateType.StreamingVideo)
+                if (eventArgs.StateType == CameraTileStateType.Streaming)
                 {
                     var currentSize = this.m_currentViewSize;
                     if (currentSize != null && this.ViewModel.IsActive && !this.DigitalZoom)
@@ -815,7 +817,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                 // Adaptive streaming recomputes the resolution: the camera maximum in digital
                 // zoom, the view size otherwise.
-                if (eventArgs.StateType == CameraTileStateType.AdaptiveStreaming && this.ViewModel.IsActive)
+                if (eventArgs.StateType == CameraTileStateType.Streaming && this.ViewModel.IsActive)
                 {
                     if (this.DigitalZoom)
                     {
@@ -1074,7 +1076,7 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 if (this.ViewModel != null)
                 {
-                    if (ViewModel.StateType == CameraTileStateType.NoRights || ViewModel.StateType == CameraTileStateType.Disabled)
+                    if (ViewModel.StateType == CameraTileStateType.Error || ViewModel.StateType == CameraTileStateType.CameraBlocked)
                     {
                         var viewModel = DetachViewModel();
                         viewModel?.Dispose();
@@ -1267,7 +1269,7 @@ namespace Lantedor.Sollarel.Android.Core
                     });
                 }
 
-                this.ViewModel.SetNextState(CameraTileStateType.Initialized);
+                this.ViewModel.SetNextState(CameraTileStateType.None);
                 this.ViewModel.Stream().ContinueWith(t => Logger.TraceWarning(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
         }

@@ -78,14 +78,14 @@ namespace Lantedor.Sollarel.Android.Core
             return ToShortDate(dateTime) + " " + ToShortTime(dateTime);
         }
 
-        public static string ToLongTime(DateTime dateTime)
+        public static string ToLongTime(this DateTime dateTime)
         {
             // The .NET "tt" designator uses the current culture, while the date part uses
             // Android's locale format.
             return s_is24H.Value ? dateTime.ToString("H:mm:ss") : dateTime.ToString("h:mm:ss tt");
         }
 
-        public static string ToShortDate(DateTime dateTime)
+        public static string ToShortDate(this DateTime dateTime)
         {
             return s_shortDateFormat.Value.Format(ConvertToJavaDate(dateTime));
         }

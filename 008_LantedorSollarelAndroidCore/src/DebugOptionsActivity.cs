@@ -4,10 +4,8 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
-using Lantedor.Sollarel.Android.Base.DebugMode.Logic;
 using Lantedor.Sollarel.Android.Core.Notifications;
 using Lantedor.Mobile.Core.Android.Data;
-using Lantedor.Mobile.Core.Android.Views;
 
 namespace Lantedor.Sollarel.Android.Core
 {

@@ -38,6 +38,18 @@ namespace Lantedor.Sollarel.Android.Core
 
         public String Type => "Android";
 
+        // Name and PhoneNumber as in the ScMobile copy of this class (IDeviceInfo asks for them).
+        public String PhoneNumber => ((global::Android.Telephony.TelephonyManager)m_context.GetSystemService(Context.TelephonyService)).Line1Number;
+
+        public String Name
+        {
+            get
+            {
+                global::Android.Accounts.Account[] accounts = global::Android.Accounts.AccountManager.Get(m_context).GetAccountsByType("com.google");
+                return accounts.Length == 0 ? string.Empty : accounts[0].Name;
+            }
+        }
+
         /// <summary>
         /// Retrieves the Unique Id of this device.
         /// </summary>

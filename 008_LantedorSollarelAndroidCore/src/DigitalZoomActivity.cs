@@ -1,7 +1,6 @@
 namespace Lantedor.Sollarel.Android.Core
 {
     using Lantedor.Mobile.Core.Android;
-    using Lantedor.Mobile.Core.Controls.Tiling;
     using Lantedor.Mobile.Core.Diagnostics;
     using Lantedor.Mobile.Core.IoC;
     using Lantedor.Sollarel.Mobile.Core;

@@ -214,7 +214,7 @@ namespace Lantedor.Sollarel.Android.Core
         private void FireDeltaMagnification(float deltaMagnification)
         {
             var listener = m_listener;
-            if (listener != null && m_cameraState == CameraTileStateType.Playing)
+            if (listener != null && m_cameraState == CameraTileStateType.Streaming)
             {
                 listener.OnMagnificationChanged(deltaMagnification);
             }
@@ -223,7 +223,7 @@ namespace Lantedor.Sollarel.Android.Core
         private void FireDeltaMove(View view, float deltaXpx, float deltaYpx)
         {
             var listener = m_listener;
-            if (listener != null && m_cameraState == CameraTileStateType.Playing)
+            if (listener != null && m_cameraState == CameraTileStateType.Streaming)
             {
                 var viewWidth = view.Width;
                 var viewHeight = view.Height;
@@ -242,7 +242,7 @@ namespace Lantedor.Sollarel.Android.Core
         private void FireMagnificationStart(float focusX, float focusY)
         {
             var listener = m_listener;
-            if (listener != null && m_cameraState == CameraTileStateType.Playing)
+            if (listener != null && m_cameraState == CameraTileStateType.Streaming)
             {
                 listener.OnMagnificationStart(focusX, focusY);
             }

@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -319,7 +320,7 @@ namespace Lantedor.Sollarel.Android.Core
 				return;
 
 			// A SecurityCenter entity is a camera, so it is selected rather than navigated into.
-			if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenter)
+			if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
 			{
 				var camera = sollarelEntity as SollarelSecurityCenterEntity;
 

@@ -560,7 +560,7 @@ namespace Lantedor.Sollarel.Android.Core
                     }
                     else
                     {
-                        ScMobileTracker.SendSearchDuration(m_stopwatch.Elapsed, string.IsNullOrEmpty(errorMessage) ? TaskCompletionType.Success : TaskCompletionType.Failed);
+                        ScMobileTracker.SendSearchDuration(m_stopwatch.Elapsed, string.IsNullOrEmpty(errorMessage) ? TaskCompletionType.Success : TaskCompletionType.Failure);
                     }
 
                 }

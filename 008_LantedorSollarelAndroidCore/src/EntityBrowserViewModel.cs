@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// <summary>
         /// Falls back to Account when no list model is set.
         /// </summary>
-        public SollarelEntityBrowserLevel CurrentLevel => m_entityListModel?.CurrentLevel ?? SollarelEntityBrowserLevel.Account;
+        public SollarelEntityBrowserLevel CurrentLevel => m_entityListModel?.CurrentLevel ?? SollarelEntityBrowserLevel.SecurityCenterEntity;
 
         public Guid CurrentMobileConnectionId => m_entityListModel.CurrentMobileConnectionId;
 
@@ -132,7 +133,7 @@ namespace Lantedor.Sollarel.Android.Core
         public bool CanNavigate(ISollarelEntity item)
         {
             // Account entity
-            if (item.SollarelEntityType == SollarelEntityType.Account)
+            if (item.SollarelEntityType == SollarelEntityType.ClientAccount)
             {
                 // A suspended account stays listed but cannot be opened.
                 if (((SollarelUserSiteEntity)item).IsAccountSuspended)
@@ -144,7 +145,7 @@ namespace Lantedor.Sollarel.Android.Core
             }
 
             // Site entity
-            if (item.SollarelEntityType == SollarelEntityType.Site)
+            if (item.SollarelEntityType == SollarelEntityType.UserSite)
             {
                 if (!((SollarelClientAccountEntity)item).IsAccessibleByParentAccount)
                 {
@@ -181,7 +182,7 @@ namespace Lantedor.Sollarel.Android.Core
                     // At the root the list model's own parent is used.
                     currentParentEntity = m_entityListModel.ParentEntity;
                 }
-                else if (currentParentEntity.SollarelEntityType == SollarelEntityType.Account && m_entityListModel.ParentEntity != null && m_entityListModel.ParentEntity.SollarelEntityType == SollarelEntityType.Site)
+                else if (currentParentEntity.SollarelEntityType == SollarelEntityType.ClientAccount && m_entityListModel.ParentEntity != null && m_entityListModel.ParentEntity.SollarelEntityType == SollarelEntityType.UserSite)
                 {
                     // If the path ends at an Account while the list model's parent is a Site,
                     // paging continues under that Site.
@@ -190,7 +191,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                 // Site children are requested by item offset: page 2 with PageSize 20 skips 40.
                 // For any other parent the page index itself is passed, 2 in the same case.
-                if (currentParentEntity != null && currentParentEntity.SollarelEntityType == SollarelEntityType.Site)
+                if (currentParentEntity != null && currentParentEntity.SollarelEntityType == SollarelEntityType.UserSite)
                 {
                     skip = CurrentPage * m_entityListModel.PageSize;
                 }
@@ -328,7 +329,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             foreach (var entity in m_entities)
             {
-                if (entity != null && entity.SollarelEntityType == SollarelEntityType.SecurityCenter)
+                if (entity != null && entity.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
                 {
                     if ((entity as SollarelSecurityCenterEntity).SecurityCenterEntity.Guid.Equals(cameraGuid))
                     {
@@ -360,7 +361,7 @@ namespace Lantedor.Sollarel.Android.Core
                 return false;
             }
 
-            if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenter)
+            if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
             {
                 var securityEntity = sollarelEntity as SollarelSecurityCenterEntity;
                 // With EntitySelector and CameraNotificationSelector, SelectItem toggles, so a
@@ -418,11 +419,11 @@ namespace Lantedor.Sollarel.Android.Core
         {
             switch (entity.SollarelEntityType)
             {
-                case SollarelEntityType.Account:
+                case SollarelEntityType.ClientAccount:
                     return (entity as SollarelUserSiteEntity).ToXml().ToString();
-                case SollarelEntityType.Site:
+                case SollarelEntityType.UserSite:
                     return (entity as SollarelClientAccountEntity).ToXml().ToString();
-                case SollarelEntityType.SecurityCenter:
+                case SollarelEntityType.SecurityCenterEntity:
                     var item  = entity as SollarelSecurityCenterEntity;
                     if (item != null)
                     {

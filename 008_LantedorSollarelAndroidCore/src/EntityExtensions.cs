@@ -65,11 +65,11 @@ namespace Lantedor.Sollarel.Android.Core
         {
             string title = string.Empty;
 
-            if (entity.SollarelEntityType == SollarelEntityType.Account)
+            if (entity.SollarelEntityType == SollarelEntityType.ClientAccount)
             {
                 title = ((SollarelUserSiteEntity)entity).AccountName;
             }
-            else if (entity.SollarelEntityType == SollarelEntityType.Site)
+            else if (entity.SollarelEntityType == SollarelEntityType.UserSite)
             {
                 title = ((SollarelClientAccountEntity)entity).AccountName;
             }

@@ -111,7 +111,7 @@ namespace Lantedor.Sollarel.Android.Core
                 {
                     RunOnUiThread(() =>
                     {
-                        string seekType = DependencyResolver.Container.Resolve<ICommonViewsProvider>().PlaybackSeekType;
+                        var seekType = DependencyResolver.Container.Resolve<ICommonViewsProvider>().PlaybackSeekType;
                         NavigationProvider.NavigateToActivity(seekType, listParams);
                     });
                 }
@@ -149,7 +149,7 @@ namespace Lantedor.Sollarel.Android.Core
                 }
             }
 
-            string oldSeekType = DependencyResolver.Container.Resolve<ICommonViewsProvider>().OldPlaybackSeekType;
+            var oldSeekType = DependencyResolver.Container.Resolve<ICommonViewsProvider>().OldPlaybackSeekType;
             NavigationProvider.NavigateToActivity(oldSeekType, listParams);
         }
         

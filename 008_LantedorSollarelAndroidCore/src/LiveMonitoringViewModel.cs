@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -204,16 +205,16 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 if (disposing)
                 {
-                    RequestsBus.Unsubscribe(m_tokenEntitySelected);
+                    RequestsBus.Unsubscribe<EntitySelectedEvent>(m_tokenEntitySelected);
                     m_tokenEntitySelected.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenEntityUnselected);
+                    RequestsBus.Unsubscribe<EntityUnselectedEvent>(m_tokenEntityUnselected);
                     m_tokenEntityUnselected.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenOrientationChanged);
+                    RequestsBus.Unsubscribe<OrientationChangedEvent>(m_tokenOrientationChanged);
                     m_tokenOrientationChanged.Dispose();
 
-                    RequestsBus.Unsubscribe(m_tokenEntityDropped);
+                    RequestsBus.Unsubscribe<EntityDroppedEvent>(m_tokenEntityDropped);
                     m_tokenEntityDropped.Dispose();
 
                     m_currentTileViewModels.ForEach(t =>
@@ -451,7 +452,7 @@ namespace Lantedor.Sollarel.Android.Core
                         // The tile is built with a fresh selection property with plugged set and
                         // DateTime.MinValue, keeping only the entity and connection id from the
                         // event.
-                        var selectionProperty = new CameraSelectionProperties(selectedEvent.EntitySelectionProperty.Entity, plugged: true, DateTime.MinValue, selectedEvent.EntitySelectionProperty.ConnectionId);
+                        var selectionProperty = new CameraSelectionProperties(selectedEvent.EntitySelectionProperty.Entity, true, DateTime.MinValue, ((CameraSelectionProperties)selectedEvent.EntitySelectionProperty).ConnectionId);
                         var tvm = TileViewModelFactory.Build(NavigationProvider, selectionProperty, RequestsBus);
                         AddTileModel(tileIndex, tvm);
     

@@ -10,11 +10,6 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.ScMobile.Core.Frameworks.Mvvm.Messaging.Requests;
-using Lantedor.Sollarel.Android.Core.ViewUtils;
-using Lantedor.Sollarel.Mobile.ConnectionManagement;
-using Lantedor.Sollarel.Mobile.Core.REST;
-using Lantedor.Sollarel.Mobile.Core.Resources;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 

@@ -1,11 +1,9 @@
 using System;
 
-using Lantedor.ScMobile.Core.Frameworks.Mvvm.Messaging.Requests;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.Sollarel.Mobile.ConnectionManagement;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 
 namespace Lantedor.Sollarel.Android.Core

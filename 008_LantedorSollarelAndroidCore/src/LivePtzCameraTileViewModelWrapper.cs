@@ -18,7 +18,7 @@ namespace Lantedor.Sollarel.Android.Core
     /// <summary>
     /// Provides a PTZ camera specilized data bindings.
     /// </summary>
-    public class LivePtzCameraTileViewModelWrapper : LiveCameraTileViewModelWrapper, ILivePtzCameraTileViewModelWrapper
+    public class LivePtzCameraTileViewModelWrapper : LiveCameraTileViewModelWrapper, ILivePtzCameraTileViewModelWrapper, IPtzGesturesListener
     {
         private readonly string m_messagePtzExecutionFailed;
         private readonly string m_messagePtzFailed;

@@ -16,7 +16,6 @@ using Lantedor.Mobile.Core.Logging;
 using Lantedor.ScMobile.Core.Entities;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
-using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.Wrappers;
 using Java.Interop;
 using SlidingPaneLayout = Android.Support.V4.Widget.SlidingPaneLayout;
 using Console = System.Console;
@@ -408,7 +407,7 @@ namespace Lantedor.Sollarel.Android.Core
         {
             // Digital zoom starts only from a live, non-zoomed state. Taps in any other state are
             // ignored.
-            if (!ViewModel.DigitalZoom && m_viewModel.StateType == CameraTileStateType.Live)
+            if (!ViewModel.DigitalZoom && m_viewModel.StateType == CameraTileStateType.Streaming)
             {
                 m_viewModel.StartDigitalZoomCommand.Execute();
             }
@@ -430,7 +429,7 @@ namespace Lantedor.Sollarel.Android.Core
             //(last drawn content is erased). We need SetImageBitmap to always be called with an actual drawable.
             switch (gesture)
             {
-                case PtzGesture.Zoom:
+                case PtzGesture.Pinch:
                     DrawZoomCircleForPtzPinch(ptzSurface, finger1, finger2);
                     break;
             }

@@ -560,7 +560,7 @@ namespace Lantedor.Sollarel.Android.Core
         {
             // Zoom starts only on a frame that is rendering and not already zoomed. Repeated
             // double taps while zoomed do nothing.
-            if (!ViewModel.DigitalZoom && m_viewModel.StateType == CameraTileStateType.Rendering)
+            if (!ViewModel.DigitalZoom && m_viewModel.StateType == CameraTileStateType.Streaming)
             {
                 m_viewModel.StartDigitalZoomCommand.Execute();
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -31,7 +32,7 @@ namespace Lantedor.Sollarel.Android.Core
         {
             get
             {
-                CurrentSollarelCredentials sollarelCredentials =
+                ISollarelLoginCredentials sollarelCredentials =
                     DependencyResolver.Container.Resolve<ISollarelAuthenticationProvider>()?.CurrentSollarelCredentials;
                 return sollarelCredentials != null;
             }

@@ -104,10 +104,6 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 case EntityType.Camera:
                     return true;
-                case EntityType.VideoUnit:
-                    return false;
-                case EntityType.OutputEvent:
-                case EntityType.DigitalInput:
                 case EntityType.Door:
                     return false;
                 // Any entity type not listed throws instead of returning false, so a new

@@ -231,7 +231,7 @@ namespace Lantedor.Sollarel.Android.Core
                 {
                     // if the entity browser is already at the root level
                     string exitMessage = DependencyResolver.Container.Resolve<IWhiteLabelProvider>().Strings.MessageConfirmationExit;
-                    MessageBox messageBox = MessageBox.Create(NavigationProvider.CurrentContext, exitMessage, Resource.Drawable.warning,
+                    var messageBox = MessageBox.Create(NavigationProvider.CurrentContext, exitMessage, Resource.Drawable.warning,
                                 Resource.String.LabelYesButton, (b, d) => Activity.MoveTaskToBack(true),
                                 Resource.String.LabelNoButton, (b, d) => { });
                     messageBox.Show();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Lantedor.Mobile.Core.Android.Mvvm;
-using Lantedor.Sollarel.Android.Controls;
-using Lantedor.Sollarel.Mobile.Core.Providers;
 
 using Android.App;
 using Android.Content;

@@ -38,7 +38,7 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 HandleRestApiError(loginResult, context);
             }
-            else if (loginResult.UserRole == SollarelUserRole.Unsupported)
+            else if (loginResult.UserRole == SollarelUserRole.Undefined)
             {
                 context.SetErrorState(LoginFailureReason.UnsupportedUserRole);
             }

@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,7 +82,7 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 // Items are added in list order; an IconId of zero or less means the item has no
                 // icon.
-                var menuItem = menu.Add(Menu.None, item.Id, Menu.None, item.TextId);
+                var menuItem = menu.Add(global::Android.Views.Menu.None, item.Id, global::Android.Views.Menu.None, item.TextId);
                 menuItem.SetShowAsAction(item.ShowAsAction);
 
                 if (item.IconId > 0)

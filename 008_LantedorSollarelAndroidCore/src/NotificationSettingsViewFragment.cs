@@ -13,7 +13,6 @@ using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
 using Lantedor.ScMobile.Core.Common;
-using Lantedor.Sollarel.ViewModels;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Lantedor.Sollarel.Android.Core;
 using Lantedor.Sollarel.Android.Phone;
@@ -196,7 +195,7 @@ namespace Lantedor.Sollarel.Android.Core
             }
         }
 
-        public override void OnConfigurationChanged(Configuration newConfig)
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
         }
@@ -207,7 +206,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// </summary>
         public override void OnDestroy()
         {
-            RequestsBus.Unsubscribe(m_tokenCameraSelected);
+            RequestsBus.Unsubscribe<CameraSelectedEvent>(m_tokenCameraSelected);
             m_tokenCameraSelected.Dispose();
             m_cameraSelector.Dispose();
             base.OnDestroy();

@@ -10,6 +10,7 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Android.App;
 using Newtonsoft.Json;
+using Lantedor.Sollarel.Android.Core.Notifications;
 using static System.Enum;
 
 namespace Lantedor.Sollarel.Android.Core

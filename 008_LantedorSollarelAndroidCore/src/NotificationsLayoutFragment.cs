@@ -365,7 +365,7 @@ namespace Lantedor.Sollarel.Android.Core
                     Task.Factory.StartNew(async () =>
                     {
                         // Last operation is always load
-                        await LoadNotificationScheduleAsync(m_viewModel.SearchedEntity, NotificationSourceEventType.Inactive);
+                        await LoadNotificationScheduleAsync(m_viewModel.SearchedEntity, NotificationSourceEventType.MotionOn);
                     });
                     break;
                 case RestCallType.Save:
@@ -631,7 +631,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             catch (Exception ex)
             {
-                errorMessage = NotificationServiceErrorStatus.InternalServerError.GetDescription();
+                errorMessage = NotificationServiceErrorStatus.Unknown.GetDescription();
                 Logger.TraceError(ex);
             }
 
@@ -728,7 +728,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             catch (Exception ex)
             {
-                errorMessage = NotificationServiceErrorStatus.InternalServerError.GetDescription();
+                errorMessage = NotificationServiceErrorStatus.Unknown.GetDescription();
                 Logger.TraceError(ex);
             }
 
@@ -771,7 +771,7 @@ namespace Lantedor.Sollarel.Android.Core
             m_viewModel.SearchedEntity = cameraId;
             Task.Factory.StartNew(async () =>
              {
-                 await LoadNotificationScheduleAsync(cameraId, NotificationSourceEventType.Inactive);
+                 await LoadNotificationScheduleAsync(cameraId, NotificationSourceEventType.MotionOn);
              });
 
         }

@@ -29,7 +29,7 @@ namespace Lantedor.Sollarel.Android.Core
                     return false;
 
                 // Despite its name, this flag is true only at LevelFour.
-                var isLevelOne        = NavigationProvider.CurrentEntityBrowserLevel == SollarelEntityBrowserLevel.LevelFour;
+                var isLevelOne        = NavigationProvider.CurrentEntityBrowserLevel == SollarelEntityBrowserLevel.SecurityCenterEntity;
 
                 var roleAllowed       = true;
                 // With no parent entity the role check passes; with a parent, only an Admin role
@@ -37,7 +37,7 @@ namespace Lantedor.Sollarel.Android.Core
                 if( NavigationProvider.CurrentParentEntity != null)
                 {
                     roleAllowed       = false;
-                    SollarelUserRole role = SollarelUserRole.Unknown;
+                    SollarelUserRole role = SollarelUserRole.Undefined;
                     if( NavigationProvider.CurrentParentEntity.SollarelEntityType == SollarelEntityType.UserSite )
                     {
                         // The as-cast relies on the entity type matching its class; a mismatch
@@ -48,13 +48,13 @@ namespace Lantedor.Sollarel.Android.Core
                     {
                         role = (NavigationProvider.CurrentParentEntity as SollarelClientAccountEntity).UserRole;
                     }
-                    else if( NavigationProvider.CurrentParentEntity.SollarelEntityType == SollarelEntityType.MyCloudSystem )
+                    else if( NavigationProvider.CurrentParentEntity.SollarelEntityType == SollarelEntityType.Unknown )
                     {
-                        // A MyCloudSystem parent always counts as admin.
-                        role = SollarelUserRole.Admin;
+                        // A MyCloudSystem parent always counts as admin (010 knows no such entity: never met).
+                        role = SollarelUserRole.EndUser;
                     }
 
-                    if (role == SollarelUserRole.Admin)
+                    if (role == SollarelUserRole.EndUser)
                     {
                         roleAllowed = true;
                     }

@@ -17,6 +17,11 @@ using Lantedor.ScMobile.Core.Entities;
 using Lantedor.ScMobile.Core.RestCommands;
 using Lantedor.ScMobile.Core.RestCommands.Xml;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
+using VideoFrameData = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.VideoFrameData;
+using BufferingProgressEventArgs = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.BufferingProgressEventArgs;
+using VideoSequenceSkippedEventArgs = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.VideoSequenceSkippedEventArgs;
+using DateTimeInformation = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.DateTimeInformation;
+using EntityTileViewModel = Lantedor.Sollarel.Mobile.Core.ViewModels.EntityTileViewModel;
 
 namespace Lantedor.Sollarel.Android.Core {
     /// <summary>
@@ -385,7 +390,7 @@ namespace Lantedor.Sollarel.Android.Core {
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
             // The time ranges of all video sequences are flattened into one list. They are not
             // merged here.
-            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(vs => availablePlaybackSequences.AddRange(vs.TimeRanges));
+            cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(vs => availablePlaybackSequences.AddRange(vs.VideoSequenceTimeRanges));
             m_timelineDataQueryState.RecordingSequences = availablePlaybackSequences;
             UpdateTimelineDataIfReady();
         }

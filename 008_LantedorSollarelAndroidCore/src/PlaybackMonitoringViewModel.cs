@@ -165,9 +165,9 @@ namespace Lantedor.Sollarel.Android.Core
                         m_tileViewModel.Dispose();
                     }
 
-                    RequestsBus.Unsubscribe(m_tokenEntityDropped);
-                    RequestsBus.Unsubscribe(m_tokenEntitySelected);
-                    RequestsBus.Unsubscribe(m_tokenEntityUnselected);
+                    RequestsBus.Unsubscribe<EntityDroppedEvent>(m_tokenEntityDropped);
+                    RequestsBus.Unsubscribe<EntitySelectedEvent>(m_tokenEntitySelected);
+                    RequestsBus.Unsubscribe<EntityUnselectedEvent>(m_tokenEntityUnselected);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace Lantedor.Sollarel.Android.Core
                     // A paused playback tile of the same camera is kept as it is. Any other tile
                     // is replaced.
                     if (!existingViewModel.IsLive
-                        && existingViewModel.StateType == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Paused
+                        && existingViewModel.StateType == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Stopped
                         && existingViewModel.Entity.Guid.Equals(m_latestEntity.Guid))
                     {
                         
@@ -305,9 +305,8 @@ namespace Lantedor.Sollarel.Android.Core
                     var selP = new CameraSelectionProperties(
                         m_latestEntity,
                         isLive: false,
-                        selectedPlaybackTimestamp: m_latestTimestamp,
-                        connectionId: m_latestConnectionId,
-                        displayStreamButton: false);
+                        timestamp: m_latestTimestamp,
+                        connectionId: m_latestConnectionId);
 
                     // With isLive false and CameraSelectionProperties, the factory builds a
                     // PlaybackCameraTileViewModelWrapper, so the cast matches.
@@ -335,9 +334,8 @@ namespace Lantedor.Sollarel.Android.Core
                     new CameraSelectionProperties(
                         m_latestEntity,
                         isLive: false,
-                        selectedPlaybackTimestamp: m_latestTimestamp,
-                        connectionId: m_latestConnectionId,
-                        displayStreamButton: false) { });
+                        timestamp: m_latestTimestamp,
+                        connectionId: m_latestConnectionId) { });
             }
             else
             {
@@ -356,7 +354,7 @@ namespace Lantedor.Sollarel.Android.Core
             if (tileViewModel != null)
             {
                 var state = tileViewModel.StateType;
-                m_initiallyPaused = state == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Paused;
+                m_initiallyPaused = state == Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType.Stopped;
 
                 m_latestEntity = tileViewModel.Entity;
                 var lastFrameReceived = tileViewModel.LastFrameReceived;
@@ -543,9 +541,8 @@ namespace Lantedor.Sollarel.Android.Core
 
             var selP = new CameraSelectionProperties(entitySelectionProperties.Entity,
                 isLive: false,
-                selectedPlaybackTimestamp: viewModelTimestamp,
-                connectionId: entitySelectionProperties.ConnectionId,
-                displayStreamButton: false);
+                timestamp: viewModelTimestamp,
+                connectionId: ((CameraSelectionProperties)entitySelectionProperties).ConnectionId);
 
             var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
             newTileViewModel.OriginalEntity = m_originalEntity;
@@ -553,7 +550,7 @@ namespace Lantedor.Sollarel.Android.Core
             TileViewModel = newTileViewModel;
             m_latestTimestamp = viewModelTimestamp;
             m_latestEntity = newTileViewModel.Entity;
-            m_latestConnectionId = entitySelectionProperties.ConnectionId;
+            m_latestConnectionId = ((CameraSelectionProperties)entitySelectionProperties).ConnectionId;
         }
 
         #endregion

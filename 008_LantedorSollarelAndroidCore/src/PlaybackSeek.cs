@@ -9,7 +9,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Lantedor.Mobile.Core.Android;
 using Lantedor.Mobile.Core.Android.Mvvm;
-using Lantedor.Mobile.Core.Converters;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.ScMobile.Core.Entities;

@@ -9,8 +9,6 @@ using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.RestApi;
-using Lantedor.Mobile.Core.ViewModelWrappers;
-using Lantedor.Mobile.Core.ViewModels;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 
 namespace Lantedor.Sollarel.Android.Core
@@ -235,12 +233,12 @@ namespace Lantedor.Sollarel.Android.Core
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
             cameraPlaybackSequencesCommandResult.VideoSequences.ForEach(seq =>
             {
-                seq.TrackSequences.Boundaries.ForEach(range =>
+                seq.VideoSequenceTimeRanges.ForEach(range =>
                 {
                     // Ranges no longer than BlockMinimumDuration are dropped, so only blocks of
                     // some minimum length are drawn.
-                    if (range.EndTime -
-                        range.StartTime > TimelineContainerViewWrapper.BlockMinimumDuration)
+                    if (range.EndTimeUtc -
+                        range.StartTimeUtc > TimelineContainerViewWrapper.BlockMinimumDuration)
                     {
                         availablePlaybackSequences.Add(range);
                     }
@@ -496,5 +494,19 @@ namespace Lantedor.Sollarel.Android.Core
             else
                 TimeZoneAbbr = string.Empty;
         }
+    }
+}
+
+namespace Lantedor.Sollarel.Android.Core
+{
+    /// <summary>
+    /// Timeline drawing limits shared by the playback seek views.
+    /// </summary>
+    internal static class TimelineContainerViewWrapper
+    {
+        /// <summary>
+        /// Recording blocks this short or shorter are not drawn (the timeline queries at a one second precision).
+        /// </summary>
+        public static readonly System.TimeSpan BlockMinimumDuration = System.TimeSpan.FromSeconds(1);
     }
 }

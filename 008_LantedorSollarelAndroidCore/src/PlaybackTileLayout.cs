@@ -10,7 +10,6 @@ using Lantedor.Mobile.Core;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.ScMobile.Core.Entities;
-using Lantedor.Sollarel.Core.Messages.Enums;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 

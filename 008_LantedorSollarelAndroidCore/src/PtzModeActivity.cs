@@ -9,7 +9,6 @@ using Android.Widget;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.ScMobile.Core.Common;
-using Lantedor.Sollarel.Mobile.Core.TileLayoutFactory;
 
 namespace Lantedor.Sollarel.Android.Core
 {

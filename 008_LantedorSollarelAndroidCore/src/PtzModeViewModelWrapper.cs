@@ -6,7 +6,6 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.Extensions;
 using Lantedor.Mobile.Core.IoC;
 using Lantedor.Mobile.Core.Messaging;
-using Lantedor.Mobile.Core.ViewModelWrappers;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.Tracking;

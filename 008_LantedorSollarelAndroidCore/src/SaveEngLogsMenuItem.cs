@@ -10,12 +10,10 @@ using Lantedor.Mobile.Core;
 using Lantedor.Mobile.Core.Data;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.Tasks;
 using Android.Content.PM;
 using Android.Views;
 using Lantedor.Mobile.Core.RestApi;
 using Lantedor.ScMobile.Core.RestCommands.Xml;
-using Lantedor.Sollarel.Mobile.Core.RestCommands.Json;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Lantedor.ScMobile.Core.Authentication;
 

@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using Android.App;
 using Android.Content;
 using Android.Graphics;

@@ -39,7 +39,7 @@ namespace Lantedor.Sollarel.Android.Core
 		/// Call this method once to obtain the logical screen size from the platform resources.
 		/// </summary>
 		/// <param name="res">Object containing the device resources.</param>
-		public static void Initialize(Resources res)
+		public static void Initialize(global::Android.Content.Res.Resources res)
 		{
 			s_logicalScreenDensity = res.DisplayMetrics.Density;
 			s_displayMetrics = res.DisplayMetrics;

@@ -6,7 +6,6 @@ using Android.Support.V4.App;
 using Android.Views;
 using Lantedor.Mobile.Core.Android.Mvvm;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Sollarel.ViewModels;
 using Android.Widget;
 using  System.Linq.Expressions;
 

@@ -6,7 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using Resource = Lantedor.Sollarel.Android.Resource;
+using Resource = Lantedor.Sollarel.Android.Core.Resource;
 
 namespace Lantedor.Sollarel.Android.Core
 {

@@ -22,7 +22,7 @@ namespace Lantedor.Sollarel.Android.Core
 
         public Guid LatestCameraConnectionId { get; private set; }
 
-        public SwitchToLiveEvent(object sender, Camera originalCamera, Camera latestCamera, Guid latestCameraConnectionId, bool keepLatestCamera)
+        public SwitchToLiveEvent(object sender, Camera originalCamera, Camera latestCamera, Guid latestCameraConnectionId, bool keepLatestCamera = false)
             : base(sender)
         {            
             OriginalCamera = originalCamera;

@@ -110,10 +110,8 @@ namespace Lantedor.Sollarel.Android.Core
                 case EntityType.Camera:
                     return true;
 
-                case EntityType.Entrance:
                 case EntityType.Area:
                 case EntityType.Alarm:
-                case EntityType.Directory:
 
                     break;
                 default:

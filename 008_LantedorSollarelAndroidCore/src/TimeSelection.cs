@@ -16,6 +16,7 @@ using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.RestCommands.Xml;
+using MotionEvent = Lantedor.ScMobile.Core.RestCommands.Xml.MotionEvent;
 
 namespace Lantedor.Sollarel.Android.Core
 {

@@ -341,7 +341,7 @@ namespace Lantedor.Sollarel.Android.Core
             }
         }
 
-        protected override void OnConfigurationChanged(Configuration newConfig)
+        protected override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             // Ticks are dropped so they are rebuilt at the new size and label format.
             m_tickMarkers = null;

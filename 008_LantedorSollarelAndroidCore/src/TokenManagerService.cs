@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Firebase.Iid;
+using Lantedor.Sollarel.Android.Core.Notifications;
 
 namespace Lantedor.Sollarel.Android.Core
 {

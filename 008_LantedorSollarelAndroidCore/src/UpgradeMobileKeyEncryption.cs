@@ -1,3 +1,4 @@
+using Lantedor.Mobile.Core.Extensions;
 using System.Linq;
 using System.Xml.Linq;
 using Lantedor.Mobile.Core.Android.Security;

@@ -88,6 +88,14 @@ namespace Lantedor.Sollarel.Android.Core
 		/// This method is called when any value is stored on the persistent store.
 		/// </summary>
 		/// <param name="message">persistence changed message.</param>
+		/// <summary>
+		/// The state to save with the screen (null: nothing to save); wrappers with state override it.
+		/// </summary>
+		public virtual string GetStateData()
+		{
+			return null;
+		}
+
 		protected virtual void OnPersistenceChanged(PersistentDataChangedMessage<SollarelSettings> message)
 		{
 		}

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using Lantedor.Mobile.Common.Ccr;
-using Lantedor.Mobile.Common; // ZZTEMP
+using Lantedor.Mobile.Common;
 using Lantedor.Mobile.Common.Messages;
 
 

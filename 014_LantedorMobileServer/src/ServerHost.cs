@@ -68,6 +68,8 @@ namespace Lantedor.Mobile.Server
                 new SslWorkflow(),
                 androidPush,
                 new FeedbackConnectionWorkflow(),
+                new Lantedor.Mobile.Interop.Video.VideoWorkflow(),
+                new Lantedor.Mobile.Interop.Video.HttpStreaming.HttpStreamingServer(),
                 new RestApiWorkflow(),
                 new WebServer()
             });

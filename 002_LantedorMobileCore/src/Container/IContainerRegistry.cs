@@ -31,6 +31,4 @@ public interface IContainerRegistry
     IContainerRegistry Decorate<TInterface, TDecorator>() where TDecorator : TInterface;
 
     IContainerRegistry DecorateSingleton<TInterface, TDecorator>() where TDecorator : TInterface;
-
-    bool IsRegistered<TInterface>();
 }

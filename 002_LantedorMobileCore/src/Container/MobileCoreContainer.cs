@@ -108,8 +108,6 @@ public sealed class MobileCoreContainer : IContainerRegistry, IContainerProvider
         return this;
     }
 
-    public bool IsRegistered<TInterface>() => _container.IsRegistered(typeof(TInterface));
-
     public T Resolve<T>() => (T)_container.Resolve(typeof(T), DryIoc.IfUnresolved.Throw);
 
     public object Resolve(Type type) => _container.Resolve(type, DryIoc.IfUnresolved.Throw);

@@ -4,13 +4,13 @@ using System.Collections.Concurrent;
 namespace Lantedor.Mobile.Core.IoC
 {
     /// <summary>
-    /// Type-keyed registrations. A registered type is created on first resolve and kept, so every
-    /// resolve of the same interface hands out the same instance. Resolving an interface that is
-    /// not registered gives null, not an exception.
+    /// Type-keyed registrations. A registered type is created anew on every resolve (callers such as
+    /// the REST requests dispose what they resolve); a registered instance is handed out as it is.
+    /// Resolving an interface that is not registered gives null, not an exception.
     /// </summary>
     public class DependencyContainer : IDependencyContainer
     {
-        private readonly ConcurrentDictionary<Type, Lazy<object>> m_registrations = new ConcurrentDictionary<Type, Lazy<object>>();
+        private readonly ConcurrentDictionary<Type, Func<object>> m_registrations = new ConcurrentDictionary<Type, Func<object>>();
 
         public bool CanResolve<T>() where T : class {
             return CanResolve(typeof(T));
@@ -30,7 +30,7 @@ namespace Lantedor.Mobile.Core.IoC
         }
 
         public object ResolveType(Type type) {
-            return m_registrations.TryGetValue(type, out var registration) ? registration.Value : null;
+            return m_registrations.TryGetValue(type, out var registration) ? registration() : null;
         }
 
         public void RegisterType<TInterface, TToConstruct>()
@@ -42,15 +42,15 @@ namespace Lantedor.Mobile.Core.IoC
         public void RegisterType<TInterface, TToConstruct>(Action<TToConstruct> postCreateAction)
             where TInterface : class
             where TToConstruct : class, new() {
-            m_registrations[typeof(TInterface)] = new Lazy<object>(() => {
+            m_registrations[typeof(TInterface)] = () => {
                 var instance = new TToConstruct();
                 postCreateAction?.Invoke(instance);
                 return instance;
-            });
+            };
         }
 
         public void RegisterInstance<TInterface>(TInterface instance) where TInterface : class {
-            m_registrations[typeof(TInterface)] = new Lazy<object>(() => instance);
+            m_registrations[typeof(TInterface)] = () => instance;
         }
     }
 }

@@ -8,12 +8,13 @@ namespace Lantedor.Mobile.Core.Messaging
     /// <summary>
     /// In-process bus. Subscriptions hold their handler through a weak reference and are dropped
     /// once the handler is collected or the token disposed. Publish delivers to the subscriptions
-    /// of the message's exact type.
+    /// of the message's exact type. The apps register the bus with RegisterType, which creates an
+    /// instance per resolve, so every instance shares one subscription table.
     /// </summary>
     public class DefaultMessageBus : IMessageBus
     {
-        private readonly object m_lock = new object();
-        private readonly Dictionary<Type, List<ISubscription>> m_subscriptions = new Dictionary<Type, List<ISubscription>>();
+        private static readonly object m_lock = new object();
+        private static readonly Dictionary<Type, List<ISubscription>> m_subscriptions = new Dictionary<Type, List<ISubscription>>();
 
         public SubscriptionToken Subscribe<TMessage>(IWeakReferenceSubscriptionHandler<TMessage> deliveryHandler) where TMessage : InternalMessage
         {

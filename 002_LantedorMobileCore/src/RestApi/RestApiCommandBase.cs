@@ -10,9 +10,9 @@ using Lantedor.Mobile.Core.RestApi.Commands;
 namespace Lantedor.Mobile.Core.RestApi
 {
 	/// <summary>
-	/// Common part of the REST commands: the target (base URL + sub URL), the timeout and the
-	/// default headers handed to each request. ChannelId is the value of the Channel-Id header,
-	/// if the caller sets one.
+	/// Common part of the REST commands: the target (base URL + sub URL + query string parameters,
+	/// in the order added), the timeout and the default headers handed to each request. ChannelId
+	/// is the value of the Channel-Id header, if the caller sets one.
 	/// </summary>
 	public abstract class RestApiCommandBase<T> : IRestApiCommand<T> where T : class
 	{
@@ -25,6 +25,8 @@ namespace Lantedor.Mobile.Core.RestApi
 		public TimeSpan Timeout { get; private set; }
 
 		public IDictionary<string, IEnumerable<string>> DefaultRequestHeaders { get; private set; }
+
+		public IDictionary<string, string> QueryStringParameters { get; } = new Dictionary<string, string>();
 
 		public string ChannelId
 		{
@@ -54,7 +56,16 @@ namespace Lantedor.Mobile.Core.RestApi
 
 		public virtual Uri GetFullUri()
 		{
-			return new Uri(BaseUrl, SubUrl);
+			var uri = new Uri(BaseUrl, SubUrl);
+			if (QueryStringParameters.Count == 0)
+			{
+				return uri;
+			}
+
+			var query = string.Join("&", QueryStringParameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? string.Empty)));
+			var builder = new UriBuilder(uri);
+			builder.Query = string.IsNullOrEmpty(builder.Query) ? query : builder.Query.TrimStart('?') + "&" + query;
+			return builder.Uri;
 		}
 
 		/// <summary>

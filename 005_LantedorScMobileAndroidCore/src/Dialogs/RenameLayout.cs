@@ -120,7 +120,7 @@ namespace Lantedor.ScMobile.Android.Core.Dialogs
         {
             if (ViewModel == null)
             {
-                Android.Widget.Toast.MakeText(this, string.Format(this.Resources.GetString(Resource.String.LayoutCouldNotBeSaved), m_inputBox.Text), Android.Widget.ToastLength.Long).Show();
+                global::Android.Widget.Toast.MakeText(this, string.Format(this.Resources.GetString(Resource.String.LayoutCouldNotBeSaved), m_inputBox.Text), global::Android.Widget.ToastLength.Long).Show();
                 Logger.TraceWarning("View model is null, could not confirm the rename of the layout.");
                 return;
             }
@@ -186,7 +186,7 @@ namespace Lantedor.ScMobile.Android.Core.Dialogs
             }
             else
             {
-                Android.Widget.Toast.MakeText(this, string.Format(this.Resources.GetString(Resource.String.LayoutCouldNotBeSaved), newLayoutName), Android.Widget.ToastLength.Long).Show();
+                global::Android.Widget.Toast.MakeText(this, string.Format(this.Resources.GetString(Resource.String.LayoutCouldNotBeSaved), newLayoutName), global::Android.Widget.ToastLength.Long).Show();
                 SetDialogEnabledState(true);
             }
         }

@@ -50,5 +50,8 @@ namespace Lantedor.ScMobile.Core.Entities
         [EnumMember]
         [StringValue(StringValue = "alarm")]
         Alarm,
+
+        // Entity kinds 005's lists name beside the ones above; the mobile server sends none of them.
+        Server, IOLinkable, Archive, Exit, LogicalView
     }
 }

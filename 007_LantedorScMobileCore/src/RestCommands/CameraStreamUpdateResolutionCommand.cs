@@ -18,8 +18,8 @@ namespace Lantedor.ScMobile.Core.RestCommands
     {
         #region Constructors
 
-        public CameraStreamUpdateResolutionCommand(ConnectionInfo connectionInfo,  Guid instanceId, Size desiredStreamSizeResolution)
-            : base(connectionInfo, GetSubUrl(instanceId), GetPayload(desiredStreamSizeResolution))
+        public CameraStreamUpdateResolutionCommand(ConnectionInfo connectionInfo,  Guid instanceId, Size desiredStreamSizeResolution, string serverId = null)
+            : base(connectionInfo, GetSubUrl(instanceId), GetPayload(desiredStreamSizeResolution), serverId)
         {
         }
 

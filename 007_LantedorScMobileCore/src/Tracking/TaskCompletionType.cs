@@ -19,5 +19,6 @@ namespace Lantedor.ScMobile.Core.Tracking
         /// Specify the operation has been cancelled by the user.
         /// </summary>
         Cancelled = 0x02,
+        Error = Failure,
     }
 }

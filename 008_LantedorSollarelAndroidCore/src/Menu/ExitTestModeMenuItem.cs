@@ -40,7 +40,7 @@ namespace Lantedor.Sollarel.Android.Core.Menu
             }
         }
 
-        public ExitTestModeMenuItem(INavigationProvider navProvider) : base(navProvider, 1007, Resource.String.ExitMenuTestMode)
+        public ExitTestModeMenuItem(INavigationProvider navProvider) : base(navProvider, 1007, Resource.String.ExitMenuTestMode, 0, global::Android.Views.ShowAsAction.Never)
         {
             DependencyBuilderExtensions.ResolveAllDependencies(this);
         }

@@ -6,7 +6,6 @@ using Firebase.Messaging;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.Extensions;
 using Lantedor.Mobile.Core.IoC;
-using Lantedor.Mobile.Core.IoC.ServiceLocation;
 using Lantedor.Mobile.Core.Data;
 using Lantedor.Sollarel.Mobile.Core.Common;
 using Android.App;
@@ -72,7 +71,7 @@ namespace Lantedor.Sollarel.Android.Core.Notifications
                 if (NotificationsHelper.GetNotificationActionType(message.Data, out actionType))
                 {
                     bool handleMessage = true;
-                    if (actionType == NotificationActionType.Unknown)
+                    if (actionType == NotificationActionType.unknown)
                     {
                         handleMessage = false;
                         Logger.TraceWarning("NotificationListenerService : Notification has an unknown type and is not handled");

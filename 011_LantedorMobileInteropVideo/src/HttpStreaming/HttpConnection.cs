@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.Diagnostics.Logging;
-using Lantedor.Mobile.Net.Http;
 
 namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 {

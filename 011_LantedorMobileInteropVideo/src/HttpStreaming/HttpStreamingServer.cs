@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -357,7 +358,8 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
                 UriTemplateMatch result = m_uriTemplates.MatchSingle(context.Request.Url);
                 if (result != null)
                 {
-                    var handler = (IStreamingHandler)result.Data;
+                    // Mono's MatchSingle leaves Data null: the handler is then found by the matched template.
+                    var handler = (IStreamingHandler)(result.Data ?? m_uriTemplates.KeyValuePairs.First(pair => pair.Key == result.Template).Value);
 
                     if (handler.SessionRequired)
                     {
@@ -795,7 +797,8 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 
         #region Private readonly and events
 
-        private readonly UriTemplateTable m_uriTemplates = new UriTemplateTable();
+        // Mono's UriTemplateTable() leaves KeyValuePairs null: a base address is given here and replaced once the port is known.
+        private readonly UriTemplateTable m_uriTemplates = new UriTemplateTable(new Uri("http://localhost/"));
         private readonly List<IStreamingHandler> m_handlers = new List<IStreamingHandler>();
 
         // HTTP connections connected but not receiving data

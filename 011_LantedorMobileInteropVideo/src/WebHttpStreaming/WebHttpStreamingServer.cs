@@ -45,7 +45,8 @@ namespace Lantedor.Mobile.Interop.Video.WebHttpStreaming
         private readonly MessagePort<HttpStreamingConfiguration> m_httpStreamingConfigChangedPort =
             new MessagePort<HttpStreamingConfiguration>();
 
-        private readonly UriTemplateTable m_uriTemplates = new UriTemplateTable();
+        // Mono's UriTemplateTable() leaves KeyValuePairs null: a base address is given here and replaced once the port is known.
+        private readonly UriTemplateTable m_uriTemplates = new UriTemplateTable(new Uri("http://localhost/"));
 
         private bool m_disposed;
 
@@ -176,7 +177,8 @@ namespace Lantedor.Mobile.Interop.Video.WebHttpStreaming
                     {
                         context.Response.Headers.Add("Mobile-Server", m_serverId);
 
-                        IWebStreamingHandler handler = (IWebStreamingHandler)match.Data;
+                        // Mono's MatchSingle leaves Data null: the handler is then found by the matched template.
+                        IWebStreamingHandler handler = (IWebStreamingHandler)(match.Data ?? m_uriTemplates.KeyValuePairs.First(pair => pair.Key == match.Template).Value);
                         if (handler.SessionRequired)
                         {
                             ValidateSession(context, match, handler);

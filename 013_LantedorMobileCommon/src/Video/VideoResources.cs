@@ -10,10 +10,10 @@ namespace Lantedor.Mobile.Resources
     public sealed class StringId
     {
         public static readonly StringId CameraNotFound = new StringId(12);
-        public static readonly StringId VideoAdaptive = new StringId(1700);
-        public static readonly StringId PlaybackNoLaterArchiveAvailable = new StringId(1701);
-        public static readonly StringId ActivityTrailLiveVideoSourceDescription = new StringId(1702);
-        public static readonly StringId ActivityTrailPlaybackDescription = new StringId(1703);
+        public static readonly StringId VideoAdaptive = new StringId(2100);
+        public static readonly StringId PlaybackNoLaterArchiveAvailable = new StringId(2101);
+        public static readonly StringId ActivityTrailLiveVideoSourceDescription = new StringId(2102);
+        public static readonly StringId ActivityTrailPlaybackDescription = new StringId(2103);
 
         private StringId(int id)
         {
@@ -37,17 +37,17 @@ namespace Lantedor.Mobile.Resources
     public enum LanguageResourceEnum
     {
         CameraNotFound = 12,
-        AccessDenied = 1710,
-        AccessDeniedForPlayback = 1711,
-        EngineNotConnected = 1712,
-        ExceptionMessage = 1713,
-        VideoSourceMobileId = 1714
+        AccessDenied = 2110,
+        AccessDeniedForPlayback = 2111,
+        EngineNotConnected = 2112,
+        ExceptionMessage = 2113,
+        VideoSourceMobileId = 2114
     }
 
     /// <summary>Language resource ids used directly as numbers.</summary>
     public static class LanguageResource
     {
-        public const int VideoErrorSourceNotFound = 1715;
+        public const int VideoErrorSourceNotFound = 2115;
     }
 }
 
@@ -56,6 +56,6 @@ namespace Lantedor.Mobile.Common.Messages
     /// <summary>Language resource ids of the privilege errors.</summary>
     public enum PrivilegesErrorType
     {
-        CameraPtz = 1720
+        CameraPtz = 2120
     }
 }

@@ -95,6 +95,7 @@ namespace AndroidX.Biometric
 		public static class Authenticators
 		{
 			public const int BiometricStrong = 15;
+			public const int BiometricWeak = 255;
 		}
 	}
 

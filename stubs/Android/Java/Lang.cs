@@ -52,6 +52,32 @@ namespace Java.Lang
 		public override string ToString() => Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>A Java class: here the .NET type of the bound class.</summary>
+	public sealed class Class : Object
+	{
+		Class(Type type) { Type = type; }
+
+		internal Type Type { get; }
+
+		public static Class FromType(Type type) => new Class(type);
+
+		/// <summary>The class's name as the manifest lists it.</summary>
+		public string Name => Type.FullName;
+	}
+
+	public sealed class Integer : Object
+	{
+		readonly int m_value;
+
+		Integer(int value) { m_value = value; }
+
+		public static Integer ValueOf(int value) => new Integer(value);
+
+		public static explicit operator int(Integer value) => value.m_value;
+
+		public override string ToString() => m_value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+	}
+
 	public sealed class Thread : Object
 	{
 		static readonly ThreadLocal<Thread> s_current = new ThreadLocal<Thread>(() => new Thread(System.Threading.Thread.CurrentThread));
@@ -60,6 +86,13 @@ namespace Java.Lang
 		Thread(System.Threading.Thread thread) { m_thread = thread; }
 
 		public static Thread CurrentThread() => s_current.Value;
+
+		internal static Thread Of(System.Threading.Thread thread) => thread == System.Threading.Thread.CurrentThread ? s_current.Value : new Thread(thread);
+
+		public override bool Equals(object obj) => obj is Thread other && other.m_thread == m_thread;
+		public override int GetHashCode() => m_thread.GetHashCode();
+		public static bool operator ==(Thread a, Thread b) => ReferenceEquals(a, b) || (a is object && a.Equals(b));
+		public static bool operator !=(Thread a, Thread b) => !(a == b);
 
 		public string Name => m_thread.Name ?? "Thread-" + m_thread.ManagedThreadId;
 	}

@@ -114,9 +114,12 @@ namespace Java.Security
 
 		public interface ILoadStoreParameter { }
 
+		/// <summary>The platform's default key store type (an empty store here; the CAs are the machine's).</summary>
+		public static string DefaultType => "BKS";
+
 		public static KeyStore GetInstance(string type)
 		{
-			if (type != AndroidKeyStoreType)
+			if (type != AndroidKeyStoreType && type != DefaultType)
 				throw new KeyStoreException(type + " not found");
 			return new KeyStore();
 		}
@@ -186,6 +189,12 @@ namespace Java.Security
 			}
 		}
 
+		public bool ContainsAlias(string alias)
+		{
+			CheckLoaded();
+			return File.Exists(PathOf(alias, ".p12")) || File.Exists(PathOf(alias, ".key"));
+		}
+
 		public void DeleteEntry(string alias)
 		{
 			CheckLoaded();
@@ -203,6 +212,8 @@ namespace Java.Security
 namespace Java.Security.Spec
 {
 	public interface IAlgorithmParameterSpec : Android.Runtime.IJavaObject { }
+
+	public interface IKeySpec : Android.Runtime.IJavaObject { }
 }
 
 namespace Java.Security.Cert
@@ -252,13 +263,38 @@ namespace Java.Util
 	{
 		readonly DateTimeOffset m_value;
 
+		public Date() { m_value = DateTimeOffset.Now; }
+
 		/// <summary>Deprecated Java constructor: year minus 1900, month from 0, local time.</summary>
 		public Date(int year, int month, int date)
 		{
 			m_value = new DateTimeOffset(new DateTime(year + 1900, 1, 1).AddMonths(month).AddDays(date - 1));
 		}
 
+		/// <summary>Deprecated Java constructor with the time of day.</summary>
+		public Date(int year, int month, int date, int hrs, int min, int sec)
+		{
+			m_value = new DateTimeOffset(new DateTime(year + 1900, 1, 1).AddMonths(month).AddDays(date - 1).Add(new TimeSpan(hrs, min, sec)));
+		}
+
+		public Date(long milliseconds) { m_value = DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).ToLocalTime(); }
+
+		public long Time => m_value.ToUnixTimeMilliseconds();
+
 		internal DateTimeOffset ToDateTimeOffset() => m_value;
+	}
+
+	public sealed class UUID : Java.Lang.Object
+	{
+		readonly Guid m_value;
+
+		UUID(Guid value) { m_value = value; }
+
+		public static UUID RandomUUID() => new UUID(Guid.NewGuid());
+
+		public override string ToString() => m_value.ToString("D");
+		public override bool Equals(object obj) => obj is UUID other && other.m_value == m_value;
+		public override int GetHashCode() => m_value.GetHashCode();
 	}
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for javax.crypto (Mono.Android bindings): Cipher, KeyGenerator and the cipher streams, doing real
+// Stand-in for javax.crypto (Mono.Android bindings): Cipher, KeyGenerator, SecretKeyFactory and the cipher streams, doing real
 // crypto with System.Security.Cryptography. Like Java, a Cipher gathers input with Update and runs the whole operation at
 // DoFinal; failures come out as the Java exception types.
 using System;
@@ -38,7 +38,7 @@ namespace Javax.Crypto
 		public AEADBadTagException(string message) : base(message) { }
 	}
 
-	/// <summary>Supported transformations: RSA/ECB/PKCS1Padding, AES/CBC/PKCS7Padding, AES/GCM/NoPadding.</summary>
+	/// <summary>Supported transformations: RSA/ECB/PKCS1Padding, AES/CBC/PKCS7Padding, AES/GCM/NoPadding, PBEWithMD5AndDES.</summary>
 	public class Cipher : Java.Lang.Object
 	{
 		readonly string m_algorithm;
@@ -60,6 +60,8 @@ namespace Javax.Crypto
 		{
 			var parts = transformation.ToUpperInvariant().Split('/');
 			var algorithm = parts[0];
+			if (algorithm == PbeKey.Name && parts.Length == 1)
+				return new Cipher(algorithm, "CBC", "PKCS5PADDING");
 			var mode = parts.Length > 1 ? parts[1] : (algorithm == "RSA" ? "ECB" : "CBC");
 			var padding = parts.Length > 2 ? parts[2] : (algorithm == "RSA" ? "PKCS1PADDING" : "PKCS7PADDING");
 			var supported = (algorithm == "RSA" && mode == "ECB")
@@ -78,6 +80,21 @@ namespace Javax.Crypto
 		public void Init(CipherMode opmode, IKey key, Java.Security.Spec.IAlgorithmParameterSpec spec)
 		{
 			var decrypting = opmode == CipherMode.DecryptMode || opmode == CipherMode.UnwrapMode;
+			if (m_algorithm == PbeKey.Name)
+			{
+				if (!(key is PbeKey pbe) || !(spec is Spec.PBEParameterSpec parameters))
+					throw new InvalidKeyException("PBE key and parameters required for " + m_algorithm);
+				// PKCS #5 v1.5 key derivation with MD5: DES key and IV from the iterated digest of password and salt.
+				var digest = MD5.HashData(Combine(pbe.Password, parameters.Salt));
+				for (int i = 1; i < parameters.IterationCount; i++)
+					digest = MD5.HashData(digest);
+				m_pbeKey = digest[..8];
+				m_iv = digest[8..16];
+				m_opmode = opmode;
+				m_key = key;
+				m_input.SetLength(0);
+				return;
+			}
 			if (m_algorithm == "RSA")
 			{
 				if (!(key is RsaKey rsa) || rsa.IsPrivate != decrypting)
@@ -131,6 +148,16 @@ namespace Javax.Crypto
 						throw new IllegalBlockSizeException("input must be under " + (max + 1) + " bytes");
 					return encrypting ? rsa.Encrypt(data, RSAEncryptionPadding.Pkcs1) : rsa.Decrypt(data, RSAEncryptionPadding.Pkcs1);
 				}
+				if (m_algorithm == PbeKey.Name)
+				{
+#pragma warning disable SYSLIB0021
+					using (var des = DES.Create())
+#pragma warning restore SYSLIB0021
+					{
+						des.Key = m_pbeKey;
+						return encrypting ? des.EncryptCbc(data, m_iv, PaddingMode.PKCS7) : des.DecryptCbc(data, m_iv, PaddingMode.PKCS7);
+					}
+				}
 				var key = ((Spec.SecretKeySpec)m_key).Key;
 				if (m_mode == "CBC")
 				{
@@ -165,11 +192,44 @@ namespace Javax.Crypto
 			}
 		}
 
+		byte[] m_pbeKey;
+
+		static byte[] Combine(byte[] a, byte[] b)
+		{
+			var all = new byte[a.Length + b.Length];
+			a.CopyTo(all, 0);
+			b.CopyTo(all, a.Length);
+			return all;
+		}
+
 		void CheckInitialized()
 		{
 			if (m_key == null)
 				throw new Java.Lang.IllegalStateException("Cipher not initialized");
 		}
+	}
+
+	/// <summary>A password-based key: the password's characters as bytes (low 8 bits, as PKCS #5 v1.5 takes them).</summary>
+	internal sealed class PbeKey : Java.Lang.Object, ISecretKey
+	{
+		public const string Name = "PBEWITHMD5ANDDES";
+		public PbeKey(char[] password) { Password = Array.ConvertAll(password, c => (byte)c); }
+		public string Algorithm => "PBEWithMD5AndDES";
+		public byte[] Password { get; }
+	}
+
+	public class SecretKeyFactory : Java.Lang.Object
+	{
+		SecretKeyFactory() { }
+
+		public static SecretKeyFactory GetInstance(string algorithm)
+		{
+			if (!string.Equals(algorithm, PbeKey.Name, StringComparison.OrdinalIgnoreCase))
+				throw new NoSuchAlgorithmException(algorithm + " SecretKeyFactory not available");
+			return new SecretKeyFactory();
+		}
+
+		public ISecretKey GenerateSecret(Java.Security.Spec.IKeySpec keySpec) => new PbeKey(((Spec.PBEKeySpec)keySpec).GetPassword());
 	}
 
 	public class KeyGenerator : Java.Lang.Object
@@ -309,6 +369,20 @@ namespace Javax.Crypto.Spec
 		public GCMParameterSpec(int tLen, byte[] src) { TLen = tLen; m_iv = (byte[])src.Clone(); }
 		public int TLen { get; }
 		public byte[] GetIV() => (byte[])m_iv.Clone();
+	}
+
+	public class PBEKeySpec : Java.Lang.Object, Java.Security.Spec.IKeySpec
+	{
+		readonly char[] m_password;
+		public PBEKeySpec(char[] password) { m_password = (char[])password.Clone(); }
+		public char[] GetPassword() => (char[])m_password.Clone();
+	}
+
+	public class PBEParameterSpec : Java.Lang.Object, Java.Security.Spec.IAlgorithmParameterSpec
+	{
+		public PBEParameterSpec(byte[] salt, int iterationCount) { Salt = (byte[])salt.Clone(); IterationCount = iterationCount; }
+		internal byte[] Salt { get; }
+		public int IterationCount { get; }
 	}
 
 	public class SecretKeySpec : Java.Lang.Object, ISecretKey

@@ -206,3 +206,27 @@ namespace Javax.Net.Ssl
 		}
 	}
 }
+
+namespace Javax.Net.Ssl
+{
+	/// <summary>Stand-in for javax.net.ssl.TrustManagerFactory: the platform's trust manager (the machine's trusted roots).</summary>
+	public class TrustManagerFactory : Java.Lang.Object
+	{
+		bool m_initialized;
+
+		TrustManagerFactory() { }
+
+		public static string DefaultAlgorithm => "PKIX";
+
+		public static TrustManagerFactory GetInstance(string algorithm) => new TrustManagerFactory();
+
+		public void Init(Java.Security.KeyStore ks) => m_initialized = true;
+
+		public ITrustManager[] GetTrustManagers()
+		{
+			if (!m_initialized)
+				throw new Java.Lang.IllegalStateException("TrustManagerFactory is not initialized");
+			return new ITrustManager[] { new SystemTrustManager() };
+		}
+	}
+}

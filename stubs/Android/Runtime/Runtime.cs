@@ -50,15 +50,14 @@ namespace Android.Runtime
 		{
 			if (s_updated)
 				return;
-			s_updated = true;
-			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				var attribute = assembly.GetCustomAttributes<ResourceDesignerAttribute>().FirstOrDefault(a => a.IsApplication);
-				if (attribute == null)
-					continue;
-				assembly.GetType(attribute.FullName)?.GetMethod("UpdateIdValues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
+			var resource = Android.Content.Res.AppResources.ResourceClass;
+			if (resource == null)
 				return;
-			}
+			s_updated = true;
+			resource.GetMethod("UpdateIdValues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
 		}
+
+		/// <summary>Lets the next app's ids be copied (the host starts another app).</summary>
+		internal static void Reset() => s_updated = false;
 	}
 }

@@ -10,17 +10,13 @@ namespace NativeMedia
 {
     public interface IMediaFile : IDisposable
     {
-        string NameWithoutExtension { get; }
         string Extension { get; }
-        string ContentType { get; }
         Task<Stream> OpenReadAsync();
     }
 
     public static class MediaGallery
     {
         public const string CaptureFileVariable = "NATIVEMEDIA_CAPTURE_FILE";
-
-        public static bool CheckCapturePhotoSupport() => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable(CaptureFileVariable));
 
         public static Task<IMediaFile> CapturePhotoAsync(CancellationToken token = default)
         {
@@ -35,16 +31,7 @@ namespace NativeMedia
 
             public MediaFile(string path) { m_path = path; }
 
-            public string NameWithoutExtension => Path.GetFileNameWithoutExtension(m_path);
-
             public string Extension => Path.GetExtension(m_path).TrimStart('.');
-
-            public string ContentType => Extension.ToLowerInvariant() switch
-            {
-                "png" => "image/png",
-                "jpg" or "jpeg" => "image/jpeg",
-                _ => "application/octet-stream",
-            };
 
             public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(m_path));
 

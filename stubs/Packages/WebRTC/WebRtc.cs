@@ -70,17 +70,12 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
 
     public interface ICapturerObserver
     {
-        void OnCapturerStarted(bool success);
-        void OnCapturerStopped();
     }
 
     public class VideoSource : MediaSource
     {
         private sealed class Observer : ICapturerObserver
         {
-            public bool Started { get; private set; }
-            public void OnCapturerStarted(bool success) => Started = success;
-            public void OnCapturerStopped() => Started = false;
         }
 
         public ICapturerObserver CapturerObserver { get; } = new Observer();
@@ -137,7 +132,6 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
 
     public class DtmfSender : Java.Lang.Object
     {
-        public bool CanInsertDtmf() => false;
     }
 
     public class RtpSender : Java.Lang.Object
@@ -252,11 +246,8 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
 
         internal PeerConnection(RTCConfiguration configuration, IObserver observer)
         {
-            Configuration = configuration;
             m_observer = observer;
         }
-
-        public RTCConfiguration Configuration { get; }
         public SessionDescription LocalDescription { get; private set; }
         public SessionDescription RemoteDescription { get; private set; }
 
@@ -482,7 +473,6 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
     public interface IEglBase
     {
         IEglBaseContext EglBaseContext { get; }
-        void Release();
     }
 
     public static class EglHelper
@@ -491,7 +481,6 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
         {
             private sealed class EglContext : IEglBaseContext { }
             public IEglBaseContext EglBaseContext { get; } = new EglContext();
-            public void Release() { }
         }
 
         public static IEglBase Create() => new EglBase();
@@ -517,11 +506,9 @@ namespace Lantedor.Mobile.Maui.WebRTC.Android
 
     public class SurfaceTextureHelper : Java.Lang.Object
     {
-        private SurfaceTextureHelper(string threadName) { ThreadName = threadName; }
+        private SurfaceTextureHelper() { }
 
-        public string ThreadName { get; }
-
-        public static SurfaceTextureHelper Create(string threadName, IEglBaseContext sharedContext) => new SurfaceTextureHelper(threadName);
+        public static SurfaceTextureHelper Create(string threadName, IEglBaseContext sharedContext) => new SurfaceTextureHelper();
     }
 
     public interface ICameraEventsHandler

@@ -7,7 +7,6 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Interop.SecurityCenter;
 using Lantedor.Mobile.Interop.Video;
 using Lantedor.Mobile.Server;
@@ -28,14 +27,13 @@ namespace Lantedor.Server.Tests.P011
         public static readonly Guid Lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201");
         public static readonly Guid ParkingPtz = new Guid("5f1c0f0e-0000-4000-8000-000000000202");
 
-        private readonly VideoWorkflow m_ownVideo;
-
         public VideoServerFixture()
         {
+            // The configuration's folder is the installation folder (exports, playback cache): one of its own.
             string folder = Path.GetDirectoryName(new Uri(typeof(VideoServerFixture).Assembly.CodeBase).LocalPath);
-            string file = Path.Combine(folder, "server-video-tests.config.xml");
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "P011")).FullName, "server.config.xml");
             new XElement("configuration",
-                new XElement("MobileServerConfiguration", new XAttribute("SecurityCenterDataFile", "securitycenter.xml"),
+                new XElement("MobileServerConfiguration", new XAttribute("SecurityCenterDataFile", "../securitycenter.xml"),
                     new XAttribute("SecurityCenterUserName", "admin"), new XAttribute("SecurityCenterPassword", "admin")),
                 new XElement("ServerFarmConfiguration", new XAttribute("InstanceId", ServerId)),
                 new XElement("RestApiConfiguration", new XAttribute("Port", RestPort)),
@@ -44,12 +42,17 @@ namespace Lantedor.Server.Tests.P011
                 new XElement("WebServerConfiguration", new XElement("VirtualFolders",
                     Folder("BlackberryOta", 18202), Folder("AndroidOta", 18203), Folder("Monitor", 18204)))).Save(file);
 
-            // The web admin site (always hosted) loads the server's assemblies from its bin folder.
-            string bin = Path.Combine(folder, "WebPages", "WebAdmin", "bin");
-            Directory.CreateDirectory(bin);
+            // The web admin site (always hosted, from the installation folder) loads the server's assemblies from its bin folder.
+            string site = Path.Combine(folder, "WebPages", "WebAdmin");
+            foreach (string source in Directory.GetFiles(site, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(Path.GetDirectoryName(file), source.Substring(folder.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(source, copy, true);
+            }
             foreach (string name in new[] { "Lantedor.Mobile.Common.dll", "Lantedor.Mobile.Net.dll", "Lantedor.Sdk.dll", "BouncyCastle.Crypto.dll" })
             {
-                File.Copy(Path.Combine(folder, name), Path.Combine(bin, name), true);
+                File.Copy(Path.Combine(folder, name), Path.Combine(Path.GetDirectoryName(file), "WebPages", "WebAdmin", "bin", name), true);
             }
 
             Server = new ServerHost(file);
@@ -58,11 +61,7 @@ namespace Lantedor.Server.Tests.P011
             Video = workflows.OfType<VideoWorkflow>().FirstOrDefault();
             if (Video == null)
             {
-                // The server does not run the video workflow yet: start it on the server's ports.
-                m_ownVideo = Video = new VideoWorkflow();
-                Video.Initialize(Server.Configuration, Server.Ports);
-                Video.Activate(Server.Ports);
-                Video.Start();
+                throw new InvalidOperationException("The server does not run the video workflow (ServerHost's list)");
             }
             var connection = (ISecurityCenterDirectoryConnection)typeof(VideoWorkflow).GetField("m_sdkConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Video);
             Engine = connection.SdkMaster;
@@ -77,7 +76,7 @@ namespace Lantedor.Server.Tests.P011
 
         private static XElement Folder(string name, int port)
         {
-            return new XElement(name, new XAttribute("Port", port), new XAttribute("ListeningPort", false), new XAttribute("BaseUri", "/admin/"), new XAttribute("PhysicalPath", "./WebPages/WebAdmin"));
+            return new XElement(name, new XAttribute("Port", port), new XAttribute("ListeningPort", false), new XAttribute("BaseUri", "/admin/"), new XAttribute("PhysicalPath", "."));
         }
 
         /// <summary>Logs on through the REST API (Basic) and gives the session id.</summary>
@@ -145,10 +144,6 @@ namespace Lantedor.Server.Tests.P011
 
         public void Dispose()
         {
-            if (m_ownVideo != null)
-            {
-                m_ownVideo.Stop();
-            }
             Server.Stop();
         }
     }

@@ -33,12 +33,17 @@ namespace Lantedor.Server.Tests.P011
                 Assert.Equal("multipart/x-mixed-replace;boundary=--jYTmUnGxUKjudOos", response.ContentType);
                 Stream stream = response.GetResponseStream();
 
-                List<StreamEvent> first = Enumerable.Range(0, 4).Select(i => StreamEvent.Read(stream)).ToList();
-                Assert.Equal(new[] { "instanceid", "serverid", "camerainfo", "playerstate" }, first.Select(e => e.Type));
-                Guid.ParseExact(first[0].Reader.ReadText(), "N");
-                Assert.Equal(VideoServerFixture.ServerId, first[1].Reader.ReadText());
-                Assert.NotEmpty(first[2].Reader.ReadText());
-                Assert.Equal(1, first[2].Reader.ReadByte());
+                // The opening events (frames and state changes of the source may come between them).
+                var opening = new Dictionary<string, StreamEvent>();
+                while (opening.Count < 3)
+                {
+                    StreamEvent part = StreamEvent.ReadNext(stream, "instanceid serverid camerainfo");
+                    opening[part.Type] = part;
+                }
+                Guid.ParseExact(opening["instanceid"].Reader.ReadText(), "N");
+                Assert.Equal(VideoServerFixture.ServerId, opening["serverid"].Reader.ReadText());
+                Assert.NotEmpty(opening["camerainfo"].Reader.ReadText());
+                Assert.Equal(1, opening["camerainfo"].Reader.ReadByte());
 
                 for (int i = 0; i < 2; i++)
                 {
@@ -62,7 +67,7 @@ namespace Lantedor.Server.Tests.P011
                 "version=2&start=" + start.ToString("s", CultureInfo.InvariantCulture)))
             {
                 Stream stream = response.GetResponseStream();
-                string instance = StreamEvent.Read(stream).Reader.ReadText();
+                string instance = StreamEvent.ReadNext(stream, "instanceid").Reader.ReadText();
                 Assert.InRange(StreamEvent.ReadNext(stream, "mjpegframe").Reader.ReadTime().Value, start.AddMinutes(-1), start.AddMinutes(1));
 
                 string playback = "Cameras/" + instance + "/Playback/";
@@ -138,8 +143,9 @@ namespace Lantedor.Server.Tests.P011
             Answered(() => export.IsCompleted);
             Assert.Null(export.Error);
 
+            // A finished export reports the Running state with the Completed sub-state.
             ProgressExportVideo progress = null;
-            for (int i = 0; i < 100 && (progress == null || progress.State != ExportVideoState.Completed); i++)
+            for (int i = 0; i < 100 && (progress == null || progress.SubState != ExportRunningSubState.Completed); i++)
             {
                 var ask = new GetExportVideoProgressAction(export.Result.ExportId, Admin);
                 m_server.Server.Ports.Get<GetExportVideoProgressAction>().Post(ask);
@@ -148,7 +154,7 @@ namespace Lantedor.Server.Tests.P011
                 Assert.NotEqual(ExportVideoState.Failed, progress.State);
                 System.Threading.Thread.Sleep(200);
             }
-            Assert.Equal(ExportVideoState.Completed, progress.State);
+            Assert.Equal(ExportRunningSubState.Completed, progress.SubState);
 
             var path = new GetExportVideoFilePathAction(export.Result.ExportId, Admin);
             m_server.Server.Ports.Get<GetExportVideoFilePathAction>().Post(path);
@@ -204,17 +210,18 @@ namespace Lantedor.Server.Tests.P011
             return part;
         }
 
-        public static StreamEvent ReadNext(Stream stream, string type)
+        /// <summary>The next event of one of the <paramref name="types"/> (separated by spaces).</summary>
+        public static StreamEvent ReadNext(Stream stream, string types)
         {
             for (int i = 0; i < 200; i++)
             {
                 StreamEvent part = Read(stream);
-                if (part.Type == type)
+                if (types.Split(' ').Contains(part.Type))
                 {
                     return part;
                 }
             }
-            throw new InvalidOperationException("no " + type + " event");
+            throw new InvalidOperationException("no " + types + " event");
         }
 
         private static string ReadLine(Stream stream)

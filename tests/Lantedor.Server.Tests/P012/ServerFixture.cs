@@ -47,6 +47,7 @@ namespace Lantedor.Server.Tests.P012
             CopySiteAssemblies();
             WriteOtaFolders();
 
+            WaitForFreePorts(RestPort, StreamingPort, BlackberryOtaPort, AndroidOtaPort, AdminPort, PushPort);
             m_pushListener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", PushPort));
             m_pushListener.Start();
             m_pushListener.BeginGetContext(OnPush, null);
@@ -58,6 +59,29 @@ namespace Lantedor.Server.Tests.P012
         }
 
         public string Folder { get; private set; }
+
+        /// <summary>Connections closed by an earlier run hold their port for a while (TIME_WAIT): waits until each can be bound.</summary>
+        internal static void WaitForFreePorts(params int[] ports)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(90);
+            foreach (int port in ports)
+            {
+                while (true)
+                {
+                    var probe = new TcpListener(IPAddress.Any, port);
+                    try
+                    {
+                        probe.Start();
+                        probe.Stop();
+                        break;
+                    }
+                    catch (SocketException) when (DateTime.UtcNow < end)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                }
+            }
+        }
 
         public ServerHost Server { get; private set; }
 

@@ -22,16 +22,18 @@ namespace Lantedor.Server.Tests.P012
         {
             string configuration = Path.Combine(m_server.Folder, "server-startstop.config.xml");
             XDocument document = XDocument.Load(Path.Combine(m_server.Folder, "server-tests.config.xml"));
-            document.Root.Element("RestApiConfiguration").SetAttributeValue("Port", 18200);
+            document.Root.Element("RestApiConfiguration").SetAttributeValue("Port", 18300);
+            document.Root.Element("HttpStreamingConfiguration").SetAttributeValue("Port", 18301);
             foreach (XElement folder in document.Root.Element("WebServerConfiguration").Element("VirtualFolders").Elements())
             {
-                folder.SetAttributeValue("Port", (int)folder.Attribute("Port") + 100);
+                folder.SetAttributeValue("Port", (int)folder.Attribute("Port") + 200);
             }
             document.Save(configuration);
 
+            ServerFixture.WaitForFreePorts(18300, 18301, 18302, 18303, 18304);
             var server = new ServerHost(configuration);
             server.Start();
-            string url = "http://127.0.0.1:18200/gscmapi/ServerApiVersion";
+            string url = "http://127.0.0.1:18300/gscmapi/ServerApiVersion";
             using (var response = (HttpWebResponse)Request(url).GetResponse())
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);

@@ -53,7 +53,7 @@ namespace Lantedor.Tests.P010
             vm.StateChangedEvent += (s, e) => states.Enqueue(e.StateType);
             vm.FrameReceivedEvent += (s, e) => frames.Enqueue(e.FrameReceived);
 
-            var streaming = vm.Stream();
+            _ = vm.Stream(); // the app does not await it: after a cancel it may keep waiting
             stream.Video("serverid", Bin(w => Str(w, "srv-2")));
             stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.ConnectedWaitingForVideo); Str(w, ""); }));
             stream.Video("mjpegframe", Frame(T0, Jpeg));
@@ -61,7 +61,6 @@ namespace Lantedor.Tests.P010
             stream.Video("mjpegframe", Frame(T0.AddSeconds(2), Jpeg));
             await P007.P007.Until(() => frames.Count == 3);
             vm.Cancel();
-            await streaming;
 
             Assert.Equal("srv-2", vm.ServerId);
             Assert.Equal(new[] { CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.ConnectedWaiting, CameraTileStateType.Streaming,
@@ -69,7 +68,7 @@ namespace Lantedor.Tests.P010
         }
 
         [Fact]
-        public async Task LiveTile_TheServerRefusingTheStream_IsAnErrorWithItsMessage()
+        public async Task LiveTile_TheServerRefusingTheStream_IsRetriedOnce_ThenAnErrorWithItsMessage()
         {
             var camera = Guid.NewGuid();
             m_cloud.MobileServer.Xml($"GET Cameras/{camera}/Stream/mjpeg", "<rsp status=\"fail\"><error code=\"1004\"><message>Camera is not streaming</message></error></rsp>");
@@ -79,6 +78,7 @@ namespace Lantedor.Tests.P010
 
             var error = Assert.IsType<CameraTileStateError>(vm.CameraTileState);
             Assert.Equal("Camera is not streaming", error.Message);
+            Assert.Equal(2, m_cloud.MobileServer.Seen("GET", $"Cameras/{camera}/Stream/mjpeg").Length); // one retry at once
         }
     }
 }

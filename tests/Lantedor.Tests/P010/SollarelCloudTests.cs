@@ -32,7 +32,7 @@ namespace Lantedor.Tests.P010
         private static T Get<T>() where T : class => DependencyResolver.Container.Resolve<T>();
 
         [Fact]
-        public async Task Locator_GivesEachServiceItsAddress_AndProbesACustomLocator()
+        public async Task Locator_GivesEachServiceItsAddress_ADeadLocatorFailsTheProbeAndTheSignIn()
         {
             P010.Setup(m_cloud);
             var endPoints = Get<IEndPointProvider>();
@@ -40,7 +40,13 @@ namespace Lantedor.Tests.P010
             foreach (var endPoint in new[] { endPoints.GetPortalEndPointAsync(), endPoints.GetStsEndPointAsync(), endPoints.GetMobilePushApiEndPointAsync(), endPoints.GetNotificationFilterEndPointAsync() })
                 Assert.Equal(m_cloud.Url, (await endPoint).RestUrl);
             Assert.True(await Get<ILocationServiceProxy>().IsValidUriAsync(m_cloud.Url, CancellationToken.None));
-            Assert.False(await Get<ILocationServiceProxy>().IsValidUriAsync(new Uri($"http://127.0.0.1:{FakeMobileServer.FreePort()}/"), CancellationToken.None));
+            var deadLocator = new Uri($"http://127.0.0.1:{FakeMobileServer.FreePort()}/");
+            Assert.False(await Get<ILocationServiceProxy>().IsValidUriAsync(deadLocator, CancellationToken.None));
+
+            // With a locator that does not answer, sign-in reports the missing service instead of throwing.
+            Get<IPersistentStore>().Save(SollarelSettings.StoreKey, new SollarelSettings { LocatorServiceUri = deadLocator });
+            var signIn = await new LoginViewModel { UsernameEmail = P010.Bruno, MobileKey = P010.BrunoKey }.LoginAsync();
+            Assert.IsType<SollarelEndPointException>(signIn.Error);
         }
 
         [Fact]

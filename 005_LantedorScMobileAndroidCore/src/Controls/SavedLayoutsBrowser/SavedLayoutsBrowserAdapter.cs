@@ -120,7 +120,7 @@ namespace Lantedor.ScMobile.Android.Core.Controls.SavedLayoutsBrowser
 
                 if (m_tokenTileLayoutChanged != null)
                 {
-                    m_viewModel.SavedTileLayoutsProvider.MessageBus.Unsubscribe(m_tokenTileLayoutChanged);
+                    m_viewModel.SavedTileLayoutsProvider.MessageBus.Unsubscribe<SavedTileLayoutChangedMessage>(m_tokenTileLayoutChanged);
                     m_tokenTileLayoutChanged.Dispose();
                 }
             }

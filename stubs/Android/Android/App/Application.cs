@@ -16,5 +16,20 @@ namespace Android.App
 		public static Context Context => s_context ?? (s_context = new Application());
 
 		public virtual void OnCreate() { }
+		public virtual void OnLowMemory() { }
+		public virtual void OnTerminate() { }
+
+		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => ActivityStack.Register(callback);
+
+		public interface IActivityLifecycleCallbacks : IJavaObject
+		{
+			void OnActivityCreated(Activity activity, Android.OS.Bundle savedInstanceState);
+			void OnActivityDestroyed(Activity activity);
+			void OnActivityPaused(Activity activity);
+			void OnActivityResumed(Activity activity);
+			void OnActivitySaveInstanceState(Activity activity, Android.OS.Bundle outState);
+			void OnActivityStarted(Activity activity);
+			void OnActivityStopped(Activity activity);
+		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for android.app system services and notification channels (Mono.Android binding): the emulated device
-// is never locked; channels are kept by id (creating an existing id changes nothing, as on Android).
+// is never locked; channels are kept by id (creating an existing id changes nothing, as on Android); posted
+// notifications are kept (newest last) until cancelled, and notifications are enabled.
 using System.Collections.Generic;
 
 namespace Android.App
@@ -21,12 +22,20 @@ namespace Android.App
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
+		public NotificationChannel(string id, string name, NotificationImportance importance)
+		{
+			Id = id;
+			Name = name;
+			Importance = importance;
+		}
 
 		public string Id { get; }
+		public string Name { get; }
+		public NotificationImportance Importance { get; }
+		public Android.Net.Uri Sound { get; private set; }
+		public NotificationVisibility LockscreenVisibility { get; set; }
 
-		/// <summary>Nothing plays sounds on this device: the setting is accepted.</summary>
-		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { }
+		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { Sound = sound; }
 	}
 
 	public class NotificationChannelGroup : Java.Lang.Object
@@ -48,6 +57,44 @@ namespace Android.App
 		{
 			lock (m_channels)
 				m_channels.TryAdd(channel.Id, channel);
+		}
+
+		/// <summary>Notifications on the status bar, oldest first.</summary>
+		internal static readonly List<(string Tag, int Id, Notification Notification)> Posted = new List<(string, int, Notification)>();
+
+		public bool AreNotificationsEnabled() => true;
+
+		public void Notify(string tag, int id, Notification notification)
+		{
+			lock (Posted)
+			{
+				Posted.RemoveAll(p => p.Tag == tag && p.Id == id);
+				Posted.Add((tag, id, notification));
+			}
+			Android.Util.Log.Info("Notification", notification.Title + ": " + notification.Text);
+		}
+
+		public void CancelAll()
+		{
+			lock (Posted)
+				Posted.Clear();
+		}
+
+		/// <summary>A tap on a posted notification: its content intent starts, an auto-cancel one goes away.</summary>
+		internal static void Tap(Notification notification)
+		{
+			if (notification.AutoCancel)
+			{
+				lock (Posted)
+					Posted.RemoveAll(p => p.Notification == notification);
+			}
+			notification.ContentIntent?.Send();
+		}
+
+		public NotificationChannel GetNotificationChannel(string channelId)
+		{
+			lock (m_channels)
+				return m_channels.TryGetValue(channelId, out var channel) ? channel : null;
 		}
 	}
 }

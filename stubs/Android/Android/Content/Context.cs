@@ -25,6 +25,11 @@ namespace Android.Content
 		public const string KeyguardService = "keyguard";
 		public const string NotificationService = "notification";
 		public const string TelecomService = "telecom";
+		public const string WindowService = "window";
+		public const string LayoutInflaterService = "layout_inflater";
+		public const string ActivityService = "activity";
+		public const string TelephonyService = "phone";
+		public const string AccountService = "account";
 
 		static readonly ConcurrentDictionary<string, Java.Lang.Object> s_services = new ConcurrentDictionary<string, Java.Lang.Object>();
 
@@ -52,8 +57,37 @@ namespace Android.Content
 		public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
 
 		public string GetString(int resId) => Resources.GetString(resId);
+		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => string.Format(Resources.GetString(resId), formatArgs);
+
+		public virtual AssetManager Assets => AssetManager.Instance;
+		public virtual Resources.Theme Theme => Resources.Theme.Instance;
+
+		public TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
+		public TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray(set, attrs);
+
+		/// <summary>Starts the activity the intent names (see Android.App.ActivityStack).</summary>
+		public virtual void StartActivity(Intent intent) => Android.App.ActivityStack.Start(this as Android.App.Activity, intent, -1);
+		public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
 		public virtual Permission CheckCallingOrSelfPermission(string permission) => Permission.Granted;
+
+		/// <summary>Receivers registered at run time, with the action each listens to.</summary>
+		internal static readonly ConcurrentDictionary<BroadcastReceiver, string> Receivers = new ConcurrentDictionary<BroadcastReceiver, string>();
+
+		public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+		{
+			Receivers[receiver] = filter.Action;
+			return null;
+		}
+
+		/// <summary>As on Android, unregistering a receiver that is not registered throws.</summary>
+		public void UnregisterReceiver(BroadcastReceiver receiver)
+		{
+			if (!Receivers.TryRemove(receiver, out _))
+				throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+		}
+
+		public ContentResolver ContentResolver => ContentResolver.Instance;
 
 		public virtual Java.Lang.Object GetSystemService(string name) => s_services.GetOrAdd(name, CreateService);
 
@@ -67,6 +101,10 @@ namespace Android.Content
 				case KeyguardService: return new Android.App.KeyguardManager();
 				case NotificationService: return new Android.App.NotificationManager();
 				case TelecomService: return new Android.Telecom.TelecomManager();
+				case WindowService: return new Android.Views.WindowManager();
+				case ActivityService: return new Android.App.ActivityManager();
+				case TelephonyService: return new Android.Telephony.TelephonyManager();
+				case AccountService: return new Android.Accounts.AccountManager();
 				default: return null;
 			}
 		}
@@ -88,5 +126,13 @@ namespace Android.Views
 	{
 		public ContextThemeWrapper() { }
 		protected ContextThemeWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+	}
+}
+
+namespace Android.Content
+{
+	public class ContentResolver : Java.Lang.Object
+	{
+		internal static readonly ContentResolver Instance = new ContentResolver();
 	}
 }

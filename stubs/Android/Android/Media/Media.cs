@@ -2,9 +2,10 @@
 // routing state is kept, sounds are logged.
 namespace Android.Net
 {
-	public abstract class Uri : Java.Lang.Object
+	public abstract class Uri : Java.Lang.Object, Android.OS.IParcelable
 	{
 		public static Uri Parse(string uriString) => new StringUri(uriString);
+		public static Uri FromFile(Java.IO.File file) => new StringUri("file://" + file.AbsolutePath);
 
 		sealed class StringUri : Uri
 		{
@@ -82,5 +83,27 @@ namespace Android.Media
 		}
 
 		public static Ringtone GetRingtone(Android.Content.Context context, Android.Net.Uri ringtoneUri) => new Ringtone(ringtoneUri);
+	}
+}
+
+namespace Android.Media
+{
+	/// <summary>Stand-in for android.media.MediaScannerConnection: the scanned files are kept (no media library here).</summary>
+	public class MediaScannerConnection : Java.Lang.Object
+	{
+		internal static readonly System.Collections.Generic.List<string> Scanned = new System.Collections.Generic.List<string>();
+
+		public interface IOnScanCompletedListener : Android.Runtime.IJavaObject
+		{
+			void OnScanCompleted(string path, Android.Net.Uri uri);
+		}
+
+		public static void ScanFile(Android.Content.Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
+		{
+			lock (Scanned)
+				Scanned.AddRange(paths);
+			foreach (var path in paths)
+				callback?.OnScanCompleted(path, Android.Net.Uri.Parse("file://" + path));
+		}
 	}
 }

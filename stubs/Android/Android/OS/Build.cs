@@ -18,6 +18,8 @@ namespace Android.OS
 	public static class Build
 	{
 		public static string Model => "Android stand-in";
+		public static string Manufacturer => "stand-in";
+		public static string Display => "stand-in " + VERSION.Release;
 
 		public static class VERSION
 		{

@@ -1,5 +1,5 @@
 // Stand-in for android.os.Looper / Handler (Mono.Android binding): one UI ("main") thread runs the posted
-// actions in order; it starts on first use.
+// actions in order; it starts on first use. The host can run an action on it and wait, and ask whether it is idle.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -20,9 +20,36 @@ namespace Android.OS
 
 		public static Looper MainLooper => s_main.Value;
 
+
 		internal bool IsCurrentThread => System.Threading.Thread.CurrentThread == m_thread;
 
-		internal void Enqueue(Action action) => m_queue.Add(action);
+		int m_pending;
+
+		internal void Enqueue(Action action)
+		{
+			Interlocked.Increment(ref m_pending);
+			m_queue.Add(action);
+		}
+
+		/// <summary>No message is queued or running.</summary>
+		internal bool IsIdle => Volatile.Read(ref m_pending) == 0;
+
+		/// <summary>Runs the function on this thread and waits for its result (its exception is rethrown here).</summary>
+		internal T Invoke<T>(Func<T> function)
+		{
+			if (IsCurrentThread)
+				return function();
+			var done = new System.Threading.Tasks.TaskCompletionSource<T>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+			Enqueue(() =>
+			{
+				try { done.SetResult(function()); }
+				catch (Exception e) { done.SetException(e); }
+			});
+			return done.Task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>The looper's thread (compare with Java.Lang.Thread.CurrentThread()).</summary>
+		public Java.Lang.Thread Thread => Java.Lang.Thread.Of(m_thread);
 
 		void Loop()
 		{
@@ -37,6 +64,10 @@ namespace Android.OS
 					// An exception escaping a message would end the app's process on a device.
 					Android.Runtime.AndroidEnvironment.RaiseUnhandled(e);
 				}
+				finally
+				{
+					Interlocked.Decrement(ref m_pending);
+				}
 			}
 		}
 	}
@@ -46,6 +77,9 @@ namespace Android.OS
 		readonly Looper m_looper;
 
 		public Handler(Looper looper) { m_looper = looper; }
+
+		/// <summary>A handler for the UI thread (the only thread with a looper here).</summary>
+		public Handler() : this(Looper.MainLooper) { }
 
 		public bool Post(Action action)
 		{

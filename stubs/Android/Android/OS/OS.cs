@@ -55,6 +55,26 @@ namespace Android.OS
 		}
 
 		internal void PutValue(string key, object value) => m_values[key] = value;
+		internal object GetValueInternal(string key) => m_values.TryGetValue(key, out var value) ? value : null;
+		public bool ContainsKey(string key) => m_values.ContainsKey(key);
+		public void PutLong(string key, long value) => m_values[key] = value;
+		public void PutCharSequence(string key, string value) => m_values[key] = value;
+		public string GetCharSequence(string key) => GetValue<string>(key, null);
+		public long GetLong(string key, long defaultValue = 0) => GetValue(key, defaultValue);
+		public int GetInt(string key) => GetValue(key, 0);
+		public bool GetBoolean(string key, bool defaultValue) => GetValue(key, defaultValue);
+		public string GetString(string key, string defaultValue) => GetValue(key, defaultValue);
+		public void PutStringArray(string key, string[] value) => m_values[key] = value;
+		public string[] GetStringArray(string key) => GetValue<string[]>(key, null);
+		public void PutBundle(string key, Bundle value) => m_values[key] = value;
+		public Bundle GetBundle(string key) => GetValue<Bundle>(key, null);
+		public void PutDouble(string key, double value) => m_values[key] = value;
+		public double GetDouble(string key) => GetValue(key, 0d);
+		public void PutFloat(string key, float value) => m_values[key] = value;
+		public float GetFloat(string key) => GetValue(key, 0f);
+		public bool IsEmpty => m_values.Count == 0;
+		public void Remove(string key) => m_values.Remove(key);
+		public void Clear() => m_values.Clear();
 	}
 }
 
@@ -65,5 +85,9 @@ namespace Android.OS
 	{
 		public const string MediaMounted = "mounted";
 		public static string ExternalStorageState => MediaMounted;
+		public const string DirectoryDcim = "DCIM";
+
+		/// <summary>The shared storage root: a folder of the data folder.</summary>
+		public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Android.Runtime.DataFolder.Sub("sdcard"));
 	}
 }

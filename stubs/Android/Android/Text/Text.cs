@@ -38,7 +38,7 @@ namespace Android.Text
 
 namespace Android.Text.Method
 {
-	public class PasswordTransformationMethod : Java.Lang.Object
+	public partial class PasswordTransformationMethod : Java.Lang.Object
 	{
 	}
 }

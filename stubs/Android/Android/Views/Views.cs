@@ -11,6 +11,8 @@ namespace Android.Views
 	public enum WindowManagerFlags
 	{
 		KeepScreenOn = 0x80,
+		Fullscreen = 0x400,
+		ForceNotFullscreen = 0x800,
 		Secure = 0x2000,
 		ShowWhenLocked = 0x80000,
 		TurnScreenOn = 0x200000,
@@ -23,48 +25,13 @@ namespace Android.Views
 
 		public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 		public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
+		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+		public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+		public bool RequestFeature(WindowFeatures featureId) => true;
+		public SoftInput SoftInputMode { get; private set; }
+		public View DecorView { get; internal set; }
 	}
 
-	public class View : Java.Lang.Object
-	{
-		public View(Context context) { Context = context; }
-		protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-		public Context Context { get; }
-		public int Id { get; set; } = -1;
-
-		public event EventHandler Click;
-		public event EventHandler<LongClickEventArgs> LongClick;
-
-		/// <summary>The window token of the activity the view belongs to.</summary>
-		public IBinder WindowToken => (Context as Android.App.Activity)?.Window.Token;
-
-		public void ClearFocus()
-		{
-			if (Context is Android.App.Activity activity && activity.CurrentFocus == this)
-				activity.CurrentFocus = null;
-		}
-
-		public virtual bool PerformClick()
-		{
-			var handler = Click;
-			handler?.Invoke(this, EventArgs.Empty);
-			return handler != null;
-		}
-
-		public bool PerformLongClick()
-		{
-			var args = new LongClickEventArgs(true);
-			LongClick?.Invoke(this, args);
-			return LongClick != null && args.Handled;
-		}
-
-		public class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled) { Handled = handled; }
-			public bool Handled { get; set; }
-		}
-	}
 }
 
 namespace Android.Views.InputMethods

@@ -16,7 +16,38 @@ namespace Android.Widget
 		IInputFilter[] m_filters = Array.Empty<IInputFilter>();
 
 		public TextView(Context context) : base(context) { }
+		public TextView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs)
+		{
+			Hint = Android.Content.Res.AppResources.ResolveText(attrs?.GetAttributeValue(Android.Util.AttributeSet.AndroidNs, "hint"));
+		}
+		public TextView(Context context, Android.Util.IAttributeSet attrs, int defStyle) : this(context, attrs) { }
 		protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+		public string Hint { get; set; }
+		public Android.Text.InputTypes InputType { get; set; }
+		public GravityFlags Gravity { get; set; }
+		public float TextSize { get; set; } = 14f;
+		public Android.Graphics.Typeface Typeface { get; set; }
+		public Android.Text.TextUtils.TruncateAt Ellipsize { get; set; }
+		public int CurrentTextColor { get; private set; }
+		public int LineCount => m_text.Split('\n').Length;
+		public ImeAction ImeOptions { get; set; }
+		public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
+		public bool Ellipsized { get; set; }
+		public Android.Text.IEditable EditableText => new Android.Text.Editable(m_text);
+		public string TextFormatted { get => m_text; set => Text = value; }
+		public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();
+		public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
+		public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) => Typeface = tf;
+		public void SetSingleLine(bool singleLine) { }
+		public void SetMaxLines(int maxLines) { }
+		public void SetLines(int lines) { }
+		public void SetHint(int resid) => Hint = Android.Content.Res.AppResources.GetString(resid);
+		public void SetText(int resid) => Text = Android.Content.Res.AppResources.GetString(resid);
+		public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
+		public void SetCompoundDrawablesWithIntrinsicBounds(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
+		public void Append(string text) => Text = m_text + text;
+		public Android.Text.TextPaint Paint { get; } = new Android.Text.TextPaint();
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 		public event EventHandler<EditorActionEventArgs> EditorAction;
@@ -39,6 +70,10 @@ namespace Android.Widget
 		}
 
 		public void SetText(string text) => Text = text;
+		public void SetText(string text, BufferType type) => Text = text;
+		public Android.Graphics.PaintFlags PaintFlags { get; set; }
+
+		public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
 
 		public void SetFilters(IInputFilter[] filters) => m_filters = filters ?? Array.Empty<IInputFilter>();
 
@@ -63,6 +98,13 @@ namespace Android.Widget
 	public class EditText : TextView
 	{
 		public EditText(Context context) : base(context) { }
+		public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
+		public EditText(Context context, Android.Util.IAttributeSet attrs, int defStyle) : base(context, attrs) { }
+		public int SelectionStart { get; private set; }
+		public int SelectionEnd { get; private set; }
+		public void SetSelection(int index) { SelectionStart = SelectionEnd = Math.Min(index, Text.Length); }
+		public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
+		public void SelectAll() { SelectionStart = 0; SelectionEnd = Text.Length; }
 		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
@@ -71,6 +113,12 @@ namespace Android.Widget
 		bool m_checked;
 
 		protected CompoundButton(Context context) : base(context) { }
+		protected CompoundButton(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs)
+		{
+			m_checked = attrs?.GetAttributeBooleanValue(Android.Util.AttributeSet.AndroidNs, "checked", false) ?? false;
+		}
+		public void SetOnCheckedChangeListener(IOnCheckedChangeListener listener) => CheckedChange += (s, e) => listener?.OnCheckedChanged(this, e.IsChecked);
+		public interface IOnCheckedChangeListener : IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
 
 		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
@@ -104,12 +152,47 @@ namespace Android.Widget
 
 	public class Button : TextView
 	{
-		public Button(Context context) : base(context) { }
+		public Button(Context context) : base(context) { Clickable = true; }
+		public Button(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+		public Button(Context context, Android.Util.IAttributeSet attrs, int defStyle) : base(context, attrs) { Clickable = true; }
 	}
 
 	public class CheckBox : CompoundButton
 	{
 		public CheckBox(Context context) : base(context) { }
+		public CheckBox(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
+	}
+
+	/// <summary>Hour and minute; changing either raises TimeChanged.</summary>
+	public class TimePicker : FrameLayout
+	{
+		int m_hour, m_minute;
+
+		public TimePicker(Context context) : base(context) { }
+		public TimePicker(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
+
+		public event EventHandler<TimeChangedEventArgs> TimeChanged;
+
+		public int Hour { get => m_hour; set => SetTime(value, m_minute); }
+		public int Minute { get => m_minute; set => SetTime(m_hour, value); }
+		public Java.Lang.Integer CurrentHour { get => Java.Lang.Integer.ValueOf(m_hour); set => Hour = (int)value; }
+		public Java.Lang.Integer CurrentMinute { get => Java.Lang.Integer.ValueOf(m_minute); set => Minute = (int)value; }
+
+		void SetTime(int hour, int minute)
+		{
+			if (hour == m_hour && minute == m_minute)
+				return;
+			m_hour = hour;
+			m_minute = minute;
+			TimeChanged?.Invoke(this, new TimeChangedEventArgs(hour, minute));
+		}
+
+		public class TimeChangedEventArgs : EventArgs
+		{
+			public TimeChangedEventArgs(int hourOfDay, int minute) { HourOfDay = hourOfDay; Minute = minute; }
+			public int HourOfDay { get; }
+			public int Minute { get; }
+		}
 	}
 
 	public enum ToastLength
@@ -128,6 +211,7 @@ namespace Android.Widget
 		Toast(string text) { m_text = text; }
 
 		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(Android.Content.Res.AppResources.GetString(resId));
 
 		public void Show()
 		{
@@ -138,9 +222,4 @@ namespace Android.Widget
 	}
 }
 
-namespace Android.Views
-{
-	public class KeyEvent : Java.Lang.Object
-	{
-	}
-}
+

@@ -28,6 +28,7 @@ namespace Android.Content.PM
 	{
 		public string PackageName { get; internal set; }
 		public string VersionName { get; internal set; }
+		public int VersionCode { get; internal set; }
 	}
 
 	public class NameNotFoundException : Android.Util.AndroidException
@@ -44,7 +45,12 @@ namespace Android.Content.PM
 		{
 			if (packageName != AppManifest.PackageName)
 				throw new NameNotFoundException(packageName);
-			return new PackageInfo { PackageName = packageName, VersionName = AppManifest.VersionName };
+			return new PackageInfo { PackageName = packageName, VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
 		}
+
+		/// <summary>Enabled states set for the app's components (class name to state).</summary>
+		internal readonly System.Collections.Concurrent.ConcurrentDictionary<string, ComponentEnabledState> ComponentStates = new System.Collections.Concurrent.ConcurrentDictionary<string, ComponentEnabledState>();
+
+		public void SetComponentEnabledSetting(ComponentName componentName, ComponentEnabledState newState, ComponentEnableOption flags) => ComponentStates[componentName.ClassName] = newState;
 	}
 }

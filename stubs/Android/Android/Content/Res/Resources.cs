@@ -1,6 +1,7 @@
-// Stand-in for android.content.res.Resources / Configuration, android.os.LocaleList and java.util.Locale
-// (Mono.Android binding): strings by resource id, the device configuration. The framework's strings
-// (Android.Resource.String.*) are known here; app strings are added to the table by the app's host.
+// Stand-in for android.content.res.Resources and android.os.LocaleList (Mono.Android binding): strings by resource
+// id, the device configuration. The framework's strings (Android.Resource.String.*) are known here; app strings
+// come from the app's Resources/values (see AppResources).
+using System;
 using System.Collections.Concurrent;
 
 namespace Android.Content.Res
@@ -14,30 +15,44 @@ namespace Android.Content.Res
 			[Android.Resource.String.Cancel] = "Cancel",
 		};
 
-		/// <summary>The device configuration: its locale is the process's UI culture.</summary>
-		public Configuration Configuration => new Configuration(new Android.OS.LocaleList(new Java.Util.Locale(System.Globalization.CultureInfo.CurrentUICulture)));
-
 		public string GetString(int id)
 		{
 			if (Strings.TryGetValue(id, out var text))
 				return text;
+			text = AppResources.GetString(id);
+			if (text != null)
+				return text;
 			throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
+		}
+
+		public Android.Util.DisplayMetrics DisplayMetrics => Android.Util.DisplayMetrics.Current;
+		public Configuration Configuration => new Configuration();
+		public float GetDimension(int id) => AppResources.GetDimension(id);
+		public int GetDimensionPixelSize(int id) => (int)Math.Round(AppResources.GetDimension(id));
+		public int GetDimensionPixelOffset(int id) => (int)AppResources.GetDimension(id);
+		public Android.Graphics.Color GetColor(int id) => new Android.Graphics.Color(AppResources.GetColor(id));
+		public Android.Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(id);
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
+		public string GetQuantityString(int id, int quantity) => GetString(id);
+		public int GetInteger(int id) => 0;
+		public bool GetBoolean(int id) => false;
+		public AssetManager Assets => AssetManager.Instance;
+
+		/// <summary>A resource array's values; here a style's items.</summary>
+		public TypedArray ObtainTypedArray(int id) => new TypedArray(AppResources.StyleItems(id));
+
+		public class Theme : Java.Lang.Object
+		{
+			internal static readonly Theme Instance = new Theme();
+
+			public TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray(set, attrs);
 		}
 
 		public class NotFoundException : Java.Lang.RuntimeException
 		{
 			public NotFoundException(string message) : base(message) { }
 		}
-	}
-}
-
-namespace Android.Content.Res
-{
-	public class Configuration : Java.Lang.Object
-	{
-		internal Configuration(Android.OS.LocaleList locales) { Locales = locales; }
-
-		public Android.OS.LocaleList Locales { get; }
 	}
 }
 
@@ -51,23 +66,5 @@ namespace Android.OS
 
 		/// <summary>The locale at the index (0 is the preferred one), or null past the end.</summary>
 		public Java.Util.Locale Get(int index) => index >= 0 && index < m_locales.Length ? m_locales[index] : null;
-	}
-}
-
-namespace Java.Util
-{
-	public sealed class Locale : Java.Lang.Object
-	{
-		readonly System.Globalization.CultureInfo m_culture;
-
-		internal Locale(System.Globalization.CultureInfo culture) { m_culture = culture; }
-
-		/// <summary>As Java writes it: language, then "_" and the country when there is one (e.g. "en_US").</summary>
-		public override string ToString()
-		{
-			var parts = m_culture.Name.Split('-');
-			var country = parts.Length > 1 ? parts[parts.Length - 1] : null;
-			return country != null && country.Length == 2 ? parts[0] + "_" + country : parts[0];
-		}
 	}
 }

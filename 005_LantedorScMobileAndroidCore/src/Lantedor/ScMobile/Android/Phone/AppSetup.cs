@@ -35,7 +35,8 @@ namespace Lantedor.ScMobile.Android.Phone
     /// </summary>
     public static class AppSetup
     {
-        private const string HockeyAppId = "YOUR_HOCKEYAPP_APP_ID";
+        // The real id is not in the repository: a placeholder in the GUID form HockeyAppDataProvider requires.
+        private const string HockeyAppId = "00000000-0000-0000-0000-000000000000";
 
         /// <summary>
         /// Lower bounds only. Initialize raises the thread pool minimums to these values and never

@@ -288,6 +288,64 @@ namespace Lantedor.ScMobile.Android.Phone
         }
 
         /// <summary>
+        /// Inflates the phone's playback tile and finds its controls.
+        /// </summary>
+        protected override void SpecializedInitialize(Context context)
+        {
+            var layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
+            layoutInflater.Inflate(Resource.Layout.playback_tile, this, true);
+
+            m_tileContentLayout = FindViewById<RelativeLayout>(Resource.Id.CameraTileContent);
+            m_tileHeaderLayout = FindViewById<RelativeLayout>(Resource.Id.TileHeaderLayout);
+            m_cameraNameTextView = FindViewById<TextView>(Resource.Id.CameraNameTextView);
+            m_entityImageView = FindViewById<ImageView>(Resource.Id.EntityImage);
+            m_entitySyncImageView = FindViewById<ImageView>(Resource.Id.EntitySyncImage);
+            m_videoFrameView = FindViewById<ImageView>(Resource.Id.VideoFrameImage);
+            m_progressMessageLayout = FindViewById<RelativeLayout>(Resource.Id.ProgressMessageLayout);
+            m_progressMessageTextView = FindViewById<TextView>(Resource.Id.ProgressMessageTextView);
+            m_progressImage = FindViewById<ProgressBar>(Resource.Id.TileProgressImage);
+            m_errorMessageLayout = FindViewById<RelativeLayout>(Resource.Id.CameraTileErrorLayout);
+            m_errorMessage = FindViewById<TextView>(Resource.Id.CameraTileErrorMessage);
+            m_tileHeaderControlsLayout = FindViewById<LinearLayout>(Resource.Id.TileHeaderControls);
+            m_tileFooterControlsLayout = FindViewById<RelativeLayout>(Resource.Id.TileFooterControls);
+            m_tileControlsHeaderSeparator = FindViewById(Resource.Id.TileHeaderControlsSeparator);
+            m_tileControlsFooterSeparator = FindViewById(Resource.Id.TileFooterControlsSeparator);
+            m_clearTileButton = FindViewById<ImageButton>(Resource.Id.ClearTileButton);
+            m_clearTileButtonWrapperLayout = FindViewById<LinearLayout>(Resource.Id.ClearTileButtonWrapper);
+            m_expandButton = FindViewById<ImageButton>(Resource.Id.ExpandButton);
+            m_shrinkButton = FindViewById<ImageButton>(Resource.Id.ShrinkButton);
+            m_snapshotButton = FindViewById<ImageButton>(Resource.Id.SnapshotButton);
+            m_snapshotButtonWrapperLayout = FindViewById<LinearLayout>(Resource.Id.SnapshotButtonWrapper);
+            m_addBookmarkButton = FindViewById<ImageButton>(Resource.Id.AddBookmarkButton);
+            m_addBookmarkButtonWrapperLayout = FindViewById<LinearLayout>(Resource.Id.AddBookmarkButtonWrapper);
+            m_bigPlayButton = FindViewById<ImageButton>(Resource.Id.BigPlayButton);
+            m_frameResolutionTextView = FindViewById<TextView>(Resource.Id.FrameResolution);
+            m_digitalZoomButton = FindViewById<ImageButton>(Resource.Id.DigitalZoomButton);
+            m_zoomLevel = FindViewById<ZoomLevelView>(Resource.Id.ZoomLevel);
+            m_liveOverviewButton = FindViewById<ToggleButton>(Resource.Id.LiveTileOverviewButton);
+            m_LiveOverviewButtonWrapperLayout = FindViewById<LinearLayout>(Resource.Id.LiveOverviewButtonWrapper);
+            m_liveOverview = FindViewById<LiveOverviewLayout>(Resource.Id.LiveOverviewScreen);
+
+            m_goToLiveButton = FindViewById<ImageButton>(Resource.Id.GoToLiveButton);
+            m_pauseButton = FindViewById<ImageButton>(Resource.Id.PauseButton);
+            m_resumeFromPauseButton = FindViewById<ImageButton>(Resource.Id.ResumeFromPauseButton);
+            m_playPauseInPlayback = FindViewById<RelativeLayout>(Resource.Id.PlayPauseInPlayback);
+            m_playbackJumpBackButton = FindViewById<ImageButton>(Resource.Id.PlaybackJumpBack);
+            m_playbackJumpForwardButton = FindViewById<ImageButton>(Resource.Id.PlaybackJumpForward);
+            m_jumpBackSlider = FindViewById<VerticalSeekBar>(Resource.Id.PlaybackJumpBackSlider);
+            m_jumpForwardSlider = FindViewById<VerticalSeekBar>(Resource.Id.PlaybackJumpForwardSlider);
+            m_currentTimestampTextView = FindViewById<TextView>(Resource.Id.PlaybackTimestamp);
+            m_playbackTimeline = FindViewById<Timeline>(Resource.Id.PlaybackTimeline);
+            m_playbackTimelineOld = FindViewById<OldTimeline>(Resource.Id.OldPlaybackTimeline);
+
+            // The playback controls work once the feed is there; the new timeline shows when
+            // TimelineVisible is true, the old one when it is false.
+            m_playbackControlsEnableConverter = new CameraTileStateEnableConverter(true, CameraTileStateType.Streaming, CameraTileStateType.Stopped, CameraTileStateType.EndReached);
+            m_timelineVisibilityConverter = new BooleanVisibilityConverter(true);
+            m_timelineOldVisibilityConverter = new BooleanVisibilityConverter(false);
+        }
+
+        /// <summary>
         /// Updates the device specific bindings.
         /// </summary>
         /// <param name="bindingSet">The binding set.</param>

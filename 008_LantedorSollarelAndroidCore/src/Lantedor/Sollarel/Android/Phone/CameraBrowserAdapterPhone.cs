@@ -11,9 +11,9 @@ using Lantedor.ScMobile.Core.Entities;
 using Lantedor.Sollarel.Android.Core;
 using Lantedor.Sollarel.Android.Core.Notifications;
 using Lantedor.Sollarel.Mobile.Core.Common;
-using Lantedor.Sollarel.Mobile.Core.DataModel.Entities.SecurityCenter;
 using System;
 using System.Linq;
+using CameraSelectionProperties = Lantedor.Sollarel.Android.Core.CameraSelectionProperties;
 
 namespace Lantedor.Sollarel.Android.Phone
 {
@@ -70,16 +70,16 @@ namespace Lantedor.Sollarel.Android.Phone
             // base.Dispose still runs every time.
             if (!m_disposed)
             {
-                m_viewModel.Selector.EventsBus.Unsubscribe(m_tokenCameraSelected);
+                m_viewModel.Selector.EventsBus.Unsubscribe<CameraSelectedEvent>(m_tokenCameraSelected);
                 m_tokenCameraSelected.Dispose();
 
-                m_viewModel.Selector.EventsBus.Unsubscribe(m_tokenCameraScheduleLoadCanceledEvent);
+                m_viewModel.Selector.EventsBus.Unsubscribe<CameraScheduleLoadCanceledEvent>(m_tokenCameraScheduleLoadCanceledEvent);
                 m_tokenCameraScheduleLoadCanceledEvent.Dispose();
 
-                m_viewModel.Selector.EventsBus.Unsubscribe(m_tokenCameraUnselectedEvent);
+                m_viewModel.Selector.EventsBus.Unsubscribe<CameraUnselectedEvent>(m_tokenCameraUnselectedEvent);
                 m_tokenCameraUnselectedEvent.Dispose();
 
-                m_viewModel.Selector.EventsBus.Unsubscribe(m_tokenDirtyStateChangedEvent);
+                m_viewModel.Selector.EventsBus.Unsubscribe<NotificationDirtyStateChanged>(m_tokenDirtyStateChangedEvent);
                 m_tokenDirtyStateChangedEvent.Dispose();
 
                 m_disposed = true;
@@ -146,7 +146,7 @@ namespace Lantedor.Sollarel.Android.Phone
                 ISollarelEntity item = m_viewModel.Items[position];
                 viewHolder.Entity = item;
 
-                if (item.SollarelEntityType == SollarelEntityType.SecurityCenterEntityItem)
+                if (item.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
                 {
                     SollarelSecurityCenterEntity securityCenterEntity = (SollarelSecurityCenterEntity)item;
                     UpdateSecurityCenterEntityItem(securityCenterEntity.SecurityCenterEntity, viewHolder);
@@ -167,7 +167,7 @@ namespace Lantedor.Sollarel.Android.Phone
                 return;
             }
 
-            if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenterEntityItem)
+            if (sollarelEntity.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
             {
                 SollarelSecurityCenterEntity securityCenterEntityItem = sollarelEntity as SollarelSecurityCenterEntity;
                 if (securityCenterEntityItem != null && m_viewModel.Selector.CanSelect(securityCenterEntityItem.SecurityCenterEntity))

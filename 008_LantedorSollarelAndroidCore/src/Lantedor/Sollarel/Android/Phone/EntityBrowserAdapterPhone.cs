@@ -9,16 +9,12 @@ using Lantedor.Mobile.Core.Messaging;
 using Lantedor.Mobile.Core.Services;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.Entities;
-using Lantedor.ScMobile.Core.Entities.Base;
-using Lantedor.ScMobile.Core.Entities.Cameras;
 using Lantedor.Sollarel.Android.Core;
-using Lantedor.Sollarel.Android.Core.CameraBrowser;
 using Lantedor.Sollarel.Android.Core.Notifications;
 using Lantedor.Sollarel.Mobile.Core.Common;
-using Lantedor.Sollarel.Mobile.Core.DataModel.Entities;
-using Lantedor.Sollarel.Mobile.Core.DataModel.Entities.SecurityCenter;
 using System;
 using System.Globalization;
+using CameraSelectionProperties = Lantedor.Sollarel.Android.Core.CameraSelectionProperties;
 
 namespace Lantedor.Sollarel.Android.Phone
 {
@@ -79,18 +75,18 @@ namespace Lantedor.Sollarel.Android.Phone
                 ISollarelEntity item = m_viewModel.Items[position];
                 viewHolder.Entity = item;
 
-                if (item.SollarelEntityType == SollarelEntityType.SecurityCenterEntityItem)
+                if (item.SollarelEntityType == SollarelEntityType.SecurityCenterEntity)
                 {
                     SollarelSecurityCenterEntity securityCenterEntity = (SollarelSecurityCenterEntity)item;
                     UpdateSecurityCenterEntityItem(securityCenterEntity.SecurityCenterEntity, viewHolder);
                 }
-                else if (item.SollarelEntityType == SollarelEntityType.UserSiteItem)
+                else if (item.SollarelEntityType == SollarelEntityType.UserSite)
                 {
                     // The as cast gives null on a type mismatch, and the update method then throws
                     // NullReferenceException on first use.
                     UpdateSollarelUserSiteItem(item as SollarelUserSiteEntity, viewHolder);
                 }
-                else if (item.SollarelEntityType == SollarelEntityType.ClientAccountItem)
+                else if (item.SollarelEntityType == SollarelEntityType.ClientAccount)
                 {
                     UpdateSollarelClientAccountItem(item as SollarelClientAccountEntity, viewHolder);
                 }
@@ -223,7 +219,7 @@ namespace Lantedor.Sollarel.Android.Phone
         /// </summary>
         private static void SetContentDescription(EntityViewHolder viewHolder, IEntity item, Bitmap thumbnail)
         {
-            viewHolder.EntityImageView.ContentDescription = ContentDescriptionBuilder.From(item: item, hasThumbnail: thumbnail != null);
+            viewHolder.EntityImageView.ContentDescription = ContentDescriptionBuilder.From(entity: item, hasThumbnail: thumbnail != null);
         }
     }
 }

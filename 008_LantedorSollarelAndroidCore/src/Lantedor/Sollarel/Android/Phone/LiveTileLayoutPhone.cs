@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Lantedor.Mobile.Core.Android.Mvvm;
 
 namespace Lantedor.Sollarel.Android.Phone
 {
@@ -50,7 +51,6 @@ namespace Lantedor.Sollarel.Android.Phone
 					playbackSlider.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
 					playbackSlider.SliderHidden -= OnPlaybackJumpbackSliderHidden;
 					playbackSlider.SliderStarted -= OnPlaybackJumpbackSliderStarted;
-					m_playbackJumpBackButton.Click -= OnPlaybackJumpBackButtonClicked;
 					m_seekPlaybackButton.Click -= OnPlaybackSeekButtonClicked;
 					m_entityImageView.LayoutChange -= OnEntityImageViewLayoutChange; 
 				}
@@ -222,5 +222,27 @@ namespace Lantedor.Sollarel.Android.Phone
 			m_frameResolutionTextView = FindViewById<TextView>(Resource.Id.FrameResolution);
 			m_zoomLevel = FindViewById<ZoomLevelView>(Resource.Id.ZoomLevel);
         }
+			/// <summary>
+		/// Attaches the handlers that Dispose detaches, and binds the frame resolution text.
+		/// </summary>
+		protected override void UpdateDeviceSpecificBindings(IBindingSet<CameraTileViewModelWrapper> bindingSet)
+		{
+			var playbackSlider = m_playbackJumpBackButton as SlidingButton;
+			playbackSlider.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+			playbackSlider.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+			playbackSlider.SliderHidden += OnPlaybackJumpbackSliderHidden;
+			playbackSlider.SliderStarted += OnPlaybackJumpbackSliderStarted;
+			playbackSlider.SetDefaultValueOnShow((int)CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds);
+			m_seekPlaybackButton.Click += OnPlaybackSeekButtonClicked;
+			m_entityImageView.LayoutChange += OnEntityImageViewLayoutChange;
+
+			if (ViewModel.DigitalZoom)
+			{
+				m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+			}
+
+			bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution, m_frameResolutionVisibilityConverter);
+			bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Text, vm => vm.FrameResolutionText);
+		}
 	}
 }

@@ -10,6 +10,7 @@ using Lantedor.ScMobile.Core;
 using Lantedor.Sollarel.Android.Core;
 using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
 using JetBrains.Annotations;
+using CameraTileStateType = Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States.CameraTileStateType;
 using Action = System.Action;
 using Resource = Lantedor.Sollarel.Android.Core.Resource;
 
@@ -357,6 +358,111 @@ namespace Lantedor.Sollarel.Android.Phone
         TimeZoneHelper GetTimeZoneHelper()
         {
             return ViewModel.TimeZoneHelper;
+        }
+            // Ported from the ScMobile copy of this class (the phone layout inflates playback_tile).
+        /// <summary>
+        /// Inflates the phone's playback tile and finds its controls.
+        /// </summary>
+        protected override void SpecializedInitialize(Context context)
+        {
+            var layoutInflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
+            layoutInflater.Inflate(Resource.Layout.playback_tile, this, true);
+
+            m_tileContentLayout = FindViewById<RelativeLayout>(Resource.Id.CameraTileContent);
+            m_tileHeaderLayout = FindViewById<RelativeLayout>(Resource.Id.TileHeaderLayout);
+            m_cameraNameTextView = FindViewById<TextView>(Resource.Id.CameraNameTextView);
+            m_entityImageView = FindViewById<ImageView>(Resource.Id.EntityImage);
+            m_entitySyncImageView = FindViewById<ImageView>(Resource.Id.EntitySyncImage);
+            m_videoFrameView = FindViewById<ImageView>(Resource.Id.VideoFrameImage);
+            m_progressMessageLayout = FindViewById<RelativeLayout>(Resource.Id.ProgressMessageLayout);
+            m_progressMessageTextView = FindViewById<TextView>(Resource.Id.ProgressMessageTextView);
+            m_progressImage = FindViewById<ProgressBar>(Resource.Id.TileProgressImage);
+            m_errorMessageLayout = FindViewById<RelativeLayout>(Resource.Id.CameraTileErrorLayout);
+            m_errorMessage = FindViewById<TextView>(Resource.Id.CameraTileErrorMessage);
+            m_tileHeaderControlsLayout = FindViewById<LinearLayout>(Resource.Id.TileHeaderControls);
+            m_tileFooterControlsLayout = FindViewById<RelativeLayout>(Resource.Id.TileFooterControls);
+            m_tileControlsHeaderSeparator = FindViewById(Resource.Id.TileHeaderControlsSeparator);
+            m_tileControlsFooterSeparator = FindViewById(Resource.Id.TileFooterControlsSeparator);
+            m_clearTileButton = FindViewById<ImageButton>(Resource.Id.ClearTileButton);
+            m_expandButton = FindViewById<ImageButton>(Resource.Id.ExpandButton);
+            m_shrinkButton = FindViewById<ImageButton>(Resource.Id.ShrinkButton);
+            m_snapshotButton = FindViewById<ImageButton>(Resource.Id.SnapshotButton);
+            m_addBookmarkButton = FindViewById<ImageButton>(Resource.Id.AddBookmarkButton);
+            m_bigPlayButton = FindViewById<ImageButton>(Resource.Id.BigPlayButton);
+            m_frameResolutionTextView = FindViewById<TextView>(Resource.Id.FrameResolution);
+            m_digitalZoomButton = FindViewById<ImageButton>(Resource.Id.DigitalZoomButton);
+            m_zoomLevel = FindViewById<ZoomLevelView>(Resource.Id.ZoomLevel);
+            m_liveOverviewButton = FindViewById<ToggleButton>(Resource.Id.LiveTileOverviewButton);
+            m_liveOverview = FindViewById<LiveOverviewLayout>(Resource.Id.LiveOverviewScreen);
+
+            m_goToLiveButton = FindViewById<ImageButton>(Resource.Id.GoToLiveButton);
+            m_pauseButton = FindViewById<ImageButton>(Resource.Id.PauseButton);
+            m_resumeFromPauseButton = FindViewById<ImageButton>(Resource.Id.ResumeFromPauseButton);
+            m_playPauseInPlayback = FindViewById<RelativeLayout>(Resource.Id.PlayPauseInPlayback);
+            m_playbackJumpBackButton = FindViewById<ImageButton>(Resource.Id.PlaybackJumpBack);
+            m_playbackJumpForwardButton = FindViewById<ImageButton>(Resource.Id.PlaybackJumpForward);
+            m_jumpBackSlider = FindViewById<VerticalSeekBar>(Resource.Id.PlaybackJumpBackSlider);
+            m_jumpForwardSlider = FindViewById<VerticalSeekBar>(Resource.Id.PlaybackJumpForwardSlider);
+            m_currentTimestampTextView = FindViewById<TextView>(Resource.Id.PlaybackTimestamp);
+            m_playbackTimeline = FindViewById<Timeline>(Resource.Id.PlaybackTimeline);
+
+            // The playback controls work once the feed is there; the new timeline shows when
+            // TimelineVisible is true, the old one when it is false.
+            m_playbackControlsEnableConverter = new CameraTileStateEnableConverter(true, CameraTileStateType.Streaming, CameraTileStateType.Stopped, CameraTileStateType.EndReached);
+            m_timelineVisibilityConverter = new BooleanVisibilityConverter(true);
+        }
+
+        /// <summary>
+        /// Updates the device specific bindings.
+        /// </summary>
+        /// <param name="bindingSet">The binding set.</param>
+        protected override void UpdateDeviceSpecificBindings(IBindingSet<PlaybackCameraTileViewModelWrapper> bindingSet)
+        {
+            // We need to bind (not databind) the current time text, otherwise at times the bound text would be shrunk 
+            string txt = m_currentTimestampTextView.Text;
+            // Assigning the text to itself leaves it unchanged. It only exercises the setter that
+            // the binding below drives.
+            m_currentTimestampTextView.Text = txt;
+            bindingSet.BindOneWay(m_currentTimestampTextView, obj => obj.Text, vm => vm.TimestampText);
+
+            ViewStates viewState = m_goToLiveButton.Visibility;
+            m_goToLiveButton.Visibility = viewState;
+            // The source is the constant false, so this visibility never follows the view model.
+            // It is whatever m_goToLiveVisibilityConverter maps false to.
+            bindingSet.BindOneWay(m_goToLiveButton, obj => obj.Visibility, vm => false, m_goToLiveVisibilityConverter);
+
+            m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
+            // Both jump buttons must be SlidingButton instances. The as casts are not
+            // null-checked, so any other type throws here.
+            SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
+            ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
+            // level of 10.
+            ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
+            v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+
+            // The gesture detector is attached only when digital zoom is on at binding time.
+            // Otherwise the video frame keeps its existing touch handling.
+            if (ViewModel.DigitalZoom)
+            {
+                ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+            }
+
+            ViewStates viewState2 = m_frameResolutionTextView.Visibility;
+            // Writing back the current visibility leaves it unchanged before the binding takes
+            // over.
+            m_frameResolutionTextView.Visibility = viewState2;
+            bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution,
+                            m_frameResolutionVisibilityConverter);
+
+            txt = m_frameResolutionTextView.Text;
+            m_frameResolutionTextView.Text = txt;
+            bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Text, vm => vm.FrameResolutionText);
+
+            // The playback bindings and handlers are added after the frame-resolution bindings.
+            UpdatePlaybackViewModelBindings(bindingSet);
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace Lantedor.Sollarel.Android.Core
+{
+    /// <summary>
+    /// A request to switch the monitoring page between live and playback.
+    /// </summary>
+    public interface IPlayerModeSwitchEvent
+    {
+    }
+}

@@ -1,2 +1,0 @@
-namespace Lantedor.Mobile.Common.Messages { public enum PtzCommandType { StartPanTilt, StopPanTilt, StartZoom, StopZoom, SelectPreset, PtzActivateTourByIndex, AutoZoom, Center, CenterAndZoom, GoHome, Flip, ControlPtzCoordinates, SetPtzCoordinates, Preset = SelectPreset, Pattern = PtzActivateTourByIndex } public enum PtzCoordinatesType { Absolute, Relative } }
-namespace Lantedor.Mobile.Net.Http { internal static class M { } }

@@ -1,0 +1,438 @@
+// Stand-in for the Android device as the user sees it: loads a phone app's assembly (its dependencies from its
+// folder and its .deps.json), creates the app's [Application] class and calls OnCreate, starts the
+// [Activity(MainLauncher = true)] activity, prints the current screen as text and performs the user's actions
+// (tap, type, back...) on the UI thread. One app per process at a time (the Android stand-in's state is static).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Environment = System.Environment;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidHost
+{
+	public sealed class Host
+	{
+		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item ID N, menu ID, back, wait SECONDS, screen, quit";
+
+		int m_toastsSeen;
+		int m_intentsSeen;
+
+		Host(Assembly app) { AppAssembly = app; }
+
+		public Assembly AppAssembly { get; }
+		public Application Application { get; private set; }
+
+		/// <summary>The activity in the foreground (null when the app has none left).</summary>
+		public Activity CurrentActivity => Looper.MainLooper.Invoke(() => ActivityStack.Top);
+
+		/// <summary>Loads the app, runs Application.OnCreate and starts the launcher activity.</summary>
+		public static Host Start(string appAssemblyPath)
+		{
+			var host = new Host(Load(Path.GetFullPath(appAssemblyPath)));
+			AppResources.AppAssembly = host.AppAssembly;
+			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR")))
+				Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "android-data", AppManifest.PackageName));
+			ResourceIdManager.UpdateIdValues();
+			Looper.MainLooper.Invoke(() =>
+			{
+				var appType = host.AppAssembly.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ApplicationAttribute>() != null);
+				var withHandle = appType?.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null);
+				host.Application = appType == null ? new Application()
+					: (Application)(withHandle != null ? withHandle.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }) : Activator.CreateInstance(appType, true));
+				host.Application.OnCreate();
+				Firebase.Iid.FirebaseInstanceId.Start();
+				var launcher = AppComponents.Types().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true) ?? throw new InvalidOperationException("no [Activity(MainLauncher = true)] in " + host.AppAssembly.GetName().Name + " or its references");
+				ActivityStack.Start(null, new Intent(host.Application, launcher) { Action = "android.intent.action.MAIN" }.AddFlags(ActivityFlags.NewTask), -1);
+				return 0;
+			});
+			host.Settle();
+			return host;
+		}
+
+		/// <summary>Closes the app's activities and dialogs so that another app can be started in this process.</summary>
+		public void Stop()
+		{
+			Looper.MainLooper.Invoke(() =>
+			{
+				foreach (var activity in ActivityStack.Activities.Reverse())
+					activity.Finish();
+				foreach (var dialog in Showing())
+					dialog.Dismiss();
+				NotificationManager.Posted.Clear();
+				return 0;
+			});
+			Settle();
+			AppResources.AppAssembly = null;
+			AppResources.Reset();
+			AppManifest.Reset();
+			ResourceIdManager.Reset();
+		}
+
+		/// <summary>Runs one command (see Commands) and gives the screen after it, or the error and the screen.</summary>
+		public string Execute(string command)
+		{
+			var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			try
+			{
+				switch (parts.Length == 0 ? "screen" : parts[0])
+				{
+					case "screen": break;
+					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture))); break;
+					case "back": Ui(Back); break;
+					case "tap": Ui(() => Tap(Arg(parts, 1))); break;
+					case "longtap": Ui(() => Find(Arg(parts, 1)).PerformLongClick()); break;
+					case "type": Ui(() => Type(Find(Arg(parts, 1)), parts.Length > 2 ? parts[2] : string.Empty)); break;
+					case "check": Ui(() => Check(Arg(parts, 1))); break;
+					case "item": Ui(() => Item(Arg(parts, 1), int.Parse(Arg(parts, 2), CultureInfo.InvariantCulture))); break;
+					case "menu": Ui(() => Menu(Arg(parts, 1))); break;
+					default: throw new ArgumentException("unknown command '" + parts[0] + "' (" + Commands + ")");
+				}
+				Settle();
+				return Screen();
+			}
+			catch (Exception e)
+			{
+				var error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+				Settle();
+				return "error: " + error.Message + Environment.NewLine + Screen();
+			}
+		}
+
+		/// <summary>The current screen as text: activity, visible views (id, type, text, state), list rows, options
+		/// menu, open dialogs, and the toasts and outside intents since the last screen.</summary>
+		public string Screen() => Looper.MainLooper.Invoke(() =>
+		{
+			var text = new StringBuilder();
+			var top = ActivityStack.Top;
+			text.Append("== ").Append(top == null ? "(no activity)" : top.GetType().FullName);
+			if (ActivityStack.InBackground)
+				text.Append(" (app in background)");
+			if (!string.IsNullOrEmpty(top?.Title))
+				text.Append(" \"").Append(top.Title).Append('"');
+			text.AppendLine();
+			if (top?.ContentView != null)
+				Dump(text, top.ContentView, 1);
+			var items = top?.OptionsMenu?.Items.Where(i => i.IsVisible).ToList();
+			if (items?.Count > 0)
+				text.Append("  menu: ").AppendLine(string.Join(", ", items.Select(i => (IdName(i.ItemId) ?? "-") + " \"" + i.TitleFormatted + "\"" + (i.IsEnabled ? "" : " disabled"))));
+			foreach (var dialog in Showing())
+			{
+				text.Append("dialog ").Append(dialog.GetType().Name);
+				switch (dialog)
+				{
+					case Android.App.AlertDialog alert:
+						text.Append(Quote(alert.DialogTitle)).Append(Quote(alert.Message));
+						foreach (var button in alert.Buttons)
+							text.Append(" [").Append(ButtonName(button.Key)).Append(": ").Append(button.Value.Text).Append(']');
+						text.AppendLine();
+						if (alert.View != null)
+							Dump(text, alert.View, 1);
+						break;
+					case AndroidX.AppCompat.App.AlertDialog alert:
+						text.Append(Quote(alert.Title));
+						if (alert.PositiveText != null)
+							text.Append(" [positive: ").Append(alert.PositiveText).Append(']');
+						if (alert.NegativeText != null)
+							text.Append(" [negative: ").Append(alert.NegativeText).Append(']');
+						text.AppendLine();
+						if (alert.View != null)
+							Dump(text, alert.View, 1);
+						break;
+					default:
+						text.AppendLine(Quote(dialog.DialogTitle));
+						if (dialog.ContentView != null)
+							Dump(text, dialog.ContentView, 1);
+						break;
+				}
+			}
+			lock (NotificationManager.Posted)
+			{
+				foreach (var posted in NotificationManager.Posted)
+					text.Append("notification:").Append(Quote(posted.Notification.Title)).AppendLine(Quote(posted.Notification.Text));
+			}
+			lock (Toast.Shown)
+			{
+				for (; m_toastsSeen < Toast.Shown.Count; m_toastsSeen++)
+					text.Append("toast: ").AppendLine(Toast.Shown[m_toastsSeen]);
+			}
+			lock (ActivityStack.ExternalIntents)
+			{
+				for (; m_intentsSeen < ActivityStack.ExternalIntents.Count; m_intentsSeen++)
+					text.Append("intent: ").AppendLine(ActivityStack.ExternalIntents[m_intentsSeen].Action);
+			}
+			return text.ToString().TrimEnd();
+		});
+
+		static string Arg(string[] parts, int index) => parts.Length > index ? parts[index] : throw new ArgumentException("missing argument (" + Commands + ")");
+
+		static string Quote(string text) => string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"";
+
+		static string ButtonName(int which) => which == -1 ? "positive" : which == -2 ? "negative" : which == -3 ? "neutral" : which.ToString(CultureInfo.InvariantCulture);
+
+		static string IdName(int id)
+		{
+			if (id <= 0)
+				return null;
+			return AppResources.GetName("Id", id) ?? (id == Android.Resource.Id.Home ? "home" : null);
+		}
+
+		static void Ui(Action action) => Looper.MainLooper.Invoke(() => { action(); return 0; });
+
+		/// <summary>Waits until the UI thread has had nothing to do for a moment (at most a few seconds).</summary>
+		void Settle()
+		{
+			var deadline = DateTime.UtcNow.AddSeconds(5);
+			var quietSince = DateTime.UtcNow;
+			while (DateTime.UtcNow < deadline)
+			{
+				if (!Looper.MainLooper.IsIdle)
+					quietSince = DateTime.UtcNow;
+				else if (DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(200))
+					return;
+				Thread.Sleep(10);
+			}
+		}
+
+		static List<Dialog> Showing()
+		{
+			lock (Dialog.Showing)
+				return Dialog.Showing.ToList();
+		}
+
+		static View DialogView(Dialog dialog) => dialog.ContentView ?? (dialog is Android.App.AlertDialog a ? a.View : dialog is AndroidX.AppCompat.App.AlertDialog x ? x.View : null);
+
+		/// <summary>The view trees a tap can reach: open dialogs (newest first), then the activity's content.</summary>
+		static IEnumerable<View> Roots()
+		{
+			foreach (var dialog in Enumerable.Reverse(Showing()))
+			{
+				var view = DialogView(dialog);
+				if (view != null)
+					yield return view;
+			}
+			var content = ActivityStack.Top?.ContentView;
+			if (content != null)
+				yield return content;
+		}
+
+		static IEnumerable<View> Shown(View view)
+		{
+			if (view.Visibility != ViewStates.Visible)
+				yield break;
+			yield return view;
+			if (view is ViewGroup group)
+				foreach (var child in group.Children.ToList())
+					foreach (var descendant in Shown(child))
+						yield return descendant;
+		}
+
+		/// <summary>A visible view by id name, else by its text.</summary>
+		static View Find(string name)
+		{
+			var views = Roots().SelectMany(Shown).ToList();
+			return views.FirstOrDefault(v => IdName(v.Id) == name)
+				?? views.FirstOrDefault(v => v is TextView t && string.Equals(t.Text, name, StringComparison.OrdinalIgnoreCase))
+				?? throw new ArgumentException("no visible view '" + name + "'");
+		}
+
+		/// <summary>Text into a text field; a value into a seek bar or number picker; "HH:MM" into a time picker.</summary>
+		static void Type(View view, string value)
+		{
+			switch (view)
+			{
+				case TextView field: field.Text = value; break;
+				case SeekBar seekBar: seekBar.DragTo(int.Parse(value, CultureInfo.InvariantCulture)); break;
+				case NumberPicker picker: picker.ScrollTo(int.Parse(value, CultureInfo.InvariantCulture)); break;
+				case TimePicker picker:
+					var time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
+					picker.Hour = time.Hours;
+					picker.Minute = time.Minutes;
+					break;
+				default: throw new ArgumentException(IdName(view.Id) + " is a " + view.GetType().Name + ", which takes no typing");
+			}
+		}
+
+		/// <summary>A dialog button (positive/negative/neutral or its text), a view, or a posted notification (its title).</summary>
+		static void Tap(string name)
+		{
+			Notification notification;
+			lock (NotificationManager.Posted)
+				notification = NotificationManager.Posted.Select(p => p.Notification).LastOrDefault(n => string.Equals(n.Title, name, StringComparison.OrdinalIgnoreCase));
+			if (notification != null)
+			{
+				NotificationManager.Tap(notification);
+				return;
+			}
+			foreach (var dialog in Enumerable.Reverse(Showing()))
+			{
+				if (dialog is Android.App.AlertDialog alert)
+				{
+					foreach (var button in alert.Buttons.ToList())
+						if (ButtonName(button.Key) == name || string.Equals(button.Value.Text, name, StringComparison.OrdinalIgnoreCase))
+						{
+							alert.ClickButton(button.Key);
+							return;
+						}
+				}
+				else if (dialog is AndroidX.AppCompat.App.AlertDialog x)
+				{
+					if (name == "positive" || string.Equals(x.PositiveText, name, StringComparison.OrdinalIgnoreCase))
+					{
+						x.Click(AndroidX.AppCompat.App.AlertDialog.ButtonPositive);
+						return;
+					}
+					if (name == "negative" || string.Equals(x.NegativeText, name, StringComparison.OrdinalIgnoreCase))
+					{
+						x.Click(AndroidX.AppCompat.App.AlertDialog.ButtonNegative);
+						return;
+					}
+				}
+			}
+			Find(name).PerformClick();
+		}
+
+		static void Check(string name)
+		{
+			if (Find(name) is CompoundButton button)
+				button.PerformClick();
+			else
+				throw new ArgumentException(name + " is not a check box or switch");
+		}
+
+		/// <summary>Picks row N of a list (item click) or of a spinner (selection).</summary>
+		static void Item(string name, int position)
+		{
+			if (!(Find(name) is AdapterView list))
+				throw new ArgumentException(name + " is not a list or spinner");
+			if (position < 0 || position >= list.Count)
+				throw new ArgumentException(name + " has " + list.Count + " items");
+			if (list is AbsSpinner)
+				list.SetSelection(position);
+			else
+				list.PerformItemClick(list.GetChildAt(position), position, list.GetItemIdAtPosition(position));
+		}
+
+		/// <summary>An options-menu item by id name or title ("home" is the action bar's up button).</summary>
+		static void Menu(string name)
+		{
+			var top = ActivityStack.Top ?? throw new InvalidOperationException("no activity");
+			var item = top.OptionsMenu?.Items.FirstOrDefault(i => i.IsVisible && (IdName(i.ItemId) == name || string.Equals(i.TitleFormatted, name, StringComparison.OrdinalIgnoreCase)));
+			if (item == null && name == "home")
+				item = new Android.Views.MenuItem(Android.Resource.Id.Home, 0, null);
+			if (item == null)
+				throw new ArgumentException("no menu item '" + name + "'");
+			if (!item.IsEnabled)
+				throw new ArgumentException("menu item '" + name + "' is disabled");
+			top.SelectMenuItem(item);
+		}
+
+		/// <summary>Back closes the newest cancelable dialog, else goes to the activity.</summary>
+		static void Back()
+		{
+			var dialog = Showing().LastOrDefault();
+			if (dialog != null)
+			{
+				if (dialog.IsCancelable)
+					dialog.Cancel();
+				return;
+			}
+			ActivityStack.Top?.OnBackPressed();
+		}
+
+		static void Dump(StringBuilder text, View view, int depth)
+		{
+			if (view.Visibility != ViewStates.Visible)
+				return;
+			var id = IdName(view.Id);
+			var textView = view as TextView;
+			var shown = id != null || view is AdapterView || !string.IsNullOrEmpty(textView?.Text) || view is CompoundButton || view is ProgressBar || view is NumberPicker || view is TimePicker;
+			if (shown)
+			{
+				text.Append(' ', depth * 2).Append(id ?? "-").Append(' ').Append(view.GetType().Name);
+				if (textView != null)
+					text.Append(string.IsNullOrEmpty(textView.Text) && !string.IsNullOrEmpty(textView.Hint) ? " hint:\"" + textView.Hint + "\"" : " \"" + textView.Text + "\"");
+				if (view is CompoundButton button)
+					text.Append(button.Checked ? " [x]" : " [ ]");
+				if (view is ProgressBar progress)
+					text.Append(" progress:").Append(progress.Progress).Append('/').Append(progress.Max);
+				if (view is NumberPicker numbers)
+					text.Append(" value:\"").Append(numbers.DisplayedText).Append('"');
+				if (view is TimePicker timePicker)
+					text.Append(' ').Append(timePicker.Hour.ToString("00")).Append(':').Append(timePicker.Minute.ToString("00"));
+				if (!view.Enabled)
+					text.Append(" disabled");
+				if (view is AdapterView list)
+				{
+					text.Append(" items:").Append(list.Count);
+					if (list is AbsSpinner)
+						text.Append(" selected:").Append(list.SelectedItemPosition);
+					text.AppendLine();
+					for (int i = 0; i < list.ChildCount; i++)
+						text.Append(' ', depth * 2 + 2).Append('[').Append(i).Append("] ").AppendLine(Summary(list.GetChildAt(i)));
+					return;
+				}
+				text.AppendLine();
+			}
+			if (view is ViewGroup group)
+				foreach (var child in group.Children.ToList())
+					Dump(text, child, shown ? depth + 1 : depth);
+		}
+
+		/// <summary>A list row in one line: its visible texts and check marks.</summary>
+		static string Summary(View row) => string.Join(" | ", Shown(row)
+			.Select(v => v is CompoundButton b ? (b.Checked ? "[x]" : "[ ]") + (string.IsNullOrEmpty(b.Text) ? "" : " " + b.Text) : (v as TextView)?.Text)
+			.Where(t => !string.IsNullOrEmpty(t)));
+
+		/// <summary>Loads the app assembly; its references come from its folder, else from the NuGet packages its
+		/// .deps.json names.</summary>
+		static Assembly Load(string path)
+		{
+			var folder = Path.GetDirectoryName(path);
+			var packages = PackageAssemblies(path);
+			AssemblyLoadContext.Default.Resolving += (context, name) =>
+			{
+				var local = Path.Combine(folder, name.Name + ".dll");
+				if (File.Exists(local))
+					return context.LoadFromAssemblyPath(local);
+				return packages.TryGetValue(name.Name, out var file) && File.Exists(file) ? context.LoadFromAssemblyPath(file) : null;
+			};
+			return AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
+		}
+
+		static Dictionary<string, string> PackageAssemblies(string path)
+		{
+			var files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			var deps = Path.ChangeExtension(path, ".deps.json");
+			if (!File.Exists(deps))
+				return files;
+			var root = Environment.GetEnvironmentVariable("NUGET_PACKAGES");
+			if (string.IsNullOrEmpty(root))
+				root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages");
+			using var json = JsonDocument.Parse(File.ReadAllText(deps));
+			var libraries = json.RootElement.GetProperty("libraries");
+			foreach (var target in json.RootElement.GetProperty("targets").EnumerateObject())
+				foreach (var library in target.Value.EnumerateObject())
+				{
+					if (!libraries.TryGetProperty(library.Name, out var info) || info.GetProperty("type").GetString() != "package"
+						|| !info.TryGetProperty("path", out var packagePath) || !library.Value.TryGetProperty("runtime", out var runtime))
+						continue;
+					foreach (var file in runtime.EnumerateObject())
+						files[Path.GetFileNameWithoutExtension(file.Name)] = Path.Combine(root, packagePath.GetString(), file.Name);
+				}
+			return files;
+		}
+	}
+}

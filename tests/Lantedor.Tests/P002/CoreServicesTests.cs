@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Lantedor.Mobile.Core.Cache;
+using Lantedor.Mobile.Core.Commands;
+using Lantedor.Mobile.Core.Data;
+using Lantedor.Mobile.Core.Events;
+using Lantedor.Mobile.Core.Services;
+using Lantedor.Mobile.Core.Services.Commands;
+using Lantedor.Mobile.Core.Services.DataMigration;
+using Lantedor.Mobile.Core.Timers;
+using Xunit;
+
+namespace Lantedor.Tests.P002
+{
+    [Collection("P002")]
+    public class CoreServicesTests
+    {
+        [Fact]
+        public void UseMobileCore_RegistersSingletonsAndDecoratedServices()
+        {
+            var container = MobileCoreHost.Create();
+
+            Assert.Same(container.Resolve<IPageDialogService>(), container.Resolve<IPageDialogService>());
+            Assert.NotSame(container.Resolve<ICommandBuilder>(), container.Resolve<ICommandBuilder>());
+            // IFeatureFlagService is the service wrapped by its two decorators, the last one outside.
+            Assert.Equal("ForceUseNewClientFeatureFlag", container.Resolve<Lantedor.Mobile.Core.Services.FeatureFlags.IFeatureFlagService>().GetType().Name);
+        }
+
+        [Fact]
+        public async Task CommandBuilder_PreventsASecondExecutionWhileTheFirstRuns()
+        {
+            var container = MobileCoreHost.Create();
+            var release = new TaskCompletionSource();
+            var runs = 0;
+
+            IAsyncCommand command = container.Resolve<ICommandBuilder>()
+                                             .ThatOmitsEventTracking()
+                                             .ThatPreventsMultipleExecutions()
+                                             .Build(async () => { runs++; await release.Task; });
+
+            var first = command.ExecuteAsync();
+            Assert.False(command.CanExecute(null));
+            await command.ExecuteAsync();
+            release.SetResult();
+            await first;
+
+            Assert.Equal(1, runs);
+            Assert.True(command.CanExecute(null));
+        }
+
+        [Fact]
+        public void PasswordStrengthAndMediaItemValidation()
+        {
+            var container = MobileCoreHost.Create();
+            var passwords = container.Resolve<IPasswordStrengthService>();
+            var validation = container.Resolve<IValidationService>();
+
+            Assert.Equal(PasswordStrengthMeter.VeryWeak, passwords.EvaluatePasswordStrength("password"));
+            Assert.Equal(PasswordStrengthMeter.VeryStrong, passwords.EvaluatePasswordStrength("c7#Vq!m2Lx9@pR4z"));
+
+            Assert.True(validation.TryValidate(new MediaItem { Name = "Lobby camera", Description = "front door" }));
+            Assert.False(validation.TryValidate(new MediaItem { Name = "" }, out var errors));
+            Assert.Contains(errors, e => e.PropertyName == nameof(MediaItem.Name));
+        }
+
+        [Fact]
+        public async Task DataMigrator_InProgress_MovesTheDatumToTheNewStore()
+        {
+            var container = MobileCoreHost.Create();
+            var oldStore = new Dictionary<string, string> { ["token"] = "abc" };
+            var newStore = new Dictionary<string, string>();
+
+            var migrator = container.Resolve<IDataMigratorBuilderFactory>()
+                .CreateDataMigratorBuilder<string, string>(
+                    key => Task.FromResult(oldStore.GetValueOrDefault(key)),
+                    key => Task.FromResult(newStore.GetValueOrDefault(key)),
+                    key => { oldStore.Remove(key); return Task.CompletedTask; },
+                    (key, value) => { oldStore[key] = value; return Task.CompletedTask; },
+                    (key, value) => { newStore[key] = value; return Task.CompletedTask; })
+                .WithMigrationStatus(MigrationStatus.MigrationInProgress)
+                .Build();
+
+            Assert.Equal("abc", await migrator.GetAndMigrateAsync("token"));
+            Assert.Equal("abc", newStore["token"]);
+        }
+
+        [Fact]
+        public void BroadcastEvents_CacheAndTimer()
+        {
+            var container = MobileCoreHost.Create();
+
+            var received = new List<AppLifeCycleStep>();
+            var subscriber = container.Resolve<IEventAggregator>().GetEvent<AppLifeCycleEvent>();
+            subscriber.Subscribe(received.Add);
+            container.Resolve<AppLifeCycleEvent>().Publish(AppLifeCycleStep.OnResume);
+            subscriber.Unsubscribe();
+            container.Resolve<AppLifeCycleEvent>().Publish(AppLifeCycleStep.OnSleep);
+            Assert.Equal(new[] { AppLifeCycleStep.OnResume }, received);
+
+            var cache = container.Resolve<ICache>();
+            var created = 0;
+            cache.GetOrCreate("key", () => ++created);
+            Assert.Equal(1, container.Resolve<ICache>().GetOrCreate("key", () => ++created));
+
+            using var elapsed = new ManualResetEventSlim();
+            var timer = container.Resolve<Lantedor.Mobile.Core.Timers.ITimer>();
+            timer.Interval = TimeSpan.FromMilliseconds(20);
+            timer.OnIntervalElapsed += (_, _) => elapsed.Set();
+            timer.Start();
+            Assert.True(elapsed.Wait(TimeSpan.FromSeconds(5)));
+            timer.Stop();
+        }
+    }
+}
