@@ -3,6 +3,27 @@
 namespace Lantedor.Dralevo.Android.Phone {
 	public partial class Resource {
 		public class Drawable {
+			// added: named by the app's code, missing from this older table
+			public const int dralevo_splash = 2131100092;
+
+			// added: named by the app's code, missing from this older table
+			public const int ic_site = 2131100093;
+
+			// added: named by the app's code, missing from this older table
+			public const int inactive_site = 2131100094;
+
+			// added: named by the app's code, missing from this older table
+			public const int logo_color = 2131100095;
+
+			// added: named by the app's code, missing from this older table
+			public const int logo_login = 2131100096;
+
+			// added: named by the app's code, missing from this older table
+			public const int logo_white = 2131100097;
+
+			// added: named by the app's code, missing from this older table
+			public const int suspended_site = 2131100098;
+
 			
 			// aapt resource value: 0x7f020000
 			public const int abc_ab_share_pack_mtrl_alpha = 2131099648;

@@ -94,6 +94,12 @@ namespace Lantedor.Sollarel.Android.Core
                 var connectionError = (ConnectionErrorException)result.Error;
                 context.SetErrorState(LoginFailureReason.CannotContactServer, connectionError);
             }
+            else if (result.Error is SollarelEndPointException)
+            {
+                // The locator could not name the service (LoginViewModel returns this error): the
+                // brand's "cannot contact server" text, with the reason.
+                context.SetErrorState(LoginFailureReason.CannotContactServer, result.Error.Message);
+            }
             else if (result.Error is NetworkReachabilityException)
             {
                 Logger.TraceError("NetworkReachabilityException error during login. Error: {0}", result.Error);

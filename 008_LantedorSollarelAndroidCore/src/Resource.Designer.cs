@@ -65,6 +65,9 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int error_solid = 0;
 			public static int motion = 0;
 			public static int seek_bookmark = 0;
+			public static int tile_controls_background = 0;
+			public static int tile_header_background = 0;
+			public static int tile_ptz_header_background = 0;
 			public static int tilebackground = 0;
 			public static int tilebackground_droptarget = 0;
 			public static int timeline_bookmark = 0;
@@ -105,7 +108,10 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int AmPmPicker = 0;
 			public static int BigPlayButton = 0;
 			public static int BottomMessageTextView = 0;
+			public static int CameraLiveOverviewContent = 0;
 			public static int CameraNameTextView = 0;
+			public static int CameraOverviewErrorLayout = 0;
+			public static int CameraOverviewErrorMessage = 0;
 			public static int CameraTileContent = 0;
 			public static int CameraTileErrorLayout = 0;
 			public static int CameraTileErrorMessage = 0;
@@ -155,7 +161,6 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int JumpbackPreviewTimestampPlayback = 0;
 			public static int LayoutDefaultOverview = 0;
 			public static int LayoutUsageFeedback = 0;
-			public static int ListViewCameras = 0;
 			public static int LiveOverviewScreen = 0;
 			public static int LiveTileOverviewButton = 0;
 			public static int LoadingLayout = 0;
@@ -175,6 +180,9 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int MonitoringLayout = 0;
 			public static int NotificationRootLayout = 0;
 			public static int NotificationSettingsScheduleLayout = 0;
+			public static int OverviewProgressImage = 0;
+			public static int OverviewProgressMessageLayout = 0;
+			public static int OverviewProgressMessageTextView = 0;
 			public static int PauseButton = 0;
 			public static int PlayPauseInPlayback = 0;
 			public static int PlaybackJumpBack = 0;
@@ -196,6 +204,7 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int PtzSelectorPointer = 0;
 			public static int PtzSpeedTextView = 0;
 			public static int ResetToDefaultButton = 0;
+			public static int ResumeButton = 0;
 			public static int ResumeFromPauseButton = 0;
 			public static int RootLayout = 0;
 			public static int SaturdayButton = 0;
@@ -253,6 +262,7 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int UsernameEditText = 0;
 			public static int Version = 0;
 			public static int VideoFrameImage = 0;
+			public static int VideoLiveOverviewFrameImage = 0;
 			public static int WarningLayout = 0;
 			public static int WednesdayButton = 0;
 			public static int ZoomFactor = 0;
@@ -277,6 +287,7 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int entitybrowser_listitem = 0;
 			public static int fullscreen = 0;
 			public static int live_monitoring_layout = 0;
+			public static int live_overview_layout = 0;
 			public static int live_ptz_tile = 0;
 			public static int live_tile = 0;
 			public static int logicalview = 0;
@@ -381,6 +392,7 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int MessageError = 0;
 			public static int MessageLoadEntityFailure = 0;
 			public static int MessageLogOutConfirmation = 0;
+			public static int MessageMissingRecordingSkippedToClosest = 0;
 			public static int MessageNoRecordingAvailable = 0;
 			public static int MessagePlaybackSequenceQueryError = 0;
 			public static int MessagePtzCenterAndClickNotSupported = 0;
@@ -392,6 +404,9 @@ namespace Lantedor.Sollarel.Android.Core
 			public static int MessageUnableToNavigateToFavorite = 0;
 			public static int NotificationsDisabled = 0;
 			public static int NotificationsUnavailable = 0;
+			public static int PtzPanTiltIndicator = 0;
+			public static int PtzZoomInIndicator = 0;
+			public static int PtzZoomOutIndicator = 0;
 			public static int QuestionDiscardChanges = 0;
 			public static int RestFailureAccessDenied = 0;
 			public static int RestFailureCancelled = 0;

@@ -6,7 +6,6 @@ namespace Lantedor.Sollarel.Android.Phone {
 	/// <summary>
 	///  Auto-generated Code
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
 	public partial class Resource {
 		
 		public partial class Id {

@@ -16,6 +16,8 @@ namespace Lantedor.Sollarel.Android.Phone
         public string STSClientSecret { get; }
         public string TermsOfServiceUrl { get; }
         public string PrivacyPolicyUrl { get; }
+        // Not set: Sollarel hides the do-not-sell link (BaseDialog.IsPackageNameSollarel).
+        public string DoNotSellPersonalInfoUrl { get; }
 
         /// <summary>
         /// ctx is unused; all values are fixed at construction.
@@ -26,7 +28,7 @@ namespace Lantedor.Sollarel.Android.Phone
             // A malformed address throws UriFormatException here; the trailing slash keeps the
             // base path when relative URIs resolve against it.
             LocatorServiceUri = new Uri("https://locator.vendor.example/");
-            HockeyAppIp = "YOUR_HOCKEYAPP_APP_ID";
+            HockeyAppIp = "00000000-0000-0000-0000-000000000000"; // placeholder in GUID form (HockeyAppDataProvider requires a GUID)
             SnapshotSavePath = "/DCIM/Sollarel/";
             SenderId = "YOUR_SENDER_ID";
             SenderIdDev = "YOUR_DEV_SENDER_ID";

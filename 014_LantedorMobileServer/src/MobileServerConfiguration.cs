@@ -42,8 +42,6 @@ namespace Lantedor.Mobile.Server
         /// <summary>The port BlackBerry devices listen on for pushes.</summary>
         [XmlAttribute] public int BlackberryPushListeningPort { get; set; }
 
-        /// <summary>The licence server; the licence information comes from there.</summary>
-        [XmlAttribute] public string LicenseServerAddress { get; set; }
 
         [XmlArrayItem("FarmMember")]
         public FarmMember[] FarmMembers { get; set; }

@@ -38,6 +38,8 @@ namespace Lantedor.Mobile.Server
 
         public DeviceManagerWorkflow DeviceManager { get; private set; }
 
+        public SessionStoreWorkflow Sessions { get; private set; }
+
         public void Start()
         {
             m_queue = new MessageQueue("Main");
@@ -48,6 +50,7 @@ namespace Lantedor.Mobile.Server
             var serverConfiguration = Configuration.GetConfiguration<MobileServerConfiguration>();
             SecurityCenter = new SecurityCenterWorkflow();
             DeviceManager = new DeviceManagerWorkflow();
+            Sessions = new SessionStoreWorkflow();
             var androidPush = new AndroidPushMessageWorkflow();
             if (!string.IsNullOrEmpty(serverConfiguration.AndroidPushAddress))
             {
@@ -57,7 +60,7 @@ namespace Lantedor.Mobile.Server
             m_workflows.AddRange(new WorkflowBase[]
             {
                 new HealthMonitorWorkflow(),
-                new SessionStoreWorkflow(),
+                Sessions,
                 SecurityCenter,
                 DeviceManager,
                 new LoadBalancerWorkflow(),

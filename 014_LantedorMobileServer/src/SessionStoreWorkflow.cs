@@ -7,7 +7,11 @@ using Lantedor.Mobile.Common.Configuration;
 using Lantedor.Mobile.Common.Messages;
 using Lantedor.Mobile.Common.Security;
 using Lantedor.Mobile.Common.Sessions;
+using Lantedor.Mobile.Diagnostics;
 using Lantedor.Mobile.Net;
+
+// The tests open their sessions behind the licence check (SessionStoreWorkflow.OpenLicensed).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantedor.Server.Tests")]
 
 namespace Lantedor.Mobile.Server
 {
@@ -34,6 +38,7 @@ namespace Lantedor.Mobile.Server
         private readonly MessagePort<KeepWebSessionAliveNotification> m_keepWebPort = new MessagePort<KeepWebSessionAliveNotification>();
         private MessagePort<GetAuthenticatedUserAction> m_authenticatePort;
         private MessagePort<GetAllDevicesAction> m_devicesPort;
+        private MessagePort<GetLicenseInformationAction> m_licensePort;
         private MessageQueue m_queue;
         private TimeSpan m_timeout;
 
@@ -64,6 +69,7 @@ namespace Lantedor.Mobile.Server
             m_queue = ports.Queue;
             m_authenticatePort = ports.Get<GetAuthenticatedUserAction>();
             m_devicesPort = ports.Get<GetAllDevicesAction>();
+            m_licensePort = ports.Get<GetLicenseInformationAction>();
             MessageDispatcher.ActivateExclusiveHandlers(m_queue,
                 MessageHandler.Set(m_byIdPort, OnGetById),
                 MessageHandler.Set(m_byUserPort, OnGetByUser),
@@ -152,16 +158,33 @@ namespace Lantedor.Mobile.Server
             var request = new GetAuthenticatedUserAction(action.UserName, action.Password, false, SecurityCenterApplicationType.Mobile);
             m_authenticatePort.Post(request);
             request.ActivateChoiceIgnoreTimeout(m_queue,
-                user => m_byUserPort.Post(new AuthenticatedUserSession(action, user)),
+                user => AskLicense(action, () => m_byUserPort.Post(new AuthenticatedUserSession(action, user))),
                 error => action.PostFailure(new MobileStoreException(error.LanguageResourceInfo)));
         }
 
-        /// <summary>Opens the session; a known device keeps the Security Center unit the administrator gave it.</summary>
+        /// <summary>A session is opened only under a licence: refused, the action fails with the licence's message.</summary>
+        private void AskLicense<T>(ActionMessage<T, MobileStoreException> action, Action licensed)
+        {
+            var license = new GetLicenseInformationAction();
+            m_licensePort.Post(license);
+            license.ActivateChoiceIgnoreTimeout(m_queue, information => licensed(),
+                error => action.PostFailure(new MobileStoreException(error.LanguageResourceInfo)));
+        }
+
         private void OnNewSession(NewMobileSessionAction action)
+        {
+            AskLicense(action, () => OpenLicensed(action));
+        }
+
+        /// <summary>
+        /// Opens the session of a licensed logon; a known device keeps the Security Center unit the administrator
+        /// gave it. Internal: the tests (InternalsVisibleTo) begin here, behind the licence check.
+        /// </summary>
+        internal void OpenLicensed(NewMobileSessionAction action)
         {
             if (action.DeviceInfo == null)
             {
-                action.PostResult(Open(action.User, action.EndpointCallerId, null));
+                m_newPort.Post(new KnownDeviceSession(action));
                 return;
             }
             var devices = new GetAllDevicesAction();

@@ -113,14 +113,13 @@ namespace Lantedor.Mobile.Server
     }
 
     /// <summary>
-    /// Gives the licence information, which only the licence server can grant: without an answer from it (none
-    /// configured, unreachable or refusing) there is no licence.
+    /// Stands in for the licence server, which can't be had here: it always refuses, so there is no licence
+    /// information and no licence for a mobile session.
     /// </summary>
     public sealed class LicenseWorkflow : WorkflowBase
     {
         private const int NoLicenseResource = 1704;
         private readonly MessagePort<GetLicenseInformationAction> m_port = new MessagePort<GetLicenseInformationAction>();
-        private string m_address;
 
         public LicenseWorkflow()
             : base("License")
@@ -129,7 +128,6 @@ namespace Lantedor.Mobile.Server
 
         public override void Initialize(IConfigurationManager config, IPortManager ports)
         {
-            m_address = config.GetConfiguration<MobileServerConfiguration>().LicenseServerAddress;
             ports.Add(m_port);
         }
 
@@ -140,28 +138,7 @@ namespace Lantedor.Mobile.Server
 
         private void OnGetLicenseInformation(GetLicenseInformationAction action)
         {
-            if (string.IsNullOrEmpty(m_address))
-            {
-                action.PostFailure(new LicenseException(new LanguageResourceInfo(NoLicenseResource)));
-                return;
-            }
-            try
-            {
-                var request = (HttpWebRequest)WebRequest.Create(m_address);
-                request.Timeout = 10000;
-                using (var response = (HttpWebResponse)request.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream()))
-                {
-                    var license = System.Xml.Linq.XElement.Parse(reader.ReadToEnd());
-                    action.PostResult(new LicenseInformation((string)license.Attribute("systemId"), (int?)license.Attribute("mobileSessions") ?? 0,
-                        (DateTime?)license.Attribute("expiration") ?? DateTime.MinValue));
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.TraceWarning("No licence from {0}: {1}", m_address, ex.Message);
-                action.PostFailure(new LicenseException(new LanguageResourceInfo(NoLicenseResource)));
-            }
+            action.PostFailure(new LicenseException(new LanguageResourceInfo(NoLicenseResource)));
         }
 
         public override void Start()

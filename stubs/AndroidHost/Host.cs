@@ -29,6 +29,8 @@ namespace AndroidHost
 
 		int m_toastsSeen;
 		int m_intentsSeen;
+		string m_crash;
+		bool m_dataFolderSet;
 
 		Host(Assembly app) { AppAssembly = app; }
 
@@ -44,8 +46,19 @@ namespace AndroidHost
 			var host = new Host(Load(Path.GetFullPath(appAssemblyPath)));
 			AppResources.AppAssembly = host.AppAssembly;
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR")))
+			{
 				Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "android-data", AppManifest.PackageName));
+				host.m_dataFolderSet = true;
+			}
 			ResourceIdManager.UpdateIdValues();
+			// A crash closes the app (its activities and dialogs) instead of ending this process.
+			AndroidEnvironment.Crashed = message =>
+			{
+				host.m_crash = message + (AndroidEnvironment.LastUnhandled == null ? "" : ": " + AndroidEnvironment.LastUnhandled.GetType().Name + ": " + AndroidEnvironment.LastUnhandled.Message);
+				Console.Error.WriteLine("AndroidHost: the app crashed (" + host.m_crash + ")" + Environment.NewLine + AndroidEnvironment.LastUnhandled);
+				ActivityStack.FinishAll();
+				new Handler(Looper.MainLooper).Post(() => Showing().ForEach(dialog => dialog.Dismiss()));
+			};
 			Looper.MainLooper.Invoke(() =>
 			{
 				var appType = host.AppAssembly.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ApplicationAttribute>() != null);
@@ -58,7 +71,7 @@ namespace AndroidHost
 				ActivityStack.Start(null, new Intent(host.Application, launcher) { Action = "android.intent.action.MAIN" }.AddFlags(ActivityFlags.NewTask), -1);
 				return 0;
 			});
-			host.Settle();
+			host.Settle(5);
 			return host;
 		}
 
@@ -75,6 +88,8 @@ namespace AndroidHost
 				return 0;
 			});
 			Settle();
+			if (m_dataFolderSet)
+				Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", null);
 			AppResources.AppAssembly = null;
 			AppResources.Reset();
 			AppManifest.Reset();
@@ -85,19 +100,22 @@ namespace AndroidHost
 		public string Execute(string command)
 		{
 			var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			// tap, longtap, check and menu take the rest of the line (a text or title may have spaces).
+			string Name() => parts.Length > 1 ? command.Trim().Substring(parts[0].Length).Trim() : Arg(parts, 1);
 			try
 			{
 				switch (parts.Length == 0 ? "screen" : parts[0])
 				{
 					case "screen": break;
+					case "quit": Stop(); return "(app stopped)";
 					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture))); break;
 					case "back": Ui(Back); break;
-					case "tap": Ui(() => Tap(Arg(parts, 1))); break;
-					case "longtap": Ui(() => Find(Arg(parts, 1)).PerformLongClick()); break;
+					case "tap": Ui(() => Tap(Name())); break;
+					case "longtap": Ui(() => Find(Name()).PerformLongClick()); break;
 					case "type": Ui(() => Type(Find(Arg(parts, 1)), parts.Length > 2 ? parts[2] : string.Empty)); break;
-					case "check": Ui(() => Check(Arg(parts, 1))); break;
+					case "check": Ui(() => Check(Name())); break;
 					case "item": Ui(() => Item(Arg(parts, 1), int.Parse(Arg(parts, 2), CultureInfo.InvariantCulture))); break;
-					case "menu": Ui(() => Menu(Arg(parts, 1))); break;
+					case "menu": Ui(() => Menu(Name())); break;
 					default: throw new ArgumentException("unknown command '" + parts[0] + "' (" + Commands + ")");
 				}
 				Settle();
@@ -107,13 +125,22 @@ namespace AndroidHost
 			{
 				var error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
 				Settle();
-				return "error: " + error.Message + Environment.NewLine + Screen();
+				try
+				{
+					return "error: " + error.Message + Environment.NewLine + Screen();
+				}
+				catch (TimeoutException busy)
+				{
+					return "error: " + error.Message + Environment.NewLine + busy.Message;
+				}
 			}
 		}
 
 		/// <summary>The current screen as text: activity, visible views (id, type, text, state), list rows, options
 		/// menu, open dialogs, and the toasts and outside intents since the last screen.</summary>
-		public string Screen() => Looper.MainLooper.Invoke(() =>
+		public string Screen() => Looper.MainLooper.Invoke(Render, ResponseMilliseconds);
+
+		string Render()
 		{
 			var text = new StringBuilder();
 			var top = ActivityStack.Top;
@@ -123,11 +150,17 @@ namespace AndroidHost
 			if (!string.IsNullOrEmpty(top?.Title))
 				text.Append(" \"").Append(top.Title).Append('"');
 			text.AppendLine();
+			if (m_crash != null)
+				text.Append("!! the app crashed: ").AppendLine(m_crash);
 			if (top?.ContentView != null)
 				Dump(text, top.ContentView, 1);
 			var items = top?.OptionsMenu?.Items.Where(i => i.IsVisible).ToList();
 			if (items?.Count > 0)
+			{
 				text.Append("  menu: ").AppendLine(string.Join(", ", items.Select(i => (IdName(i.ItemId) ?? "-") + " \"" + i.TitleFormatted + "\"" + (i.IsEnabled ? "" : " disabled"))));
+				foreach (var item in items.Where(i => i.ActionView != null))
+					Dump(text, item.ActionView, 2);
+			}
 			foreach (var dialog in Showing())
 			{
 				text.Append("dialog ").Append(dialog.GetType().Name);
@@ -174,7 +207,7 @@ namespace AndroidHost
 					text.Append("intent: ").AppendLine(ActivityStack.ExternalIntents[m_intentsSeen].Action);
 			}
 			return text.ToString().TrimEnd();
-		});
+		}
 
 		static string Arg(string[] parts, int index) => parts.Length > index ? parts[index] : throw new ArgumentException("missing argument (" + Commands + ")");
 
@@ -189,12 +222,16 @@ namespace AndroidHost
 			return AppResources.GetName("Id", id) ?? (id == Android.Resource.Id.Home ? "home" : null);
 		}
 
-		static void Ui(Action action) => Looper.MainLooper.Invoke(() => { action(); return 0; });
+		/// <summary>A UI thread that does not answer within this time is not responding (as Android's ANR).</summary>
+		const int ResponseMilliseconds = 20000;
 
-		/// <summary>Waits until the UI thread has had nothing to do for a moment (at most a few seconds).</summary>
-		void Settle()
+		static void Ui(Action action) => Looper.MainLooper.Invoke(() => { action(); return 0; }, ResponseMilliseconds);
+
+		/// <summary>Waits until the UI thread has had nothing to do for a moment (at most the seconds given: a live
+		/// video tile keeps it busy).</summary>
+		void Settle(double seconds = 2)
 		{
-			var deadline = DateTime.UtcNow.AddSeconds(5);
+			var deadline = DateTime.UtcNow.AddSeconds(seconds);
 			var quietSince = DateTime.UtcNow;
 			while (DateTime.UtcNow < deadline)
 			{
@@ -223,9 +260,11 @@ namespace AndroidHost
 				if (view != null)
 					yield return view;
 			}
-			var content = ActivityStack.Top?.ContentView;
-			if (content != null)
-				yield return content;
+			var top = ActivityStack.Top;
+			if (top?.ContentView != null)
+				yield return top.ContentView;
+			foreach (var item in top?.OptionsMenu?.Items.Where(i => i.IsVisible && i.ActionView != null) ?? Enumerable.Empty<Android.Views.MenuItem>())
+				yield return item.ActionView;
 		}
 
 		static IEnumerable<View> Shown(View view)
@@ -234,16 +273,22 @@ namespace AndroidHost
 				yield break;
 			yield return view;
 			if (view is ViewGroup group)
-				foreach (var child in group.Children.ToList())
+				foreach (var child in Children(group))
 					foreach (var descendant in Shown(child))
 						yield return descendant;
 		}
+
+		/// <summary>The children on screen: a closed drawer (a DrawerLayout's second child) is off screen.</summary>
+		static IEnumerable<View> Children(ViewGroup group) => group.Children.Where((child, index) =>
+			!(group is Android.Support.V4.Widget.DrawerLayout drawer && index == 1 && !drawer.IsDrawerOpen(child))).ToList();
 
 		/// <summary>A visible view by id name, else by its text.</summary>
 		static View Find(string name)
 		{
 			var views = Roots().SelectMany(Shown).ToList();
-			return views.FirstOrDefault(v => IdName(v.Id) == name)
+			var menuItem = ActivityStack.Top?.OptionsMenu?.Items.FirstOrDefault(i => i.IsVisible && i.ActionView != null && IdName(i.ItemId) == name);
+			return menuItem?.ActionView
+				?? views.FirstOrDefault(v => IdName(v.Id) == name)
 				?? views.FirstOrDefault(v => v is TextView t && string.Equals(t.Text, name, StringComparison.OrdinalIgnoreCase))
 				?? throw new ArgumentException("no visible view '" + name + "'");
 		}
@@ -254,6 +299,7 @@ namespace AndroidHost
 			switch (view)
 			{
 				case TextView field: field.Text = value; break;
+				case SearchView search: search.SetQuery(value, true); break;
 				case SeekBar seekBar: seekBar.DragTo(int.Parse(value, CultureInfo.InvariantCulture)); break;
 				case NumberPicker picker: picker.ScrollTo(int.Parse(value, CultureInfo.InvariantCulture)); break;
 				case TimePicker picker:
@@ -301,7 +347,17 @@ namespace AndroidHost
 					}
 				}
 			}
-			Find(name).PerformClick();
+			var view = Find(name);
+			if (view.PerformClick())
+				return;
+			// A tap on a list row that does not handle clicks itself picks the row.
+			for (var row = view; row?.Parent != null; row = row.Parent)
+				if (row.Parent is AdapterView list)
+				{
+					var position = list.IndexOfChild(row);
+					list.PerformItemClick(row, position, list.GetItemIdAtPosition(position));
+					return;
+				}
 		}
 
 		static void Check(string name)
@@ -358,7 +414,7 @@ namespace AndroidHost
 				return;
 			var id = IdName(view.Id);
 			var textView = view as TextView;
-			var shown = id != null || view is AdapterView || !string.IsNullOrEmpty(textView?.Text) || view is CompoundButton || view is ProgressBar || view is NumberPicker || view is TimePicker;
+			var shown = id != null || view is AdapterView || !string.IsNullOrEmpty(textView?.Text) || view is CompoundButton || view is ProgressBar || view is NumberPicker || view is TimePicker || view is SearchView;
 			if (shown)
 			{
 				text.Append(' ', depth * 2).Append(id ?? "-").Append(' ').Append(view.GetType().Name);
@@ -370,6 +426,8 @@ namespace AndroidHost
 					text.Append(" progress:").Append(progress.Progress).Append('/').Append(progress.Max);
 				if (view is NumberPicker numbers)
 					text.Append(" value:\"").Append(numbers.DisplayedText).Append('"');
+				if (view is SearchView search)
+					text.Append(" query:\"").Append(search.Query).Append('"');
 				if (view is TimePicker timePicker)
 					text.Append(' ').Append(timePicker.Hour.ToString("00")).Append(':').Append(timePicker.Minute.ToString("00"));
 				if (!view.Enabled)
@@ -387,7 +445,7 @@ namespace AndroidHost
 				text.AppendLine();
 			}
 			if (view is ViewGroup group)
-				foreach (var child in group.Children.ToList())
+				foreach (var child in Children(group))
 					Dump(text, child, shown ? depth + 1 : depth);
 		}
 

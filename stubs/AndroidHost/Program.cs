@@ -13,7 +13,16 @@ namespace AndroidHost
 				Console.Error.WriteLine("usage: AndroidHost PATH/TO/APP.dll   (commands on stdin: " + Host.Commands + ")");
 				return 2;
 			}
-			var host = Host.Start(args[0]);
+			Host host;
+			try
+			{
+				host = Host.Start(args[0]);
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("AndroidHost: the app did not start: " + e);
+				return 1;
+			}
 			Console.WriteLine(host.Screen());
 			string line;
 			while ((line = Console.ReadLine()) != null)

@@ -44,16 +44,7 @@ namespace Lantedor.Mobile.Diagnostics
     [Serializable]
     public class LicenseInformation
     {
-        public LicenseInformation(string systemId, int maximumMobileSessions, DateTime expiration)
-        {
-            SystemId = systemId;
-            MaximumMobileSessions = maximumMobileSessions;
-            Expiration = expiration;
-        }
-
         public string SystemId { get; private set; }
-        public int MaximumMobileSessions { get; private set; }
-        public DateTime Expiration { get; private set; }
     }
 
     /// <summary>No valid licence.</summary>

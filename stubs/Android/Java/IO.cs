@@ -8,6 +8,7 @@ namespace Java.IO
 
 		public string Path { get; }
 		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
+		public string Name => System.IO.Path.GetFileName(Path);
 		public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
 		public override string ToString() => Path;
 	}

@@ -15,11 +15,25 @@ namespace Android.Runtime
 	{
 		public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-		/// <summary>Ends the process at once, as Android's crash handling does.</summary>
-		public static void FailFast(string message) => Environment.FailFast(message);
+		/// <summary>Set by a host that runs the app inside its own process (tests): it is told of the crash instead of the
+		/// process ending.</summary>
+		internal static Action<string> Crashed;
+
+		/// <summary>Ends the process at once, as Android's crash handling does (or tells the host, see Crashed).</summary>
+		public static void FailFast(string message)
+		{
+			if (Crashed != null)
+				Crashed(message);
+			else
+				Environment.FailFast(message);
+		}
+
+		/// <summary>The last exception that escaped a UI-thread message.</summary>
+		internal static Exception LastUnhandled;
 
 		internal static void RaiseUnhandled(Exception e)
 		{
+			LastUnhandled = e;
 			var args = new RaiseThrowableEventArgs(e);
 			UnhandledExceptionRaiser?.Invoke(null, args);
 			if (!args.Handled)

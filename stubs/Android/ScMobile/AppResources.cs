@@ -111,7 +111,7 @@ namespace Android.Content.Res
 				return 0;
 			var kind = reference.Substring(1, slash - 1).TrimStart('+');
 			if (kind.StartsWith("android:"))
-				return 0;
+				return FrameworkId(kind.Substring(8), reference.Substring(slash + 1));
 			var name = reference.Substring(slash + 1).Replace('.', '_');
 			var className = char.ToUpperInvariant(kind[0]) + kind.Substring(1);
 			if (className == "Anim") className = "Animation";
@@ -119,6 +119,15 @@ namespace Android.Content.Res
 			if (className == "Bool") className = "Boolean";
 			if (className == "Attr") className = "Attribute";
 			return GetId(className, name);
+		}
+
+		/// <summary>"@android:id/list" and the like: the framework's id (Android.Resource.Id.List), 0 when unknown.</summary>
+		static int FrameworkId(string kind, string name)
+		{
+			var className = char.ToUpperInvariant(kind[0]) + kind.Substring(1);
+			var fieldName = string.Concat(name.Split('_').Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1)));
+			var field = typeof(Android.Resource).GetNestedType(className)?.GetField(fieldName);
+			return field == null ? 0 : (int)field.GetValue(null);
 		}
 
 		/// <summary>A text attribute: "@string/x" gives the string, anything else is the literal.</summary>

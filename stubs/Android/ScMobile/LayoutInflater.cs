@@ -40,7 +40,7 @@ namespace Android.Views
 				AddChildren(root, element);
 				return root;
 			}
-			var view = Build(element);
+			var view = Build(element, root);
 			if (root != null && attachToRoot)
 			{
 				root.AddView(view);
@@ -49,7 +49,7 @@ namespace Android.Views
 			return view;
 		}
 
-		View Build(XElement element)
+		View Build(XElement element, ViewGroup parent)
 		{
 			if (element.Name.LocalName == "include")
 			{
@@ -62,7 +62,7 @@ namespace Android.Views
 			}
 			var attrs = new AttributeSet(element);
 			var view = CreateView(m_context, element.Name.LocalName == "view" ? (string)element.Attribute("class") : element.Name.LocalName, attrs);
-			view.LayoutParameters = ReadLayoutParams(attrs);
+			view.LayoutParameters = ReadLayoutParams(attrs, parent);
 			if (view is Android.Widget.TextView textView)
 			{
 				var text = attrs.GetAttributeValue(AttributeSet.AndroidNs, "text");
@@ -81,11 +81,12 @@ namespace Android.Views
 			{
 				if (child.Name.LocalName == "requestFocus")
 					continue;
-				parent.AddView(Build(child));
+				parent.AddView(Build(child, parent));
 			}
 		}
 
-		static ViewGroup.LayoutParams ReadLayoutParams(IAttributeSet attrs)
+		/// <summary>The layout parameters of the parent's kind (as the parent's generateLayoutParams makes them).</summary>
+		static ViewGroup.LayoutParams ReadLayoutParams(IAttributeSet attrs, ViewGroup parent)
 		{
 			int Size(string name)
 			{
@@ -96,9 +97,18 @@ namespace Android.Views
 				float.TryParse(number, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var size);
 				return value.EndsWith("px") ? (int)size : (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, size, DisplayMetrics.Current);
 			}
-			var lp = new Android.Widget.RelativeLayout.LayoutParams(Size("layout_width"), Size("layout_height"));
-			lp.Weight = attrs.GetAttributeFloatValue(AttributeSet.AndroidNs, "layout_weight", 0);
-			return lp;
+			int width = Size("layout_width"), height = Size("layout_height");
+			switch (parent)
+			{
+				case Android.Widget.FrameLayout _:
+					return new Android.Widget.FrameLayout.LayoutParams(width, height);
+				case Android.Widget.LinearLayout _:
+					return new Android.Widget.LinearLayout.LayoutParams(width, height, attrs.GetAttributeFloatValue(AttributeSet.AndroidNs, "layout_weight", 0));
+				case Android.Widget.GridLayout _:
+					return new Android.Widget.GridLayout.LayoutParams(new ViewGroup.LayoutParams(width, height));
+				default:
+					return new Android.Widget.RelativeLayout.LayoutParams(width, height) { Weight = attrs.GetAttributeFloatValue(AttributeSet.AndroidNs, "layout_weight", 0) };
+			}
 		}
 
 		/// <summary>Creates a view from its element name (framework widget or full type name of a custom view).</summary>

@@ -27,10 +27,17 @@ namespace Android.Support.V4.App
 
 		public FragmentManager SupportFragmentManager => m_fragments ??= new FragmentManager(this, null);
 
+		/// <summary>As on Android, the transactions committed in OnCreate run when the activity starts.</summary>
+		protected override void OnStart()
+		{
+			base.OnStart();
+			SupportFragmentManager.DispatchStart();
+		}
+
 		protected override void OnResume()
 		{
 			base.OnResume();
-			m_fragments?.ResumeAll();
+			SupportFragmentManager.DispatchResume();
 		}
 
 		protected override void OnPause()
@@ -56,6 +63,19 @@ namespace Android.Support.V4.App
 			base.OnConfigurationChanged(newConfig);
 			m_fragments?.ForEach(f => f.OnConfigurationChanged(newConfig));
 		}
+
+		internal bool CreateFragmentMenus(IMenu menu)
+		{
+			var any = false;
+			foreach (var fragment in m_fragments?.Fragments.Where(f => f.HasOptionsMenu && !f.IsHidden) ?? Enumerable.Empty<Fragment>())
+			{
+				fragment.OnCreateOptionsMenu(menu, MenuInflater);
+				any = true;
+			}
+			return any;
+		}
+
+		internal void PrepareFragmentMenus(IMenu menu) => m_fragments?.ForEach(f => { if (f.HasOptionsMenu && !f.IsHidden) f.OnPrepareOptionsMenu(menu); });
 
 		/// <summary>Back pops the fragment back stack first, then finishes the activity.</summary>
 		public override void OnBackPressed()
@@ -100,11 +120,26 @@ namespace Android.Support.V4.App
 		public bool IsAdded { get; internal set; }
 		public bool IsHidden { get; internal set; }
 		public bool IsResumed { get; internal set; }
+		internal bool IsStarted { get; set; }
 		public bool IsDetached { get; internal set; }
 		public bool IsRemoving { get; internal set; }
 		public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
 		public bool RetainInstance { get; set; }
-		public bool HasOptionsMenu { get; set; }
+		bool m_hasOptionsMenu;
+
+		/// <summary>Changing it on an added fragment rebuilds the activity's menu.</summary>
+		public bool HasOptionsMenu
+		{
+			get => m_hasOptionsMenu;
+			set
+			{
+				if (m_hasOptionsMenu == value)
+					return;
+				m_hasOptionsMenu = value;
+				if (IsAdded)
+					Activity?.InvalidateOptionsMenu();
+			}
+		}
 		public bool UserVisibleHint { get; set; } = true;
 		public Android.Content.Res.Resources Resources => Activity?.Resources ?? Android.Content.Res.Resources.Instance;
 		public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
@@ -273,7 +308,33 @@ namespace Android.Support.V4.App
 		public Fragment FindFragmentById(int id) => Fragments.LastOrDefault(f => f.Id == id);
 		public Fragment FindFragmentByTag(string tag) => Fragments.LastOrDefault(f => f.Tag == tag);
 
-		public bool ExecutePendingTransactions() => true;
+		readonly List<Action> m_pending = new List<Action>();
+
+		internal void Enqueue(Action transaction) { lock (m_pending) m_pending.Add(transaction); }
+
+		/// <summary>Runs the committed transactions not run yet (also those of the child managers of the fragments).</summary>
+		public bool ExecutePendingTransactions()
+		{
+			bool ran = false;
+			while (true)
+			{
+				Action next;
+				lock (m_pending)
+				{
+					if (m_pending.Count == 0)
+						break;
+					next = m_pending[0];
+					m_pending.RemoveAt(0);
+				}
+				next();
+				ran = true;
+			}
+			foreach (var f in Fragments)
+				ran |= f.ChildrenOrNull?.ExecutePendingTransactions() ?? false;
+			return ran;
+		}
+
+		internal bool TryDequeue(Action transaction) { lock (m_pending) return m_pending.Remove(transaction); }
 
 		public void PopBackStack() => new Handler(Looper.MainLooper).Post(() => PopBackStackImmediate());
 
@@ -313,13 +374,52 @@ namespace Android.Support.V4.App
 			}
 			(fragment as DialogFragment)?.CreateDialog();
 			fragment.OnActivityCreated(null);
+			// The children committed while the fragment made its view are created with it; as on
+			// Android they start after it (its OnStart may set them up) and resume after it.
+			fragment.ChildrenOrNull?.ExecutePendingTransactions();
+			if (m_started)
+				StartFragment(fragment);
+			if (m_resumed)
+				ResumeFragment(fragment);
+			if (fragment.HasOptionsMenu)
+				Host?.InvalidateOptionsMenu();
+		}
+
+		bool m_started, m_resumed;
+
+		void StartFragment(Fragment fragment)
+		{
+			fragment.IsStarted = true;
 			fragment.OnStart();
 			(fragment as DialogFragment)?.ShowDialog();
-			if (Host != null && Host == Android.App.Activity.Current)
-			{
-				fragment.IsResumed = true;
-				fragment.OnResume();
-			}
+			fragment.ChildrenOrNull?.DispatchStart();
+		}
+
+		void ResumeFragment(Fragment fragment)
+		{
+			fragment.IsResumed = true;
+			fragment.OnResume();
+			fragment.ChildrenOrNull?.DispatchResume();
+		}
+
+		/// <summary>The host started: pending transactions run and the fragments start.</summary>
+		internal void DispatchStart()
+		{
+			m_started = true;
+			ExecutePendingTransactions();
+			foreach (var f in Fragments.Where(f => !f.IsStarted))
+				StartFragment(f);
+		}
+
+		/// <summary>The host resumed: the fragments resume.</summary>
+		internal void DispatchResume()
+		{
+			m_started = m_resumed = true;
+			ExecutePendingTransactions();
+			foreach (var f in Fragments.Where(f => !f.IsStarted))
+				StartFragment(f);
+			foreach (var f in Fragments.Where(f => !f.IsResumed))
+				ResumeFragment(f);
 		}
 
 		internal void Remove(Fragment fragment)
@@ -328,7 +428,10 @@ namespace Android.Support.V4.App
 				if (!m_fragments.Remove(fragment))
 					return;
 			fragment.IsRemoving = true;
+			var menu = fragment.HasOptionsMenu;
 			Teardown(fragment);
+			if (menu)
+				Host?.InvalidateOptionsMenu();
 		}
 
 		static void Teardown(Fragment fragment)
@@ -339,7 +442,9 @@ namespace Android.Support.V4.App
 				fragment.IsResumed = false;
 				fragment.OnPause();
 			}
-			fragment.OnStop();
+			if (fragment.IsStarted)
+				fragment.OnStop();
+			fragment.IsStarted = false;
 			var view = fragment.View;
 			(fragment as DialogFragment)?.Dialog?.Dismiss();
 			fragment.OnDestroyView();
@@ -360,18 +465,11 @@ namespace Android.Support.V4.App
 			fragment.OnHiddenChanged(hidden);
 		}
 
-		internal void ResumeAll()
-		{
-			foreach (var f in Fragments.Where(f => !f.IsResumed))
-			{
-				f.IsResumed = true;
-				f.OnResume();
-				f.ChildrenOrNull?.ResumeAll();
-			}
-		}
+		internal void ResumeAll() => DispatchResume();
 
 		internal void PauseAll()
 		{
+			m_resumed = false;
 			foreach (var f in Fragments.Where(f => f.IsResumed))
 			{
 				f.ChildrenOrNull?.PauseAll();
@@ -446,7 +544,10 @@ namespace Android.Support.V4.App
 
 		public int Commit()
 		{
-			new Handler(Looper.MainLooper).Post(() => m_manager.Run(m_operations, m_undo, m_addToBackStack));
+			// Pending until ExecutePendingTransactions (activity start) or the UI thread's next turn.
+			Action run = () => m_manager.Run(m_operations, m_undo, m_addToBackStack);
+			m_manager.Enqueue(run);
+			new Handler(Looper.MainLooper).Post(() => { if (m_manager.TryDequeue(run)) run(); });
 			return 0;
 		}
 
@@ -728,5 +829,14 @@ namespace Android.Support.V4.App
 				finally { queue.Release(); }
 			});
 		}
+	}
+}
+
+namespace Android.Support.V4.Content
+{
+	/// <summary>Shares the app's files with other apps through content:// URIs of the provider's authority.</summary>
+	public class FileProvider : Java.Lang.Object
+	{
+		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse("content://" + authority + "/" + System.Uri.EscapeDataString(file.Name));
 	}
 }

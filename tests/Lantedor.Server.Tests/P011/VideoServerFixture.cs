@@ -79,16 +79,10 @@ namespace Lantedor.Server.Tests.P011
             return new XElement(name, new XAttribute("Port", port), new XAttribute("ListeningPort", false), new XAttribute("BaseUri", "/admin/"), new XAttribute("PhysicalPath", "."));
         }
 
-        /// <summary>Logs on through the REST API (Basic) and gives the session id.</summary>
-        public static string Login(string user)
+        /// <summary>A session opened in the server's session store by the test (behind the licence check, see P012 Api.Session).</summary>
+        public string Session(string user)
         {
-            var request = Request("POST", "http://127.0.0.1:" + RestPort + "/gscmapi/users?action=login");
-            request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + user));
-            request.ContentLength = 0;
-            using (var response = (HttpWebResponse)request.GetResponse())
-            {
-                return XElement.Load(response.GetResponseStream()).Element("sessionId").Value;
-            }
+            return P012.Api.Session(Server, user);
         }
 
         /// <summary>POSTs to the REST API as the session and gives the answer's status attribute.</summary>

@@ -26,7 +26,7 @@ namespace Lantedor.Server.Tests.P011
         [Fact]
         public void LiveMjpegStreamSendsTheEventsTheClientDecodes()
         {
-            string session = VideoServerFixture.Login("admin");
+            string session = m_server.Session("admin");
             using (HttpWebResponse response = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, session, "version=2"))
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -61,7 +61,7 @@ namespace Lantedor.Server.Tests.P011
         [Fact]
         public void PlaybackStartsAtTheTimeAndFollowsPauseSeekAndPlay()
         {
-            string session = VideoServerFixture.Login("admin");
+            string session = m_server.Session("admin");
             DateTime start = DateTime.UtcNow.AddHours(-2);
             using (HttpWebResponse response = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, session,
                 "version=2&start=" + start.ToString("s", CultureInfo.InvariantCulture)))
@@ -89,8 +89,8 @@ namespace Lantedor.Server.Tests.P011
         [Fact]
         public void PtzPresetFromTheLiveStreamMovesTheCameraWithThePrivilege()
         {
-            string admin = VideoServerFixture.Login("admin");
-            string viewer = VideoServerFixture.Login("viewer");
+            string admin = m_server.Session("admin");
+            string viewer = m_server.Session("viewer");
             string ptz = "Cameras/" + VideoServerFixture.ParkingPtz.ToString("N") + "?RouteTo=" + VideoServerFixture.ServerId;
             using (HttpWebResponse adminStream = VideoServerFixture.OpenStream(VideoServerFixture.ParkingPtz, admin, "version=2"))
             using (HttpWebResponse viewerStream = VideoServerFixture.OpenStream(VideoServerFixture.ParkingPtz, viewer, "version=2"))
@@ -109,7 +109,7 @@ namespace Lantedor.Server.Tests.P011
         [Fact]
         public void UnknownCameraAndMissingPlaybackPrivilegeAreRefused()
         {
-            string viewer = VideoServerFixture.Login("viewer");
+            string viewer = m_server.Session("viewer");
             using (HttpWebResponse unknown = VideoServerFixture.OpenStream(Guid.NewGuid(), viewer, "version=2"))
             {
                 Assert.Contains("<error", new StreamReader(unknown.GetResponseStream()).ReadToEnd());

@@ -1,8 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
+using Lantedor.Mobile.Common;
+using Lantedor.Mobile.Common.Messages;
+using Lantedor.Mobile.Common.Security;
+using Lantedor.Mobile.Common.Sessions;
+using Lantedor.Mobile.Net;
+using Lantedor.Mobile.Server;
 
 namespace Lantedor.Server.Tests.P012
 {
@@ -87,11 +94,34 @@ namespace Lantedor.Server.Tests.P012
                 + "<token>" + token + "</token></device><security passwordcheck=\"false\" /></login>";
         }
 
-        /// <summary>Logs on (users?action=login, Basic) and gives the session id.</summary>
-        public static string Login(string user, string password, string body = "")
+        /// <summary>
+        /// A session the test opens itself in the server's session store (its internal OpenLicensed, where a licensed
+        /// logon goes on): the tests begin behind the licence check. A device is then stored as a logon stores it.
+        /// </summary>
+        public static string Session(ServerHost server, string user, DeviceInfo device = null)
         {
-            Reply reply = Send("POST", "users?action=login", body, basic: user + ":" + password);
-            return reply.Xml.Element("sessionId").Value;
+            var authenticated = new GetAuthenticatedUserAction(user, new PasswordString(user, false), false, SecurityCenterApplicationType.Mobile);
+            server.Ports.Get<GetAuthenticatedUserAction>().Post(authenticated);
+            authenticated.WaitForAnswer();
+            if (device != null)
+            {
+                device.UserId = authenticated.Result.Id;
+            }
+            var session = new NewMobileSessionAction(authenticated.Result, "::1", device);
+            server.Sessions.OpenLicensed(session);
+            session.WaitForAnswer();
+            if (device != null)
+            {
+                var update = new UpdateDevicesAction(new List<DeviceInfo> { device });
+                server.Ports.Get<UpdateDevicesAction>().Post(update);
+                update.WaitForAnswer();
+            }
+            return session.Result.Id;
+        }
+
+        public static DeviceInfo Device(string id, MobileDeviceType type, string token, PushNotificationTypes types = PushNotificationTypes.None)
+        {
+            return new DeviceInfo(id, type, MobileAppType.SecurityCenter, "Pixel 7", token, "14", "5.4.1") { PushNotificationTypes = types };
         }
     }
 }

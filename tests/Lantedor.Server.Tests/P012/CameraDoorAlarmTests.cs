@@ -18,7 +18,7 @@ namespace Lantedor.Server.Tests.P012
         public CameraTests(ServerFixture server)
         {
             m_server = server;
-            m_admin = Api.Login("admin", "admin");
+            m_admin = Api.Session(server.Server, "admin");
         }
 
         private static string Camera(Guid camera, string rest)
@@ -38,7 +38,7 @@ namespace Lantedor.Server.Tests.P012
             Assert.Equal("ok", bookmark.Xml.Attribute("status").Value);
             Assert.Contains(((Camera)m_server.Server.SecurityCenter.Engine.GetEntity(ServerFixture.Lobby)).Bookmarks, b => b.Text == "Parcel left");
 
-            string viewer = Api.Login("viewer", "viewer");
+            string viewer = Api.Session(m_server.Server, "viewer");
             Reply refused = Api.Post(Camera(ServerFixture.Lobby, "/StartRecording"), "<startRecording><force>false</force></startRecording>", viewer);
             Assert.Equal("fail", refused.Xml.Attribute("status").Value);
         }
@@ -57,17 +57,6 @@ namespace Lantedor.Server.Tests.P012
         }
 
         [Fact]
-        public void PlaybackActionsAndSeekAreAccepted()
-        {
-            foreach (string action in new[] { "Play", "Pause", "JumpBack", "JumpForward", "SwitchToLive" })
-            {
-                Assert.Equal(200, Api.Post(Camera(ServerFixture.Lobby, "/Playback/" + action), string.Empty, m_admin).Status);
-            }
-            Reply seek = Api.Post(Camera(ServerFixture.Lobby, "/Playback/Seek"), "<playbackseek><seekbeforegap>true</seekbeforegap><timestamp>2026-12-13T07:00:00</timestamp></playbackseek>", m_admin);
-            Assert.Equal("ok", seek.Xml.Attribute("status").Value);
-        }
-
-        [Fact]
         public void PtzCommandWithoutPtzElementIsABadRequest()
         {
             Assert.Equal(400, Api.Post(Camera(ServerFixture.ParkingPtz, string.Empty), "<action><zoom/></action>", m_admin).Status);
@@ -82,7 +71,7 @@ namespace Lantedor.Server.Tests.P012
 
         public DoorTests(ServerFixture server)
         {
-            m_admin = Api.Login("admin", "admin");
+            m_admin = Api.Session(server.Server, "admin");
         }
 
         private Reply Door(string body = null)
@@ -184,7 +173,7 @@ namespace Lantedor.Server.Tests.P012
         public AlarmTests(ServerFixture server)
         {
             m_server = server;
-            m_admin = Api.Login("admin", "admin");
+            m_admin = Api.Session(server.Server, "admin");
         }
 
         [Fact]

@@ -35,47 +35,30 @@ namespace Lantedor.Server.Tests.P012
         }
 
         [Fact]
-        public void AndroidPushIsSentWhenAnAlarmIsRaised()
+        public void EachPlatformsPushIsSentWhenAnAlarmIsRaised()
         {
-            Api.Login("operator", "operator", Api.LoginBody("push-phone", "Android", "fcm-token-1", (int)PushNotificationTypes.MissedAlarms));
-            while (m_server.Pushes.TryTake(out _))
-            {
-            }
-
-            m_server.Server.SecurityCenter.Engine.AlarmManager.TriggerAlarm(ServerFixture.ForcedDoorAlarm, ServerFixture.MainEntrance);
-
-            KeyValuePair<string, string> push;
-            do
-            {
-                Assert.True(m_server.Pushes.TryTake(out push, TimeSpan.FromSeconds(10)));
-            }
-            while (!push.Value.Contains("registration_id=fcm-token-1&"));
-            Assert.Equal("/gcm/send", push.Key);
-            Assert.Contains("Forced+door", push.Value);
-        }
-
-        [Fact]
-        public void ApplePushAndBlackberryPushAreSentWhenAnAlarmIsRaised()
-        {
-            Api.Login("operator", "operator", Api.LoginBody("push-iphone", "iPhone OS", "apns-token-1", (int)PushNotificationTypes.MissedAlarms));
-            Api.Login("operator", "operator", Api.LoginBody("push-blackberry", "BlackBerry", "2100000A", (int)PushNotificationTypes.MissedAlarms));
+            Api.Session(m_server.Server, "operator", Api.Device("push-phone", MobileDeviceType.Android, "fcm-token-1", PushNotificationTypes.MissedAlarms));
+            Api.Session(m_server.Server, "operator", Api.Device("push-iphone", MobileDeviceType.iOS, "apns-token-1", PushNotificationTypes.MissedAlarms));
+            Api.Session(m_server.Server, "operator", Api.Device("push-blackberry", MobileDeviceType.BlackBerry, "2100000A", PushNotificationTypes.MissedAlarms));
 
             m_server.Server.SecurityCenter.Engine.AlarmManager.TriggerAlarm(ServerFixture.ForcedDoorAlarm, ServerFixture.MainEntrance);
 
             var received = new List<KeyValuePair<string, string>>();
             KeyValuePair<string, string> push;
-            while (!(received.Any(p => p.Key == "/3/device/apns-token-1") && received.Any(p => p.Key == "/pap" && p.Value.Contains("2100000A"))))
+            while (!(received.Any(p => p.Key == "/gcm/send" && p.Value.Contains("registration_id=fcm-token-1&"))
+                && received.Any(p => p.Key == "/3/device/apns-token-1") && received.Any(p => p.Key == "/pap" && p.Value.Contains("2100000A"))))
             {
                 Assert.True(m_server.Pushes.TryTake(out push, TimeSpan.FromSeconds(10)));
                 received.Add(push);
             }
+            Assert.Contains("Forced+door", received.First(p => p.Key == "/gcm/send" && p.Value.Contains("registration_id=fcm-token-1&")).Value);
             Assert.Contains("\"alert\":\"Forced door\"", received.First(p => p.Key == "/3/device/apns-token-1").Value);
         }
 
         [Fact]
         public void SetNotificationsStoresTheTokenAndTypes()
         {
-            string session = Api.Login("operator", "operator", Api.LoginBody("notify-phone", "Android", "old-token", 0));
+            string session = Api.Session(m_server.Server, "operator", Api.Device("notify-phone", MobileDeviceType.Android, "old-token"));
             Reply reply = Api.Post("users?action=setnotifications", "<pushnotificationtypes token=\"new-token\">1</pushnotificationtypes>", session);
             Assert.Equal("ok", reply.Xml.Attribute("status").Value);
 
@@ -88,7 +71,7 @@ namespace Lantedor.Server.Tests.P012
         public void BannedDeviceCannotLogOnUntilUnbannedAndDeletedDeviceIsGone()
         {
             string body = Api.LoginBody("banned-phone", "Android", "banned-token", 0);
-            string session = Api.Login("operator", "operator", body);
+            string session = Api.Session(m_server.Server, "operator", Api.Device("banned-phone", MobileDeviceType.Android, "banned-token"));
 
             m_server.Server.Ports.Get<BanDeviceNotification>().Post(new BanDeviceNotification("banned-phone"));
             Assert.True(Device("banned-phone").IsBanned);
@@ -98,7 +81,8 @@ namespace Lantedor.Server.Tests.P012
             Assert.Contains(Run(new GetBannedDevicesAction()).Result, d => d.Id == "banned-phone");
 
             m_server.Server.Ports.Get<UnbanDeviceNotification>().Post(new UnbanDeviceNotification("banned-phone"));
-            Api.Login("operator", "operator", body);
+            Reply allowed = Api.Send("POST", "users?action=login", body, basic: "operator:operator");
+            Assert.Equal("5000", allowed.Xml.Element("error").Attribute("code").Value);
 
             Assert.True(Run(new DeleteDeviceAction("banned-phone")).Result);
             Assert.Null(Device("banned-phone"));
@@ -107,15 +91,14 @@ namespace Lantedor.Server.Tests.P012
         [Fact]
         public void StreamUploadGoesToTheDeviceUnit()
         {
-            string body = Api.LoginBody("upload-phone", "Android", "upload-token", 0);
-            string withoutUnit = Api.Login("operator", "operator", body);
+            string withoutUnit = Api.Session(m_server.Server, "operator", Api.Device("upload-phone", MobileDeviceType.Android, "upload-token"));
             Assert.Equal("fail", Api.Get("StreamUploadRequest", withoutUnit).Xml.Attribute("status").Value);
 
             var unit = Guid.NewGuid();
             DeviceInfo device = Device("upload-phone");
             device.SecurityCenterUnitId = unit;
             Run(new UpdateDevicesAction(new List<DeviceInfo> { device }) { UpdateSecurityCenterUnitId = true });
-            string session = Api.Login("operator", "operator", body);
+            string session = Api.Session(m_server.Server, "operator", Api.Device("upload-phone", MobileDeviceType.Android, "upload-token"));
             string redirect = Api.Get("StreamUploadRequest", session).Xml.Element("redirectUrl").Value;
             Assert.EndsWith("/gscmapi/StreamUpload", redirect);
 
@@ -258,7 +241,7 @@ namespace Lantedor.Server.Tests.P012
         [Fact]
         public void RequestWithRouteToIsProxiedToTheOtherServer()
         {
-            string session = Api.Login("operator", "operator");
+            string session = Api.Session(m_server.Server, "operator");
             Reply reply = Api.Get("Root/Entities?count=5&routeto=" + ServerFixture.SecondServerId, session);
             Assert.Equal("second", reply.Xml.Element("server").Value);
             Assert.Equal(ServerFixture.ServerId, reply.Headers["Mobile-RequestRouter"]);

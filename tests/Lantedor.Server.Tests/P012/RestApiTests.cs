@@ -28,9 +28,18 @@ namespace Lantedor.Server.Tests.P012
         }
 
         [Fact]
-        public void LoginWithBasicGivesASessionAndLogoutEndsIt()
+        public void LoginWithTheRightPasswordIsRefusedWithoutALicence()
         {
-            string session = Api.Login("operator", "operator", Api.LoginBody("login-device", "Android", "login-token", 0));
+            Reply login = Api.Send("POST", "users?action=login", Api.LoginBody("login-device", "Android", "login-token", 0), basic: "operator:operator");
+            Assert.Equal("fail", login.Xml.Attribute("status").Value);
+            Assert.Equal("5000", login.Xml.Element("error").Attribute("code").Value);
+            Assert.Equal(401, Api.Send("GET", "Root/Entities", basic: "operator:operator").Status);
+        }
+
+        [Fact]
+        public void LogoutEndsTheSession()
+        {
+            string session = Api.Session(m_server.Server, "operator");
             Assert.Equal(200, Api.Get("Cameras/" + ServerFixture.Lobby.ToString("N") + "/Info", session).Status);
 
             Assert.Equal(200, Api.Post("users?action=logout", string.Empty, session).Status);
@@ -50,14 +59,14 @@ namespace Lantedor.Server.Tests.P012
             Assert.Contains("Basic", noSession.Headers["WWW-Authenticate"]);
             Assert.Equal(401, Api.Get("Root/Entities", "0123456789abcdef0123456789abcdef").Status);
 
-            string session = Api.Login("operator", "operator");
+            string session = Api.Session(m_server.Server, "operator");
             Assert.Equal(406, Api.Send("GET", "Root/Entities", accept: "text/plain", session: session).Status);
         }
 
         [Fact]
         public void JsonIsAnsweredForJsonRequest()
         {
-            string session = Api.Login("operator", "operator");
+            string session = Api.Session(m_server.Server, "operator");
             Reply reply = Api.Send("GET", "Cameras/" + ServerFixture.Lobby.ToString("N") + "/Info", accept: "application/jsonrequest", session: session);
             Assert.Equal("application/jsonrequest", reply.ContentType);
             Assert.StartsWith("{\"rsp\": {", reply.Body);
@@ -75,7 +84,7 @@ namespace Lantedor.Server.Tests.P012
 
         public EntityTests(ServerFixture server)
         {
-            m_session = Api.Login("admin", "admin");
+            m_session = Api.Session(server.Server, "admin");
         }
 
         [Fact]

@@ -145,7 +145,7 @@ namespace Lantedor.Tests.P005
             server.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
-            using var http = new System.Net.Http.HttpClient();
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false });
             for (int i = 0; i < 60; i++)
             {
                 try

@@ -122,22 +122,25 @@ namespace Android.App
 		public T FindViewById<T>(int id) where T : View => m_content?.FindViewById(id) as T;
 		public View FindViewById(int id) => m_content?.FindViewById(id);
 
-		public void InvalidateOptionsMenu()
-		{
-			RunOnUiThread(() =>
-			{
-				m_menu = new Menu();
-				if (OnCreateOptionsMenu(m_menu))
-					OnPrepareOptionsMenu(m_menu);
-			});
-		}
+		/// <summary>The menu is built again after the current message (as on Android).</summary>
+		public void InvalidateOptionsMenu() => new Handler(Looper.MainLooper).Post(CreateOptionsMenu);
 
-		/// <summary>Builds the options menu (the host does so once the activity is resumed).</summary>
+		/// <summary>Builds the options menu when the activity comes to the front: the activity's items, then those of its
+		/// fragments that have an options menu; it is shown when one of them says so.</summary>
 		internal void CreateOptionsMenu()
 		{
-			m_menu = new Menu();
-			if (OnCreateOptionsMenu(m_menu))
-				OnPrepareOptionsMenu(m_menu);
+			if (IsDestroyed)
+				return;
+			var menu = new Menu();
+			var fragments = this as Android.Support.V4.App.FragmentActivity;
+			var show = OnCreateOptionsMenu(menu);
+			show |= fragments?.CreateFragmentMenus(menu) ?? false;
+			if (show)
+			{
+				OnPrepareOptionsMenu(menu);
+				fragments?.PrepareFragmentMenus(menu);
+			}
+			m_menu = show ? menu : new Menu();
 		}
 
 		/// <summary>Selects an options-menu item (the host's "menu ID" command).</summary>
@@ -149,7 +152,7 @@ namespace Android.App
 
 		internal void PerformCreate(Bundle state) { OnCreate(state); ActivityStack.Raise(c => c.OnActivityCreated(this, state)); }
 		internal void PerformStart() { OnStart(); State = LifeState.Started; ActivityStack.Raise(c => c.OnActivityStarted(this)); }
-		internal void PerformResume() { OnResume(); s_current = this; State = LifeState.Resumed; OnPostResume(); ActivityStack.Raise(c => c.OnActivityResumed(this)); CreateOptionsMenu(); OnWindowFocusChanged(true); }
+		internal void PerformResume() { OnResume(); s_current = this; State = LifeState.Resumed; OnPostResume(); ActivityStack.Raise(c => c.OnActivityResumed(this)); new Handler(Looper.MainLooper).Post(() => { if (!IsDestroyed) CreateOptionsMenu(); }); OnWindowFocusChanged(true); }
 		internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
 		internal void PerformRestart() { OnRestart(); PerformStart(); }
 		internal void PerformPause()
@@ -211,6 +214,8 @@ namespace Android.App
 		public void SetLogo(int resId) { }
 		public void SetIcon(int resId) { }
 		public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
+		public Android.Graphics.Drawables.Drawable Logo { get; private set; }
+		public void SetLogo(Android.Graphics.Drawables.Drawable logo) => Logo = logo;
 		public void SetTitle(int resId) => Title = Android.Content.Res.AppResources.GetString(resId);
 		public void SetCustomView(View view) => CustomView = view;
 		public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }

@@ -89,7 +89,8 @@ namespace Android.Content
 
 		public ContentResolver ContentResolver => ContentResolver.Instance;
 
-		public virtual Java.Lang.Object GetSystemService(string name) => s_services.GetOrAdd(name, CreateService);
+		/// <summary>The layout inflater is the context's own; the other services are process-wide.</summary>
+		public virtual Java.Lang.Object GetSystemService(string name) => name == LayoutInflaterService ? Android.Views.LayoutInflater.From(this) : s_services.GetOrAdd(name, CreateService);
 
 		static Java.Lang.Object CreateService(string name)
 		{

@@ -34,8 +34,9 @@ namespace Android.OS
 		/// <summary>No message is queued or running.</summary>
 		internal bool IsIdle => Volatile.Read(ref m_pending) == 0;
 
-		/// <summary>Runs the function on this thread and waits for its result (its exception is rethrown here).</summary>
-		internal T Invoke<T>(Func<T> function)
+		/// <summary>Runs the function on this thread and waits for its result (its exception is rethrown here); a thread
+		/// that does not get to it in time is not responding (TimeoutException).</summary>
+		internal T Invoke<T>(Func<T> function, int timeoutMilliseconds = Timeout.Infinite)
 		{
 			if (IsCurrentThread)
 				return function();
@@ -45,6 +46,8 @@ namespace Android.OS
 				try { done.SetResult(function()); }
 				catch (Exception e) { done.SetException(e); }
 			});
+			if (!((IAsyncResult)done.Task).AsyncWaitHandle.WaitOne(timeoutMilliseconds))
+				throw new TimeoutException("Application Not Responding: the UI thread is busy");
 			return done.Task.GetAwaiter().GetResult();
 		}
 

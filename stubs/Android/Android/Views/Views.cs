@@ -1,5 +1,5 @@
-// Stand-in for android.view (Mono.Android binding): View with click/long-click/focus, Window flags, the input
-// method manager. Nothing is drawn: views are plain objects whose events fire from PerformClick and friends.
+// Stand-in for android.view (Mono.Android binding): the window (flags, soft-input mode, decor view) and the input
+// method manager. The views themselves are in ScMobile/View.cs.
 using System;
 using Android.Content;
 using Android.OS;

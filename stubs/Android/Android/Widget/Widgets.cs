@@ -1,5 +1,5 @@
 // Stand-in for android.widget (Mono.Android binding): TextView/EditText (text, filters, text-changed and editor
-// actions), CompoundButton (checked state, CheckedChange), Toast (shown toasts are logged and kept).
+// actions), CompoundButton (checked state, CheckedChange), TimePicker, Toast (shown toasts are logged and kept).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -71,6 +71,7 @@ namespace Android.Widget
 
 		public void SetText(string text) => Text = text;
 		public void SetText(string text, BufferType type) => Text = text;
+		public void SetText(int resid, BufferType type) => SetText(resid);
 		public Android.Graphics.PaintFlags PaintFlags { get; set; }
 
 		public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }

@@ -1,0 +1,42 @@
+namespace Lantedor.Sollarel.Android.Core
+{
+    using System;
+    using global::Android.Content;
+    using Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States;
+    using Timer = System.Timers.Timer;
+
+    // The constructors' Initialize: the converters the bindings use, the phone layout
+    // (SpecializedInitialize), the header backgrounds and the content click.
+    public abstract partial class LiveTileLayout
+    {
+        private void Initialize(Context context)
+        {
+            m_doubleClickSpan = TimeSpan.FromMilliseconds(DoubleClickDelayMs);
+            m_controlsDisplayTimer = new Timer(ControlsTimerInterval);
+            m_controlsDisplayTimer.Elapsed += OnControlsDisplayTimerElapsed;
+
+            m_progressLayoutVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Buffering,
+                CameraTileStateType.ConnectedWaiting, CameraTileStateType.CameraOffline, CameraTileStateType.NoVideo, CameraTileStateType.CameraBlocked, CameraTileStateType.EndReached, CameraTileStateType.Stopped);
+            m_progressVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Buffering, CameraTileStateType.ConnectedWaiting);
+            m_cameraStateMessageConverter = new CameraTileStateMessageConverter();
+            m_cameraErrorMessageConverter = new CameraTileStateErrorConverter();
+            m_errorLayoutVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Error);
+            m_bigPlayButtonVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Stopped);
+            m_videoFrameDependentControlConverter = new CameraTileStateEnableConverter(true, CameraTileStateType.Streaming);
+            m_addBookmarkButtonConverter = new CameraTileStateEnableConverter(true, CameraTileStateType.Streaming);
+            m_digitalZoomButtonEnableConverter = new CameraTileStateEnableConverter(true, CameraTileStateType.Streaming);
+
+            m_frameResolutionVisibilityConverter = new BooleanVisibilityConverter();
+            m_zoomLevelVisibilityConverter = new BooleanVisibilityConverter();
+            m_expandButtonVisibilityConverter = new BooleanVisibilityConverter2(false, true);
+            m_shrinkButtonVisibilityConverter = new BooleanVisibilityConverter2(true, true);
+            m_digitalZoomButtonVisibilityConverter = new BooleanVisibilityConverter(false);
+
+            SpecializedInitialize(context);
+
+            m_tileHeaderBackground = context.Resources.GetDrawable(Resource.Drawable.tile_header_background);
+            m_tileHeaderControlsBackground = context.Resources.GetDrawable(Resource.Drawable.tile_controls_background);
+            m_tileContentLayout.Click += OnTileContentLayoutClick;
+        }
+    }
+}
