@@ -110,6 +110,7 @@ namespace Lantedor.Dralevo.Android.Phone
 			public const int JumpbackPreviewTimestampPlayback = 2131165290;
 			public const int LayoutDefaultOverview = 2131165291;
 			public const int LayoutUsageFeedback = 2131165292;
+			public const int LiveJumpBackSlider = 2131165686;
 			public const int LiveOverviewScreen = 2131165294;
 			public const int LiveTileOverviewButton = 2131165295;
 			public const int LoadingLayout = 2131165296;
@@ -135,8 +136,10 @@ namespace Lantedor.Dralevo.Android.Phone
 			public const int PauseButton = 2131165323;
 			public const int PlayPauseInPlayback = 2131165324;
 			public const int PlaybackJumpBack = 2131165325;
+			public const int PlaybackJumpBackAttachedSlider = 2131165687;
 			public const int PlaybackJumpBackSlider = 2131165326;
 			public const int PlaybackJumpForward = 2131165327;
+			public const int PlaybackJumpForwardAttachedSlider = 2131165688;
 			public const int PlaybackJumpForwardSlider = 2131165328;
 			public const int PlaybackLayout = 2131165329;
 			public const int PlaybackSeek = 2131165330;
@@ -217,6 +220,70 @@ namespace Lantedor.Dralevo.Android.Phone
 			public const int ZoomFactor = 2131165428;
 			public const int ZoomLevel = 2131165429;
 			public const int notificationsettingslayout = 2131165562;
+			public const int tile1 = 2131165608;
+			public const int tile10 = 2131165609;
+			public const int tile11 = 2131165610;
+			public const int tile12 = 2131165611;
+			public const int tile13 = 2131165612;
+			public const int tile14 = 2131165613;
+			public const int tile15 = 2131165614;
+			public const int tile16 = 2131165615;
+			public const int tile17 = 2131165616;
+			public const int tile18 = 2131165617;
+			public const int tile19 = 2131165618;
+			public const int tile2 = 2131165619;
+			public const int tile20 = 2131165620;
+			public const int tile21 = 2131165621;
+			public const int tile22 = 2131165622;
+			public const int tile23 = 2131165623;
+			public const int tile24 = 2131165624;
+			public const int tile25 = 2131165625;
+			public const int tile26 = 2131165626;
+			public const int tile27 = 2131165627;
+			public const int tile28 = 2131165628;
+			public const int tile29 = 2131165629;
+			public const int tile3 = 2131165630;
+			public const int tile30 = 2131165631;
+			public const int tile31 = 2131165632;
+			public const int tile32 = 2131165633;
+			public const int tile33 = 2131165634;
+			public const int tile34 = 2131165635;
+			public const int tile35 = 2131165636;
+			public const int tile36 = 2131165637;
+			public const int tile37 = 2131165638;
+			public const int tile38 = 2131165639;
+			public const int tile39 = 2131165640;
+			public const int tile4 = 2131165641;
+			public const int tile40 = 2131165642;
+			public const int tile41 = 2131165643;
+			public const int tile42 = 2131165644;
+			public const int tile43 = 2131165645;
+			public const int tile44 = 2131165646;
+			public const int tile45 = 2131165647;
+			public const int tile46 = 2131165648;
+			public const int tile47 = 2131165649;
+			public const int tile48 = 2131165650;
+			public const int tile49 = 2131165651;
+			public const int tile5 = 2131165652;
+			public const int tile50 = 2131165653;
+			public const int tile51 = 2131165654;
+			public const int tile52 = 2131165655;
+			public const int tile53 = 2131165656;
+			public const int tile54 = 2131165657;
+			public const int tile55 = 2131165658;
+			public const int tile56 = 2131165659;
+			public const int tile57 = 2131165660;
+			public const int tile58 = 2131165661;
+			public const int tile59 = 2131165662;
+			public const int tile6 = 2131165663;
+			public const int tile60 = 2131165664;
+			public const int tile61 = 2131165665;
+			public const int tile62 = 2131165666;
+			public const int tile63 = 2131165667;
+			public const int tile64 = 2131165668;
+			public const int tile7 = 2131165669;
+			public const int tile8 = 2131165670;
+			public const int tile9 = 2131165671;
 
 			static Id()
 			{
@@ -280,6 +347,14 @@ namespace Lantedor.Dralevo.Android.Phone
 			public const int ConfirmDiscardChanges = 2131427356;
 			public const int ConfirmSaveChanges = 2131427357;
 			public const int ExitMenuTestMode = 2131427359;
+			public const int JumpValue15Minutes = 2131427365;
+			public const int JumpValue15Seconds = 2131427366;
+			public const int JumpValue1Hour = 2131427367;
+			public const int JumpValue1Minute = 2131427368;
+			public const int JumpValue30Minutes = 2131427369;
+			public const int JumpValue5Minutes = 2131427370;
+			public const int JumpValue5Seconds = 2131427371;
+			public const int JumpValue6Hours = 2131427372;
 			public const int LabelAbrFriday = 2131427373;
 			public const int LabelAbrMonday = 2131427374;
 			public const int LabelAbrSaturday = 2131427375;
@@ -397,6 +472,20 @@ namespace Lantedor.Dralevo.Android.Phone
 			public const int Lantedor_Styles_EntityBrowser_Slider = 2131492865;
 
 			static Style()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+		}
+
+		public partial class Attribute
+		{
+			public const int attachedslider = 2130837547;
+			public const int levelsdescription = 2130837667;
+			public const int slider = 2130837736;
+			public const int ticker = 2130837776;
+			public const int tickerguide = 2130837777;
+
+			static Attribute()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

@@ -33,16 +33,16 @@ namespace Lantedor.Sollarel.Android.Core
         }
 
         [XmlElement("IsLive", IsNullable = false)]
-        public bool IsLive { get; private set; }
+        public bool IsLive { get; set; }
         
         [XmlElement("IsOverview", IsNullable = false)]
-        public bool IsOverview { get; private set; }
+        public bool IsOverview { get; set; }
 
         [XmlElement("LastTimestamp", IsNullable = false)]
         public DateTime LastTimestamp { get; set; }
 
         [XmlElement("ConnectionId", IsNullable = false)]
-        public Guid ConnectionId { get; private set; }
+        public Guid ConnectionId { get; set; }
         
         [XmlElement("HasOverview", IsNullable = false)]
         public bool HasOverview { get; set; }

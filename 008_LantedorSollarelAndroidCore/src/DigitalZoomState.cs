@@ -79,14 +79,12 @@ namespace Lantedor.Sollarel.Android.Core
         {
             get
             {
-                return EntitySelectionPropertiesHelper.XmlSerialize(CameraSelectionProperties);
+                return CameraSelectionPropertiesHelper.XmlSerialize(CameraSelectionProperties);
             }
 
             set
             {
-                // Text that does not deserialize to CameraSelectionProperties leaves the property
-                // null.
-                CameraSelectionProperties = EntitySelectionPropertiesHelper.XmlDeserialize(value) as CameraSelectionProperties;
+                CameraSelectionProperties = CameraSelectionPropertiesHelper.XmlDeserialize(value);
             }
         }
 

@@ -98,8 +98,7 @@ namespace Lantedor.Sollarel.Android.Core
         {
             if (entity == null) throw new ArgumentNullException(nameof(entity));
 
-            // Only cameras can be dragged; video units, outputs, inputs and doors are known types
-            // that are refused.
+            // Only cameras can be dragged; doors are a known type that is refused.
             switch (entity.EntityType)
             {
                 case EntityType.Camera:

@@ -23,8 +23,8 @@ namespace Lantedor.Sollarel.Android.Core
                 throw new ArgumentNullException(nameof(entitySelectionProperty));
             }
 
-            // IsSupported throws for unknown types and returns false for Entrance, Area, Alarm and
-            // Directory. Those four reach this exception.
+            // IsSupported throws for unknown types and returns false for Area and Alarm. Those two
+            // reach this exception.
             if (!IsSupported(entitySelectionProperty.Entity.EntityType))
             {
                 throw new ArgumentOutOfRangeException(nameof(entitySelectionProperty), $"Cannot build an ITileViewModelWrapper instance for entity type: {entitySelectionProperty.Entity.EntityType}");
@@ -103,7 +103,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// </returns>
         public static bool IsSupported(EntityType entityType)
         {
-            // There are three outcomes. Camera returns true, the four listed types return false,
+            // There are three outcomes. Camera returns true, the two listed types return false,
             // and any other value throws.
             switch (entityType)
             {

@@ -54,6 +54,9 @@ namespace Lantedor.Sollarel.Android.Phone
 		public partial class Id
 		{
 			public const int DoNotSellMyPersonalInformation = 2131165685;
+			public const int LiveJumpBackSlider = 2131165686;
+			public const int PlaybackJumpBackAttachedSlider = 2131165687;
+			public const int PlaybackJumpForwardAttachedSlider = 2131165688;
 		}
 
 		public partial class Style
@@ -62,6 +65,20 @@ namespace Lantedor.Sollarel.Android.Phone
 			public const int Lantedor_Styles_EntityBrowser_Slider = 2131492865;
 
 			static Style()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+		}
+
+		public partial class Attribute
+		{
+			public const int attachedslider = 2130837547;
+			public const int levelsdescription = 2130837667;
+			public const int slider = 2130837736;
+			public const int ticker = 2130837776;
+			public const int tickerguide = 2130837777;
+
+			static Attribute()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

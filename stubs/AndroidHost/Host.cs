@@ -25,7 +25,7 @@ namespace AndroidHost
 {
 	public sealed class Host
 	{
-		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item ID N, menu ID, back, wait SECONDS, screen, quit";
+		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item ID N, menu ID, back, kill, wait SECONDS, screen, quit";
 
 		int m_toastsSeen;
 		int m_intentsSeen;
@@ -61,18 +61,42 @@ namespace AndroidHost
 			};
 			Looper.MainLooper.Invoke(() =>
 			{
-				var appType = host.AppAssembly.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ApplicationAttribute>() != null);
-				var withHandle = appType?.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null);
-				host.Application = appType == null ? new Application()
-					: (Application)(withHandle != null ? withHandle.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }) : Activator.CreateInstance(appType, true));
-				host.Application.OnCreate();
-				Firebase.Iid.FirebaseInstanceId.Start();
+				host.CreateApplication();
 				var launcher = AppComponents.Types().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true) ?? throw new InvalidOperationException("no [Activity(MainLauncher = true)] in " + host.AppAssembly.GetName().Name + " or its references");
 				ActivityStack.Start(null, new Intent(host.Application, launcher) { Action = "android.intent.action.MAIN" }.AddFlags(ActivityFlags.NewTask), -1);
 				return 0;
 			});
 			host.Settle(5);
 			return host;
+		}
+
+		/// <summary>A new app process: the [Application] class is created and its OnCreate runs (on the UI thread).</summary>
+		void CreateApplication()
+		{
+			var appType = AppAssembly.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ApplicationAttribute>() != null);
+			var withHandle = appType?.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null);
+			Application = appType == null ? new Application()
+				: (Application)(withHandle != null ? withHandle.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }) : Activator.CreateInstance(appType, true));
+			Application.OnCreate();
+			Firebase.Iid.FirebaseInstanceId.Start();
+		}
+
+		/// <summary>Android ends the app's process to free memory while it is in the background, and the user comes back
+		/// to it: a new Application runs OnCreate, then the activity that was in front is created again with the state
+		/// it saved (the "kill" command).</summary>
+		public void Kill()
+		{
+			Ui(() =>
+			{
+				var top = ActivityStack.Top ?? throw new InvalidOperationException("no activity to come back to");
+				var state = new Bundle();
+				top.PerformSaveInstanceState(state);
+				ActivityStack.Clear();
+				lock (Dialog.Showing)
+					Dialog.Showing.Clear();
+				CreateApplication();
+				ActivityStack.Start(null, top.Intent, -1, state);
+			});
 		}
 
 		/// <summary>Closes the app's activities and dialogs so that another app can be started in this process.</summary>
@@ -88,6 +112,7 @@ namespace AndroidHost
 				return 0;
 			});
 			Settle();
+			ActivityStack.Clear();
 			if (m_dataFolderSet)
 				Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", null);
 			AppResources.AppAssembly = null;
@@ -108,6 +133,7 @@ namespace AndroidHost
 				{
 					case "screen": break;
 					case "quit": Stop(); return "(app stopped)";
+					case "kill": Kill(); break;
 					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture))); break;
 					case "back": Ui(Back); break;
 					case "tap": Ui(() => Tap(Name())); break;
@@ -282,8 +308,16 @@ namespace AndroidHost
 		static IEnumerable<View> Children(ViewGroup group) => group.Children.Where((child, index) =>
 			!(group is Android.Support.V4.Widget.DrawerLayout drawer && index == 1 && !drawer.IsDrawerOpen(child))).ToList();
 
-		/// <summary>A visible view by id name, else by its text.</summary>
+		/// <summary>A visible, enabled view by id name, else by its text (a disabled view takes no touch or typing).</summary>
 		static View Find(string name)
+		{
+			var view = FindShown(name);
+			if (!view.Enabled)
+				throw new ArgumentException("'" + name + "' is disabled");
+			return view;
+		}
+
+		static View FindShown(string name)
 		{
 			var views = Roots().SelectMany(Shown).ToList();
 			var menuItem = ActivityStack.Top?.OptionsMenu?.Items.FirstOrDefault(i => i.IsVisible && i.ActionView != null && IdName(i.ItemId) == name);

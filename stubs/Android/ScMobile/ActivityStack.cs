@@ -195,6 +195,16 @@ namespace Android.App
 
 		public static void FinishAll() => Later(() => { foreach (var a in Activities.Reverse()) Destroy(a); });
 
+		/// <summary>The app's process ends: activities and lifecycle callbacks are dropped without any callback.</summary>
+		public static void Clear()
+		{
+			lock (s_stack)
+				s_stack.Clear();
+			lock (s_callbacks)
+				s_callbacks.Clear();
+			InBackground = false;
+		}
+
 		/// <summary>The app goes to the background: the activity in front is paused and stopped.</summary>
 		public static void MoveToBack()
 		{

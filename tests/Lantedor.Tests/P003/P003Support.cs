@@ -1,4 +1,6 @@
 using System;
+using Lantedor.Mobile.Core.Android.Http;
+using System.Reflection;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
@@ -24,8 +26,9 @@ namespace Lantedor.Tests.P003
 
 	public static class P003
 	{
-		/// <summary>A fresh container with what 003 resolves. The SSL validator is always there, since 003 installs
-		/// the one registered at its first HTTP call, once per process.</summary>
+		/// <summary>A fresh container with what 003 resolves. 003 installs the SSL validator registered at its first
+		/// HTTP call, once per process: the apps' tests in this process may have installed theirs, so the install is
+		/// undone and the test's validator is installed at the next call.</summary>
 		public static IMessageBus NewContainer()
 		{
 			var bus = new DefaultMessageBus();
@@ -35,6 +38,7 @@ namespace Lantedor.Tests.P003
 			container.RegisterInstance<IAndroidStore>(new AndroidStore(Android.App.Application.Context));
 			container.RegisterInstance<IPersistentStore>(new PersistentStore());
 			container.RegisterInstance<IAndroidSslValidator>(TestSslValidator.Instance);
+			typeof(SslValidator).GetField("s_overriden", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			return bus;
 		}
 

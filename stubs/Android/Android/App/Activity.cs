@@ -26,7 +26,9 @@ namespace Android.App
 		/// <summary>The activity in the foreground, or null.</summary>
 		internal static Activity Current => s_current;
 
-		public Window Window { get; } = new Window();
+		Window m_window;
+
+		public Window Window => m_window ??= new Window(this);
 		public View CurrentFocus { get; internal set; }
 		public bool HasWindowFocus => s_current == this && !IsFinishing;
 		public bool IsFinishing { get; internal set; }
@@ -111,10 +113,10 @@ namespace Android.App
 
 		public virtual void SetContentView(View view)
 		{
-			var root = new Android.Widget.FrameLayout(this) { IsWindowRoot = true };
+			var root = (ViewGroup)Window.DecorView;
+			root.RemoveAllViews();
 			root.AddView(view);
 			m_content = root;
-			Window.DecorView = root;
 			root.Layout(0, 0, Display.ScreenWidth, Display.ScreenHeight);
 			root.AttachTree();
 		}

@@ -20,6 +20,15 @@ namespace Android.Views
 
 	public class Window : Java.Lang.Object
 	{
+		View m_decorView;
+
+		public Window() { }
+
+		/// <summary>An activity's window: its decor view (the window's root, holding the content view) exists from the
+		/// start, as getDecorView() makes it on Android.</summary>
+		internal Window(Context context) { Context = context; }
+
+		internal Context Context { get; }
 		internal IBinder Token { get; } = new Binder();
 		internal WindowManagerFlags Flags { get; private set; }
 
@@ -29,7 +38,7 @@ namespace Android.Views
 		public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
 		public bool RequestFeature(WindowFeatures featureId) => true;
 		public SoftInput SoftInputMode { get; private set; }
-		public View DecorView { get; internal set; }
+		public View DecorView => m_decorView ??= Context == null ? null : new Android.Widget.FrameLayout(Context) { IsWindowRoot = true };
 	}
 
 }
