@@ -121,6 +121,7 @@ namespace Android.Support.V4.App
 		public bool IsHidden { get; internal set; }
 		public bool IsResumed { get; internal set; }
 		internal bool IsStarted { get; set; }
+		internal bool IsViewDestroyed { get; set; }
 		public bool IsDetached { get; internal set; }
 		public bool IsRemoving { get; internal set; }
 		public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
@@ -364,6 +365,7 @@ namespace Android.Support.V4.App
 			fragment.OnAttach((Context)Host);
 			fragment.OnCreate(null);
 			var container = containerId == 0 ? null : FindContainer(containerId);
+			fragment.IsViewDestroyed = false;
 			var view = fragment.OnCreateView(LayoutInflater.From(Host), container, null);
 			fragment.View = view;
 			if (view != null)
@@ -434,9 +436,22 @@ namespace Android.Support.V4.App
 				Host?.InvalidateOptionsMenu();
 		}
 
+		// As on Android: the children's views go first, then the fragment's own view (its children are still
+		// found by FindFragmentById/Tag in its OnDestroyView), then the children, then the fragment itself.
 		static void Teardown(Fragment fragment)
 		{
+			DestroyView(fragment);
 			fragment.ChildrenOrNull?.DestroyAll();
+			fragment.OnDestroy();
+			fragment.IsAdded = false;
+			fragment.OnDetach();
+		}
+
+		static void DestroyView(Fragment fragment)
+		{
+			if (fragment.IsViewDestroyed)
+				return;
+			fragment.ChildrenOrNull?.DestroyViews();
 			if (fragment.IsResumed)
 			{
 				fragment.IsResumed = false;
@@ -447,12 +462,18 @@ namespace Android.Support.V4.App
 			fragment.IsStarted = false;
 			var view = fragment.View;
 			(fragment as DialogFragment)?.Dialog?.Dismiss();
+			fragment.IsViewDestroyed = true;
 			fragment.OnDestroyView();
 			view?.Parent?.RemoveView(view);
 			fragment.View = null;
-			fragment.OnDestroy();
-			fragment.IsAdded = false;
-			fragment.OnDetach();
+		}
+
+		internal void DestroyViews()
+		{
+			List<Fragment> all;
+			lock (m_fragments) all = m_fragments.ToList();
+			foreach (var f in all.AsEnumerable().Reverse())
+				DestroyView(f);
 		}
 
 		internal void SetHidden(Fragment fragment, bool hidden)
@@ -481,9 +502,11 @@ namespace Android.Support.V4.App
 		internal void DestroyAll()
 		{
 			List<Fragment> all;
-			lock (m_fragments) { all = m_fragments.ToList(); m_fragments.Clear(); }
+			lock (m_fragments) { all = m_fragments.ToList(); }
+			// As on Android, the fragments stay findable (FindFragmentById/Tag) while they are torn down.
 			foreach (var f in all.AsEnumerable().Reverse())
 				Teardown(f);
+			lock (m_fragments) m_fragments.Clear();
 		}
 
 		internal void Run(List<Action> operations, List<Action> undo, bool addToBackStack)
