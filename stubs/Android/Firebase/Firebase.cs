@@ -4,6 +4,7 @@
 // hears OnTokenRefresh at app start. Push delivery: with $ANDROID_PUSH_PORT set, the device listens on 127.0.0.1:PORT for the push
 // service's send requests (GCM form POST .../gcm/send, or FCM JSON POST .../fcm/send); a message for this device's
 // token is handed to the app's FirebaseMessagingService (OnMessageReceived), others are answered NotRegistered.
+// Apple (POST /3/device/TOKEN) and BlackBerry (POST /pap) pushes are accepted and logged: no such device here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,6 +124,20 @@ namespace Firebase.Messaging
 			string body;
 			using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
 				body = reader.ReadToEnd();
+			var path = request.Url.AbsolutePath;
+			if (path.StartsWith("/3/device/", StringComparison.Ordinal) || path.StartsWith("/pap", StringComparison.Ordinal))
+			{
+				// Apple (APNs) and BlackBerry (PAP) pushes are accepted; there is no such device here.
+				Android.Util.Log.Info("Push", "push for a device that is not here (" + path + "): " + body);
+				if (path.StartsWith("/pap", StringComparison.Ordinal))
+				{
+					var pushId = System.Text.RegularExpressions.Regex.Match(body, "push-id=\"([^\"]*)\"").Groups[1].Value;
+					var reply = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><pap><push-response push-id=\"" + pushId + "\" reply-time=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"><response-result code=\"1001\" desc=\"Accepted for processing\"/></push-response></pap>");
+					context.Response.ContentType = "application/xml";
+					context.Response.OutputStream.Write(reply, 0, reply.Length);
+				}
+				return;
+			}
 			var json = request.ContentType?.StartsWith("application/json", StringComparison.OrdinalIgnoreCase) == true;
 			var tokens = new List<string>();
 			var data = new Dictionary<string, string>();

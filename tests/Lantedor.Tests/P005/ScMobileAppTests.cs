@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -14,7 +13,7 @@ namespace Lantedor.Tests.P005
 {
     /// <summary>
     /// The ScMobile phone app (006 + 005) from its start (App.OnCreate, AppSetup, splash, login) on the
-    /// Android stand-in's host; the logged-in screens against the mobile server (014, under mono).
+    /// Android stand-in's host. (Logging on to the mobile server ends at its licence refusal: PE2E covers it.)
     /// </summary>
     [Collection("AndroidHost")]
     public class ScMobileAppTests
@@ -120,160 +119,34 @@ namespace Lantedor.Tests.P005
                 host.Stop();
             }
         }
-        /// <summary>
-        /// The mobile server (014) under mono, on its own ports, with the Security Center stand-in's data. Its
-        /// configuration is written beside the server's own (its paths are relative to the file's folder) and
-        /// removed by StopServer. P005_SERVER_BIN may name another build of 014's bin/Debug/net48 folder.
-        /// </summary>
-        static (Process Server, string Config) StartServer(int port)
-        {
-            var root = AppContext.BaseDirectory;
-            while (root != null && !Directory.Exists(Path.Combine(root, "014_LantedorMobileServer")))
-                root = Path.GetDirectoryName(root);
-            var bin = Environment.GetEnvironmentVariable("P005_SERVER_BIN") ?? Path.Combine(root, "014_LantedorMobileServer", "bin", "Debug", "net48");
-            var config = File.ReadAllText(Path.Combine(bin, "Lantedor.Mobile.Server.config.xml"));
-            foreach (var (from, to) in new[] { (8100, port), (8101, port + 1), (8102, port + 2), (8103, port + 3), (8104, port + 4), (8190, port + 5) })
-                config = config.Replace("Port=\"" + from + "\"", "Port=\"" + to + "\"").Replace(":" + from + "/", ":" + to + "/");
-            var configPath = Path.Combine(bin, "p005-test-" + port + ".config.xml");
-            File.WriteAllText(configPath, config);
-            var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "Lantedor.Mobile.Server.exe") + "\" \"" + configPath + "\"")
-            {
-                WorkingDirectory = bin,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            });
-            var output = new System.Text.StringBuilder();
-            server.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            server.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false });
-            Exception last = null;
-            for (int i = 0; i < 60 && !server.HasExited; i++)
-            {
-                try
-                {
-                    // Any answer of the REST API will do (this one wants an Accept header the app sends).
-                    http.GetAsync("http://127.0.0.1:" + port + "/gscmapi/ServerApiVersion").Result.Dispose();
-                    return (server, configPath);
-                }
-                catch (Exception e)
-                {
-                    last = e;
-                }
-                Thread.Sleep(500);
-            }
-            StopServer((server, configPath));
-            lock (output)
-                throw new InvalidOperationException("the mobile server did not answer (" + last?.GetBaseException().Message + "): " + output);
-        }
-
-        static void StopServer((Process Server, string Config) started)
-        {
-            var server = started.Server;
-            if (!server.HasExited)
-            {
-                try
-                {
-                    server.StandardInput.WriteLine("quit");
-                }
-                catch (IOException)
-                {
-                }
-                if (!server.WaitForExit(10000))
-                    server.Kill();
-            }
-            File.Delete(started.Config);
-        }
-
-        static void LogOn(Host host, int port)
-        {
-            host.Execute("type ServerEditText 127.0.0.1:" + port);
-            host.Execute("type UsernameEditText admin");
-            host.Execute("type PasswordEditText admin");
-            host.Execute("tap LoginButton");
-        }
-
         [Fact]
-        public void LogOnToTheMobileServer_ShowsTheServersOwnRefusal()
+        public void DebugMode_SavesTheEngineeringLogs_AndOpensTheDebugOptions()
         {
-            // 014's licence stand-in refuses every mobile session: the app shows the server's message.
-            const int port = 18420;
-            var server = StartServer(port);
             var host = Start();
+            var data = Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
             try
             {
-                LogOn(host, port);
-                WaitFor(host, "LoginErrorText TextView \"No licence allows this connection.\"", 40);
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Screen());
+                host.Execute("menu About");
+                WaitFor(host, "== Lantedor.ScMobile.Android.Core.About");
+                host.Execute("longtap TitleCopyright");
+                // The repository's debug-mode password (AboutViewModel.DebugModePassword), as it stands in the code.
+                host.Execute("type DebugPasswordEditText <DEBUG_MODE_PASSWORD>");
+                var screen = host.Execute("tap DebugModeOk");
+                Assert.Contains("toast: Debug mode is on", screen);
+                WaitFor(host, "== Lantedor.ScMobile.Android.Core.LoginActivity");
+
+                screen = host.Execute("menu Save engineering logs");
+                Assert.Contains("toast: Engineering logs saved", screen);
+                Assert.True(File.Exists(Path.Combine(data, "external", "files", "Log.txt")));
+
+                host.Execute("tap DebugModeLayout");
+                screen = WaitFor(host, "== Lantedor.ScMobile.Android.Core.DebugOptionsActivity");
+                Assert.Contains("SaveEngLogsButton Button", screen);
+                Assert.Contains("SwitchShowFrameResolution Switch", screen);
             }
             finally
             {
                 host.Stop();
-                StopServer(server);
-            }
-        }
-
-        /// <summary>With the pane of the logical view closed (a tile was chosen), back opens it again.</summary>
-        static void ShowSavedLayouts(Host host)
-        {
-            if (!host.Screen().Contains("SavedLayoutsBrowserButton"))
-                host.Execute("back");
-            host.Execute("tap SavedLayoutsBrowserButton");
-        }
-
-        [Fact(Skip = "014's licence stand-in refuses every mobile session (see LogOnToTheMobileServer_ShowsTheServersOwnRefusal); "
-            + "this passes against a 014 whose LicenseWorkflow grants (P005_SERVER_BIN=that build's bin/Debug/net48)")]
-        public void LoggedIn_BrowseToACameraTile_SaveLoadRenameDeleteTheLayout_AndClearTheTiles()
-        {
-            const int port = 18410;
-            var server = StartServer(port);
-            var host = Start();
-            try
-            {
-                LogOn(host, port);
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity", 40);
-                Assert.Contains("DrawerLayout DrawerLayout", host.Screen());
-                WaitFor(host, "[0] Head office");
-                host.Execute("tap EntityBrowserItemLayout");
-                WaitFor(host, "[0] Lobby");
-                host.Execute("tap EntityBrowserItemLayout");
-                WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
-
-                host.Execute("menu Save layout");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.Dialogs.SaveLayout");
-                host.Execute("type SaveLayoutInput Entrance");
-                host.Execute("tap SaveLayoutConfirmButton");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
-
-                host.Execute("menu Clear all tiles");
-                Assert.DoesNotContain("CameraNameTextView", host.Execute("wait 1"));
-
-                ShowSavedLayouts(host);
-                WaitFor(host, "[0] Entrance | 1 entity");
-                host.Execute("tap SavedLayoutsBrowserItemLayout");
-                WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
-
-                ShowSavedLayouts(host);
-                host.Execute("longtap SavedLayoutsBrowserItemLayout");
-                host.Execute("tap RenameButton");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.Dialogs.RenameLayout");
-                host.Execute("type RenameLayoutInput Lobby only");
-                host.Execute("tap RenameLayoutConfirmButton");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
-                ShowSavedLayouts(host);
-                WaitFor(host, "[0] Lobby only | 1 entity");
-
-                host.Execute("longtap SavedLayoutsBrowserItemLayout");
-                host.Execute("tap DeleteButton");
-                WaitFor(host, "EmptyListTextView TextView \"No saved layout\"");
-            }
-            finally
-            {
-                host.Stop();
-                StopServer(server);
             }
         }
     }
