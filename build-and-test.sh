@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 log=$(mktemp)
 dotnet build Lantedor.slnx
-dotnet test tests/Lantedor.Tests/Lantedor.Tests.csproj --no-build | tee "$log"
+dotnet test tests/Lantedor.Tests/Lantedor.Tests.csproj --no-build --blame-hang-timeout 5m | tee "$log"
 if grep -q Lantedor.Server.Tests Lantedor.slnx; then
   mono "$(find ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48 -name xunit.console.exe | head -1)" \
     tests/Lantedor.Server.Tests/bin/Debug/net48/Lantedor.Server.Tests.dll | tee -a "$log"

@@ -30,7 +30,7 @@ namespace Lantedor.Tests.P005
         }
 
         /// <summary>Runs the app's code on the UI thread and waits for it.</summary>
-        static void OnUiThread(Action action)
+        internal static void OnUiThread(Action action)
         {
             using var done = new ManualResetEventSlim();
             Exception error = null;

@@ -1,59 +1,170 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using AndroidHost;
+using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 using Lantedor.Tests.P007;
 using Xunit;
 using static Lantedor.Tests.P007.PartStream;
 
 namespace Lantedor.Tests.P005
 {
+    /// <summary>
+    /// The app logged on to the test's mobile server (P007's FakeMobileServer): entity browser, a camera in a live tile
+    /// and the screens it opens, saved layouts, log out.
+    /// </summary>
     [Collection("AndroidHost")]
     public class ScMobileLoggedInTests
     {
         static string AppPath => Path.Combine(AppContext.BaseDirectory, "Lantedor.ScMobile.Android.Phone.dll");
+        static readonly Guid Camera = P007.P007.CameraGuid;
 
-        [Fact]
-        public void Explore()
+        // An 8x8 grey baseline JPEG: one block, DC and AC tables of a single one-bit code (DC 0, end of block).
+        static readonly byte[] Jpeg = Convert.FromHexString("FFD8FFDB004300" + string.Concat(Enumerable.Repeat("01", 64)) + "FFC0000B080008000801011100" +
+            "FFC400140001" + new string('0', 32) + "FFC400141001" + new string('0', 32) + "FFDA0008010100003F003FFFD9");
+
+        /// <summary>Root holds the "Head office" area, which holds the "Lobby" camera; each stream request gets a new live stream.</summary>
+        static FakeMobileServer Server()
         {
-            var log = new System.Text.StringBuilder();
-            using var server = new FakeMobileServer();
+            var server = new FakeMobileServer();
             server.Xml("GET ServerApiVersion", "<rsp status=\"ok\"><apiVersion>5.10</apiVersion></rsp>");
             server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion></rsp>");
-            server.Routes["GET Root/Entities"] = (c, r) => FakeMobileServer.Reply(c, 200, "application/xml",
-                $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.AreaXml(P007.P007.AreaGuid, "Head office")}</entities></rsp>");
-            server.Routes[$"GET Areas/{P007.P007.AreaGuid}/Entities"] = (c, r) => FakeMobileServer.Reply(c, 200, "application/xml",
-                $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(P007.P007.CameraGuid, "Lobby")}</entities></rsp>");
-            var stream = new PartStream();
-            var cam = P007.P007.CameraGuid;
-            var inst = Guid.NewGuid();
-            server.Xml($"GET Cameras/{cam}/Info", P007.P007.CameraInfoXml);
-            server.Routes[$"GET Cameras/{cam}/Stream/mjpeg"] = (c, r) =>
+            server.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.AreaXml(P007.P007.AreaGuid, "Head office")}</entities></rsp>");
+            server.Xml($"GET Areas/{P007.P007.AreaGuid}/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(Camera, "Lobby")}</entities></rsp>");
+            server.Xml($"GET Cameras/{Camera}/Info", P007.P007.CameraInfoXml);
+            server.Xml($"POST Cameras/{Camera}/AddBookmark", "<rsp status=\"ok\"/>");
+            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
             {
                 c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{cam}";
+                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
                 c.Response.Close();
             };
-            server.Routes[$"GET streaming/{cam}"] = (c, r) => stream.Serve(c, server.Stopping);
-            stream.Video("instanceid", Bin(w => Str(w, inst.ToString())));
-            stream.Video("serverid", Bin(w => Str(w, "srv-1")));
-            stream.Video("camerainfo", Bin(w => { Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
-            stream.Video("playerstate", Bin(w => { w.Write((byte)Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video.PlayerState.Streaming); Str(w, ""); }));
-            stream.Video("mjpegframe", Frame(DateTime.UtcNow, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 }));
+            server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
+            {
+                var stream = new PartStream();
+                stream.Video("instanceid", Bin(w => Str(w, Guid.NewGuid().ToString())));
+                stream.Video("camerainfo", Bin(w => { Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
+                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Streaming); Str(w, ""); }));
+                // A frame every half second while the app reads the stream.
+                var served = new System.Threading.CancellationTokenSource();
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    for (; !served.IsCancellationRequested && !server.Stopping.IsCancellationRequested; await System.Threading.Tasks.Task.Delay(500))
+                        stream.Video("mjpegframe", Frame(DateTime.UtcNow, Jpeg));
+                });
+                stream.Serve(c, server.Stopping);
+                served.Cancel();
+            };
+            return server;
+        }
+
+        static string WaitFor(Host host, string text, int seconds = 10)
+        {
+            var screen = host.Screen();
+            for (int i = 0; i < seconds * 4 && !screen.Contains(text); i++)
+                screen = host.Execute("wait 0.25");
+            Assert.True(screen.Contains(text), "not on screen: " + text + Environment.NewLine + screen);
+            return screen;
+        }
+
+        /// <summary>Logs on with the typed address, opens the area and puts its camera in a live tile.</summary>
+        static Host LiveTile(FakeMobileServer server)
+        {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "p005-" + Guid.NewGuid().ToString("N")));
             var host = Host.Start(AppPath);
+            WaitFor(host, "LoginButton");
+            host.Execute("type ServerEditText " + server.Address);
+            host.Execute("type UsernameEditText admin");
+            host.Execute("type PasswordEditText pw");
+            host.Execute("tap LoginButton");
+            var main = WaitFor(host, "[0] Head office");
+            Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", main);
+            Assert.Contains("- \"Clear all tiles\"", main);
+            Assert.Contains("- \"Log out\"", main);
+            host.Execute("tap EntityBrowserItemLayout");
+            WaitFor(host, "[0] Lobby");
+            host.Execute("tap EntityBrowserItemLayout");
+            var live = WaitFor(host, "[0] Lobby | Live");
+            live = WaitFor(host, "      AddBookmarkButton ImageButton\n");
+            Assert.Contains("CameraNameTextView TextView \"Lobby\"", live);
+            Assert.Contains("ProgressMessageTextView TextView \"\"", live);
+            Assert.Contains("StartPtzModeButton ImageButton\n", live);
+            return host;
+        }
+
+        [Fact]
+        public void LiveTile_AddsABookmark_AndOpensTheDigitalZoom()
+        {
+            using var server = Server();
+            var host = LiveTile(server);
             try
             {
-                foreach (var cmd in File.ReadAllLines("/tmp/appsc2/cmds.txt"))
-                {
-                    var c = cmd.Replace("PORT", server.Port.ToString());
-                    log.AppendLine(">>> " + c).AppendLine(host.Execute(c));
-                }
+                var bookmark = host.Execute("tap AddBookmarkButton");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.AddBookmark", bookmark);
+                Assert.Contains("AddBookmarkTimeText TextView", bookmark);
+                host.Execute("type AddBookmarkInput Suspect");
+                host.Execute("tap AddBookmarkConfirmButton");
+                WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
+                Assert.Equal("Suspect", XElement.Parse(server.Seen("POST", $"Cameras/{Camera}/AddBookmark").Single().Body).Element("message").Value);
+
+                WaitFor(host, "      DigitalZoomButton ImageButton\n");
+                host.Execute("tap DigitalZoomButton");
+                var zoom = WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
+                Assert.Contains("ZoomFactor TextView \"1.0x\"", zoom);
             }
             finally
             {
-                log.AppendLine("REQUESTS: " + string.Join("\n", server.Requests.Select(r => r.Method + " " + r.Path + " " + r.Query)));
-                File.WriteAllText("/tmp/appsc2/out.txt", log.ToString());
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void SavedLayout_SaveClearOpenRenameDelete_Ptz_LogOut_RenameTheSavedConnection()
+        {
+            using var server = Server();
+            var host = LiveTile(server);
+            try
+            {
+                host.Execute("menu Save layout");
+                host.Execute("type SaveLayoutInput Desk");
+                host.Execute("tap SaveLayoutConfirmButton");
+                Assert.DoesNotContain("CameraNameTextView", host.Execute("menu Clear all tiles"));
+                host.Execute("back");
+                Assert.Contains("[0] Desk | 1 entity", host.Execute("tap SavedLayoutsBrowserButton"));
+                host.Execute("tap SavedLayoutsBrowserItemLayout");
+                WaitFor(host, "      StartPtzModeButton ImageButton\n");
+
+                var ptz = host.Execute("tap StartPtzModeButton");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", ptz);
+                Assert.Contains("PtzPresetSpinner Spinner items:12", ptz);
+                host.Execute("back");
+                host.Execute("back");
+                Assert.Contains("[0] Desk | 1 entity | Rename | Delete", host.Execute("longtap SavedLayoutsBrowserItemLayout"));
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.Dialogs.RenameLayout", host.Execute("tap RenameButton"));
+                host.Execute("type RenameLayoutInput Front desk");
+                Assert.Contains("[0] Front desk | 1 entity", host.Execute("tap RenameLayoutConfirmButton"));
+                host.Execute("longtap SavedLayoutsBrowserItemLayout");
+                Assert.Contains("EmptyListTextView TextView \"No saved layout\"", host.Execute("tap DeleteButton"));
+
+                Assert.Contains("dialog AlertDialog \"Log out\"", host.Execute("menu Log out"));
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Execute("tap Yes"));
+
+                // The server history: a long press on the saved connection renames it.
+                Assert.Contains("[0] " + server.Address, host.Execute("tap ExpandServerButton"));
+                ScMobileAppTests.OnUiThread(() =>
+                {
+                    var field = host.CurrentActivity.FindViewById(Lantedor.ScMobile.Android.Phone.Resource.Id.ServerEditText);
+                    ((global::Android.Widget.ListView)host.CurrentActivity.FindViewById(field.Id + 1)).PerformItemLongClick(0);
+                });
+                var rename = WaitFor(host, "== Lantedor.ScMobile.Android.Core.ConnectionRename");
+                Assert.Contains(server.Address, rename);
+                host.Execute("type FriendlyName Office");
+                host.Execute("tap ButtonOk");
+                Assert.Contains("[0] Office", host.Execute("tap ExpandServerButton"));
+            }
+            finally
+            {
                 host.Stop();
             }
         }

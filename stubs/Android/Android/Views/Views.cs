@@ -1,5 +1,5 @@
 // Stand-in for android.view (Mono.Android binding): the window (flags, soft-input mode, decor view) and the input
-// method manager. The views themselves are in ScMobile/View.cs.
+// method manager. The views themselves are in View.cs.
 using System;
 using Android.Content;
 using Android.OS;
