@@ -151,7 +151,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             get
             {
-                return this.ViewModel.Privileges?.CanExecuteBasicPtzOperations == true;
+                return this.ViewModel?.Privileges?.CanExecuteBasicPtzOperations == true;
             }
 
             // The value is ignored. Assigning only notifies bindings to read the getter again.
@@ -395,7 +395,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             get
             {
-                return this.ViewModel.Privileges;
+                return this.ViewModel?.Privileges;
             }
         }
 

@@ -112,6 +112,8 @@ namespace Lantedor.Tests.P005
                 host.Execute("tap DigitalZoomButton");
                 var zoom = WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
                 Assert.Contains("ZoomFactor TextView \"1.0x\"", zoom);
+                host.Execute("back");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      AddBookmarkButton ImageButton\n"));
             }
             finally
             {
