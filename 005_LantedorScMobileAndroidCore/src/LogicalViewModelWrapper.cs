@@ -49,6 +49,10 @@ namespace Lantedor.ScMobile.Android.Core
         /// </summary>
         private MessageBusHandler<DigitalZoomOnEvent> m_handlerDigitalZoomOn;
 
+        private readonly SubscriptionToken m_tokenFullScreenTile;
+        private readonly SubscriptionToken m_tokenStartPtzMode;
+        private readonly SubscriptionToken m_tokenDigitalZoomOn;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="LogicalViewModelWrapper"/> class.
         /// </summary>
@@ -63,13 +67,28 @@ namespace Lantedor.ScMobile.Android.Core
             // The handlers are kept in fields so the same instances stay referenced for the
             // lifetime of the wrapper.
             m_handlerFullScreenTile = new MessageBusHandler<LogicalViewFullScreenEvent>(OnFullScreenTile);
-            RequestsBus.Subscribe(m_handlerFullScreenTile);
+            m_tokenFullScreenTile = RequestsBus.Subscribe(m_handlerFullScreenTile);
 
             m_handlerStartPtzMode = new MessageBusHandler<StartPtzModeEvent>(OnStartPtzMode);
-            RequestsBus.Subscribe(m_handlerStartPtzMode);
+            m_tokenStartPtzMode = RequestsBus.Subscribe(m_handlerStartPtzMode);
 
             m_handlerDigitalZoomOn = new MessageBusHandler<DigitalZoomOnEvent>(OnStartDigitalZoom);
-            RequestsBus.Subscribe(m_handlerDigitalZoomOn);
+            m_tokenDigitalZoomOn = RequestsBus.Subscribe(m_handlerDigitalZoomOn);
+        }
+
+        /// <summary>
+        /// A disposed wrapper opens nothing more: its handlers leave the shared bus.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+
+            if (disposing)
+            {
+                m_tokenFullScreenTile.Dispose();
+                m_tokenStartPtzMode.Dispose();
+                m_tokenDigitalZoomOn.Dispose();
+            }
         }
 
         /// <summary>

@@ -25,6 +25,8 @@ namespace Lantedor.ScMobile.Android.Core
         private IMonitoringState m_previousState;
         private bool m_started;
         private readonly SubscriptionToken m_tokenLayoutSelected;
+        private readonly SubscriptionToken m_tokenSwitchToLive;
+        private readonly SubscriptionToken m_tokenSwitchToPlayback;
 
         public IMonitoringFragmentViewModel MonitoringFragmentViewModel
         {
@@ -76,13 +78,13 @@ namespace Lantedor.ScMobile.Android.Core
             RequestsBus = EntitySelector.EventsBus;
 
             m_handlerSwitchToLive = new MessageBusHandler<SwitchToLiveEvent>(OnSwitchToLive);
-            RequestsBus.Subscribe(m_handlerSwitchToLive);
+            m_tokenSwitchToLive = RequestsBus.Subscribe(m_handlerSwitchToLive);
 
             m_handlerSwitchToPlayback = new MessageBusHandler<SwitchToPlaybackEvent>(OnSwitchToPlayback);
-            RequestsBus.Subscribe(m_handlerSwitchToPlayback);
+            m_tokenSwitchToPlayback = RequestsBus.Subscribe(m_handlerSwitchToPlayback);
 
             m_handlerLayoutSelected = new MessageBusHandler<LayoutSelectedEvent>(OnLayoutSelected);
-            // The token is kept so that Dispose can unsubscribe this handler.
+            // The tokens are kept so that Dispose can unsubscribe the handlers.
             m_tokenLayoutSelected = RequestsBus.Subscribe(m_handlerLayoutSelected);
         }
 
@@ -97,6 +99,8 @@ namespace Lantedor.ScMobile.Android.Core
 
                     RequestsBus.Unsubscribe<LayoutSelectedEvent>(m_tokenLayoutSelected);
                     m_tokenLayoutSelected.Dispose();
+                    m_tokenSwitchToLive.Dispose();
+                    m_tokenSwitchToPlayback.Dispose();
                 }
             }
 

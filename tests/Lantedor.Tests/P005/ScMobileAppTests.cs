@@ -103,6 +103,23 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
+        public void ErrorPage_ShowsTheMessageItIsOpenedWith()
+        {
+            var host = Start();
+            try
+            {
+                var navigation = (INavigationProvider)host.CurrentActivity;
+                OnUiThread(() => navigation.NavigateToActivity(DependencyResolver.Container.Resolve<ICommonViewsProvider>().ErrorPageType,
+                    new[] { new IntentParameter(IntentParameterType.ErrorMessage, "The camera was removed") }));
+                Assert.Contains("ErrorTextView TextView \"The camera was removed\"", WaitFor(host, "== Lantedor.ScMobile.Android.Core.ErrorPageActivity"));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void ProcessRestoredAfterLowMemory_RelaunchesTheLogin()
         {
             var host = Start();

@@ -19,13 +19,14 @@ namespace Lantedor.Tests.P005
     {
         static string AppPath => Path.Combine(AppContext.BaseDirectory, "Lantedor.ScMobile.Android.Phone.dll");
         static readonly Guid Camera = P007.P007.CameraGuid;
+        static readonly Guid Instance = Guid.NewGuid();
 
         // An 8x8 grey baseline JPEG: one block, DC and AC tables of a single one-bit code (DC 0, end of block).
         static readonly byte[] Jpeg = Convert.FromHexString("FFD8FFDB004300" + string.Concat(Enumerable.Repeat("01", 64)) + "FFC0000B080008000801011100" +
             "FFC400140001" + new string('0', 32) + "FFC400141001" + new string('0', 32) + "FFDA0008010100003F003FFFD9");
 
         /// <summary>Root holds the "Head office" area, which holds the "Lobby" camera; each stream request gets a new live stream.</summary>
-        static FakeMobileServer Server()
+        internal static FakeMobileServer Server()
         {
             var server = new FakeMobileServer();
             server.Xml("GET ServerApiVersion", "<rsp status=\"ok\"><apiVersion>5.10</apiVersion></rsp>");
@@ -34,6 +35,7 @@ namespace Lantedor.Tests.P005
             server.Xml($"GET Areas/{P007.P007.AreaGuid}/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(Camera, "Lobby")}</entities></rsp>");
             server.Xml($"GET Cameras/{Camera}/Info", P007.P007.CameraInfoXml);
             server.Xml($"POST Cameras/{Camera}/AddBookmark", "<rsp status=\"ok\"/>");
+            server.Xml($"POST Cameras/{Instance}/Playback/Pause", "<rsp status=\"ok\"/>");
             server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
             {
                 c.Response.StatusCode = 302;
@@ -43,7 +45,7 @@ namespace Lantedor.Tests.P005
             server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
             {
                 var stream = new PartStream();
-                stream.Video("instanceid", Bin(w => Str(w, Guid.NewGuid().ToString())));
+                stream.Video("instanceid", Bin(w => Str(w, Instance.ToString())));
                 stream.Video("camerainfo", Bin(w => { Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
                 stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Streaming); Str(w, ""); }));
                 // A frame every half second while the app reads the stream.
@@ -59,7 +61,7 @@ namespace Lantedor.Tests.P005
             return server;
         }
 
-        static string WaitFor(Host host, string text, int seconds = 10)
+        internal static string WaitFor(Host host, string text, int seconds = 10)
         {
             var screen = host.Screen();
             for (int i = 0; i < seconds * 4 && !screen.Contains(text); i++)
@@ -69,7 +71,7 @@ namespace Lantedor.Tests.P005
         }
 
         /// <summary>Logs on with the typed address, opens the area and puts its camera in a live tile.</summary>
-        static Host LiveTile(FakeMobileServer server)
+        internal static Host LiveTile(FakeMobileServer server)
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "p005-" + Guid.NewGuid().ToString("N")));
             var host = Host.Start(AppPath);
@@ -114,6 +116,74 @@ namespace Lantedor.Tests.P005
                 Assert.Contains("ZoomFactor TextView \"1.0x\"", zoom);
                 host.Execute("back");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      AddBookmarkButton ImageButton\n"));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void LiveTile_SeeksIntoPlayback_Pauses_AndGoesBackToLive()
+        {
+            using var server = Server();
+            var host = LiveTile(server);
+            try
+            {
+                WaitFor(host, "      PlaybackSeek ImageButton\n");
+                host.Execute("tap PlaybackSeek");
+                // This server gives no apiLevel, so the older seek screen opens at the last frame's time, in the frame's zone.
+                var seek = WaitFor(host, "== Lantedor.ScMobile.Android.Core.OldPlaybackSeek");
+                Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
+                var shown = TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
+                host.Execute("tap SeekButton");
+                var playback = WaitFor(host, "[0] Lobby | Playback");
+                Assert.Contains("PlaybackTimestamp TextView", playback);
+                var start = DateTime.Parse(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
+                Assert.Equal(shown, start.AddHours(-5).TimeOfDay);
+
+                host.Execute("tap PauseButton");
+                WaitFor(host, "      ResumeFromPauseButton ImageButton\n");
+                Assert.Single(server.Seen("POST", $"Cameras/{Instance}/Playback/Pause"));
+                host.Execute("tap GoToLiveButton");
+                WaitFor(host, "[0] Lobby | Live");
+                Assert.Null(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBack_AndJumpBackSwitchesToPlayback()
+        {
+            using var server = Server();
+            var host = LiveTile(server);
+            try
+            {
+                // The logical view of the first log-on is gone: nothing of it may answer the tile's requests.
+                host.Execute("menu Log out");
+                host.Execute("tap Yes");
+                host.Execute("type PasswordEditText pw");
+                host.Execute("tap LoginButton");
+                WaitFor(host, "[0] Head office");
+                host.Execute("tap EntityBrowserItemLayout");
+                WaitFor(host, "[0] Lobby");
+                host.Execute("tap EntityBrowserItemLayout");
+                WaitFor(host, "      ExpandButton ImageButton\n");
+                var streams = server.Seen("GET", $"streaming/{Camera}").Length;
+
+                host.Execute("tap ExpandButton");
+                var full = WaitFor(host, "    ShrinkButton ImageButton\n");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", full);
+                Assert.Contains("CameraNameTextView TextView \"Lobby\"", full);
+                Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
+                host.Execute("tap ShrinkButton");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      PlaybackJumpBack SlidingButton\n"));
+
+                host.Execute("tap PlaybackJumpBack");
+                Assert.Contains("PlaybackTimestamp TextView", WaitFor(host, "[0] Lobby | Playback"));
             }
             finally
             {
