@@ -156,6 +156,44 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
+        public void LiveTile_OnAServerWithTimeZoneQueries_SeeksFromTheNewerScreen_IntoThePlaybackTimeline()
+        {
+            using var server = Server();
+            var year = DateTime.UtcNow.Year;
+            var hourAgo = DateTime.UtcNow.AddHours(-1).ToString("s");
+            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
+            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
+                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+            server.Xml($"GET Cameras/{Camera}/Playback/Sequences", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{hourAgo}</start><end>{DateTime.UtcNow.AddHours(1):s}</end>" +
+                "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
+            server.Xml($"GET Cameras/{Camera}/Bookmarks", $"<rsp status=\"ok\"><bookmarks><bookmark><message>Suspect</message><offsetInMinutes>-300</offsetInMinutes><timestamp>{hourAgo}</timestamp></bookmark></bookmarks></rsp>");
+            server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");
+            var host = LiveTile(server);
+            try
+            {
+                WaitFor(host, "      PlaybackSeek ImageButton\n");
+                host.Execute("tap PlaybackSeek");
+                // The camera's day, from its local midnight, is asked for its recordings, bookmarks and motion.
+                var seek = WaitFor(host, "    SeekButton Button \"\"\n");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PlaybackSeek", seek);
+                Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
+                var localMidnight = DateTime.UtcNow.AddHours(-5).Date.AddHours(5).ToString("s");
+                foreach (var query in new[] { "Playback/Sequences", "Bookmarks", "MotionEvents" })
+                    Assert.Equal(localMidnight, server.Seen("GET", $"Cameras/{Camera}/{query}").Last().Query["startTime"]);
+                var shown = TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
+
+                host.Execute("tap SeekButton");
+                Assert.Contains("PlaybackTimeline Timeline", WaitFor(host, "[0] Lobby | Playback"));
+                var start = DateTime.Parse(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
+                Assert.Equal(shown, start.AddHours(-5).TimeOfDay);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBack_AndJumpBackSwitchesToPlayback()
         {
             using var server = Server();
