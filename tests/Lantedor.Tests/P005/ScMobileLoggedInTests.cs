@@ -70,11 +70,18 @@ namespace Lantedor.Tests.P005
             return screen;
         }
 
-        /// <summary>Logs on with the typed address, opens the area and puts its camera in a live tile.</summary>
+        /// <summary>Starts the app and puts the camera in a live tile (LogOn).</summary>
         internal static Host LiveTile(FakeMobileServer server)
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "p005-" + Guid.NewGuid().ToString("N")));
             var host = Host.Start(AppPath);
+            LogOn(host, server);
+            return host;
+        }
+
+        /// <summary>Logs on with the typed address, opens the area and puts its camera in a live tile.</summary>
+        static void LogOn(Host host, FakeMobileServer server)
+        {
             WaitFor(host, "LoginButton");
             host.Execute("type ServerEditText " + server.Address);
             host.Execute("type UsernameEditText admin");
@@ -92,7 +99,6 @@ namespace Lantedor.Tests.P005
             Assert.Contains("CameraNameTextView TextView \"Lobby\"", live);
             Assert.Contains("ProgressMessageTextView TextView \"\"", live);
             Assert.Contains("StartPtzModeButton ImageButton\n", live);
-            return host;
         }
 
         [Fact]
@@ -203,12 +209,7 @@ namespace Lantedor.Tests.P005
                 // The logical view of the first log-on is gone: nothing of it may answer the tile's requests.
                 host.Execute("menu Log out");
                 host.Execute("tap Yes");
-                host.Execute("type PasswordEditText pw");
-                host.Execute("tap LoginButton");
-                WaitFor(host, "[0] Head office");
-                host.Execute("tap EntityBrowserItemLayout");
-                WaitFor(host, "[0] Lobby");
-                host.Execute("tap EntityBrowserItemLayout");
+                LogOn(host, server);
                 WaitFor(host, "      ExpandButton ImageButton\n");
                 var streams = server.Seen("GET", $"streaming/{Camera}").Length;
 
