@@ -73,12 +73,17 @@ namespace Lantedor.Tests.P010
             var camera = Guid.NewGuid();
             m_cloud.MobileServer.Xml($"GET Cameras/{camera}/Stream/mjpeg", "<rsp status=\"fail\"><error code=\"1004\"><message>Camera is not streaming</message></error></rsp>");
             var vm = await Tile(camera);
+            // The retry's state change is announced with the tile's lock free: another thread can read the state meanwhile.
+            var lockFree = new ConcurrentQueue<bool>();
+            vm.StateChangedEvent += (s, e) => lockFree.Enqueue(Task.Run(() => vm.CameraTileState).Wait(2000));
 
             await vm.Stream();
+            await P007.P007.Until(() => m_cloud.MobileServer.Seen("GET", $"Cameras/{camera}/Stream/mjpeg").Length == 2 && vm.CameraTileState is CameraTileStateError);
 
+            Assert.All(lockFree, Assert.True);
             var error = Assert.IsType<CameraTileStateError>(vm.CameraTileState);
             Assert.Equal("Camera is not streaming", error.Message);
-            Assert.Equal(2, m_cloud.MobileServer.Seen("GET", $"Cameras/{camera}/Stream/mjpeg").Length); // one retry at once
+            Assert.Equal(2, m_cloud.MobileServer.Seen("GET", $"Cameras/{camera}/Stream/mjpeg").Length); // one retry
         }
     }
 }

@@ -200,11 +200,12 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                         m_endTime = DateTime.UtcNow;
                     }
 
-                    // An Error state starts one automatic retry without awaiting it, because this
-                    // setter holds m_lock; a fault in the retry is only logged.
+                    // An Error state starts one automatic retry on the thread pool without awaiting
+                    // it, because this setter holds m_lock (the retry sets the state and raises
+                    // StateChangedEvent); a fault in the retry is only logged.
                     if (value.StateType == CameraTileStateType.Error)
                     {
-                        RetryStreamingOnce(value.StateType)
+                        Task.Run(() => RetryStreamingOnce(value.StateType))
                             .ContinueWith(t =>
                             {
                                 Logger.TraceError(t.Exception.ToString());
