@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Builds the whole product and runs every test: the net10.0 tests with dotnet, the net48 (server) tests under Mono.
+# Builds the whole product and runs every test: the net10.0 tests with dotnet, the net48 (server) tests under Mono
+# one collection at a time (two servers starting their web admin sites at once in one Mono process can fail).
 set -euo pipefail
 cd "$(dirname "$0")"
 log=$(mktemp)
@@ -7,7 +8,7 @@ dotnet build Lantedor.slnx
 dotnet test tests/Lantedor.Tests/Lantedor.Tests.csproj --no-build --blame-hang-timeout 5m | tee "$log"
 if grep -q Lantedor.Server.Tests Lantedor.slnx; then
   mono "$(find ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48 -name xunit.console.exe | head -1)" \
-    tests/Lantedor.Server.Tests/bin/Debug/net48/Lantedor.Server.Tests.dll | tee -a "$log"
+    tests/Lantedor.Server.Tests/bin/Debug/net48/Lantedor.Server.Tests.dll -parallel none | tee -a "$log"
 fi
 # One closing line for both runners.
 awk '/^(Passed|Failed)! / { gsub(",", ""); for (i = 1; i < NF; i++) { if ($i == "Passed:") p += $(i+1); if ($i == "Failed:") f += $(i+1) } }
