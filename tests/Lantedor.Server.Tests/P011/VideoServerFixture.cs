@@ -50,11 +50,7 @@ namespace Lantedor.Server.Tests.P011
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(source, copy, true);
             }
-            string bin = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(file), "WebPages", "WebAdmin", "bin")).FullName;
-            foreach (string name in new[] { "Lantedor.Mobile.Common.dll", "Lantedor.Mobile.Net.dll", "Lantedor.Sdk.dll", "BouncyCastle.Crypto.dll" })
-            {
-                File.Copy(Path.Combine(folder, name), Path.Combine(bin, name), true);
-            }
+            P012.ServerFixture.CopySiteAssemblies(folder, Path.Combine(Path.GetDirectoryName(file), "WebPages", "WebAdmin"));
 
             Server = new ServerHost(file);
             Server.Start();

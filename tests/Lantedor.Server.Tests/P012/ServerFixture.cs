@@ -44,7 +44,7 @@ namespace Lantedor.Server.Tests.P012
             Folder = Path.GetDirectoryName(new Uri(typeof(ServerFixture).Assembly.CodeBase).LocalPath);
             WriteDataFile();
             string configuration = WriteConfiguration();
-            CopySiteAssemblies();
+            CopySiteAssemblies(Folder, Path.Combine(Folder, "WebPages", "WebAdmin"));
             WriteOtaFolders();
 
             WaitForFreePorts(RestPort, StreamingPort, BlackberryOtaPort, AndroidOtaPort, AdminPort, PushPort);
@@ -152,13 +152,13 @@ namespace Lantedor.Server.Tests.P012
         }
 
         /// <summary>The web admin site's domain loads the server's assemblies from the site's bin folder.</summary>
-        private void CopySiteAssemblies()
+        internal static void CopySiteAssemblies(string from, string site)
         {
-            string bin = Path.Combine(Folder, "WebPages", "WebAdmin", "bin");
+            string bin = Path.Combine(site, "bin");
             Directory.CreateDirectory(bin);
             foreach (string name in new[] { "Lantedor.Mobile.Common.dll", "Lantedor.Mobile.Net.dll", "Lantedor.Sdk.dll", "BouncyCastle.Crypto.dll" })
             {
-                File.Copy(Path.Combine(Folder, name), Path.Combine(bin, name), true);
+                File.Copy(Path.Combine(from, name), Path.Combine(bin, name), true);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Lantedor.Tests.P005
             "FFC400140001" + new string('0', 32) + "FFC400141001" + new string('0', 32) + "FFDA0008010100003F003FFFD9");
 
         /// <summary>Root holds the "Head office" area, which holds the "Lobby" camera; each stream request gets a new live stream.</summary>
-        internal static FakeMobileServer Server()
+        static FakeMobileServer Server()
         {
             var server = new FakeMobileServer();
             server.Xml("GET ServerApiVersion", "<rsp status=\"ok\"><apiVersion>5.10</apiVersion></rsp>");
@@ -61,7 +61,7 @@ namespace Lantedor.Tests.P005
             return server;
         }
 
-        internal static string WaitFor(Host host, string text, int seconds = 10)
+        static string WaitFor(Host host, string text, int seconds = 10)
         {
             var screen = host.Screen();
             for (int i = 0; i < seconds * 4 && !screen.Contains(text); i++)
@@ -71,7 +71,7 @@ namespace Lantedor.Tests.P005
         }
 
         /// <summary>Starts the app and puts the camera in a live tile (LogOn).</summary>
-        internal static Host LiveTile(FakeMobileServer server)
+        static Host LiveTile(FakeMobileServer server)
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "p005-" + Guid.NewGuid().ToString("N")));
             var host = Host.Start(AppPath);
@@ -99,6 +99,17 @@ namespace Lantedor.Tests.P005
             Assert.Contains("CameraNameTextView TextView \"Lobby\"", live);
             Assert.Contains("ProgressMessageTextView TextView \"\"", live);
             Assert.Contains("StartPtzModeButton ImageButton\n", live);
+        }
+
+        /// <summary>Taps Seek on a seek screen: the tile plays back from the time the screen showed (in EST).</summary>
+        static string SeekToTheShownTime(Host host, FakeMobileServer server, string seek)
+        {
+            var shown = TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
+            host.Execute("tap SeekButton");
+            var playback = WaitFor(host, "[0] Lobby | Playback");
+            var start = DateTime.Parse(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
+            Assert.Equal(shown, start.AddHours(-5).TimeOfDay);
+            return playback;
         }
 
         [Fact]
@@ -141,12 +152,7 @@ namespace Lantedor.Tests.P005
                 // This server gives no apiLevel, so the older seek screen opens at the last frame's time, in the frame's zone.
                 var seek = WaitFor(host, "== Lantedor.ScMobile.Android.Core.OldPlaybackSeek");
                 Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
-                var shown = TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
-                host.Execute("tap SeekButton");
-                var playback = WaitFor(host, "[0] Lobby | Playback");
-                Assert.Contains("PlaybackTimestamp TextView", playback);
-                var start = DateTime.Parse(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
-                Assert.Equal(shown, start.AddHours(-5).TimeOfDay);
+                Assert.Contains("PlaybackTimestamp TextView", SeekToTheShownTime(host, server, seek));
 
                 host.Execute("tap PauseButton");
                 WaitFor(host, "      ResumeFromPauseButton ImageButton\n");
@@ -186,12 +192,8 @@ namespace Lantedor.Tests.P005
                 var localMidnight = DateTime.UtcNow.AddHours(-5).Date.AddHours(5).ToString("s");
                 foreach (var query in new[] { "Playback/Sequences", "Bookmarks", "MotionEvents" })
                     Assert.Equal(localMidnight, server.Seen("GET", $"Cameras/{Camera}/{query}").Last().Query["startTime"]);
-                var shown = TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
 
-                host.Execute("tap SeekButton");
-                Assert.Contains("PlaybackTimeline Timeline", WaitFor(host, "[0] Lobby | Playback"));
-                var start = DateTime.Parse(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
-                Assert.Equal(shown, start.AddHours(-5).TimeOfDay);
+                Assert.Contains("PlaybackTimeline Timeline", SeekToTheShownTime(host, server, seek));
             }
             finally
             {
