@@ -60,7 +60,7 @@ namespace Lantedor.Mobile.Core.Android.Security
 									// zero bytes past the real data. A text with no match, or an
 									// unparsable length, gives an empty string rather than an
 									// error.
-									Match m = Regex.Match(Encoding.Unicode.GetString(buffer), @"(\d+),(.*)");
+									Match m = Regex.Match(Encoding.Unicode.GetString(buffer), @"(\d+),(.*)", RegexOptions.Singleline);
 
 									if (m.Success)
 									{

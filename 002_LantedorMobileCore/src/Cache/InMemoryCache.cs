@@ -181,7 +181,7 @@ internal sealed class InMemoryCache : ICache, IDisposable
     private async Task RunThreadSafeAsync<TKey>(TKey key, Action action)
     {
         // Wraps the action in Task.Run so both overloads share the same locking path.
-        await RunThreadSafeAsync(key, () => Task.Run(action), false);
+        await RunThreadSafeAsync(key, () => Task.Run(action));
     }
 
     private async Task RunThreadSafeAsync<TKey>(TKey key, Func<Task> asyncFunc, bool isResultAwaitable = true)

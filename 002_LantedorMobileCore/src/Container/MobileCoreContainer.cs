@@ -87,10 +87,12 @@ public sealed class MobileCoreContainer : IContainerRegistry, IContainerProvider
 
     public IContainerRegistry RegisterForEventBroadcasting<TEvent>() where TEvent : BroadcastEventBase, new()
     {
+        // One bus per event type: an ensured event stays pending in its bus until one subscriber takes it.
+        var bus = new Lazy<BroadcastEventBus<TEvent>>(() => new BroadcastEventBus<TEvent>(), LazyThreadSafetyMode.PublicationOnly);
         _container.Register(typeof(TEvent), Factory.OfDelegate(_ =>
         {
             var broadcastEvent = new TEvent();
-            broadcastEvent.SetEventMessagingBus(new BroadcastEventBus<TEvent>());
+            broadcastEvent.SetEventMessagingBus(bus.Value);
             return broadcastEvent;
         }, Reuse.Transient));
         return this;

@@ -136,6 +136,7 @@ namespace Lantedor.Mobile.Core.RestApi
 		protected virtual async Task<RestApiCommandResult<T>> OnExecuteAsync(IRestApiRequest restApiRequest, CancellationToken? cancellationToken)
 		{
 			HttpResponseInformation response = null;
+			Exception lastError = null;
 
 			// Uses the local wall clock, so a clock change during the loop can shorten or stretch
 			// the retry window.
@@ -159,6 +160,8 @@ namespace Lantedor.Mobile.Core.RestApi
 				}
 				catch( Exception ex )
 				{
+					lastError = ex;
+
 					// Log exception
 					Logger.TraceWarning("channelId: {0} - RestApiCommand.OnExecuteAsync exception {1}", ChannelId, ex);
 
@@ -182,7 +185,12 @@ namespace Lantedor.Mobile.Core.RestApi
 				}
 			} while( canRetry );
 			
-			
+			// Every attempt threw: the result carries the last attempt's error.
+			if( response == null )
+			{
+				return new RestApiCommandResult<T>( lastError, ChannelId );
+			}
+
 			// Only 200 and 201 are parsed; any other status, 204 included, becomes a
 			// RestApiResponseException holding the body.
 			if( response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created )

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -85,6 +86,35 @@ namespace Lantedor.Tests.P002
 
             Assert.Equal("abc", await migrator.GetAndMigrateAsync("token"));
             Assert.Equal("abc", newStore["token"]);
+        }
+
+        [Fact]
+        public void EnsuredEvent_PublishedBeforeAnySubscriber_ReachesTheOneThatComesLater()
+        {
+            var container = MobileCoreHost.Create();
+            container.Resolve<RegisterPushTokenEvent>().Publish("push-token", true);
+
+            using var received = new BlockingCollection<string>();
+            var subscriber = container.Resolve<IEventAggregator>().GetEvent<RegisterPushTokenEvent>();
+            subscriber.Subscribe(received.Add);
+
+            Assert.True(received.TryTake(out var token, TimeSpan.FromSeconds(5)));
+            Assert.Equal("push-token", token);
+            subscriber.Unsubscribe();
+        }
+
+        [Fact]
+        public void Cache_AddedEntryIsFound_AndRemovedEntryIsGone()
+        {
+            var cache = MobileCoreHost.Create().Resolve<ICache>();
+            var key = Guid.NewGuid();
+
+            cache.Add(key, "Lobby camera");
+            Assert.True(cache.TryFind(key, out string found));
+            Assert.Equal("Lobby camera", found);
+
+            cache.Remove(key);
+            Assert.False(cache.TryFind(key, out string _));
         }
 
         [Fact]

@@ -87,6 +87,22 @@ namespace Lantedor.Tests.P002
         }
 
         [Fact]
+        public async Task GetCommand_WhoseAttemptsAllThrow_ReturnsTheLastAttemptsError()
+        {
+            for (var i = 1; i <= 10; i++)
+            {
+                var attempt = i;
+                ScriptedHttpClientProxy.Replies.Enqueue(_ => throw new HttpException($"connection refused ({attempt})"));
+            }
+
+            var result = await NewCommand().ExecuteAsync();
+
+            var error = Assert.IsType<HttpException>(result.Error);
+            Assert.Equal($"connection refused ({ScriptedHttpClientProxy.Requested.Count})", error.Message);
+            Assert.Equal("ch1", result.ChannelId);
+        }
+
+        [Fact]
         public void PayloadXml_HasTheXmlRootTheServerReads_WhateverSerializerIsAsked()
         {
             var xml = new DoorXml { Name = "Lobby" }.ToXml(SerializerType.DataContractSerializer);

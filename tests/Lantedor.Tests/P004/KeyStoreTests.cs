@@ -15,10 +15,10 @@ namespace Lantedor.Tests.P004
 		{
 			KeyStore.GenerateKeyPair(Android.App.Application.Context);
 
-			var cipherText = KeyStore.EncryptString(KeyStore.LoadPublicKey(), "pässwörd, 42");
+			var cipherText = KeyStore.EncryptString(KeyStore.LoadPublicKey(), "pässwörd,\n42");
 
-			Assert.NotEqual("pässwörd, 42", cipherText);
-			Assert.Equal("pässwörd, 42", KeyStore.DecryptString(KeyStore.LoadPrivateKey(), cipherText));
+			Assert.NotEqual("pässwörd,\n42", cipherText);
+			Assert.Equal("pässwörd,\n42", KeyStore.DecryptString(KeyStore.LoadPrivateKey(), cipherText));
 		}
 
 		[Fact]
