@@ -25,7 +25,8 @@ namespace Lantedor.Mobile.Interop.Video
 
 		public override void HandleNoVideoFrame(DateTime frameTime)
 		{
-			// No image to send: the player state events tell the client there is no video.
+			// No image to send: the player state tells the client there is no video.
+			StreamData(new PlayerStateStreamEvent(VideoSourceState.NoVideoSequenceAvailable));
 		}
 
 		protected override void StreamVideoFrame(VideoFrameContent videoFrame)

@@ -23,6 +23,7 @@ namespace Lantedor.Mobile.Server
         private const int NotFoundResource = 1700;
         private const int PrivilegeResource = 1701;
         private const int NotConnectedResource = 1702;
+        private const int TooManyAttemptsResource = 1703;
         private const int ErrorResource = 1706;
         private const int AlarmTriggeredResource = 1720;
         private const int FirstDoorEventResource = 1730;
@@ -200,7 +201,8 @@ namespace Lantedor.Mobile.Server
             SC.User user = Engine.AuthenticateUser(action.Name, action.Password == null ? null : action.Password.ClearText);
             if (user == null)
             {
-                throw Error(SecurityCenterExceptionCode.AuthentificationFailed, InvalidCredentialResource);
+                throw Engine.IsLockedOut(action.Name) ? Error(SecurityCenterExceptionCode.TooManyAttempts, TooManyAttemptsResource)
+                    : Error(SecurityCenterExceptionCode.AuthentificationFailed, InvalidCredentialResource);
             }
             return new SessionUser(user.Guid, user.Name, new UserPermissions(user.SecurityLevel));
         }

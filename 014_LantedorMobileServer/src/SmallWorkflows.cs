@@ -61,11 +61,15 @@ namespace Lantedor.Mobile.Server
         }
     }
 
-    /// <summary>Chooses where video streams go (this server's streaming port) and where the servers of the farm are.</summary>
+    /// <summary>
+    /// Chooses where video streams go (this server's streaming port) and where the servers of the farm are; a PTZ
+    /// command that names no server goes to this server's PTZ port, where its streams are.
+    /// </summary>
     public sealed class LoadBalancerWorkflow : WorkflowBase
     {
         private readonly MessagePort<LoadBalanceMobileStreamAction> m_streamPort = new MessagePort<LoadBalanceMobileStreamAction>();
         private readonly MessagePort<GetServerInstanceAction> m_instancePort = new MessagePort<GetServerInstanceAction>();
+        private readonly MessagePort<DoMobilePtzLegacyNotification> m_legacyPtzPort = new MessagePort<DoMobilePtzLegacyNotification>();
         private readonly MessagePort<HttpStreamingConfiguration> m_streamingConfigPort = new MessagePort<HttpStreamingConfiguration>();
         private HttpStreamingConfiguration m_streaming;
         private FarmMember[] m_farm;
@@ -81,12 +85,15 @@ namespace Lantedor.Mobile.Server
             m_farm = config.GetConfiguration<MobileServerConfiguration>().FarmMembers ?? new FarmMember[0];
             ports.Add(m_streamPort);
             ports.Add(m_instancePort);
+            ports.Add(m_legacyPtzPort);
         }
 
         public override void Activate(IPortManager ports)
         {
+            MessagePort<DoPtzAction> ptzPort = ports.Get<DoPtzAction>();
             MessageDispatcher.ActivateExclusiveHandlers(ports.Queue,
                 MessageHandler.Set(m_streamPort, action => action.PostResult(m_streaming.Port)),
+                MessageHandler.Set(m_legacyPtzPort, notification => ptzPort.Post(notification.Action)),
                 MessageHandler.Set(m_instancePort, OnGetServerInstance),
                 MessageHandler.Set(m_streamingConfigPort, config => m_streaming = config));
         }

@@ -281,7 +281,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             string message = ex.LanguageResourceInfo.GetErrorMessage(this.Request.UserLanguages);
 
             // this send the description as answer to the query depending of the desired output format.
-            ICustomSerializer serializer = SerializationActivator.Get(Request.AcceptTypes);
+            ICustomSerializer serializer = SerializationActivator.Get(Request.AcceptTypes, 256, false);
             serializer.BeginNode("error");
             serializer.AddAttribute("code", (int)ex.Code);
             serializer.AddElement("message", message);

@@ -124,13 +124,12 @@ namespace Lantedor.Mobile.Net.Pap
         #region Methods
         private static PapControlEntity DoGetResponse(HttpWebRequest request)
         {
-            var response = request.GetResponse();
             var xmlSerializer = new XmlSerializer(typeof(PapControlEntity));
             // DTD processing is ignored and no resolver is set, so the doctype in a reply does not
             // trigger any fetch.
             var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
             PapControlEntity controlEntity;
-            // The response object itself is never closed here; only the reader is disposed.
+            using (var response = request.GetResponse())
             using (var reader = XmlReader.Create(response.GetResponseStream(), readerSettings))
             {
                 // Returns null if the root element is not pap.

@@ -533,7 +533,7 @@ namespace Lantedor.Mobile.Net.RestApi
 			// regardless.
 			if (HttpErrorNotification.IsPostNeeded(code))
 			{
-				m_httpErrorNotificationPort.Post(new HttpErrorNotification(code, context.Request.RawUrl, context.Request.UserHostAddress));
+				m_httpErrorNotificationPort.Post(new HttpErrorNotification(code, context.Request.RawUrl, context.Request.RemoteEndPoint.Address.ToString()));
 			}
 
 			context.SendHttpError(code);

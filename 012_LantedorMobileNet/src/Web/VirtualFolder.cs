@@ -93,7 +93,7 @@ namespace Lantedor.Mobile.Net.Web
 
             // The client address is read before the request is handled, since handling may close
             // the response.
-            string clientIp = context.Request.UserHostAddress;
+            string clientIp = context.Request.RemoteEndPoint.Address.ToString();
 
             // First: handle the request
             HandleRequest(context);
@@ -189,10 +189,9 @@ namespace Lantedor.Mobile.Net.Web
                     string documentPath = path + defaultDocument;
                     if (File.Exists(documentPath))
                     {
-                        // The redirect target is built from RawUrl, so a URL already ending in "/"
-                        // gets a double slash, and any query string ends up in front of the
-                        // document name.
-                        context.Response.Redirect(context.Request.RawUrl + "/" + defaultDocument);
+                        // The redirect target is the folder's path with one "/" before the
+                        // document name, then any query string.
+                        context.Response.Redirect(context.Request.Url.AbsolutePath.TrimEnd('/') + "/" + defaultDocument + context.Request.Url.Query);
                         context.Response.Close();
                         return;
                     }

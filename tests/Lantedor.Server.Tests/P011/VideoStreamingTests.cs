@@ -107,17 +107,53 @@ namespace Lantedor.Server.Tests.P011
         }
 
         [Fact]
+        public void CenterAndZoomWithoutRouteToCentresAndZoomsOnTheRectangle()
+        {
+            string admin = m_server.Session("admin");
+            string ptz = "Cameras/" + VideoServerFixture.ParkingPtz.ToString("N");
+            using (HttpWebResponse stream = VideoServerFixture.OpenStream(VideoServerFixture.ParkingPtz, admin, "version=2"))
+            {
+                StreamEvent.ReadNext(stream.GetResponseStream(), "mjpegframe");
+                Assert.Equal("ok", VideoServerFixture.Post(ptz, "<ptz><preset>1</preset></ptz>", admin));
+                // A quarter of the picture wide, centred an eighth of it right of the centre and an eighth above.
+                Assert.Equal("ok", VideoServerFixture.Post(ptz, "<ptz><centerandzoom><zoomrect><x>200</x><y>100</y><width>100</width><height>100</height></zoomrect>"
+                    + "<parentsize><width>400</width><height>400</height></parentsize></centerandzoom></ptz>", admin));
+                var camera = (Camera)m_server.Engine.GetEntity(VideoServerFixture.ParkingPtz);
+                Assert.Equal(90 + 60 / 2.0 / 8, camera.PtzPosition.Pan, 2);
+                Assert.Equal(-20 + 45 / 2.0 / 8, camera.PtzPosition.Tilt, 2);
+                Assert.Equal(2 * 4, camera.PtzPosition.Zoom, 2);
+            }
+        }
+
+        [Fact]
+        public void PlaybackWhereThereIsNoRecordingSaysSo()
+        {
+            string session = m_server.Session("admin");
+            using (HttpWebResponse response = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, session,
+                "version=2&start=" + DateTime.UtcNow.AddDays(-5).ToString("s", CultureInfo.InvariantCulture)))
+            using (new System.Threading.Timer(_ => response.Close(), null, 20000, -1))
+            {
+                StreamEvent state;
+                do
+                {
+                    state = StreamEvent.ReadNext(response.GetResponseStream(), "playerstate");
+                }
+                while (state.Reader.ReadByte() != (byte)Lantedor.Mobile.Interop.Video.VideoSourceState.NoVideoSequenceAvailable);
+            }
+        }
+
+        [Fact]
         public void UnknownCameraAndMissingPlaybackPrivilegeAreRefused()
         {
             string viewer = m_server.Session("viewer");
             using (HttpWebResponse unknown = VideoServerFixture.OpenStream(Guid.NewGuid(), viewer, "version=2"))
             {
-                Assert.Contains("<error", new StreamReader(unknown.GetResponseStream()).ReadToEnd());
+                Assert.Equal("fail", (string)System.Xml.Linq.XElement.Load(unknown.GetResponseStream()).Attribute("status"));
             }
             using (HttpWebResponse playback = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, viewer,
                 "version=2&start=" + DateTime.UtcNow.AddHours(-1).ToString("s", CultureInfo.InvariantCulture)))
             {
-                Assert.Contains("<error", new StreamReader(playback.GetResponseStream()).ReadToEnd());
+                Assert.Equal("fail", (string)System.Xml.Linq.XElement.Load(playback.GetResponseStream()).Attribute("status"));
             }
         }
     }

@@ -56,6 +56,23 @@ namespace Lantedor.Server.Tests.P012
         }
 
         [Fact]
+        public void PushesStillGoOutAfterBlackBerryPushes()
+        {
+            Api.Session(m_server.Server, "operator", Api.Device("stall-phone", MobileDeviceType.Android, "fcm-token-2", PushNotificationTypes.MissedAlarms));
+            Api.Session(m_server.Server, "operator", Api.Device("stall-blackberry", MobileDeviceType.BlackBerry, "2100000B", PushNotificationTypes.MissedAlarms));
+            for (int i = 0; i < 3; i++)
+            {
+                m_server.Server.SecurityCenter.Engine.AlarmManager.TriggerAlarm(ServerFixture.ForcedDoorAlarm, ServerFixture.MainEntrance);
+                KeyValuePair<string, string> push;
+                do
+                {
+                    Assert.True(m_server.Pushes.TryTake(out push, TimeSpan.FromSeconds(10)), "Android push of alarm " + i);
+                }
+                while (!push.Value.Contains("registration_id=fcm-token-2&"));
+            }
+        }
+
+        [Fact]
         public void SetNotificationsStoresTheTokenAndTypes()
         {
             string session = Api.Session(m_server.Server, "operator", Api.Device("notify-phone", MobileDeviceType.Android, "old-token"));
@@ -144,7 +161,7 @@ namespace Lantedor.Server.Tests.P012
             var errors = new GetAllHttpErrorsCommand();
             m_server.Server.Ports.Get<GetAllHttpErrorsCommand>().Post(errors);
             errors.WaitForAnswer();
-            Assert.Contains(errors.Result, e => e.StatusCode == 404 && e.Target == "/gscmapi/NoSuchCommand");
+            Assert.Contains(errors.Result, e => e.StatusCode == 404 && e.Target == "/gscmapi/NoSuchCommand" && e.Source == "127.0.0.1");
 
             string page = AdminPage("user=intruder&password=guess", null);
             Assert.Contains("Invalid user name or password.", page);
@@ -167,7 +184,7 @@ namespace Lantedor.Server.Tests.P012
 
         private static string AdminPage(string form, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + ServerFixture.AdminPort + "/admin/main");
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + ServerFixture.AdminPort + "/admin/main/");
             request.CookieContainer = cookies ?? new CookieContainer();
             request.Timeout = 60000;
             if (form != null)
@@ -188,8 +205,8 @@ namespace Lantedor.Server.Tests.P012
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 string page = reader.ReadToEnd();
-                // The folder's default document refers the browser to the admin page.
-                return page.Contains("url=../Default.aspx") ? AdminPage(null, cookies, "/admin/Default.aspx") : page;
+                // The folder's default document refers the browser to the admin page, as a browser resolves it.
+                return page.Contains("url=../Default.aspx") ? AdminPage(null, cookies, new Uri(response.ResponseUri, "../Default.aspx").AbsolutePath) : page;
             }
         }
 

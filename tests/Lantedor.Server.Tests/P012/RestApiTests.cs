@@ -64,6 +64,21 @@ namespace Lantedor.Server.Tests.P012
         }
 
         [Fact]
+        public void RunOfWrongPasswordsLocksTheUserOutAndIsRecordedInTheSecurityLog()
+        {
+            Reply reply = null;
+            for (int i = 0; i < 5; i++)
+            {
+                reply = Api.Send("POST", "users?action=login", string.Empty, basic: "guesser:guess" + i);
+            }
+            Assert.Equal("Too many logon attempts; try again later.", reply.Xml.Element("error").Element("message").Value);
+            var credentials = new Lantedor.Mobile.Net.SDL.GetAllInvalidCredentialsCommand();
+            m_server.Server.Ports.Get<Lantedor.Mobile.Net.SDL.GetAllInvalidCredentialsCommand>().Post(credentials);
+            credentials.WaitForAnswer();
+            Assert.Contains(credentials.Result, c => c.User == "guesser" && c.Target == "Mobile");
+        }
+
+        [Fact]
         public void JsonIsAnsweredForJsonRequest()
         {
             string session = Api.Session(m_server.Server, "operator");

@@ -162,7 +162,7 @@ namespace Lantedor.Server.Tests.P012
             }
         }
 
-        /// <summary>The push services: GCM answers with a message id, the others with 200.</summary>
+        /// <summary>The push services: GCM answers with a message id, PAP with the gateway's push response, APNs with 200.</summary>
         private void OnPush(IAsyncResult result)
         {
             HttpListenerContext context;
@@ -178,7 +178,7 @@ namespace Lantedor.Server.Tests.P012
             string body = new StreamReader(context.Request.InputStream).ReadToEnd();
             Pushes.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
             string path = context.Request.Url.AbsolutePath;
-            byte[] answer = Encoding.ASCII.GetBytes(path.StartsWith("/gcm", StringComparison.Ordinal) ? "id=1:42" : path == "/pap" ? "<pap />" : "ok");
+            byte[] answer = Encoding.ASCII.GetBytes(path.StartsWith("/gcm", StringComparison.Ordinal) ? "id=1:42" : path == "/pap" ? "<?xml version=\"1.0\"?><pap><push-response push-id=\"1\"><response-result code=\"1001\" desc=\"Accepted for processing\"/></push-response></pap>" : "ok");
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
         }

@@ -34,9 +34,15 @@ namespace Lantedor.Sdk
         /// <summary>Guid of the root area when the data file gives none.</summary>
         public static readonly Guid DefaultRootGuid = new Guid("00000000-0000-0000-0000-00000000000a");
 
+        /// <summary>Wrong passwords in a row after which a user name is locked out, and for how long.</summary>
+        public const int MaxFailedLogOns = 5;
+        public static readonly TimeSpan LockoutDuration = TimeSpan.FromMinutes(15);
+
         private readonly object m_lock = new object();
         private readonly List<Alarm> m_activeAtLogOn = new List<Alarm>();
         private Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
+        private readonly Dictionary<string, int> m_failedLogOns = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, DateTime> m_lockedOutUntil = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         private Guid m_rootGuid;
 
         /// <summary>An engine on the data file named by LANTEDOR_SC_DATA, else securitycenter.xml beside this assembly.</summary>
@@ -159,11 +165,42 @@ namespace Lantedor.Sdk
             }
         }
 
-        /// <summary>The user with this name and password, or null.</summary>
+        /// <summary>
+        /// The user with this name and password, or null. After MaxFailedLogOns wrong passwords in a row the name
+        /// is locked out for LockoutDuration: every logon with it is refused and IsLockedOut tells why.
+        /// </summary>
         public User AuthenticateUser(string userName, string password)
         {
-            return GetEntities(EntityType.User).OfType<User>()
-                .FirstOrDefault(u => string.Equals(u.Name, userName, StringComparison.OrdinalIgnoreCase) && u.CheckPassword(password));
+            string name = userName ?? string.Empty;
+            if (IsLockedOut(name))
+            {
+                return null;
+            }
+            User user = GetEntities(EntityType.User).OfType<User>()
+                .FirstOrDefault(u => string.Equals(u.Name, name, StringComparison.OrdinalIgnoreCase) && u.CheckPassword(password));
+            lock (m_lock)
+            {
+                int failed;
+                m_failedLogOns.TryGetValue(name, out failed);
+                failed = user == null ? failed + 1 : 0;
+                if (failed >= MaxFailedLogOns)
+                {
+                    m_lockedOutUntil[name] = DateTime.UtcNow + LockoutDuration;
+                    failed = 0;
+                }
+                m_failedLogOns[name] = failed;
+            }
+            return user;
+        }
+
+        /// <summary>True while logons with this user name are refused for too many wrong passwords.</summary>
+        public bool IsLockedOut(string userName)
+        {
+            lock (m_lock)
+            {
+                DateTime until;
+                return m_lockedOutUntil.TryGetValue(userName ?? string.Empty, out until) && DateTime.UtcNow < until;
+            }
         }
 
         /// <summary>Takes an entity out of the system and raises EntityRemoved.</summary>

@@ -7,22 +7,24 @@ namespace Lantedor.Sdk.Media.Ptz
     public static class PtzCoordinatesManagerHelpers
     {
         /// <summary>
-        /// x and y are in tenths of the picture (0..10, 5 is the centre), zoom is the factor to zoom by.
-        /// horizontal = x*100 + 1000*round(zoom*10), vertical = y*100.
+        /// pan and tilt are the point in tenths of the picture (0..10, 5 is the centre), zoom is the factor to zoom by.
+        /// argument1 = tilt*100 in its low 16 bits and pan*100 above them; argument2 = zoom*10000 in its low 30 bits,
+        /// the sign of pan in the top bit and the sign of tilt in the next.
         /// </summary>
-        public static void ConvertPtzArgument(double x, double y, double zoom, out int horizontal, out int vertical)
+        public static void ConvertPtzArgument(double pan, double tilt, double zoom, out int argument1, out int argument2)
         {
-            int clampedX = (int)Math.Round(Math.Max(0, Math.Min(10, x)) * 100);
-            horizontal = Math.Min(clampedX, 999) + 1000 * (int)Math.Round(Math.Max(0, zoom) * 10);
-            vertical = (int)Math.Round(Math.Max(0, Math.Min(10, y)) * 100);
+            int intPan = (int)(pan * 100);
+            int intTilt = (int)(tilt * 100);
+            argument2 = ((int)(zoom * 10000) & 0x3fffffff) | (intPan < 0 ? unchecked((int)0x80000000) : 0) | (intTilt < 0 ? 0x40000000 : 0);
+            argument1 = (Math.Abs(intTilt) & 0xffff) | (Math.Abs(intPan) << 16);
         }
 
         /// <summary>Reads arguments made by ConvertPtzArgument: x and y as fractions of the picture (0..1) and the zoom factor (1 when none).</summary>
-        internal static void ReadPtzArgument(int horizontal, int vertical, out double x, out double y, out double zoom)
+        internal static void ReadPtzArgument(int argument1, int argument2, out double x, out double y, out double zoom)
         {
-            x = (horizontal % 1000) / 1000.0;
-            y = vertical / 1000.0;
-            zoom = horizontal / 1000 / 10.0;
+            x = ((argument1 >> 16) & 0xffff) / 1000.0 * (argument2 < 0 ? -1 : 1);
+            y = (argument1 & 0xffff) / 1000.0 * ((argument2 & 0x40000000) != 0 ? -1 : 1);
+            zoom = (argument2 & 0x3fffffff) / 10000.0;
             if (zoom <= 0)
             {
                 zoom = 1;
