@@ -1,6 +1,7 @@
 // Stand-in for the Security Center SDK engine (Lantedor.Sdk.Engine): logs on to "Security Center" by
 // loading the stand-in's data file (entities, users with passwords and privileges) and checking the
-// user against it; gives the entities, checks other users' credentials, raises events (door, alarm,
+// user against it; gives the entities, checks other users' credentials (a name is locked out after repeated
+// wrong passwords), raises events (door, alarm,
 // PTZ, recording, bookmark) and holds the alarm instances.
 using System;
 using System.Collections.Generic;
