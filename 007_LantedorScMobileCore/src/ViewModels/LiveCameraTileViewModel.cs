@@ -475,6 +475,13 @@ namespace Lantedor.ScMobile.Core.ViewModels
 						}
 						newState = m_states[state];
 						break;
+					case CameraTileStateType.Buffering:
+						if (!m_states.ContainsKey(state))
+						{
+							m_states[state] = new CameraTileStateBuffering();
+						}
+						newState = m_states[state];
+						break;
 					case CameraTileStateType.Streaming:
 						if (!m_states.ContainsKey(state))
 						{

@@ -47,7 +47,7 @@ namespace Lantedor.Tests.P005
                 var stream = new PartStream();
                 stream.Video("instanceid", Bin(w => Str(w, Instance.ToString())));
                 stream.Video("camerainfo", Bin(w => { Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
-                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Streaming); Str(w, ""); }));
+                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Buffering); Str(w, ""); }));
                 // A frame every half second while the app reads the stream.
                 var served = new System.Threading.CancellationTokenSource();
                 System.Threading.Tasks.Task.Run(async () =>

@@ -58,7 +58,7 @@ namespace Lantedor.Tests.P007
                 vm.FrameReceivedEvent += (s, e) => frames.Enqueue(e.FrameReceived);
 
                 _ = vm.Stream();
-                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Streaming); Str(w, ""); }));
+                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Buffering); Str(w, ""); }));
                 stream.Video("keepalive", new byte[0]);
                 stream.Video("mjpegframe", Frame(T0, Jpeg));
                 stream.Video("videoblocked", Bin(w => { Time(w, T0.AddSeconds(1)); w.Write(-300); Str(w, "EST"); }));
@@ -88,7 +88,7 @@ namespace Lantedor.Tests.P007
                 // The closing event stops the tile (Stream() itself keeps waiting: the app does not await it).
                 stream.Video("closing", new byte[0]);
                 await P007.Until(() => vm.StateType == CameraTileStateType.Stopped);
-                Assert.Equal(new[] { CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Streaming, CameraTileStateType.CameraBlocked, CameraTileStateType.Streaming, CameraTileStateType.Stopped }, states);
+                Assert.Equal(new[] { CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Buffering, CameraTileStateType.Streaming, CameraTileStateType.CameraBlocked, CameraTileStateType.Streaming, CameraTileStateType.Stopped }, states);
                 var location = server.Seen("GET", $"Cameras/{P007.CameraGuid}/Stream/mjpeg").Single().Query;
                 Assert.Equal("2", location["version"]);
                 Assert.Null(location["start"]); // live
