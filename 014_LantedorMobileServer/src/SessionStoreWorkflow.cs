@@ -12,6 +12,7 @@ using Lantedor.Mobile.Net;
 
 // The tests open their sessions behind the licence check (SessionStoreWorkflow.OpenLicensed).
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantedor.Server.Tests")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lantedor.Server.Harness")]
 
 namespace Lantedor.Mobile.Server
 {

@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using AndroidHost;
+using Xunit;
+
+namespace Lantedor.Tests.PE2E
+{
+    /// <summary>
+    /// Sollarel and Dralevo on the Android host, signed in through the Sollarel cloud stand-in (its data's Security
+    /// Center address pointed at the real mobile server, which opens the session behind the licence check).
+    /// </summary>
+    [Collection("AndroidHost")]
+    public class SollarelTests : IClassFixture<MobileServerProcess>, IDisposable
+    {
+        readonly MobileServerProcess m_server;
+        readonly Process m_cloud;
+        readonly string m_locator;
+
+        public SollarelTests(MobileServerProcess server)
+        {
+            m_server = server;
+            var bin = Path.Combine(MobileServerProcess.Root, "stubs", "SollarelCloud", "bin", MobileServerProcess.Configuration, "net10.0");
+            var data = Path.Combine(Path.GetTempPath(), "pe2e-cloud-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(bin, "data", "cloud.json")).Replace("\"port\": 8100", "\"port\": " + server.Address.Split(':')[1]));
+            m_cloud = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "SollarelCloud.dll")}\" --port 0 --data \"{data}\"") { RedirectStandardOutput = true, UseShellExecute = false });
+            string line;
+            while ((line = m_cloud.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening on "))
+            {
+            }
+            Assert.NotNull(line);
+            m_locator = line.Substring("Listening on ".Length).TrimEnd('/');
+        }
+
+        public void Dispose()
+        {
+            m_cloud.Kill();
+            m_cloud.Dispose();
+        }
+
+        /// <summary>Starts the brand's app and signs alice in: her account's Security Center is the mobile server.</summary>
+        Host SignIn(string part, string assembly)
+        {
+            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "pe2e-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("ANDROID_APP_DIR", Path.Combine(MobileServerProcess.Root, part, "bin", MobileServerProcess.Configuration, "net10.0"));
+            Environment.SetEnvironmentVariable("ANDROID_HOST_MAP", "locator.vendor.example=" + m_locator + ";locatorservice.example=" + m_locator);
+            var host = Host.Start(Path.Combine(AppContext.BaseDirectory, assembly + ".dll"));
+            var login = m_server.WaitFor(host, "== Lantedor.Sollarel.Android.Core.LoginActivity");
+            if (login.Contains("new Sollarel app"))
+                host.Execute("tap Cancel");
+            host.Execute("type UsernameEditText alice@example.com");
+            host.Execute("type MobileKeyEditText K7F2-9QXA-4TDM-R8WC");
+            host.Execute("tap LoginButton");
+            return host;
+        }
+
+        static void Stop(Host host)
+        {
+            host.Stop();
+            Environment.SetEnvironmentVariable("ANDROID_APP_DIR", null);
+            Environment.SetEnvironmentVariable("ANDROID_HOST_MAP", null);
+        }
+
+        [Fact]
+        public void Sollarel_SignsInThroughTheCloud_DownToTheServerSession()
+        {
+            var host = SignIn("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            try
+            {
+                Assert.Contains("== Lantedor.Sollarel.Android.Core.MainActivity", m_server.WaitFor(host, "Head office"));
+                Assert.Contains("Logon of operator: session opened behind the licence check", m_server.Output);
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
+    }
+}
