@@ -115,7 +115,7 @@ namespace Lantedor.Mobile.Core.Http
 			{
 				List<AcceptedCertificate> accepted;
 				return AcceptedCertificateCollections.TryGetValue(hostname.ToLowerInvariant(), out accepted)
-					&& accepted.Any(c => c.Thumbprint.SequenceEqual(certificate.Thumbprint) && c.AcceptedType == certificate.AcceptedType);
+					&& accepted.Any(c => c.Thumbprint.SequenceEqual(certificate.Thumbprint));
 			}
 			catch (Exception)
 			{

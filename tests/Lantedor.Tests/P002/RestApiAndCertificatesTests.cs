@@ -132,7 +132,7 @@ namespace Lantedor.Tests.P002
         }
 
         [Fact]
-        public void SelfSignedCertificates_OnceIsNotPersistent_AndIsClearedWithTheOnceEntries()
+        public void SelfSignedCertificates_OnceIsAcceptedUntilTheOnceEntriesAreCleared()
         {
             var store = new MemoryPersistentStore();
             DependencyResolver.Container.RegisterInstance<IPersistentStore>(store);
@@ -143,11 +143,12 @@ namespace Lantedor.Tests.P002
             manager.AddUpdateAcceptedCertificate("NVR.local", once, AcceptSelfSignedCertificate.ThisTime);
             manager.AddUpdateAcceptedCertificate("nvr.local", always, AcceptSelfSignedCertificate.Always);
 
-            Assert.False(manager.IsInPersistentStore("nvr.local", once));
+            Assert.True(manager.IsInPersistentStore("nvr.local", once));
             Assert.True(manager.IsInPersistentStore("nvr.local", always));
 
             manager.RemoveAllOnceAcceptedCertificates();
             var reloaded = new SelfSignedCertificateManager();
+            Assert.False(reloaded.IsInPersistentStore("nvr.local", once));
             Assert.True(reloaded.IsInPersistentStore("NVR.LOCAL", always));
             Assert.Single(store.Load<AcceptedCertificates>("AcceptedCertificates").GetAcceptedCertificates("nvr.local"));
         }
