@@ -157,6 +157,27 @@ namespace Lantedor.ScMobile.Android.Core
             return userSelection;
         }
 
+        public bool ShowRemoveForceSslDialog()
+        {
+            bool userSelection = false;
+            using (var userConfirmationEvent = new ManualResetEvent(false))
+            {
+                var builder = new AlertDialog.Builder(this);
+                builder.SetTitle(Application.Context.GetString(Resource.String.TitleConfirmConnection));
+                builder.SetMessage(Application.Context.GetString(Resource.String.MessageRemoveForceSslConnection));
+                builder.SetNegativeButton(Application.Context.GetString(Resource.String.LabelNoButton), (b, c) => userConfirmationEvent.Set());
+                builder.SetPositiveButton(Application.Context.GetString(Resource.String.LabelYesButton), (b, c) =>
+                {
+                    userSelection = true;
+                    userConfirmationEvent.Set();
+                });
+                builder.SetCancelable(false);
+                MainThreadHelper.Post(() => builder.Show());
+                userConfirmationEvent.WaitOne();
+            }
+            return userSelection;
+        }
+
         /// <summary>
         /// Called by the SDK when we received a certificate that has already been rejected by the user.
         /// </summary>

@@ -30,6 +30,8 @@ namespace Lantedor.ScMobile.Android.Core
             AcceptSelfSignedCertificate ShowSelfSignedCertificateDialog(ICertificate certificate);
 
             void ShowRejectedCertificateDialog(string requestedHostname, ICertificate rejectedCertificate);
+
+            bool ShowRemoveForceSslDialog();
         }
 
         private LoginStateBase m_loginState = LoginStateNone.Instance;
@@ -289,12 +291,17 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         /// <summary>
-        /// Secure communication required: an insecure login is refused; else it goes on without SSL.
+        /// The server answers without SSL only: the user is asked whether to stop requiring secure
+        /// communications; if so, the login goes on without SSL.
         /// </summary>
         public bool ContinueWithInsecureLogin()
         {
+            if (!((IUserInterfaceCallbacks)NavigationProvider).ShowRemoveForceSslDialog())
+                return false;
+
+            SecurityRequired = false;
             ViewModel.ForceSsl = false;
-            return !SecurityRequired;
+            return true;
         }
 
         #endregion

@@ -489,6 +489,7 @@ namespace Lantedor.ScMobile.Android.Core
 			public static int MessagePtzCommandExecutionFailed = 0;
 			public static int MessagePtzCommandFailed = 0;
 			public static int MessageRejectedCertificate = 0;
+			public static int MessageRemoveForceSslConnection = 0;
 			public static int MessageSnapshotFailure = 0;
 			public static int MessageSnapshotImpossible = 0;
 			public static int MessageSnapshotStorageAccessDenied = 0;
@@ -507,6 +508,7 @@ namespace Lantedor.ScMobile.Android.Core
 			public static int TimezoneCalculationsError = 0;
 			public static int TitleCertificateHasChanged = 0;
 			public static int TitleChooseEngLogsEmail = 0;
+			public static int TitleConfirmConnection = 0;
 			public static int TitleRejectedCertificate = 0;
 			public static int TitleSelfSignedCertificate = 0;
 			public static int ToastDevModeOn = 0;

@@ -427,6 +427,7 @@ namespace Lantedor.ScMobile.Android.Phone
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessagePtzCommandExecutionFailed = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessagePtzCommandExecutionFailed;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessagePtzCommandFailed = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessagePtzCommandFailed;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessageRejectedCertificate = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessageRejectedCertificate;
+			global::Lantedor.ScMobile.Android.Core.Resource.String.MessageRemoveForceSslConnection = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessageRemoveForceSslConnection;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessageSnapshotFailure = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessageSnapshotFailure;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessageSnapshotImpossible = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessageSnapshotImpossible;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.MessageSnapshotStorageAccessDenied = global::Lantedor.ScMobile.Android.Phone.Resource.String.MessageSnapshotStorageAccessDenied;
@@ -445,6 +446,7 @@ namespace Lantedor.ScMobile.Android.Phone
 			global::Lantedor.ScMobile.Android.Core.Resource.String.TimezoneCalculationsError = global::Lantedor.ScMobile.Android.Phone.Resource.String.TimezoneCalculationsError;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.TitleCertificateHasChanged = global::Lantedor.ScMobile.Android.Phone.Resource.String.TitleCertificateHasChanged;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.TitleChooseEngLogsEmail = global::Lantedor.ScMobile.Android.Phone.Resource.String.TitleChooseEngLogsEmail;
+			global::Lantedor.ScMobile.Android.Core.Resource.String.TitleConfirmConnection = global::Lantedor.ScMobile.Android.Phone.Resource.String.TitleConfirmConnection;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.TitleRejectedCertificate = global::Lantedor.ScMobile.Android.Phone.Resource.String.TitleRejectedCertificate;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.TitleSelfSignedCertificate = global::Lantedor.ScMobile.Android.Phone.Resource.String.TitleSelfSignedCertificate;
 			global::Lantedor.ScMobile.Android.Core.Resource.String.ToastDevModeOn = global::Lantedor.ScMobile.Android.Phone.Resource.String.ToastDevModeOn;
