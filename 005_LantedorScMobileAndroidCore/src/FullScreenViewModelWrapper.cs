@@ -10,6 +10,7 @@ using Lantedor.Mobile.Core.Messaging;
 using Lantedor.ScMobile.Core;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.ScMobile.Core.Entities;
+using Lantedor.ScMobile.Core.ViewModels;
 using System.Collections.Generic;
 
 namespace Lantedor.ScMobile.Android.Core
@@ -188,14 +189,13 @@ namespace Lantedor.ScMobile.Android.Core
         #region Methods
 
         /// <summary>
-        /// The tile is keyed by its entity Guid string, so the caller must look it up with the same
-        /// key.
+        /// The tile is keyed as ObjectRelayHelper keys it, so the tiles of the first activity find it.
         /// </summary>
         private void OnNormalScreenTile(LogicalViewNormalScreenEvent e)
         {
             // Register the tile into the object relay for transfer back to the first activity
             DependencyResolver.Container.Resolve<IObjectRelay>()
-                .Register(e.TileViewModel.Entity.Guid.ToString(), e.TileViewModel, 15);
+                .RegisterCameraTileViewModel(e.TileViewModel as CameraTileViewModel, 15);
 
             var state = BuildCurrentState();
             // StartStream is forced true so the normal-screen tile keeps streaming after the

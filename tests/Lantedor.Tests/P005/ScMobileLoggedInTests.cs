@@ -202,7 +202,7 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBack_AndJumpBackSwitchesToPlayback()
+        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBackWithItsStream_AndJumpBackSwitchesToPlayback()
         {
             using var server = Server();
             var host = LiveTile(server);
@@ -222,6 +222,9 @@ namespace Lantedor.Tests.P005
                 Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
                 host.Execute("tap ShrinkButton");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      PlaybackJumpBack SlidingButton\n"));
+                // The tile takes back the full screen's stream.
+                host.Execute("wait 1");
+                Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
 
                 host.Execute("tap PlaybackJumpBack");
                 Assert.Contains("PlaybackTimestamp TextView", WaitFor(host, "[0] Lobby | Playback"));
