@@ -186,7 +186,7 @@ namespace Lantedor.Tests.P005
                 WaitFor(host, "      PlaybackSeek ImageButton\n");
                 host.Execute("tap PlaybackSeek");
                 // The camera's day, from its local midnight, is asked for its recordings, bookmarks and motion.
-                var seek = WaitFor(host, "    SeekButton Button \"\"\n");
+                var seek = WaitFor(host, "    SeekButton Button \"Seek\"\n");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.PlaybackSeek", seek);
                 Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
                 var localMidnight = DateTime.UtcNow.AddHours(-5).Date.AddHours(5).ToString("s");
