@@ -236,7 +236,7 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void SavedLayout_SaveClearOpenRenameDelete_Ptz_LogOut_RenameTheSavedConnection()
+        public void SavedLayout_SaveClearOpenRenameDelete_PtzAndItsZoom_LogOut_RenameTheSavedConnection()
         {
             using var server = Server();
             var host = LiveTile(server);
@@ -254,6 +254,11 @@ namespace Lantedor.Tests.P005
                 var ptz = host.Execute("tap StartPtzModeButton");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", ptz);
                 Assert.Contains("PtzPresetSpinner Spinner items:12", ptz);
+                // The zoom opened from PTZ mode is the PTZ screen's: Back returns there.
+                WaitFor(host, "    DigitalZoomButton ImageButton\n");
+                host.Execute("tap DigitalZoomButton");
+                WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("back"));
                 host.Execute("back");
                 host.Execute("back");
                 Assert.Contains("[0] Desk | 1 entity | Rename | Delete", host.Execute("longtap SavedLayoutsBrowserItemLayout"));
