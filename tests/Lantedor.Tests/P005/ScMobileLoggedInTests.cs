@@ -47,7 +47,7 @@ namespace Lantedor.Tests.P005
                 var stream = new PartStream();
                 stream.Video("instanceid", Bin(w => Str(w, Instance.ToString())));
                 stream.Video("camerainfo", Bin(w => { Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
-                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Streaming); Str(w, ""); }));
+                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Buffering); Str(w, ""); }));
                 // A frame every half second while the app reads the stream.
                 var served = new System.Threading.CancellationTokenSource();
                 System.Threading.Tasks.Task.Run(async () =>
@@ -186,7 +186,7 @@ namespace Lantedor.Tests.P005
                 WaitFor(host, "      PlaybackSeek ImageButton\n");
                 host.Execute("tap PlaybackSeek");
                 // The camera's day, from its local midnight, is asked for its recordings, bookmarks and motion.
-                var seek = WaitFor(host, "    SeekButton Button \"\"\n");
+                var seek = WaitFor(host, "    SeekButton Button \"Seek\"\n");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.PlaybackSeek", seek);
                 Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
                 var localMidnight = DateTime.UtcNow.AddHours(-5).Date.AddHours(5).ToString("s");
@@ -202,7 +202,7 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBack_AndJumpBackSwitchesToPlayback()
+        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBackWithItsStream_AndJumpBackSwitchesToPlayback()
         {
             using var server = Server();
             var host = LiveTile(server);
@@ -222,6 +222,9 @@ namespace Lantedor.Tests.P005
                 Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
                 host.Execute("tap ShrinkButton");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      PlaybackJumpBack SlidingButton\n"));
+                // The tile takes back the full screen's stream.
+                host.Execute("wait 1");
+                Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
 
                 host.Execute("tap PlaybackJumpBack");
                 Assert.Contains("PlaybackTimestamp TextView", WaitFor(host, "[0] Lobby | Playback"));
@@ -233,7 +236,7 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void SavedLayout_SaveClearOpenRenameDelete_Ptz_LogOut_RenameTheSavedConnection()
+        public void SavedLayout_SaveClearOpenRenameDelete_PtzAndItsZoom_LogOut_RenameTheSavedConnection()
         {
             using var server = Server();
             var host = LiveTile(server);
@@ -251,6 +254,11 @@ namespace Lantedor.Tests.P005
                 var ptz = host.Execute("tap StartPtzModeButton");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", ptz);
                 Assert.Contains("PtzPresetSpinner Spinner items:12", ptz);
+                // The zoom opened from PTZ mode is the PTZ screen's: Back returns there.
+                WaitFor(host, "    DigitalZoomButton ImageButton\n");
+                host.Execute("tap DigitalZoomButton");
+                WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("back"));
                 host.Execute("back");
                 host.Execute("back");
                 Assert.Contains("[0] Desk | 1 entity | Rename | Delete", host.Execute("longtap SavedLayoutsBrowserItemLayout"));
