@@ -325,6 +325,14 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                         nextState = m_states[state];
                         break;
 
+                    case CameraTileStateType.Buffering:
+                        if (!m_states.ContainsKey(state))
+                        {
+                            m_states[state] = new CameraTileStateBuffering();
+                        }
+                        nextState = m_states[state];
+                        break;
+
                     case CameraTileStateType.Streaming:
                         if (!m_states.ContainsKey(state))
                         {
@@ -365,7 +373,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                         nextState = m_states[state];
                         break;
 
-                    // Any state outside the eight live states is rejected, so playback-only states
+                    // Any state outside the nine live states is rejected, so playback-only states
                     // cannot be entered from this tile.
                     default:
                         throw new InvalidOperationException("Invalid CameraTile state for live mode");
