@@ -126,14 +126,12 @@ namespace Lantedor.Sollarel.Android.Core
         }
 
         /// <summary>
-        /// Only accounts and sites can be opened; any other type returns false. The casts require
-        /// an Account item to be a SollarelUserSiteEntity and a Site item a
-        /// SollarelClientAccountEntity, otherwise they throw InvalidCastException.
+        /// Only accounts and sites can be opened; any other type returns false.
         /// </summary>
         public bool CanNavigate(ISollarelEntity item)
         {
-            // Account entity
-            if (item.SollarelEntityType == SollarelEntityType.ClientAccount)
+            // Site entity
+            if (item.SollarelEntityType == SollarelEntityType.UserSite)
             {
                 // A suspended account stays listed but cannot be opened.
                 if (((SollarelUserSiteEntity)item).IsAccountSuspended)
@@ -144,8 +142,8 @@ namespace Lantedor.Sollarel.Android.Core
                 return item.CanHaveChildren;
             }
 
-            // Site entity
-            if (item.SollarelEntityType == SollarelEntityType.UserSite)
+            // Account entity
+            if (item.SollarelEntityType == SollarelEntityType.ClientAccount)
             {
                 if (!((SollarelClientAccountEntity)item).IsAccessibleByParentAccount)
                 {
@@ -325,7 +323,7 @@ namespace Lantedor.Sollarel.Android.Core
         public async Task<bool> SelectAndOrLoadEntity(Guid cameraGuid, int accountId)
         {
             ISollarelEntity sollarelEntity = null;
-            Guid mobileConnectionId = Guid.Empty;
+            Guid mobileConnectionId = CurrentMobileConnectionId;
 
             foreach (var entity in m_entities)
             {
@@ -339,8 +337,8 @@ namespace Lantedor.Sollarel.Android.Core
                 }
             }
 
-            // A camera found in Items keeps Guid.Empty as its mobile connection id; only a fetched
-            // one carries the id returned with it.
+            // A camera found in Items is on the current mobile connection; a fetched one carries
+            // the id returned with it.
             if (sollarelEntity == null)
             {
                 var scAPIresult = await m_entityFetchHelper.GetSollarelEntityAsync(cameraGuid, accountId, null).ConfigureAwait(true);
@@ -419,9 +417,9 @@ namespace Lantedor.Sollarel.Android.Core
         {
             switch (entity.SollarelEntityType)
             {
-                case SollarelEntityType.ClientAccount:
-                    return (entity as SollarelUserSiteEntity).ToXml().ToString();
                 case SollarelEntityType.UserSite:
+                    return (entity as SollarelUserSiteEntity).ToXml().ToString();
+                case SollarelEntityType.ClientAccount:
                     return (entity as SollarelClientAccountEntity).ToXml().ToString();
                 case SollarelEntityType.SecurityCenterEntity:
                     var item  = entity as SollarelSecurityCenterEntity;

@@ -65,11 +65,11 @@ namespace Lantedor.Sollarel.Android.Core
         {
             string title = string.Empty;
 
-            if (entity.SollarelEntityType == SollarelEntityType.ClientAccount)
+            if (entity.SollarelEntityType == SollarelEntityType.UserSite)
             {
                 title = ((SollarelUserSiteEntity)entity).AccountName;
             }
-            else if (entity.SollarelEntityType == SollarelEntityType.UserSite)
+            else if (entity.SollarelEntityType == SollarelEntityType.ClientAccount)
             {
                 title = ((SollarelClientAccountEntity)entity).AccountName;
             }
