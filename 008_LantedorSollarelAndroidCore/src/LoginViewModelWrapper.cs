@@ -10,6 +10,7 @@ namespace Lantedor.Sollarel.Android.Core
     using Lantedor.Mobile.Core.IoC;
     using Lantedor.Mobile.Core.Tracking;
     using Lantedor.Sollarel.Android.Core.Dialogs;
+    using Lantedor.Sollarel.Android.Core.Notifications;
     using Lantedor.Sollarel.Mobile.Core.Authentication.V2;
     using Lantedor.Sollarel.Mobile.Core.Common;
     using Lantedor.Sollarel.Mobile.Core.ViewModels;
@@ -156,6 +157,8 @@ namespace Lantedor.Sollarel.Android.Core
                     return;
                 case LoginStateType.Success:
                     LoginState = LoginStateSuccess.Instance;
+                    // Signed in: the device registers for push notifications (log out deletes the registration).
+                    NotificationRegistrationService.EnqueueWork(Application.Context, new global::Android.Content.Intent(Application.Context, typeof(NotificationRegistrationService)));
                     var parameters = new List<IntentParameter>();
                     if (m_notificationData != null)
                     {
