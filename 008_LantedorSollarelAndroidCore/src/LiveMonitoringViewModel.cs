@@ -703,11 +703,10 @@ namespace Lantedor.Sollarel.Android.Core
                 {
                     state = new LiveMonitoringState();
                     // With no saved state, a single tile for the original camera is created. If
-                    // there is no original camera, the slot stays null and only the filter below
-                    // removes it, and only when a latest camera is given.
-                    state.TileStates = new SerializableTileState[1];
+                    // there is no original camera, there is no tile.
                     if (switchToLive.OriginalCamera != null)
                     {
+                        state.TileStates = new SerializableTileState[1];
                         Enumerable.Range(0, state.TileStates.Length)
                             .ForEach(i =>
                             {

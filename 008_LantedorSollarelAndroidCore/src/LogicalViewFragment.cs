@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.Mobile.Core.IoC;
+using Lantedor.Mobile.Core.Messaging;
 using Lantedor.ScMobile.Core.Common;
 using Lantedor.Sollarel.Android.Phone;
 using Lantedor.Sollarel.Mobile.Core;
@@ -38,6 +39,8 @@ namespace Lantedor.Sollarel.Android.Core
         private EntitySelector m_entitySelector;
         private MessageBusHandler<EntityDragEnteredEvent> m_handlerDragEnteredTile;
         private MessageBusHandler<SetTouchInterceptionExemptionEvent> m_handlerTouchInterceptionExemption;
+        private SubscriptionToken m_tokenDragEnteredTile;
+        private SubscriptionToken m_tokenTouchInterceptionExemption;
         private bool m_isEntitySearchCanceled;
         private EntityBrowserFragment m_lazyEntityBrowserFragment;
         private LinearLayout m_lazyEntityBrowserLayout;
@@ -102,10 +105,10 @@ namespace Lantedor.Sollarel.Android.Core
             ViewModel = new LogicalViewModelWrapper(this);
 
             m_handlerDragEnteredTile = new MessageBusHandler<EntityDragEnteredEvent>(OnDragEnteredTile);
-            ViewModel.RequestsBus.Subscribe(m_handlerDragEnteredTile);
+            m_tokenDragEnteredTile = ViewModel.RequestsBus.Subscribe(m_handlerDragEnteredTile);
 
             m_handlerTouchInterceptionExemption = new MessageBusHandler<SetTouchInterceptionExemptionEvent>(OnSetTouchInterceptionExemption);
-            ViewModel.RequestsBus.Subscribe(m_handlerTouchInterceptionExemption);
+            m_tokenTouchInterceptionExemption = ViewModel.RequestsBus.Subscribe(m_handlerTouchInterceptionExemption);
 
             #endregion
 
@@ -288,9 +291,12 @@ namespace Lantedor.Sollarel.Android.Core
 
         /// <summary>
         /// ViewModel is cleared before disposal so callers see null rather than a disposed wrapper.
+        /// The bus subscriptions made in the constructor are removed.
         /// </summary>
         public override void OnDestroy()
         {
+            ViewModel.RequestsBus.Unsubscribe<EntityDragEnteredEvent>(m_tokenDragEnteredTile);
+            ViewModel.RequestsBus.Unsubscribe<SetTouchInterceptionExemptionEvent>(m_tokenTouchInterceptionExemption);
             LogicalViewModelWrapper viewModel = ViewModel;
             ViewModel = null;
             viewModel?.Dispose();

@@ -57,6 +57,10 @@ namespace Lantedor.Sollarel.Android.Core
 
         private readonly MessageBusHandler<SwitchToPlaybackEvent> m_handlerSwitchToPlayback;
 
+        private readonly SubscriptionToken m_tokenSwitchToLive;
+
+        private readonly SubscriptionToken m_tokenSwitchToPlayback;
+
         /// <summary>
         /// Tag used when logging
         /// </summary>
@@ -91,15 +95,15 @@ namespace Lantedor.Sollarel.Android.Core
             RequestsBus = Selector.EventsBus;
 
             m_handlerSwitchToLive = new MessageBusHandler<SwitchToLiveEvent>(OnSwitchToLive);
-            RequestsBus.Subscribe(m_handlerSwitchToLive);
+            m_tokenSwitchToLive = RequestsBus.Subscribe(m_handlerSwitchToLive);
 
             m_handlerSwitchToPlayback = new MessageBusHandler<SwitchToPlaybackEvent>(OnSwitchToPlayback);
-            RequestsBus.Subscribe(m_handlerSwitchToPlayback);
+            m_tokenSwitchToPlayback = RequestsBus.Subscribe(m_handlerSwitchToPlayback);
         }
 
         /// <summary>
-        /// Only the current fragment view model is disposed here. The bus subscriptions made in the
-        /// constructor are not removed in this method.
+        /// The current fragment view model is disposed and the bus subscriptions made in the
+        /// constructor are removed.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -107,6 +111,12 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 if (disposing)
                 {
+                    RequestsBus.Unsubscribe<SwitchToLiveEvent>(m_tokenSwitchToLive);
+                    m_tokenSwitchToLive.Dispose();
+
+                    RequestsBus.Unsubscribe<SwitchToPlaybackEvent>(m_tokenSwitchToPlayback);
+                    m_tokenSwitchToPlayback.Dispose();
+
                     (m_monitoringFragmentViewModel as IDisposable)?.Dispose();
                     m_monitoringFragmentViewModel = null;
                 }
