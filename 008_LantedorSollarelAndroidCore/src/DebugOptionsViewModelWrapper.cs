@@ -93,7 +93,9 @@ namespace Lantedor.Sollarel.Android.Core
 
     private void SavePortalUri()
     {
-        ViewModel.LocatorServiceUri = new System.Uri(LocatorUri);
+        System.Uri locatorUri;
+        if (System.Uri.TryCreate(LocatorUri, System.UriKind.Absolute, out locatorUri))
+            ViewModel.LocatorServiceUri = locatorUri;
         LocatorUri = ViewModel.LocatorServiceUri.ToString();
     }
 
