@@ -17,6 +17,9 @@ namespace Lantedor.Sollarel.Android.Core
     public class NotificationsSettingsViewModel : ViewModelWrapperBase<NotificationsSettingsViewModel>, IDisposable
     {
         private readonly NotificationScheduleViewModel m_scheduleViewModel = new NotificationScheduleViewModel();
+        private List<NotificationSchedule> m_scheduleModels;
+        private bool m_alwaysEnabled;
+        private bool m_isInDirtyState;
 
         public NotificationsSettingsViewModel(INavigationProvider navigationProvider, IMessageBus requestsBus)
             : base(navigationProvider)
@@ -30,11 +33,23 @@ namespace Lantedor.Sollarel.Android.Core
         /// <summary>
         /// The schedules shown (the loaded ones plus unsaved changes).
         /// </summary>
-        public List<NotificationSchedule> ScheduleModels { get; set; }
+        public List<NotificationSchedule> ScheduleModels
+        {
+            get { return m_scheduleModels; }
+            set { m_scheduleModels = value; RaisePropertyChanged(nameof(ScheduleModels)); }
+        }
 
-        public bool AlwaysEnabled { get; set; }
+        public bool AlwaysEnabled
+        {
+            get { return m_alwaysEnabled; }
+            set { m_alwaysEnabled = value; RaisePropertyChanged(nameof(AlwaysEnabled)); }
+        }
 
-        public bool IsInDirtyState { get; set; }
+        public bool IsInDirtyState
+        {
+            get { return m_isInDirtyState; }
+            set { m_isInDirtyState = value; RaisePropertyChanged(nameof(IsInDirtyState)); }
+        }
 
         public Guid SearchedEntity { get; set; }
 

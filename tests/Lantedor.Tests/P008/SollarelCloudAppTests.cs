@@ -1,6 +1,9 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json;
 using AndroidHost;
 using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 using Lantedor.Sollarel.Android.Core;
@@ -11,15 +14,15 @@ using static Lantedor.Tests.P007.PartStream;
 
 namespace Lantedor.Tests.P008
 {
-    /// <summary>The entity browser and a live tile of the Sollarel app, against the cloud stand-in and a fake mobile server.</summary>
+    /// <summary>The signed-in Sollarel app against the cloud stand-in (a new one per test) and a fake mobile server.</summary>
     [Collection("AndroidHost")]
-    public class SollarelBrowseTests : IDisposable
+    public class SollarelCloudAppTests : IDisposable
     {
         static readonly Guid Camera = P007.P007.CameraGuid;
         readonly SollarelCloudFixture m_cloud = new SollarelCloudFixture();
         Host m_host;
 
-        public SollarelBrowseTests()
+        public SollarelCloudAppTests()
         {
             var server = m_cloud.MobileServer;
             server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-8</sessionId><apiVersion>5.10</apiVersion></rsp>");
@@ -53,6 +56,46 @@ namespace Lantedor.Tests.P008
             var row = views.OfType<global::Android.Widget.TextView>().First(t => t.Text == text).Parent;
             return row.FindViewById(Resource.Id.EntityBrowserItemLayout).PerformClick();
         });
+
+        /// <summary>What the cloud stand-in holds for Alice: a GET with her STS token.</summary>
+        string AliceInTheCloud(string path)
+        {
+            using var http = new HttpClient { BaseAddress = m_cloud.Url };
+            var form = new Dictionary<string, string> { ["client_id"] = "YOUR_STS_CLIENT_ID", ["client_secret"] = "YOUR_STS_CLIENT_SECRET", ["grant_type"] = "mobilekey",
+                ["username"] = P010.P010.Alice, ["mobilekey"] = P010.P010.AliceKey };
+            var token = JsonDocument.Parse(http.PostAsync("connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result).RootElement.GetProperty("access_token").GetString();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return http.GetStringAsync(path).Result;
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SigningIn_RegistersTheDeviceForPush()
+        {
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+
+            await P007.P007.Until(() => AliceInTheCloud("api/v1/deviceregistration") != "[]");
+        }
+
+        [Fact]
+        public void ANotificationScheduleChange_IsSaved()
+        {
+            var lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201"); // a camera with a schedule in the cloud's data
+            m_cloud.MobileServer.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(lobby, "Lobby", false)}</entities></rsp>");
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby");
+            m_host.Execute("menu Notifications");
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
+            TapRow("Lobby");
+            SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
+
+            m_host.Execute("check SwitchAlwaysEnabled");
+            m_host.Execute("tap SaveButton");
+            m_host.Execute("tap Yes");
+
+            SollarelAppTests.WaitFor(m_host, "SaveButton Button \"\" disabled");
+            Assert.Contains("\"AlwaysEnabled\":true", AliceInTheCloud($"api/v1/schedules/{lobby}/MotionOn"));
+        }
 
         [Fact]
         public void ASite_ThenAnAccount_OpenWithTheirEntities()
