@@ -97,6 +97,51 @@ namespace Lantedor.Tests.P008
             Assert.Contains("\"AlwaysEnabled\":true", AliceInTheCloud($"api/v1/schedules/{lobby}/MotionOn"));
         }
 
+        /// <summary>Opens a motion notification on the camera as a tap on it does: the login page with the notification's data.</summary>
+        void OpenNotification() => SollarelAppTests.OnUiThread(() =>
+        {
+            var data = new global::Android.OS.Bundle();
+            data.PutString("Title", "Motion");
+            data.PutString("Message", "Motion on Dock camera");
+            data.PutString("MobileAppAction", "playback");
+            data.PutString("MobileAppActionParameters", JsonSerializer.Serialize(new { AccountId = 1, CameraId = Camera, PlaybackSeekTimestampUtc = DateTime.UtcNow.AddMinutes(-10) }));
+            var intent = new global::Android.Content.Intent(m_host.CurrentActivity, typeof(LoginActivity));
+            intent.PutExtra("notification", data);
+            intent.AddFlags(global::Android.Content.ActivityFlags.SingleTop);
+            m_host.CurrentActivity.StartActivity(intent);
+            return 0;
+        });
+
+        /// <summary>Taps a button of the dialog that tells the camera could not be fetched (its Retry shows), once it shows.</summary>
+        void TapFetchFailure(string button)
+        {
+            for (int i = 0; i < 60 && m_host.Execute("longtap EntityLoadRetry").StartsWith("error:"); i++)
+                m_host.Execute("wait 0.5");
+            m_host.Execute("tap " + button);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ANotificationWhoseCameraCannotBeFetched_CancelReturnsToLive_RetryUsesTheAccountsConnection()
+        {
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+
+            // The mobile server has no entity/{guid} route: the camera can't be fetched.
+            OpenNotification();
+            SollarelAppTests.WaitFor(m_host, "dialog EntityFetcherDialog");
+            TapFetchFailure("EntityLoadCancel");
+            var live = SollarelAppTests.WaitFor(m_host, "MonitoringLayout LinearLayout");
+            Assert.DoesNotContain("EntityFetcherDialog", live);
+            Assert.DoesNotContain("PlaybackLayout", live);
+
+            OpenNotification();
+            SollarelAppTests.WaitFor(m_host, "dialog EntityFetcherDialog");
+            TapFetchFailure("EntityLoadRetry");
+            // The retry finds the camera in the account's list and plays it back on the account's connection.
+            SollarelAppTests.WaitFor(m_host, "PlaybackLayout LinearLayout");
+            await P007.P007.Until(() => m_cloud.MobileServer.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Length == 1);
+        }
+
         [Fact]
         public void ASite_ThenAnAccount_OpenWithTheirEntities()
         {
