@@ -9,6 +9,8 @@ using System.Xml.Linq;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Sessions;
 using Lantedor.Mobile.Server;
+using Lantedor.Sdk;
+using Lantedor.Sdk.Entities;
 
 namespace Lantedor.Server.Harness
 {
@@ -18,7 +20,8 @@ namespace Lantedor.Server.Harness
     /// It starts 014's ServerHost with the shipped configuration (Lantedor.Mobile.Server.config.xml beside it), the
     /// ports given replacing the shipped ones (REST API 8100, streaming 8101, OTA 8102/8103, web admin 8104, push
     /// receiver 8190); the licence check stays and refuses as ever, and each logon's new session is opened by this
-    /// program's own call to the session store's internal OpenLicensed. It runs until "quit" or the end of its input.
+    /// program's own call to the session store's internal OpenLicensed. It runs until "quit" or the end of its input;
+    /// "camera NAME" prints what Security Center holds of a camera.
     /// </summary>
     public static class Program
     {
@@ -57,9 +60,21 @@ namespace Lantedor.Server.Harness
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
+                    if (line.StartsWith("camera "))
+                        Console.WriteLine(Describe(server, line.Substring("camera ".Length).Trim()));
                 }
             }
             return 0;
+        }
+
+        /// <summary>"camera NAME": what Security Center holds of the camera, its PTZ position and bookmarks (the tests read it).</summary>
+        private static string Describe(ServerHost server, string name)
+        {
+            Camera camera = server.SecurityCenter.Engine.GetEntities(EntityType.Camera).OfType<Camera>().FirstOrDefault(c => c.Name == name);
+            if (camera == null)
+                return "camera " + name + ": unknown";
+            return string.Format(CultureInfo.InvariantCulture, "camera {0}: pan {1} tilt {2} zoom {3}; bookmarks: {4}", name,
+                camera.PtzPosition.Pan, camera.PtzPosition.Tilt, camera.PtzPosition.Zoom, string.Join(", ", camera.Bookmarks.Select(b => b.Text)));
         }
 
         /// <summary>

@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Android.Graphics.Drawables;
+using Bitmap = Android.Graphics.Bitmap;
+using Android.OS;
+using Android.Widget;
 using AndroidHost;
 using Xunit;
 
@@ -78,6 +84,85 @@ namespace Lantedor.Tests.PE2E
                 screen = host.Execute("wait 0.2");
             Assert.True(screen.Contains(text), "not found: " + text + "\n" + screen + "\nserver:\n" + Output);
             return screen;
+        }
+
+        public void WaitForOutput(string text, int seconds = 20)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(seconds); !Output.Contains(text) && DateTime.UtcNow < until;)
+                Thread.Sleep(200);
+            Assert.True(Output.Contains(text), "the server did not write: " + text + "\n" + Output);
+        }
+
+        /// <summary>Asks the harness what Security Center holds of the camera (PTZ position, bookmarks) until the answer has the text.</summary>
+        public void WaitForCamera(string camera, string text, int seconds = 20)
+        {
+            string answer = null;
+            for (var until = DateTime.UtcNow.AddSeconds(seconds); answer?.Contains(text) != true && DateTime.UtcNow < until;)
+            {
+                m_server.StandardInput.WriteLine("camera " + camera);
+                Thread.Sleep(500);
+                answer = Output.Split('\n').LastOrDefault(l => l.StartsWith("camera " + camera + ":"));
+            }
+            Assert.True(answer?.Contains(text) == true, "camera " + camera + ", expected: " + text + "\nserver:\n" + Output);
+        }
+
+        /// <summary>Frames arrive in the front activity's video view (the first view of that id): the picture it shows changes.</summary>
+        public static void FramesArrive(Host host, int videoView)
+        {
+            var activity = host.CurrentActivity;
+            var frames = new HashSet<Bitmap>();
+            for (var until = DateTime.UtcNow.AddSeconds(10); frames.Count < 2 && DateTime.UtcNow < until; Thread.Sleep(100))
+            {
+                var frame = OnUiThread(() => (activity.FindViewById<ImageView>(videoView)?.Drawable as BitmapDrawable)?.Bitmap);
+                if (frame != null)
+                    frames.Add(frame);
+            }
+            Assert.True(frames.Count >= 2, "no frames in " + activity + "'s video view\n" + host.Screen());
+        }
+
+        /// <summary>
+        /// On a tile's seek screen (ScMobile's and Sollarel's have the same views), chooses an hour before the time the
+        /// screen opens at (just after midnight: the day's start) and seeks: gives the time chosen.
+        /// </summary>
+        public TimeSpan SeekAnHourBack(Host host)
+        {
+            host.Execute("tap PlaybackSeek");
+            var seek = WaitFor(host, "SeekButton Button");
+            var shown = TimeSpan.Parse(Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value);
+            var chosen = shown.Hours > 0 ? shown - TimeSpan.FromHours(1) : TimeSpan.Zero;
+            host.Execute("tap TextTime");
+            host.Execute("type HourPicker " + chosen.Hours);
+            host.Execute("type MinutePicker " + chosen.Minutes);
+            host.Execute("type SecondPicker " + chosen.Seconds);
+            host.Execute("tap DoneButton");
+            host.Execute("tap SeekButton");
+            return chosen;
+        }
+
+        /// <summary>The time of day the playback tile shows (once it shows one).</summary>
+        public TimeSpan PlaybackTime(Host host)
+        {
+            Match time = null;
+            for (var until = DateTime.UtcNow.AddSeconds(20); time?.Success != true && DateTime.UtcNow < until;)
+                time = Regex.Match(host.Execute("wait 0.2"), "PlaybackTimestamp TextView \"\\S+ (\\S+)");
+            Assert.True(time.Success, "no playback time\n" + host.Screen() + "\nserver:\n" + Output);
+            return TimeSpan.Parse(time.Groups[1].Value);
+        }
+
+        /// <summary>Runs the app's code on the UI thread and gives its result.</summary>
+        public static T OnUiThread<T>(Func<T> function)
+        {
+            using var done = new ManualResetEventSlim();
+            T result = default;
+            Exception error = null;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try { result = function(); } catch (Exception e) { error = e; } finally { done.Set(); }
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+            if (error != null)
+                throw error;
+            return result;
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using AndroidHost;
 using Xunit;
+using Id = Lantedor.ScMobile.Android.Core.Resource.Id;
 
 namespace Lantedor.Tests.PE2E
 {
@@ -25,6 +27,19 @@ namespace Lantedor.Tests.PE2E
             return host;
         }
 
+        /// <summary>Logs operator on and puts the camera of the "Head office" area in the live tile, streaming.</summary>
+        Host Live(string camera)
+        {
+            var host = LogOn("operator", "operator");
+            m_server.WaitFor(host, "Head office");
+            host.Execute("tap Head office");
+            m_server.WaitFor(host, camera);
+            host.Execute("tap " + camera);
+            m_server.WaitFor(host, "CameraNameTextView TextView \"" + camera + "\"");
+            m_server.WaitFor(host, "      AddBookmarkButton ImageButton\n");
+            return host;
+        }
+
         [Fact]
         public void LogOn_WithAWrongPassword_ShowsInvalidCredentials()
         {
@@ -40,12 +55,152 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void LogOn_OpensTheEntityBrowser()
+        public void LogOn_OpensTheEntityBrowser_AndLogOut_EndsTheServerSession()
         {
             var host = LogOn("operator", "operator");
             try
             {
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", m_server.WaitFor(host, "[0] Head office"));
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", m_server.WaitFor(host, "Head office"));
+                var session = Regex.Matches(m_server.Output, "Session (\\w+) opened for operator")[^1].Groups[1].Value;
+                host.Execute("menu Log out");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Execute("tap Yes"));
+                m_server.WaitForOutput("Session " + session + " closed");
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void EntityBrowser_OpensAnArea_AndSearchesTheServer()
+        {
+            var host = LogOn("operator", "operator");
+            try
+            {
+                m_server.WaitFor(host, "Head office");
+                host.Execute("tap Head office");
+                Assert.Contains("] Lobby", m_server.WaitFor(host, "] Warehouse"));
+                host.Execute("type SearchMenuItem Parking");
+                var found = m_server.WaitFor(host, "[0] Parking PTZ");
+                Assert.DoesNotContain("] Lobby", found);
+                Assert.DoesNotContain("] Warehouse", found);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void LiveTile_ShowsTheCamerasFrames()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                Assert.Contains("CameraTileErrorMessage TextView \"\"", host.Screen());
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void Ptz_MovesTheCameraToAPreset_AndHome()
+        {
+            var host = Live("Parking PTZ");
+            try
+            {
+                host.Execute("tap StartPtzModeButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.PtzModeActivity");
+                host.Execute("item PtzPresetSpinner 2");
+                m_server.WaitForCamera("Parking PTZ", "pan 90 tilt -20 zoom 2");
+                host.Execute("item PtzPresetSpinner 0");
+                m_server.WaitForCamera("Parking PTZ", "pan 0 tilt 0 zoom 1");
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void Playback_SeeksToTheChosenTime_AndPauses()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                var chosen = m_server.SeekAnHourBack(host);
+                Assert.InRange(m_server.PlaybackTime(host), chosen, chosen + TimeSpan.FromSeconds(10));
+
+                host.Execute("tap PauseButton");
+                m_server.WaitFor(host, "      ResumeFromPauseButton ImageButton\n");
+                var paused = m_server.PlaybackTime(host);
+                host.Execute("wait 2");
+                Assert.Equal(paused, m_server.PlaybackTime(host));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void AddBookmark_ReachesSecurityCenter()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("tap AddBookmarkButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.AddBookmark");
+                host.Execute("type AddBookmarkInput Suspect at the desk");
+                host.Execute("tap AddBookmarkConfirmButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
+                m_server.WaitForCamera("Lobby", "bookmarks: Suspect at the desk");
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void FullScreen_ShowsTheCamerasFrames_AndBackTheTileGoesOnStreaming()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("tap ExpandButton");
+                Assert.Contains("CameraNameTextView TextView \"Lobby\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity"));
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                host.Execute("tap ShrinkButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void SavedLayout_ReopensItsCamera()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("menu Save layout");
+                host.Execute("type SaveLayoutInput Desk");
+                host.Execute("tap SaveLayoutConfirmButton");
+                Assert.DoesNotContain("CameraNameTextView", host.Execute("menu Clear all tiles"));
+                host.Execute("back");
+                host.Execute("tap SavedLayoutsBrowserButton");
+                m_server.WaitFor(host, "[0] Desk | 1 entity");
+                host.Execute("tap Desk");
+                m_server.WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
             }
             finally
             {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using AndroidHost;
 using Xunit;
+using Id = Lantedor.Sollarel.Android.Core.Resource.Id;
 
 namespace Lantedor.Tests.PE2E
 {
@@ -54,6 +55,16 @@ namespace Lantedor.Tests.PE2E
             return host;
         }
 
+        /// <summary>Signs in and puts the account's Lobby camera in the live tile.</summary>
+        Host Live(string part, string assembly)
+        {
+            var host = SignIn(part, assembly);
+            m_server.WaitFor(host, "Lobby");
+            host.Execute("tap Lobby");
+            m_server.WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
+            return host;
+        }
+
         static void Stop(Host host)
         {
             host.Stop();
@@ -62,13 +73,58 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void Sollarel_SignsInThroughTheCloud_DownToTheServerSession()
+        public void Sollarel_SignsInThroughTheCloud_DownToTheServerSession_AndBrowsesItsCameras()
         {
             var host = SignIn("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
             try
             {
-                Assert.Contains("== Lantedor.Sollarel.Android.Core.MainActivity", m_server.WaitFor(host, "Head office"));
-                Assert.Contains("Logon of operator: session opened behind the licence check", m_server.Output);
+                Assert.Contains("== Lantedor.Sollarel.Android.Core.MainActivity", m_server.WaitFor(host, "[0] Lobby"));
+                // The account's Security Center credential (operator) opened the session.
+                m_server.WaitForOutput("Logon of operator: session opened behind the licence check");
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
+
+        [Fact]
+        public void Sollarel_LiveTile_ShowsTheCamerasFrames()
+        {
+            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            try
+            {
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
+
+        [Fact]
+        public void Sollarel_Playback_SeeksToTheChosenTime()
+        {
+            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            try
+            {
+                m_server.WaitFor(host, "PlaybackSeek ImageButton");
+                var chosen = m_server.SeekAnHourBack(host);
+                Assert.InRange(m_server.PlaybackTime(host), chosen, chosen + TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
+
+        [Fact]
+        public void Dralevo_SignsIn_ToItsLiveTile()
+        {
+            var host = Live("001_LantedorDralevoAndroidPhone", "Lantedor.Dralevo.Android.Phone");
+            try
+            {
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
             }
             finally
             {
