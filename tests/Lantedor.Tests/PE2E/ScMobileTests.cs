@@ -15,37 +15,47 @@ namespace Lantedor.Tests.PE2E
 
         public ScMobileTests(MobileServerProcess server) => m_server = server;
 
-        Host LogOn(string user, string password)
+        static Host Start()
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "pe2e-" + Guid.NewGuid().ToString("N")));
-            var host = Host.Start(Path.Combine(AppContext.BaseDirectory, "Lantedor.ScMobile.Android.Phone.dll"));
+            return Host.Start(Path.Combine(AppContext.BaseDirectory, "Lantedor.ScMobile.Android.Phone.dll"));
+        }
+
+        void LogOn(Host host, string user = "operator", string password = "operator")
+        {
             m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.LoginActivity");
             host.Execute("type ServerEditText " + m_server.Address);
             host.Execute("type UsernameEditText " + user);
             host.Execute("type PasswordEditText " + password);
             host.Execute("tap LoginButton");
-            return host;
         }
 
-        /// <summary>Logs operator on and puts the camera of the "Head office" area in the live tile, streaming.</summary>
-        Host Live(string camera)
+        /// <summary>Puts the camera of the "Head office" area in the live tile, streaming.</summary>
+        void ShowLive(Host host, string camera)
         {
-            var host = LogOn("operator", "operator");
             m_server.WaitFor(host, "Head office");
             host.Execute("tap Head office");
             m_server.WaitFor(host, camera);
             host.Execute("tap " + camera);
             m_server.WaitFor(host, "CameraNameTextView TextView \"" + camera + "\"");
             m_server.WaitFor(host, "      AddBookmarkButton ImageButton\n");
+        }
+
+        Host Live(string camera)
+        {
+            var host = Start();
+            LogOn(host);
+            ShowLive(host, camera);
             return host;
         }
 
         [Fact]
         public void LogOn_WithAWrongPassword_ShowsInvalidCredentials()
         {
-            var host = LogOn("admin", "wrong");
+            var host = Start();
             try
             {
+                LogOn(host, "admin", "wrong");
                 m_server.WaitFor(host, "LoginErrorText TextView \"Invalid user name or password\"");
             }
             finally
@@ -55,16 +65,18 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void LogOn_OpensTheEntityBrowser_AndLogOut_EndsTheServerSession()
+        public void LogOn_OpensTheEntityBrowser_AndLogOut_EndsTheServerSession_KeepingTheServerInTheHistory()
         {
-            var host = LogOn("operator", "operator");
+            var host = Start();
             try
             {
+                LogOn(host);
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", m_server.WaitFor(host, "Head office"));
                 var session = Regex.Matches(m_server.Output, "Session (\\w+) opened for operator")[^1].Groups[1].Value;
                 host.Execute("menu Log out");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Execute("tap Yes"));
                 m_server.WaitForOutput("Session " + session + " closed");
+                Assert.Contains("[0] " + m_server.Address, host.Execute("tap ExpandServerButton"));
             }
             finally
             {
@@ -75,9 +87,10 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void EntityBrowser_OpensAnArea_AndSearchesTheServer()
         {
-            var host = LogOn("operator", "operator");
+            var host = Start();
             try
             {
+                LogOn(host);
                 m_server.WaitFor(host, "Head office");
                 host.Execute("tap Head office");
                 Assert.Contains("] Lobby", m_server.WaitFor(host, "] Warehouse"));
@@ -127,7 +140,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void Playback_SeeksToTheChosenTime_AndPauses()
+        public void Playback_SeeksToTheChosenTime_Pauses_AndGoesBackToLive()
         {
             var host = Live("Lobby");
             try
@@ -140,6 +153,10 @@ namespace Lantedor.Tests.PE2E
                 var paused = m_server.PlaybackTime(host);
                 host.Execute("wait 2");
                 Assert.Equal(paused, m_server.PlaybackTime(host));
+
+                host.Execute("tap GoToLiveButton");
+                Assert.DoesNotContain("PlaybackTimestamp", m_server.WaitFor(host, "      PlaybackSeek ImageButton\n"));
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
             }
             finally
             {
@@ -148,7 +165,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void AddBookmark_ReachesSecurityCenter()
+        public void LiveTile_AddsABookmark_AndOpensTheDigitalZoom()
         {
             var host = Live("Lobby");
             try
@@ -159,6 +176,12 @@ namespace Lantedor.Tests.PE2E
                 host.Execute("tap AddBookmarkConfirmButton");
                 m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
                 m_server.WaitForCamera("Lobby", "bookmarks: Suspect at the desk");
+
+                host.Execute("tap DigitalZoomButton");
+                Assert.Contains("ZoomFactor TextView \"1.0x\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity"));
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                host.Execute("back");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
             }
             finally
             {
@@ -167,17 +190,28 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void FullScreen_ShowsTheCamerasFrames_AndBackTheTileGoesOnStreaming()
+        public void AfterLoggingOnAgain_FullScreenOpensOneStream_ShrinksBack_AndJumpBackSwitchesToPlayback()
         {
             var host = Live("Lobby");
             try
             {
+                // The logical view of the first log-on is gone: nothing of it may open streams of its own.
+                host.Execute("menu Log out");
+                host.Execute("tap Yes");
+                LogOn(host);
+                ShowLive(host, "Lobby");
+                var streams = Regex.Matches(m_server.Output, "VideoStreamer created").Count;
+
                 host.Execute("tap ExpandButton");
                 Assert.Contains("CameraNameTextView TextView \"Lobby\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity"));
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                Assert.Equal(streams + 1, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
                 host.Execute("tap ShrinkButton");
                 m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+
+                host.Execute("tap PlaybackJumpBack");
+                m_server.PlaybackTime(host);
             }
             finally
             {
@@ -186,7 +220,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void SavedLayout_ReopensItsCamera()
+        public void SavedLayout_SavedCleared_ReopensItsCamera_IsRenamed_AndDeleted()
         {
             var host = Live("Lobby");
             try
@@ -201,6 +235,14 @@ namespace Lantedor.Tests.PE2E
                 host.Execute("tap Desk");
                 m_server.WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+
+                host.Execute("back");
+                Assert.Contains("[0] Desk | 1 entity | Rename | Delete", host.Execute("longtap SavedLayoutsBrowserItemLayout"));
+                host.Execute("tap RenameButton");
+                host.Execute("type RenameLayoutInput Front desk");
+                Assert.Contains("[0] Front desk | 1 entity", host.Execute("tap RenameLayoutConfirmButton"));
+                host.Execute("longtap SavedLayoutsBrowserItemLayout");
+                Assert.Contains("EmptyListTextView TextView \"No saved layout\"", host.Execute("tap DeleteButton"));
             }
             finally
             {
