@@ -104,9 +104,10 @@ namespace Android.App
 				return;
 			}
 
+			// The activity in front is paused first, even one that is finishing.
 			var previous = Activities.LastOrDefault(a => !a.IsFinishing && a.State != LifeState.Destroyed);
-			if (previous != null)
-				Pause(previous);
+			foreach (var front in Activities.Where(a => a.State == LifeState.Resumed))
+				Pause(front);
 
 			var activity = (Activity)Activator.CreateInstance(type, true);
 			activity.Intent = intent;
