@@ -294,7 +294,8 @@ namespace Android.Support.V4.App
 		readonly List<Fragment> m_fragments = new List<Fragment>();
 		readonly Stack<List<Action>> m_backStack = new Stack<List<Action>>();
 
-		internal FragmentManager(FragmentActivity activity, Fragment parent) { m_activity = activity; m_parent = parent; }
+		/// <summary>A child manager made after its fragment started (or resumed) starts (resumes) what it is given.</summary>
+		internal FragmentManager(FragmentActivity activity, Fragment parent) { m_activity = activity; m_parent = parent; m_started = parent?.IsStarted == true; m_resumed = parent?.IsResumed == true; }
 		internal FragmentManager() { }
 
 		FragmentActivity Host => m_activity ?? m_parent?.Activity;
