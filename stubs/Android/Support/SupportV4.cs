@@ -64,18 +64,9 @@ namespace Android.Support.V4.App
 			m_fragments?.ForEach(f => f.OnConfigurationChanged(newConfig));
 		}
 
-		internal bool CreateFragmentMenus(IMenu menu)
-		{
-			var any = false;
-			foreach (var fragment in m_fragments?.Fragments.Where(f => f.HasOptionsMenu && !f.IsHidden) ?? Enumerable.Empty<Fragment>())
-			{
-				fragment.OnCreateOptionsMenu(menu, MenuInflater);
-				any = true;
-			}
-			return any;
-		}
+		internal bool CreateFragmentMenus(IMenu menu) => m_fragments?.CreateMenus(menu, MenuInflater) ?? false;
 
-		internal void PrepareFragmentMenus(IMenu menu) => m_fragments?.ForEach(f => { if (f.HasOptionsMenu && !f.IsHidden) f.OnPrepareOptionsMenu(menu); });
+		internal void PrepareFragmentMenus(IMenu menu) => m_fragments?.PrepareMenus(menu);
 
 		/// <summary>Back pops the fragment back stack first, then finishes the activity.</summary>
 		public override void OnBackPressed()
@@ -87,10 +78,8 @@ namespace Android.Support.V4.App
 
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
-			if (m_fragments != null)
-				foreach (var fragment in m_fragments.Fragments.Where(f => f.HasOptionsMenu && !f.IsHidden))
-					if (fragment.OnOptionsItemSelected(item))
-						return true;
+			if (m_fragments?.SelectMenuItem(item) == true)
+				return true;
 			return base.OnOptionsItemSelected(item);
 		}
 
@@ -304,6 +293,26 @@ namespace Android.Support.V4.App
 		public bool IsDestroyed => Host?.IsDestroyed ?? true;
 
 		internal void ForEach(Action<Fragment> action) { foreach (var f in Fragments) action(f); }
+
+		/// <summary>As on Android, each shown fragment with an options menu adds its items, then its child fragments add theirs.</summary>
+		internal bool CreateMenus(IMenu menu, MenuInflater inflater)
+		{
+			var any = false;
+			foreach (var fragment in Fragments.Where(f => !f.IsHidden))
+			{
+				if (fragment.HasOptionsMenu)
+				{
+					fragment.OnCreateOptionsMenu(menu, inflater);
+					any = true;
+				}
+				any |= fragment.ChildrenOrNull?.CreateMenus(menu, inflater) ?? false;
+			}
+			return any;
+		}
+
+		internal void PrepareMenus(IMenu menu) => ForEach(f => { if (f.IsHidden) return; if (f.HasOptionsMenu) f.OnPrepareOptionsMenu(menu); f.ChildrenOrNull?.PrepareMenus(menu); });
+
+		internal bool SelectMenuItem(IMenuItem item) => Fragments.Any(f => !f.IsHidden && ((f.HasOptionsMenu && f.OnOptionsItemSelected(item)) || f.ChildrenOrNull?.SelectMenuItem(item) == true));
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
@@ -644,6 +653,14 @@ namespace Android.Support.V4.Widget
 
 		View Drawer => ChildCount > 1 ? GetChildAt(1) : null;
 
+		/// <summary>As on Android, the layout makes a closed drawer invisible.</summary>
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			base.OnLayout(changed, l, t, r, b);
+			if (Drawer != null)
+				Drawer.Visibility = m_open ? ViewStates.Visible : ViewStates.Invisible;
+		}
+
 		public void SetDrawerListener(IDrawerListener listener) { m_listeners.Clear(); if (listener != null) m_listeners.Add(listener); }
 		public void AddDrawerListener(IDrawerListener listener) => m_listeners.Add(listener);
 		public void RemoveDrawerListener(IDrawerListener listener) => m_listeners.Remove(listener);
@@ -667,6 +684,8 @@ namespace Android.Support.V4.Widget
 				return;
 			m_open = open;
 			var drawer = Drawer;
+			if (drawer != null)
+				drawer.Visibility = open ? ViewStates.Visible : ViewStates.Invisible;
 			foreach (var l in m_listeners.ToArray())
 			{
 				l.OnDrawerSlide(drawer, open ? 1f : 0f);
