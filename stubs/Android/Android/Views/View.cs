@@ -508,7 +508,11 @@ namespace Android.Views
 			if (child.LayoutParameters == null)
 				child.LayoutParameters = GenerateDefaultLayoutParams();
 			if (IsAttachedToWindow)
+			{
 				child.AttachTree();
+				// As Android's next layout pass (requestLayout): after the current message the group lays out its children.
+				Post(() => Layout(Left, Top, Right, Bottom));
+			}
 		}
 
 		protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -579,7 +583,7 @@ namespace Android.Views
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)
 		{
 			foreach (var child in m_children)
-				if (child.Width == 0 && child.Height == 0)
+				if (child.Width == 0 && child.Height == 0 && child.Visibility != ViewStates.Gone)
 					child.Layout(0, 0, r - l, b - t);
 		}
 
