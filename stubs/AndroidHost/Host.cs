@@ -25,7 +25,7 @@ namespace AndroidHost
 {
 	public sealed class Host
 	{
-		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item ID N, menu ID, back, kill, wait SECONDS, screen, quit";
+		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item [ID] N, scroll [ID], menu ID, back, kill, wait SECONDS, screen, quit";
 
 		int m_toastsSeen;
 		int m_intentsSeen;
@@ -140,7 +140,8 @@ namespace AndroidHost
 					case "longtap": Ui(() => Find(Name()).PerformLongClick()); break;
 					case "type": Ui(() => Type(Find(Arg(parts, 1)), parts.Length > 2 ? parts[2] : string.Empty)); break;
 					case "check": Ui(() => Check(Name())); break;
-					case "item": Ui(() => Item(Arg(parts, 1), int.Parse(Arg(parts, 2), CultureInfo.InvariantCulture))); break;
+					case "item": Ui(() => Item(List(parts.Length > 2 ? parts[1] : null), int.Parse(parts.Length > 2 ? parts[2] : Arg(parts, 1), CultureInfo.InvariantCulture))); break;
+					case "scroll": Ui(() => (List(parts.Length > 1 ? parts[1] : null) as AbsListView ?? throw new ArgumentException("not a scrolling list")).ScrollToEnd()); break;
 					case "menu": Ui(() => Menu(Name())); break;
 					default: throw new ArgumentException("unknown command '" + parts[0] + "' (" + Commands + ")");
 				}
@@ -381,17 +382,24 @@ namespace AndroidHost
 					}
 				}
 			}
-			var view = Find(name);
-			if (view.PerformClick())
-				return;
-			// A tap on a list row that does not handle clicks itself picks the row.
-			for (var row = view; row?.Parent != null; row = row.Parent)
-				if (row.Parent is AdapterView list)
+			Click(Find(name));
+		}
+
+		/// <summary>As a finger's tap: the innermost view that takes clicks gets it (the view or an ancestor); a list row
+		/// that takes none picks the list's item.</summary>
+		static void Click(View view)
+		{
+			for (var target = view; target != null; target = target.Parent)
+			{
+				if (target.PerformClick() || target.Clickable)
+					return;
+				if (target.Parent is AdapterView list)
 				{
-					var position = list.IndexOfChild(row);
-					list.PerformItemClick(row, position, list.GetItemIdAtPosition(position));
+					var position = list.IndexOfChild(target);
+					list.PerformItemClick(target, position, list.GetItemIdAtPosition(position));
 					return;
 				}
+			}
 		}
 
 		static void Check(string name)
@@ -402,17 +410,19 @@ namespace AndroidHost
 				throw new ArgumentException(name + " is not a check box or switch");
 		}
 
-		/// <summary>Picks row N of a list (item click) or of a spinner (selection).</summary>
-		static void Item(string name, int position)
+		/// <summary>A list or spinner by id name, else the first one on screen.</summary>
+		static AdapterView List(string name) => (name == null ? Roots().SelectMany(Shown).OfType<AdapterView>().FirstOrDefault() : Find(name) as AdapterView)
+			?? throw new ArgumentException((name ?? "the screen") + " is not a list or spinner");
+
+		/// <summary>Taps row N of a list (as a finger on the row) or picks it in a spinner (selection).</summary>
+		static void Item(AdapterView list, int position)
 		{
-			if (!(Find(name) is AdapterView list))
-				throw new ArgumentException(name + " is not a list or spinner");
 			if (position < 0 || position >= list.Count)
-				throw new ArgumentException(name + " has " + list.Count + " items");
+				throw new ArgumentException("the list has " + list.Count + " items");
 			if (list is AbsSpinner)
 				list.SetSelection(position);
 			else
-				list.PerformItemClick(list.GetChildAt(position), position, list.GetItemIdAtPosition(position));
+				Click(list.GetChildAt(position));
 		}
 
 		/// <summary>An options-menu item by id name or title ("home" is the action bar's up button).</summary>
