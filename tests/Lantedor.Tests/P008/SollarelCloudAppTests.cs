@@ -46,16 +46,6 @@ namespace Lantedor.Tests.P008
             m_host.Execute("tap LoginButton");
         }
 
-        /// <summary>Taps the entity browser's row that shows the text.</summary>
-        void TapRow(string text) => SollarelAppTests.OnUiThread(() =>
-        {
-            var views = new System.Collections.Generic.List<global::Android.Views.View> { m_host.CurrentActivity.FindViewById(Resource.Id.EntityBrowserRefresher) };
-            for (int i = 0; i < views.Count; i++)
-                if (views[i] is global::Android.Views.ViewGroup group)
-                    views.AddRange(Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt));
-            var row = views.OfType<global::Android.Widget.TextView>().First(t => t.Text == text).Parent;
-            return row.FindViewById(Resource.Id.EntityBrowserItemLayout).PerformClick();
-        });
 
         /// <summary>What the cloud stand-in holds for Alice: a GET with her STS token.</summary>
         string AliceInTheCloud(string path)
@@ -86,7 +76,7 @@ namespace Lantedor.Tests.P008
             SollarelAppTests.WaitFor(m_host, "[0] Lobby");
             m_host.Execute("menu Notifications");
             SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
-            TapRow("Lobby");
+            m_host.Execute("tap Lobby");
             SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
 
             m_host.Execute("check SwitchAlwaysEnabled");
@@ -148,9 +138,9 @@ namespace Lantedor.Tests.P008
             SignIn(P010.P010.Bruno, P010.P010.BrunoKey);
             SollarelAppTests.WaitFor(m_host, "[1] Keller home");
 
-            TapRow("Northwind Integration");
+            m_host.Execute("tap Northwind Integration");
             SollarelAppTests.WaitFor(m_host, "[1] Warehouse West");
-            TapRow("Keller home");
+            m_host.Execute("tap Keller home");
 
             SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
         }
@@ -176,7 +166,7 @@ namespace Lantedor.Tests.P008
             SignIn(P010.P010.Alice, P010.P010.AliceKey);
             SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
 
-            TapRow("Dock camera");
+            m_host.Execute("tap Dock camera");
 
             // Streaming: the tile's progress message is gone and its snapshot button enabled, at the first request.
             SollarelAppTests.WaitFor(m_host, "SnapshotButton ImageButton" + Environment.NewLine);
