@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using AndroidHost;
+using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
+using Lantedor.Sollarel.Android.Core;
+using Lantedor.Tests.P007;
+using Lantedor.Tests.P010;
+using Xunit;
+using static Lantedor.Tests.P007.PartStream;
+
+namespace Lantedor.Tests.P008
+{
+    /// <summary>The signed-in Sollarel app against the cloud stand-in (a new one per test) and a fake mobile server.</summary>
+    [Collection("AndroidHost")]
+    public class SollarelCloudAppTests : IDisposable
+    {
+        static readonly Guid Camera = P007.P007.CameraGuid;
+        readonly SollarelCloudFixture m_cloud = new SollarelCloudFixture();
+        Host m_host;
+
+        public SollarelCloudAppTests()
+        {
+            var server = m_cloud.MobileServer;
+            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-8</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            server.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(Camera, "Dock camera", false)}</entities></rsp>");
+        }
+
+        public void Dispose()
+        {
+            if (m_host != null)
+                SollarelAppTests.Stop(m_host);
+            m_cloud.Dispose();
+        }
+
+        void SignIn(string email, string key)
+        {
+            m_host = SollarelAppTests.StartSollarel(m_cloud.Url.ToString().TrimEnd('/'));
+            SollarelAppTests.WaitFor(m_host, "== Lantedor.Sollarel.Android.Core.LoginActivity");
+            m_host.Execute("tap Cancel");
+            m_host.Execute("type UsernameEditText " + email);
+            m_host.Execute("type MobileKeyEditText " + key);
+            m_host.Execute("tap LoginButton");
+        }
+
+
+        /// <summary>What the cloud stand-in holds for Alice: a GET with her STS token.</summary>
+        string AliceInTheCloud(string path)
+        {
+            using var http = new HttpClient { BaseAddress = m_cloud.Url };
+            var form = new Dictionary<string, string> { ["client_id"] = "YOUR_STS_CLIENT_ID", ["client_secret"] = "YOUR_STS_CLIENT_SECRET", ["grant_type"] = "mobilekey",
+                ["username"] = P010.P010.Alice, ["mobilekey"] = P010.P010.AliceKey };
+            var token = JsonDocument.Parse(http.PostAsync("connect/token", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result).RootElement.GetProperty("access_token").GetString();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return http.GetStringAsync(path).Result;
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SigningIn_RegistersTheDeviceForPush()
+        {
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+
+            await P007.P007.Until(() => AliceInTheCloud("api/v1/deviceregistration") != "[]");
+        }
+
+        [Fact]
+        public void ANotificationScheduleChange_IsSaved()
+        {
+            var lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201"); // a camera with a schedule in the cloud's data
+            m_cloud.MobileServer.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(lobby, "Lobby", false)}</entities></rsp>");
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby");
+            m_host.Execute("menu Notifications");
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
+            m_host.Execute("tap Lobby");
+            SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
+
+            m_host.Execute("check SwitchAlwaysEnabled");
+            m_host.Execute("tap SaveButton");
+            m_host.Execute("tap Yes");
+
+            SollarelAppTests.WaitFor(m_host, "SaveButton Button \"\" disabled");
+            Assert.Contains("\"AlwaysEnabled\":true", AliceInTheCloud($"api/v1/schedules/{lobby}/MotionOn"));
+        }
+
+        /// <summary>Opens a motion notification on the camera as a tap on it does: the login page with the notification's data.</summary>
+        void OpenNotification() => SollarelAppTests.OnUiThread(() =>
+        {
+            var data = new global::Android.OS.Bundle();
+            data.PutString("Title", "Motion");
+            data.PutString("Message", "Motion on Dock camera");
+            data.PutString("MobileAppAction", "playback");
+            data.PutString("MobileAppActionParameters", JsonSerializer.Serialize(new { AccountId = 1, CameraId = Camera, PlaybackSeekTimestampUtc = DateTime.UtcNow.AddMinutes(-10) }));
+            var intent = new global::Android.Content.Intent(m_host.CurrentActivity, typeof(LoginActivity));
+            intent.PutExtra("notification", data);
+            intent.AddFlags(global::Android.Content.ActivityFlags.SingleTop);
+            m_host.CurrentActivity.StartActivity(intent);
+            return 0;
+        });
+
+        /// <summary>Taps a button of the dialog that tells the camera could not be fetched (its Retry shows), once it shows.</summary>
+        void TapFetchFailure(string button)
+        {
+            for (int i = 0; i < 60 && m_host.Execute("longtap EntityLoadRetry").StartsWith("error:"); i++)
+                m_host.Execute("wait 0.5");
+            m_host.Execute("tap " + button);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ANotificationWhoseCameraCannotBeFetched_CancelReturnsToLive_RetryUsesTheAccountsConnection()
+        {
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+
+            // The mobile server has no entity/{guid} route: the camera can't be fetched.
+            OpenNotification();
+            SollarelAppTests.WaitFor(m_host, "dialog EntityFetcherDialog");
+            TapFetchFailure("EntityLoadCancel");
+            var live = SollarelAppTests.WaitFor(m_host, "MonitoringLayout LinearLayout");
+            Assert.DoesNotContain("EntityFetcherDialog", live);
+            Assert.DoesNotContain("PlaybackLayout", live);
+
+            OpenNotification();
+            SollarelAppTests.WaitFor(m_host, "dialog EntityFetcherDialog");
+            TapFetchFailure("EntityLoadRetry");
+            // The retry finds the camera in the account's list and plays it back on the account's connection.
+            SollarelAppTests.WaitFor(m_host, "PlaybackLayout LinearLayout");
+            await P007.P007.Until(() => m_cloud.MobileServer.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Length == 1);
+        }
+
+        [Fact]
+        public void ASite_ThenAnAccount_OpenWithTheirEntities()
+        {
+            SignIn(P010.P010.Bruno, P010.P010.BrunoKey);
+            SollarelAppTests.WaitFor(m_host, "[1] Keller home");
+
+            m_host.Execute("tap Northwind Integration");
+            SollarelAppTests.WaitFor(m_host, "[1] Warehouse West");
+            m_host.Execute("tap Keller home");
+
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+        }
+
+        [Fact]
+        public void ALiveTile_StartingWithBuffering_Streams()
+        {
+            var server = m_cloud.MobileServer;
+            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
+            {
+                c.Response.StatusCode = 302;
+                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
+                c.Response.Close();
+            };
+            server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
+            {
+                var stream = new PartStream();
+                // The mobile server's first player state is Buffering.
+                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Buffering); Str(w, ""); }));
+                stream.Video("mjpegframe", Frame(DateTime.UtcNow, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }));
+                stream.Serve(c, server.Stopping);
+            };
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+
+            m_host.Execute("tap Dock camera");
+
+            // Streaming: the tile's progress message is gone and its snapshot button enabled, at the first request.
+            SollarelAppTests.WaitFor(m_host, "SnapshotButton ImageButton" + Environment.NewLine);
+            Assert.Single(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg"));
+        }
+    }
+}
