@@ -106,7 +106,7 @@ namespace Lantedor.Server.Tests.P012
         public void RootAndAreaEntitiesAreFilteredPagedAndSearched()
         {
             XElement root = Api.Get("Root/Entities?count=20&start=0&filter=types:camera,door,area,", m_session).Xml.Element("entities");
-            Assert.Equal(new[] { "area" }, root.Elements().Select(e => e.Name.LocalName));
+            Assert.Equal(new[] { "area", "camera", "camera", "camera" }, root.Elements().Select(e => e.Name.LocalName));
 
             XElement page = Api.Get("Areas/" + ServerFixture.HeadOffice.ToString("N") + "/Entities?count=2&start=1&filter=types:camera,door,area,", m_session).Xml.Element("entities");
             Assert.Equal("4", page.Attribute("total").Value);
