@@ -190,7 +190,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOneStream_ShrinksBack_AndJumpBackSwitchesToPlayback()
+        public void AfterLoggingOnAgain_FullScreenOpensOneStream_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
         {
             var host = Live("Lobby");
             try
@@ -209,6 +209,8 @@ namespace Lantedor.Tests.PE2E
                 host.Execute("tap ShrinkButton");
                 m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                // The tile takes the full screen's stream back.
+                Assert.Equal(streams + 1, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
 
                 host.Execute("tap PlaybackJumpBack");
                 m_server.PlaybackTime(host);
