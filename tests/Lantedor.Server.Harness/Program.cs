@@ -8,6 +8,8 @@ using System.Threading;
 using System.Xml.Linq;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Sessions;
+using Lantedor.Mobile.Interop.SecurityCenter;
+using Lantedor.Mobile.Interop.Video;
 using Lantedor.Mobile.Server;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
@@ -67,14 +69,23 @@ namespace Lantedor.Server.Harness
             return 0;
         }
 
-        /// <summary>"camera NAME": what Security Center holds of the camera, its PTZ position and bookmarks (the tests read it).</summary>
+        /// <summary>
+        /// "camera NAME": what Security Center holds of the camera (the tests read it). The server has two SDK
+        /// connections, each with its own copy of the stand-in's data: PTZ goes through the video workflow's (whose
+        /// camera draws the frames; its connection is private, read here by reflection), bookmarks through the
+        /// server's Security Center bridge.
+        /// </summary>
         private static string Describe(ServerHost server, string name)
         {
             Camera camera = server.SecurityCenter.Engine.GetEntities(EntityType.Camera).OfType<Camera>().FirstOrDefault(c => c.Name == name);
             if (camera == null)
                 return "camera " + name + ": unknown";
+            object workflows = typeof(ServerHost).GetField("m_workflows", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            VideoWorkflow video = ((IEnumerable)workflows).OfType<VideoWorkflow>().Single();
+            var connection = (ISecurityCenterDirectoryConnection)typeof(VideoWorkflow).GetField("m_sdkConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video);
+            PtzPosition ptz = ((Camera)connection.SdkMaster.GetEntity(camera.Guid)).PtzPosition;
             return string.Format(CultureInfo.InvariantCulture, "camera {0}: pan {1} tilt {2} zoom {3}; bookmarks: {4}", name,
-                camera.PtzPosition.Pan, camera.PtzPosition.Tilt, camera.PtzPosition.Zoom, string.Join(", ", camera.Bookmarks.Select(b => b.Text)));
+                ptz.Pan, ptz.Tilt, ptz.Zoom, string.Join(", ", camera.Bookmarks.Select(b => b.Text)));
         }
 
         /// <summary>

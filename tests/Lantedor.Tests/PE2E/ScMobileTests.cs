@@ -35,7 +35,7 @@ namespace Lantedor.Tests.PE2E
         {
             m_server.WaitFor(host, "Head office");
             host.Execute("tap Head office");
-            m_server.WaitFor(host, camera);
+            m_server.WaitFor(host, "] Warehouse");
             host.Execute("tap " + camera);
             m_server.WaitFor(host, "CameraNameTextView TextView \"" + camera + "\"");
             m_server.WaitFor(host, "      AddBookmarkButton ImageButton\n");
