@@ -85,6 +85,25 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
+        public void LogOn_RequiringSecureCommunications_AsksTheUser_AndLogsOnWithoutSsl()
+        {
+            var host = Start();
+            try
+            {
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.LoginActivity");
+                host.Execute("menu Require secure communications");
+                LogOn(host);
+                m_server.WaitFor(host, "dialog AlertDialog \"Confirm the connection\"", 60);
+                host.Execute("tap Yes");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", m_server.WaitFor(host, "Head office"));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void EntityBrowser_OpensAnArea_AndSearchesTheServer()
         {
             var host = Start();
@@ -121,7 +140,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void Ptz_MovesTheCameraToAPreset_AndHome()
+        public void Ptz_MovesTheCameraToAPreset_AndHome_AndItsDigitalZoomReturnsToIt()
         {
             var host = Live("Parking PTZ");
             try
@@ -132,6 +151,12 @@ namespace Lantedor.Tests.PE2E
                 m_server.WaitForCamera("Parking PTZ", "pan 90 tilt -20 zoom 2");
                 host.Execute("item PtzPresetSpinner 0");
                 m_server.WaitForCamera("Parking PTZ", "pan 0 tilt 0 zoom 1");
+
+                // The digital zoom opened from PTZ mode is the PTZ screen's: Back returns there.
+                host.Execute("tap DigitalZoomButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("back"));
             }
             finally
             {
