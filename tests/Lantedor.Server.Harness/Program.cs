@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Sessions;
@@ -66,6 +65,7 @@ namespace Lantedor.Server.Harness
                         Console.WriteLine(Describe(server, line.Substring("camera ".Length).Trim()));
                 }
             }
+            File.Delete(file);
             return 0;
         }
 
