@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using Android.Graphics.Drawables;
 using Bitmap = Android.Graphics.Bitmap;
 using Android.OS;
@@ -22,15 +23,22 @@ namespace Lantedor.Tests.PE2E
     /// with the shipped configuration, each logon's session opened through the session store's OpenLicensed) under
     /// mono on free ports, started once for a test class and stopped after it.
     /// </summary>
-    public sealed class MobileServerProcess : IDisposable
+    public class MobileServerProcess : IDisposable
     {
         // tests/Lantedor.Tests/bin/CONFIG/net10.0/ -> the repository root and the build configuration.
         internal static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         internal static readonly string Configuration = new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "..")).Name;
         readonly Process m_server;
         readonly StringBuilder m_output = new StringBuilder();
+        readonly string m_configuration;
 
-        public MobileServerProcess()
+        public MobileServerProcess() : this(true)
+        {
+        }
+
+        /// <param name="licensed">false: 014's own start on a copy of the shipped configuration with the ports
+        /// changed, written beside it (its paths are relative to its folder); the licence check refuses every log-on.</param>
+        protected MobileServerProcess(bool licensed)
         {
             var listeners = Enumerable.Range(0, 6).Select(_ => new TcpListener(IPAddress.Loopback, 0)).ToList();
             listeners.ForEach(l => l.Start());
@@ -39,6 +47,18 @@ namespace Lantedor.Tests.PE2E
             Address = "127.0.0.1:" + ports[0];
             var harness = Path.Combine(Root, "tests", "Lantedor.Server.Harness", "bin", Configuration, "net48", "Lantedor.Server.Harness.exe");
             var arguments = $"\"{harness}\" --rest {ports[0]} --streaming {ports[1]} --blackberry-ota {ports[2]} --android-ota {ports[3]} --admin {ports[4]} --push {ports[5]}";
+            if (!licensed)
+            {
+                var bin = Path.Combine(Root, "014_LantedorMobileServer", "bin", Configuration, "net48");
+                var configuration = XDocument.Load(Path.Combine(bin, "Lantedor.Mobile.Server.config.xml"));
+                configuration.Root.Element("RestApiConfiguration").SetAttributeValue("Port", ports[0]);
+                configuration.Root.Element("HttpStreamingConfiguration").SetAttributeValue("Port", ports[1]);
+                foreach (var (folder, port) in new[] { ("BlackberryOta", ports[2]), ("AndroidOta", ports[3]), ("Monitor", ports[4]) })
+                    configuration.Root.Descendants(folder).Single().SetAttributeValue("Port", port);
+                m_configuration = Path.Combine(bin, "pe2e-" + ports[0] + ".config.xml");
+                configuration.Save(m_configuration);
+                arguments = $"\"{Path.Combine(bin, "Lantedor.Mobile.Server.exe")}\" \"{m_configuration}\"";
+            }
             var started = new ManualResetEventSlim();
             m_server = new Process { StartInfo = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true } };
             m_server.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); if (e.Data == null || e.Data.StartsWith("Mobile server started")) started.Set(); };
@@ -73,6 +93,8 @@ namespace Lantedor.Tests.PE2E
                     m_server.Kill(true);
             }
             m_server.Dispose();
+            if (m_configuration != null)
+                File.Delete(m_configuration);
         }
 
         /// <summary>Waits until the screen shows the text; fails with the screen and the server's output.</summary>
