@@ -25,7 +25,7 @@ namespace AndroidHost
 {
 	public sealed class Host
 	{
-		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item [ID] N, scroll [ID], menu ID, back, kill, wait SECONDS, screen, quit";
+		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item [ID] N, scroll [ID], touch ID X Y, swipe ID X1 Y1 X2 Y2, pinch ID SCALE, menu ID, back, kill, wait SECONDS, screen, quit";
 
 		int m_toastsSeen;
 		int m_intentsSeen;
@@ -143,6 +143,9 @@ namespace AndroidHost
 					case "item": Ui(() => Item(List(parts.Length > 2 ? parts[1] : null), int.Parse(parts.Length > 2 ? parts[2] : Arg(parts, 1), CultureInfo.InvariantCulture))); break;
 					case "scroll": Ui(() => (List(parts.Length > 1 ? parts[1] : null) as AbsListView ?? throw new ArgumentException("not a scrolling list")).ScrollToEnd()); break;
 					case "menu": Ui(() => Menu(Name())); break;
+					case "touch": Fingers(Arg(parts, 1), 0, t => new[] { Number(command, 2), Number(command, 3) }); break;
+					case "swipe": Fingers(Arg(parts, 1), 10, t => new[] { Between(Number(command, 2), Number(command, 4), t), Between(Number(command, 3), Number(command, 5), t) }); break;
+					case "pinch": Fingers(Arg(parts, 1), 10, t => Pinch(Number(command, 2), t)); break;
 					default: throw new ArgumentException("unknown command '" + parts[0] + "' (" + Commands + ")");
 				}
 				Settle();
@@ -437,6 +440,64 @@ namespace AndroidHost
 			if (!item.IsEnabled)
 				throw new ArgumentException("menu item '" + name + "' is disabled");
 			top.SelectMenuItem(item);
+		}
+
+		static float Number(string command, int index) => float.Parse(Arg(command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries), index), CultureInfo.InvariantCulture);
+
+		static float Between(float from, float to, float t) => from + (to - from) * t;
+
+		/// <summary>Two fingers on the view's middle line, centred, the wider apart 0.8 of its width: SCALE above 1
+		/// spreads them (zoom in), below 1 brings them together.</summary>
+		static float[] Pinch(float scale, float t)
+		{
+			var start = scale >= 1 ? 0.8f / scale : 0.8f;
+			var half = Between(start, start * scale, t) / 2;
+			return new[] { 0.5f - half, 0.5f, 0.5f + half, 0.5f };
+		}
+
+		/// <summary>Fingers on a view as a touch screen reports them: at(t) gives their positions (x, y pairs, fractions
+		/// of the view's width and height) from t = 0 to 1 in the steps given; the first finger goes down first and up
+		/// last, a second one goes down after it and up before it. The events, about 30 ms apart, go from the window
+		/// down to the view (its parents may intercept them).</summary>
+		void Fingers(string name, int steps, Func<float, float[]> at)
+		{
+			View view = null;
+			int left = 0, top = 0, width = 0, height = 0;
+			Ui(() =>
+			{
+				view = Find(name);
+				var location = new int[2];
+				view.GetLocationInWindow(location);
+				(left, top, width, height) = (location[0], location[1], view.Width, view.Height);
+			});
+			var down = Environment.TickCount64;
+			void Send(MotionEventActions action, float[] points)
+			{
+				var count = action == MotionEventActions.Down || action == MotionEventActions.Up ? 1 : points.Length / 2;
+				var x = Enumerable.Range(0, count).Select(i => left + points[2 * i] * width).ToArray();
+				var y = Enumerable.Range(0, count).Select(i => top + points[2 * i + 1] * height).ToArray();
+				var e = MotionEvent.Obtain(down, Environment.TickCount64, action, x, y);
+				e.Target = view;
+				Ui(() =>
+				{
+					var activity = ActivityStack.Top;
+					if (activity != null && activity.ContentView == view.RootView)
+						activity.DispatchTouchEvent(e);
+					else
+						view.RootView.DispatchTouchEvent(e);
+				});
+				Thread.Sleep(30);
+			}
+			var first = at(0);
+			Send(MotionEventActions.Down, first);
+			if (first.Length > 2)
+				Send(MotionEventActions.Pointer2Down, first);
+			for (int i = 1; i <= steps; i++)
+				Send(MotionEventActions.Move, at(i / (float)steps));
+			var last = at(1);
+			if (last.Length > 2)
+				Send(MotionEventActions.Pointer2Up, last);
+			Send(MotionEventActions.Up, last);
 		}
 
 		/// <summary>Back closes the newest cancelable dialog, else goes to the activity.</summary>

@@ -402,7 +402,9 @@ namespace Android.Graphics
 		RectF m_clip;
 
 		public Canvas() { }
-		public Canvas(Bitmap bitmap) { Width = bitmap.Width; Height = bitmap.Height; m_clip = new RectF(0, 0, Width, Height); }
+		public Canvas(Bitmap bitmap) : this(bitmap.Width, bitmap.Height) { }
+		/// <summary>A view's canvas when it is drawn (nothing is kept).</summary>
+		internal Canvas(int width, int height) { Width = width; Height = height; m_clip = new RectF(0, 0, Width, Height); }
 
 		public int Width { get; private set; }
 		public int Height { get; private set; }

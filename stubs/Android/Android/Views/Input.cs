@@ -26,7 +26,8 @@ namespace Android.Views
 		PointerIndexShift = 8,
 	}
 
-	/// <summary>A touch: the action and the positions of its pointers (x, y relative to the view it is given to).</summary>
+	/// <summary>A touch: the action and the positions of its pointers (x, y relative to the view it is given to; the
+	/// raw position is the first pointer's on the screen).</summary>
 	public sealed class MotionEvent : Java.Lang.Object
 	{
 		readonly float[] m_x;
@@ -39,7 +40,13 @@ namespace Android.Views
 			Action = action;
 			m_x = x;
 			m_y = y;
+			RawX = x[0];
+			RawY = y[0];
 		}
+
+		/// <summary>The view under the finger (set by the host, which has no real layout to hit-test): view groups hand
+		/// the touch down the way to it.</summary>
+		internal View Target;
 
 		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
 			=> new MotionEvent(downTime, eventTime, action, new[] { x }, new[] { y });
@@ -48,7 +55,7 @@ namespace Android.Views
 		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float[] x, float[] y)
 			=> new MotionEvent(downTime, eventTime, action, (float[])x.Clone(), (float[])y.Clone());
 
-		public static MotionEvent Obtain(MotionEvent other) => new MotionEvent(other.DownTime, other.EventTime, other.Action, (float[])other.m_x.Clone(), (float[])other.m_y.Clone());
+		public static MotionEvent Obtain(MotionEvent other) => new MotionEvent(other.DownTime, other.EventTime, other.Action, (float[])other.m_x.Clone(), (float[])other.m_y.Clone()) { RawX = other.RawX, RawY = other.RawY, Target = other.Target };
 
 		public long DownTime { get; }
 		public long EventTime { get; }
@@ -57,8 +64,8 @@ namespace Android.Views
 		public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> 8;
 		public int PointerCount => m_x.Length;
 
-		public float RawX => m_x[0];
-		public float RawY => m_y[0];
+		public float RawX { get; private set; }
+		public float RawY { get; private set; }
 
 		/// <summary>No batched history: each event carries one sample.</summary>
 		public int HistorySize => 0;

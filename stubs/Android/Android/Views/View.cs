@@ -1,6 +1,6 @@
 // Stand-in for android.view.View / ViewGroup (Mono.Android binding): a tree of plain objects with id, visibility,
 // enabled/selected state, layout parameters, size, click/long-click/touch/focus events, tags and drag-and-drop.
-// Nothing is drawn: a size is only set by Layout(); invalidation is a no-op; Post runs on the UI thread.
+// A size is only set by Layout(); an invalidated view runs its OnDraw on a canvas that keeps nothing; Post runs on the UI thread.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -252,9 +252,25 @@ namespace Android.Views
 		public View FindViewWithTag(Java.Lang.Object tag) => FindViewWithTagTraversal(tag?.ToString());
 		internal virtual View FindViewWithTagTraversal(string tag) => Tag?.ToString() == tag ? this : null;
 
-		public void Invalidate() { }
-		public void Invalidate(Rect dirty) { }
-		public void PostInvalidate() { }
+		bool m_drawPending;
+
+		/// <summary>As on Android, an invalidated view that is shown is drawn in the next frame (OnDraw, on a canvas of its
+		/// size that keeps nothing).</summary>
+		public void Invalidate()
+		{
+			if (m_drawPending)
+				return;
+			m_drawPending = true;
+			Post(() =>
+			{
+				m_drawPending = false;
+				if (IsShown && IsAttachedToWindow && Width > 0 && Height > 0)
+					Draw(new Canvas(Width, Height));
+			});
+		}
+
+		public void Invalidate(Rect dirty) => Invalidate();
+		public void PostInvalidate() => Invalidate();
 		public virtual void RequestLayout() { }
 		public void ForceLayout() { }
 		public void BringToFront() { }
@@ -563,7 +579,8 @@ namespace Android.Views
 		public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 		public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept) { }
 
-		/// <summary>Offers the touch to the group first (OnInterceptTouchEvent), then to the child under the point.</summary>
+		/// <summary>Offers the touch to the group first (OnInterceptTouchEvent), then to the child under the point (the
+		/// one on the way to the event's target view, when the host gives one).</summary>
 		public override bool DispatchTouchEvent(MotionEvent e)
 		{
 			if (!OnInterceptTouchEvent(e))
@@ -571,7 +588,7 @@ namespace Android.Views
 				for (int i = m_children.Count - 1; i >= 0; i--)
 				{
 					var child = m_children[i];
-					if (child.Visibility != ViewStates.Visible || (child.Width > 0 && (e.GetX() < child.Left || e.GetX() >= child.Right || e.GetY() < child.Top || e.GetY() >= child.Bottom)))
+					if (child.Visibility != ViewStates.Visible || (e.Target != null ? !Holds(child, e.Target) : child.Width > 0 && (e.GetX() < child.Left || e.GetX() >= child.Right || e.GetY() < child.Top || e.GetY() >= child.Bottom)))
 						continue;
 					if (child.DispatchTouchEvent(e.Offset(-child.Left, -child.Top)))
 						return true;
@@ -580,11 +597,23 @@ namespace Android.Views
 			return base.DispatchTouchEvent(e);
 		}
 
+		static bool Holds(View child, View target)
+		{
+			for (var v = target; v != null; v = v.Parent)
+				if (v == child)
+					return true;
+			return false;
+		}
+
+		/// <summary>A child not placed yet is measured and placed filling the group.</summary>
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)
 		{
 			foreach (var child in m_children)
 				if (child.Width == 0 && child.Height == 0 && child.Visibility != ViewStates.Gone)
+				{
+					child.Measure(MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly));
 					child.Layout(0, 0, r - l, b - t);
+				}
 		}
 
 		public class LayoutParams : Java.Lang.Object

@@ -119,9 +119,17 @@ namespace Android.Widget
 		public int ImageAlpha { get; set; } = 255;
 		public void SetAlpha(int alpha) => ImageAlpha = alpha;
 
-		public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
+		public virtual void SetImageBitmap(Bitmap bm) => Drawable = Bounded(bm == null ? null : new BitmapDrawable(bm));
 		public virtual void SetImageResource(int resId) => Drawable = new ResourceDrawable(resId);
-		public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+		public virtual void SetImageDrawable(Drawable drawable) => Drawable = Bounded(drawable);
+
+		/// <summary>As ImageView's configureBounds: a drawable with a size of its own is bounded to that size.</summary>
+		static Drawable Bounded(Drawable drawable)
+		{
+			if (drawable?.IntrinsicWidth > 0 && drawable.IntrinsicHeight > 0)
+				drawable.SetBounds(0, 0, drawable.IntrinsicWidth, drawable.IntrinsicHeight);
+			return drawable;
+		}
 		public void SetImageLevel(int level) => Drawable?.SetLevel(level);
 		public void SetColorFilter(Color color) { }
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
