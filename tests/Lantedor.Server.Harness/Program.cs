@@ -4,11 +4,14 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
 using Lantedor.Mobile.Common.Ccr;
 using Lantedor.Mobile.Common.Sessions;
+using Lantedor.Mobile.Interop.SecurityCenter;
+using Lantedor.Mobile.Interop.Video;
 using Lantedor.Mobile.Server;
+using Lantedor.Sdk;
+using Lantedor.Sdk.Entities;
 
 namespace Lantedor.Server.Harness
 {
@@ -18,7 +21,8 @@ namespace Lantedor.Server.Harness
     /// It starts 014's ServerHost with the shipped configuration (Lantedor.Mobile.Server.config.xml beside it), the
     /// ports given replacing the shipped ones (REST API 8100, streaming 8101, OTA 8102/8103, web admin 8104, push
     /// receiver 8190); the licence check stays and refuses as ever, and each logon's new session is opened by this
-    /// program's own call to the session store's internal OpenLicensed. It runs until "quit" or the end of its input.
+    /// program's own call to the session store's internal OpenLicensed. It runs until "quit" or the end of its input;
+    /// "camera NAME" prints what Security Center holds of a camera.
     /// </summary>
     public static class Program
     {
@@ -57,9 +61,31 @@ namespace Lantedor.Server.Harness
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
+                    if (line.StartsWith("camera "))
+                        Console.WriteLine(Describe(server, line.Substring("camera ".Length).Trim()));
                 }
             }
+            File.Delete(file);
             return 0;
+        }
+
+        /// <summary>
+        /// "camera NAME": what Security Center holds of the camera (the tests read it). The server has two SDK
+        /// connections, each with its own copy of the stand-in's data: PTZ goes through the video workflow's (whose
+        /// camera draws the frames; its connection is private, read here by reflection), bookmarks through the
+        /// server's Security Center bridge.
+        /// </summary>
+        private static string Describe(ServerHost server, string name)
+        {
+            Camera camera = server.SecurityCenter.Engine.GetEntities(EntityType.Camera).OfType<Camera>().FirstOrDefault(c => c.Name == name);
+            if (camera == null)
+                return "camera " + name + ": unknown";
+            object workflows = typeof(ServerHost).GetField("m_workflows", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            VideoWorkflow video = ((IEnumerable)workflows).OfType<VideoWorkflow>().Single();
+            var connection = (ISecurityCenterDirectoryConnection)typeof(VideoWorkflow).GetField("m_sdkConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video);
+            PtzPosition ptz = ((Camera)connection.SdkMaster.GetEntity(camera.Guid)).PtzPosition;
+            return string.Format(CultureInfo.InvariantCulture, "camera {0}: pan {1} tilt {2} zoom {3}; bookmarks: {4}", name,
+                ptz.Pan, ptz.Tilt, ptz.Zoom, string.Join(", ", camera.Bookmarks.Select(b => b.Text)));
         }
 
         /// <summary>
