@@ -59,9 +59,8 @@ namespace Lantedor.Tests.PE2E
         Host Live(string part, string assembly)
         {
             var host = SignIn(part, assembly);
-            m_server.WaitFor(host, "[0] Lobby");
-            // The row's clickable layout (first row): 008's list item holds the name beside it, so "tap Lobby" reaches no click.
-            host.Execute("tap EntityBrowserItemLayout");
+            m_server.WaitFor(host, "Lobby");
+            host.Execute("tap Lobby");
             m_server.WaitFor(host, "CameraNameTextView TextView \"Lobby\"");
             return host;
         }
