@@ -45,6 +45,8 @@ namespace AndroidHost
 		{
 			var host = new Host(Load(Path.GetFullPath(appAssemblyPath)));
 			AppResources.AppAssembly = host.AppAssembly;
+			// Late work of an app stopped before may have looked its resources up since.
+			AppResources.Reset();
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR")))
 			{
 				Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "android-data", AppManifest.PackageName));
