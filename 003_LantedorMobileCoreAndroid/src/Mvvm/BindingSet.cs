@@ -150,8 +150,8 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 					return;
 
 				// The bus carries every property change. Handlers only act on the one name they
-				// were registered for, and they compare by name only, not by sender.
-				if (sourceMemberExpression.Member.Name != x.PropertyName)
+				// were registered for, raised by their own source.
+				if (sourceMemberExpression.Member.Name != x.PropertyName || x.Sender != (object)m_source)
 					return;
 				//Get the source's new value.
 				var sourceNewValue = sourcePropertyInfo.GetValue(m_source);
@@ -378,7 +378,7 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 				if (sourcePropertyInfo == null)
 					return;
 
-				if (sourceMemberExpression.Member.Name != x.PropertyName)
+				if (sourceMemberExpression.Member.Name != x.PropertyName || x.Sender != (object)m_source)
 					return;
 
 				//Get the source's new value.
@@ -565,7 +565,7 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 				if (sourcePropertyInfo == null)
 					return;
 
-				if (sourceMemberExpression.Member.Name != x.PropertyName)
+				if (sourceMemberExpression.Member.Name != x.PropertyName || x.Sender != (object)m_source)
 					return;
 
 				//Get the source's new value.
@@ -632,7 +632,7 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 				// A change to either source property recomputes the target from the current values
 				// of both.
 				if (sourceMemberExpression1.Member.Name != x.PropertyName &&
-					sourceMemberExpression2.Member.Name != x.PropertyName)
+					sourceMemberExpression2.Member.Name != x.PropertyName || x.Sender != (object)m_source)
 				{
 					return;
 				}
