@@ -259,14 +259,14 @@ namespace Lantedor.ScMobile.Android.Core
 
 
         /// <summary>
-        /// The tile is registered in the object relay before the PTZ activity starts, so that
-        /// activity can fetch it by entity Guid.
+        /// The tile is registered in the object relay before the PTZ activity starts, keyed as
+        /// ObjectRelayHelper keys it, so that activity can fetch it.
         /// </summary>
         private void OnStartPtzMode(StartPtzModeEvent e)
         {
             // Register the tile into the object relay for transfer back to the first activity
             DependencyResolver.Container.Resolve<IObjectRelay>()
-                .Register(e.TileViewModel.Entity.Guid.ToString(), e.TileViewModel, 15);
+                .RegisterLiveCameraTileViewModel(e.TileViewModel as LiveCameraTileViewModel, 15);
 
             var state = new PtzModeState
             {

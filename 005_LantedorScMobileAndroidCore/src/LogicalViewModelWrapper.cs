@@ -143,7 +143,7 @@ namespace Lantedor.ScMobile.Android.Core
                 throw new Exception("Unhandled tile view model type");
             }
             // Save the tile view model in the object relay & pass the key to the full screen activity
-            DependencyResolver.Container.Resolve<IObjectRelay>().Register<EntityTileViewModel>(e.TileViewModel.Entity.Guid.ToString(), e.TileViewModel, 15);
+            DependencyResolver.Container.Resolve<IObjectRelay>().RegisterCameraTileViewModel(e.TileViewModel as CameraTileViewModel, 15);
             // The tile's connection id and video timestamp travel with the state so the
             // full-screen view can continue the same stream at the same point.
             var fullScreenState = new FullScreenState { Entity = e.TileViewModel.Entity, TileState = tileState , UtcTimestamp = e.VideoTimestamp , StartStream = true , IsPaused = isPaused };
@@ -193,6 +193,10 @@ namespace Lantedor.ScMobile.Android.Core
         /// <param name="e"></param>
         private void OnStartPtzMode(StartPtzModeEvent e)
         {
+            // A full screen tile's PTZ mode is FullScreenViewModelWrapper's to open.
+            if ((e.Sender as ITileViewModelWrapper)?.FullScreen == true)
+                return;
+
             // The cast gives null for a tile that is not a LiveCameraTileViewModel; PTZ is only
             // expected on live tiles.
             DependencyResolver.Container.Resolve<IObjectRelay>().RegisterLiveCameraTileViewModel(e.TileViewModel as LiveCameraTileViewModel, 15);
