@@ -144,6 +144,11 @@ namespace Lantedor.Sollarel.Android.Core
         /// <param name="e"></param>
         private void OnStartDigitalZoom(DigitalZoomOnEvent e)
         {
+            // The buses share one subscription table: a PTZ mode tile's zoom is PtzModeViewModelWrapper's
+            // to relay (its tile is built on that screen's bus, not on this one).
+            if (e.Sender is ILivePtzCameraTileViewModelWrapper)
+                return;
+
             // The tile is registered before the activity starts so the digital zoom view can pick
             // it up on creation.
             DependencyResolver.Container.Resolve<IObjectRelay>().RegisterCameraTileViewModel(e.TileViewModel, 15);
