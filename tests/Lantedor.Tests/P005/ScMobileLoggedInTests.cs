@@ -202,7 +202,7 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOnce_ShrinksBackWithItsStream_AndJumpBackSwitchesToPlayback()
+        public void AfterLoggingOnAgain_FullScreenOpensOnceWithTheTilesStream_ItsPtzModeReturnsWithIt_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
         {
             using var server = Server();
             var host = LiveTile(server);
@@ -219,12 +219,19 @@ namespace Lantedor.Tests.P005
                 var full = WaitFor(host, "    ShrinkButton ImageButton\n");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", full);
                 Assert.Contains("CameraNameTextView TextView \"Lobby\"", full);
-                Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
+                // The full screen takes the tile's stream.
+                host.Execute("wait 1");
+                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
+                // Its PTZ mode opens once, with the same stream, and returns to it.
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("tap StartPtzModeButton"));
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", host.Execute("tap StopPtzModeButton"));
+                host.Execute("wait 1");
+                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
                 host.Execute("tap ShrinkButton");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      PlaybackJumpBack SlidingButton\n"));
                 // The tile takes back the full screen's stream.
                 host.Execute("wait 1");
-                Assert.Equal(streams + 1, server.Seen("GET", $"streaming/{Camera}").Length);
+                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
 
                 host.Execute("tap PlaybackJumpBack");
                 Assert.Contains("PlaybackTimestamp TextView", WaitFor(host, "[0] Lobby | Playback"));
