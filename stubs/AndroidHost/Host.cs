@@ -139,7 +139,7 @@ namespace AndroidHost
 					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture))); break;
 					case "back": Ui(Back); break;
 					case "tap": Ui(() => Tap(Name())); break;
-					case "longtap": Ui(() => Find(Name()).PerformLongClick()); break;
+					case "longtap": Ui(() => LongClick(Find(Name()))); break;
 					case "type": Ui(() => Type(Find(Arg(parts, 1)), parts.Length > 2 ? parts[2] : string.Empty)); break;
 					case "check": Ui(() => Check(Name())); break;
 					case "item": Ui(() => Item(List(parts.Length > 2 ? parts[1] : null), int.Parse(parts.Length > 2 ? parts[2] : Arg(parts, 1), CultureInfo.InvariantCulture))); break;
@@ -402,6 +402,22 @@ namespace AndroidHost
 				{
 					var position = list.IndexOfChild(target);
 					list.PerformItemClick(target, position, list.GetItemIdAtPosition(position));
+					return;
+				}
+			}
+		}
+
+		/// <summary>As a finger's long press: the innermost view that takes long clicks gets it; a list row that takes
+		/// none long-presses the list's item.</summary>
+		static void LongClick(View view)
+		{
+			for (var target = view; target != null; target = target.Parent)
+			{
+				if (target.PerformLongClick() || target.LongClickable)
+					return;
+				if (target.Parent is AdapterView list)
+				{
+					list.PerformItemLongClick(list.IndexOfChild(target));
 					return;
 				}
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using AndroidHost;
 using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 using Lantedor.Tests.P007;
@@ -11,8 +10,8 @@ using static Lantedor.Tests.P007.PartStream;
 namespace Lantedor.Tests.P005
 {
     /// <summary>
-    /// The app logged on to the test's mobile server (P007's FakeMobileServer): entity browser, a camera in a live tile
-    /// and the screens it opens, saved layouts, log out.
+    /// The app logged on to the test's mobile server (P007's FakeMobileServer), for what the real server can't give:
+    /// a server with time zone queries (apiLevel 4). The other logged-on jobs are tested against the real server (PE2E).
     /// </summary>
     [Collection("AndroidHost")]
     public class ScMobileLoggedInTests
@@ -34,8 +33,6 @@ namespace Lantedor.Tests.P005
             server.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.AreaXml(P007.P007.AreaGuid, "Head office")}</entities></rsp>");
             server.Xml($"GET Areas/{P007.P007.AreaGuid}/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(Camera, "Lobby")}</entities></rsp>");
             server.Xml($"GET Cameras/{Camera}/Info", P007.P007.CameraInfoXml);
-            server.Xml($"POST Cameras/{Camera}/AddBookmark", "<rsp status=\"ok\"/>");
-            server.Xml($"POST Cameras/{Instance}/Playback/Pause", "<rsp status=\"ok\"/>");
             server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
             {
                 c.Response.StatusCode = 302;
@@ -113,61 +110,6 @@ namespace Lantedor.Tests.P005
         }
 
         [Fact]
-        public void LiveTile_AddsABookmark_AndOpensTheDigitalZoom()
-        {
-            using var server = Server();
-            var host = LiveTile(server);
-            try
-            {
-                var bookmark = host.Execute("tap AddBookmarkButton");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.AddBookmark", bookmark);
-                Assert.Contains("AddBookmarkTimeText TextView", bookmark);
-                host.Execute("type AddBookmarkInput Suspect");
-                host.Execute("tap AddBookmarkConfirmButton");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
-                Assert.Equal("Suspect", XElement.Parse(server.Seen("POST", $"Cameras/{Camera}/AddBookmark").Single().Body).Element("message").Value);
-
-                WaitFor(host, "      DigitalZoomButton ImageButton\n");
-                host.Execute("tap DigitalZoomButton");
-                var zoom = WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
-                Assert.Contains("ZoomFactor TextView \"1.0x\"", zoom);
-                host.Execute("back");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      AddBookmarkButton ImageButton\n"));
-            }
-            finally
-            {
-                host.Stop();
-            }
-        }
-
-        [Fact]
-        public void LiveTile_SeeksIntoPlayback_Pauses_AndGoesBackToLive()
-        {
-            using var server = Server();
-            var host = LiveTile(server);
-            try
-            {
-                WaitFor(host, "      PlaybackSeek ImageButton\n");
-                host.Execute("tap PlaybackSeek");
-                // This server gives no apiLevel, so the older seek screen opens at the last frame's time, in the frame's zone.
-                var seek = WaitFor(host, "== Lantedor.ScMobile.Android.Core.OldPlaybackSeek");
-                Assert.Contains("TextTzAbbreviation TextView \"(EST)\"", seek);
-                Assert.Contains("PlaybackTimestamp TextView", SeekToTheShownTime(host, server, seek));
-
-                host.Execute("tap PauseButton");
-                WaitFor(host, "      ResumeFromPauseButton ImageButton\n");
-                Assert.Single(server.Seen("POST", $"Cameras/{Instance}/Playback/Pause"));
-                host.Execute("tap GoToLiveButton");
-                WaitFor(host, "[0] Lobby | Live");
-                Assert.Null(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg").Last().Query["start"]);
-            }
-            finally
-            {
-                host.Stop();
-            }
-        }
-
-        [Fact]
         public void LiveTile_OnAServerWithTimeZoneQueries_SeeksFromTheNewerScreen_IntoThePlaybackTimeline()
         {
             using var server = Server();
@@ -194,102 +136,6 @@ namespace Lantedor.Tests.P005
                     Assert.Equal(localMidnight, server.Seen("GET", $"Cameras/{Camera}/{query}").Last().Query["startTime"]);
 
                 Assert.Contains("PlaybackTimeline Timeline", SeekToTheShownTime(host, server, seek));
-            }
-            finally
-            {
-                host.Stop();
-            }
-        }
-
-        [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOnceWithTheTilesStream_ItsPtzModeReturnsWithIt_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
-        {
-            using var server = Server();
-            var host = LiveTile(server);
-            try
-            {
-                // The logical view of the first log-on is gone: nothing of it may answer the tile's requests.
-                host.Execute("menu Log out");
-                host.Execute("tap Yes");
-                LogOn(host, server);
-                WaitFor(host, "      ExpandButton ImageButton\n");
-                var streams = server.Seen("GET", $"streaming/{Camera}").Length;
-
-                host.Execute("tap ExpandButton");
-                var full = WaitFor(host, "    ShrinkButton ImageButton\n");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", full);
-                Assert.Contains("CameraNameTextView TextView \"Lobby\"", full);
-                // The full screen takes the tile's stream.
-                host.Execute("wait 1");
-                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
-                // Its PTZ mode opens once, with the same stream, and returns to it.
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("tap StartPtzModeButton"));
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", host.Execute("tap StopPtzModeButton"));
-                host.Execute("wait 1");
-                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
-                host.Execute("tap ShrinkButton");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.MainActivity", WaitFor(host, "      PlaybackJumpBack SlidingButton\n"));
-                // The tile takes back the full screen's stream.
-                host.Execute("wait 1");
-                Assert.Equal(streams, server.Seen("GET", $"streaming/{Camera}").Length);
-
-                host.Execute("tap PlaybackJumpBack");
-                Assert.Contains("PlaybackTimestamp TextView", WaitFor(host, "[0] Lobby | Playback"));
-            }
-            finally
-            {
-                host.Stop();
-            }
-        }
-
-        [Fact]
-        public void SavedLayout_SaveClearOpenRenameDelete_PtzAndItsZoom_LogOut_RenameTheSavedConnection()
-        {
-            using var server = Server();
-            var host = LiveTile(server);
-            try
-            {
-                host.Execute("menu Save layout");
-                host.Execute("type SaveLayoutInput Desk");
-                host.Execute("tap SaveLayoutConfirmButton");
-                Assert.DoesNotContain("CameraNameTextView", host.Execute("menu Clear all tiles"));
-                host.Execute("back");
-                Assert.Contains("[0] Desk | 1 entity", host.Execute("tap SavedLayoutsBrowserButton"));
-                host.Execute("tap SavedLayoutsBrowserItemLayout");
-                WaitFor(host, "      StartPtzModeButton ImageButton\n");
-
-                var ptz = host.Execute("tap StartPtzModeButton");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", ptz);
-                Assert.Contains("PtzPresetSpinner Spinner items:12", ptz);
-                // The zoom opened from PTZ mode is the PTZ screen's: Back returns there.
-                WaitFor(host, "    DigitalZoomButton ImageButton\n");
-                host.Execute("tap DigitalZoomButton");
-                WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("back"));
-                host.Execute("back");
-                host.Execute("back");
-                Assert.Contains("[0] Desk | 1 entity | Rename | Delete", host.Execute("longtap SavedLayoutsBrowserItemLayout"));
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.Dialogs.RenameLayout", host.Execute("tap RenameButton"));
-                host.Execute("type RenameLayoutInput Front desk");
-                Assert.Contains("[0] Front desk | 1 entity", host.Execute("tap RenameLayoutConfirmButton"));
-                host.Execute("longtap SavedLayoutsBrowserItemLayout");
-                Assert.Contains("EmptyListTextView TextView \"No saved layout\"", host.Execute("tap DeleteButton"));
-
-                Assert.Contains("dialog AlertDialog \"Log out\"", host.Execute("menu Log out"));
-                Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Execute("tap Yes"));
-
-                // The server history: a long press on the saved connection renames it.
-                Assert.Contains("[0] " + server.Address, host.Execute("tap ExpandServerButton"));
-                ScMobileAppTests.OnUiThread(() =>
-                {
-                    var field = host.CurrentActivity.FindViewById(Lantedor.ScMobile.Android.Phone.Resource.Id.ServerEditText);
-                    ((global::Android.Widget.ListView)host.CurrentActivity.FindViewById(field.Id + 1)).PerformItemLongClick(0);
-                });
-                var rename = WaitFor(host, "== Lantedor.ScMobile.Android.Core.ConnectionRename");
-                Assert.Contains(server.Address, rename);
-                host.Execute("type FriendlyName Office");
-                host.Execute("tap ButtonOk");
-                Assert.Contains("[0] Office", host.Execute("tap ExpandServerButton"));
             }
             finally
             {

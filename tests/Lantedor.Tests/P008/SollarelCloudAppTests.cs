@@ -5,12 +5,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using AndroidHost;
-using Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video;
 using Lantedor.Sollarel.Android.Core;
 using Lantedor.Tests.P007;
 using Lantedor.Tests.P010;
 using Xunit;
-using static Lantedor.Tests.P007.PartStream;
 
 namespace Lantedor.Tests.P008
 {
@@ -143,34 +141,6 @@ namespace Lantedor.Tests.P008
             m_host.Execute("tap Keller home");
 
             SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
-        }
-
-        [Fact]
-        public void ALiveTile_StartingWithBuffering_Streams()
-        {
-            var server = m_cloud.MobileServer;
-            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
-            {
-                c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
-                c.Response.Close();
-            };
-            server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
-            {
-                var stream = new PartStream();
-                // The mobile server's first player state is Buffering.
-                stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.Buffering); Str(w, ""); }));
-                stream.Video("mjpegframe", Frame(DateTime.UtcNow, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }));
-                stream.Serve(c, server.Stopping);
-            };
-            SignIn(P010.P010.Alice, P010.P010.AliceKey);
-            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
-
-            m_host.Execute("tap Dock camera");
-
-            // Streaming: the tile's progress message is gone and its snapshot button enabled, at the first request.
-            SollarelAppTests.WaitFor(m_host, "SnapshotButton ImageButton" + Environment.NewLine);
-            Assert.Single(server.Seen("GET", $"Cameras/{Camera}/Stream/mjpeg"));
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void LogOn_OpensTheEntityBrowser_AndLogOut_EndsTheServerSession_KeepingTheServerInTheHistory()
+        public void LogOn_OpensTheEntityBrowser_AndLogOut_EndsTheServerSession_KeepingTheServerInTheHistory_WhereItIsRenamed()
         {
             var host = Start();
             try
@@ -77,6 +77,13 @@ namespace Lantedor.Tests.PE2E
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.LoginActivity", host.Execute("tap Yes"));
                 m_server.WaitForOutput("Session " + session + " closed");
                 Assert.Contains("[0] " + m_server.Address, host.Execute("tap ExpandServerButton"));
+                // A long press on the saved connection (its row, not the field) renames it.
+                host.Execute("type ServerEditText");
+                Assert.Contains(m_server.Address, host.Execute("longtap " + m_server.Address));
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.ConnectionRename");
+                host.Execute("type FriendlyName Office");
+                host.Execute("tap ButtonOk");
+                Assert.Contains("[0] Office", host.Execute("tap ExpandServerButton"));
             }
             finally
             {
@@ -215,27 +222,31 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
-        public void AfterLoggingOnAgain_FullScreenOpensOneStream_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
+        public void AfterLoggingOnAgain_FullScreenTakesTheTilesStream_ItsPtzModeReturnsWithIt_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
         {
-            var host = Live("Lobby");
+            var host = Live("Parking PTZ");
             try
             {
                 // The logical view of the first log-on is gone: nothing of it may open streams of its own.
                 host.Execute("menu Log out");
                 host.Execute("tap Yes");
                 LogOn(host);
-                ShowLive(host, "Lobby");
+                ShowLive(host, "Parking PTZ");
                 var streams = Regex.Matches(m_server.Output, "VideoStreamer created").Count;
 
                 host.Execute("tap ExpandButton");
-                Assert.Contains("CameraNameTextView TextView \"Lobby\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity"));
+                Assert.Contains("CameraNameTextView TextView \"Parking PTZ\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity"));
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
-                Assert.Equal(streams + 1, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
+                // The full screen takes the tile's stream; its PTZ mode opens once with it and returns with it.
+                Assert.Equal(streams, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
+                m_server.WaitFor(host, "StartPtzModeButton ImageButton\n");
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("tap StartPtzModeButton"));
+                Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", host.Execute("tap StopPtzModeButton"));
                 host.Execute("tap ShrinkButton");
                 m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
                 // The tile takes the full screen's stream back.
-                Assert.Equal(streams + 1, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
+                Assert.Equal(streams, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
 
                 host.Execute("tap PlaybackJumpBack");
                 m_server.PlaybackTime(host);

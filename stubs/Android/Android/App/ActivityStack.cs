@@ -111,6 +111,8 @@ namespace Android.App
 
 			var activity = (Activity)Activator.CreateInstance(type, true);
 			activity.Intent = intent;
+			// Its title is its label until it sets one.
+			activity.Title = Android.Content.Res.AppResources.ResolveText(type.GetCustomAttribute<ActivityAttribute>()?.Label);
 			activity.RequestCode = requestCode;
 			activity.Caller = requestCode >= 0 ? caller : null;
 			lock (s_stack)
