@@ -186,28 +186,9 @@ namespace Lantedor.Tests.P008
     [Collection("AndroidHost")]
     public class SollarelSignedInTests : IDisposable
     {
-        readonly Process m_cloud;
-        readonly string m_locator;
+        readonly P010.SollarelCloudFixture m_cloud = new P010.SollarelCloudFixture();
 
-        public SollarelSignedInTests()
-        {
-            var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
-            var configuration = new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "..")).Name;
-            var cloud = Path.Combine(root, "stubs", "SollarelCloud", "bin", configuration, "net10.0", "SollarelCloud.dll");
-            m_cloud = Process.Start(new ProcessStartInfo("dotnet", "\"" + cloud + "\" --port 0") { RedirectStandardOutput = true, UseShellExecute = false });
-            string line;
-            while ((line = m_cloud.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening on "))
-            {
-            }
-            Assert.NotNull(line);
-            m_locator = line.Substring("Listening on ".Length).TrimEnd('/');
-        }
-
-        public void Dispose()
-        {
-            m_cloud.Kill();
-            m_cloud.Dispose();
-        }
+        public void Dispose() => m_cloud.Dispose();
 
         static string Intent(Host host, Type activity, IntentParameterType type, string value)
         {
@@ -224,7 +205,7 @@ namespace Lantedor.Tests.P008
         [Fact]
         public void SignIn_OpensTheMainScreen_AndEveryScreenOpensWithItsLayout()
         {
-            var host = SollarelAppTests.StartSollarel(m_locator);
+            var host = SollarelAppTests.StartSollarel(m_cloud.Url.ToString().TrimEnd('/'));
             try
             {
                 SollarelAppTests.WaitFor(host, "== Lantedor.Sollarel.Android.Core.LoginActivity");

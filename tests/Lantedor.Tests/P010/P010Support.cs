@@ -32,17 +32,25 @@ namespace Lantedor.Tests.P010
     public sealed class SollarelCloudFixture : IDisposable
     {
         private readonly Process m_process;
-        public readonly FakeMobileServer MobileServer = new FakeMobileServer();
+        public readonly FakeMobileServer MobileServer;
         public Uri Url { get; }
 
         public SollarelCloudFixture()
+            : this(null)
         {
+        }
+
+        /// <param name="mobileServerPort">The mobile server that the data names (null: a fake one of the fixture's).</param>
+        internal SollarelCloudFixture(string mobileServerPort)
+        {
+            if (mobileServerPort == null)
+                MobileServer = new FakeMobileServer();
             var root = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs", "SollarelCloud")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             var cloud = Path.Combine(root, "stubs", "SollarelCloud");
             var data = Path.GetTempFileName();
-            File.WriteAllText(data, File.ReadAllText(Path.Combine(cloud, "data", "cloud.json")).Replace("\"port\": 8100", $"\"port\": {MobileServer.Port}"));
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(cloud, "data", "cloud.json")).Replace("\"port\": 8100", $"\"port\": {mobileServerPort ?? MobileServer.Port.ToString()}"));
             var dll = Directory.GetFiles(Path.Combine(cloud, "bin"), "SollarelCloud.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
             foreach (var arg in new[] { dll, "--port", "0", "--data", data })
@@ -61,7 +69,7 @@ namespace Lantedor.Tests.P010
         {
             m_process.Kill();
             m_process.Dispose();
-            MobileServer.Dispose();
+            MobileServer?.Dispose();
         }
     }
 

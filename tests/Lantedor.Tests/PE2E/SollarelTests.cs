@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using AndroidHost;
 using Xunit;
@@ -15,36 +14,22 @@ namespace Lantedor.Tests.PE2E
     public class SollarelTests : IClassFixture<MobileServerProcess>, IDisposable
     {
         readonly MobileServerProcess m_server;
-        readonly Process m_cloud;
-        readonly string m_locator;
+        readonly P010.SollarelCloudFixture m_cloud;
 
         public SollarelTests(MobileServerProcess server)
         {
             m_server = server;
-            var bin = Path.Combine(MobileServerProcess.Root, "stubs", "SollarelCloud", "bin", MobileServerProcess.Configuration, "net10.0");
-            var data = Path.Combine(Path.GetTempPath(), "pe2e-cloud-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(data, File.ReadAllText(Path.Combine(bin, "data", "cloud.json")).Replace("\"port\": 8100", "\"port\": " + server.Address.Split(':')[1]));
-            m_cloud = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "SollarelCloud.dll")}\" --port 0 --data \"{data}\"") { RedirectStandardOutput = true, UseShellExecute = false });
-            string line;
-            while ((line = m_cloud.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening on "))
-            {
-            }
-            Assert.NotNull(line);
-            m_locator = line.Substring("Listening on ".Length).TrimEnd('/');
+            m_cloud = new P010.SollarelCloudFixture(server.Address.Split(':')[1]);
         }
 
-        public void Dispose()
-        {
-            m_cloud.Kill();
-            m_cloud.Dispose();
-        }
+        public void Dispose() => m_cloud.Dispose();
 
         /// <summary>Starts the brand's app and signs alice in: her account's Security Center is the mobile server.</summary>
         Host SignIn(string part, string assembly)
         {
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "pe2e-" + Guid.NewGuid().ToString("N")));
             Environment.SetEnvironmentVariable("ANDROID_APP_DIR", Path.Combine(MobileServerProcess.Root, part, "bin", MobileServerProcess.Configuration, "net10.0"));
-            Environment.SetEnvironmentVariable("ANDROID_HOST_MAP", "locator.vendor.example=" + m_locator + ";locatorservice.example=" + m_locator);
+            Environment.SetEnvironmentVariable("ANDROID_HOST_MAP", "locator.vendor.example=" + m_cloud.Url.ToString().TrimEnd('/') + ";locatorservice.example=" + m_cloud.Url.ToString().TrimEnd('/'));
             var host = Host.Start(Path.Combine(AppContext.BaseDirectory, assembly + ".dll"));
             var login = m_server.WaitFor(host, "== Lantedor.Sollarel.Android.Core.LoginActivity");
             if (login.Contains("new Sollarel app"))
