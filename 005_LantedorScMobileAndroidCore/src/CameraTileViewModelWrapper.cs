@@ -926,7 +926,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// <summary>
         /// Save snapshot of the last frame received if it exists
         /// </summary>
-        protected void OnSaveSnapshotCommand()
+        protected internal void OnSaveSnapshotCommand()
         {
             // A toast is always shown from the finally block. A specific message (video
             // unavailable, or storage access denied) wins over the generic success or failure

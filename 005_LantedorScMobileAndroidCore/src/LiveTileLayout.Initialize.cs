@@ -16,6 +16,8 @@ namespace Lantedor.ScMobile.Android.Core
         {
             m_doubleClickSpan = TimeSpan.FromMilliseconds(DoubleClickDelayMs);
             m_controlsDisplayTimer = new Timer(ControlsTimerInterval);
+            // Armed by OnSizeChanged only: the tile's size reaches the view model once a resize settles.
+            m_timerChangeResOnViewResize = new System.Threading.Timer(OnResizedTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
             // The progress message shows in every state but streaming and error; the spinner only
             // while the stream is being set up.

@@ -49,9 +49,15 @@ namespace Lantedor.ScMobile.Android.Core
         /// </summary>
         private MessageBusHandler<DigitalZoomOnEvent> m_handlerDigitalZoomOn;
 
+        /// <summary>
+        /// Handler for saving a live tile's snapshot.
+        /// </summary>
+        private MessageBusHandler<SaveSnapshotEvent> m_handlerSaveSnapshot;
+
         private readonly SubscriptionToken m_tokenFullScreenTile;
         private readonly SubscriptionToken m_tokenStartPtzMode;
         private readonly SubscriptionToken m_tokenDigitalZoomOn;
+        private readonly SubscriptionToken m_tokenSaveSnapshot;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LogicalViewModelWrapper"/> class.
@@ -74,6 +80,9 @@ namespace Lantedor.ScMobile.Android.Core
 
             m_handlerDigitalZoomOn = new MessageBusHandler<DigitalZoomOnEvent>(OnStartDigitalZoom);
             m_tokenDigitalZoomOn = RequestsBus.Subscribe(m_handlerDigitalZoomOn);
+
+            m_handlerSaveSnapshot = new MessageBusHandler<SaveSnapshotEvent>(OnSaveSnapshot);
+            m_tokenSaveSnapshot = RequestsBus.Subscribe(m_handlerSaveSnapshot);
         }
 
         /// <summary>
@@ -88,6 +97,7 @@ namespace Lantedor.ScMobile.Android.Core
                 m_tokenFullScreenTile.Dispose();
                 m_tokenStartPtzMode.Dispose();
                 m_tokenDigitalZoomOn.Dispose();
+                m_tokenSaveSnapshot.Dispose();
             }
         }
 
@@ -210,6 +220,15 @@ namespace Lantedor.ScMobile.Android.Core
             // does not go through OnActivityResult.
             NavigationProvider.NavigateToActivity(commonViewProvider.PtzModeActivityType, intentArgs, false);
             MonitoringViewModel.OnStop();
+        }
+
+        /// <summary>
+        /// When a live tile asks for a snapshot, its last frame is saved as the other tiles save
+        /// theirs, with the same message.
+        /// </summary>
+        private void OnSaveSnapshot(SaveSnapshotEvent e)
+        {
+            (e.Sender as CameraTileViewModelWrapper)?.OnSaveSnapshotCommand();
         }
 
         /// <summary>

@@ -18,6 +18,8 @@ namespace Lantedor.ScMobile.Android.Core
             ScMobileTracker = Lantedor.Mobile.Core.IoC.DependencyResolver.Container.Resolve<Lantedor.ScMobile.Core.Tracking.IScMobileTracker>();
             m_doubleClickSpan = TimeSpan.FromMilliseconds(PlaybackDoubleClickDelayMs);
             m_controlsDisplayTimer = new System.Timers.Timer(PlaybackControlsTimerInterval);
+            // Armed by OnSizeChanged only: the tile's size reaches the view model once a resize settles.
+            m_timerChangeResOnViewResize = new System.Threading.Timer(OnResizedTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             m_videoSequenceSkippedMessage = context.Resources.GetString(Resource.String.MessageMissingRecordingSkippedToClosest);
 
             m_progressLayoutVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Buffering,
