@@ -198,6 +198,11 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnSwitchToLive(SwitchToLiveEvent e)
         {
+            // The buses share one subscription table: only this screen's tile switches or is cleared
+            // here, not the tile of the screen below as it follows this screen's result.
+            if ((e.Sender as ITileViewModelWrapper)?.DigitalZoom != true)
+                return;
+
             // The snapshot is taken from the outgoing tile, so the zoom matrix, magnification and
             // translation carry over to the new live tile.
             var state = BuildCurrentState();
@@ -217,6 +222,9 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnSwitchToPlayback(SwitchToPlaybackEvent e)
         {
+            if ((e.Sender as ITileViewModelWrapper)?.DigitalZoom != true)
+                return;
+
             // The current zoom parameters are captured before the playback tile replaces the
             // current one.
             var state = BuildCurrentState();
@@ -235,6 +243,9 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnUnselectedEntity(EntityUnselectedEvent ev)
         {
+            if ((ev.Sender as ITileViewModelWrapper)?.DigitalZoom != true)
+                return;
+
             // Send the result to the caller
             var state = BuildCurrentState();
             // TileState.None tells the caller that no tile is left in this view.

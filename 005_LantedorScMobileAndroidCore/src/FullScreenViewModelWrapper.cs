@@ -210,6 +210,10 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnSwitchToLive(SwitchToLiveEvent e)
         {
+            // The buses share one subscription table: only this screen's tile switches here.
+            if ((e.Sender as ITileViewModelWrapper)?.FullScreen != true)
+                return;
+
             var cameraSelectionProperties = new CameraSelectionProperties(
                 TileViewModel.TileViewModel.Entity, true, new DateTimeInformation(DateTime.MinValue), false);
             var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus);
@@ -222,6 +226,9 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnSwitchToPlayback(SwitchToPlaybackEvent e)
         {
+            if ((e.Sender as ITileViewModelWrapper)?.FullScreen != true)
+                return;
+
             var cameraSelectionProperties = new CameraSelectionProperties(
                 TileViewModel.TileViewModel.Entity, false, new DateTimeInformation(e.UtcPlaybackTimestamp), false);
             var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus);
@@ -232,6 +239,11 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnUnselectedEntity(EntityUnselectedEvent ev)
         {
+            // The buses share one subscription table: only this screen's tile is cleared here, not
+            // the main screen's tile as it follows this screen's result.
+            if ((ev.Sender as ITileViewModelWrapper)?.FullScreen != true)
+                return;
+
             var tileViewModel = TileViewModel;
             Logger.TraceDebug("Fullscreen OnUnselectedEntity. camera= {0}", TileViewModel.TileViewModel.Entity.Guid);
 

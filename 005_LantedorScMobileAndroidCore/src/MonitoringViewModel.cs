@@ -175,11 +175,19 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnSwitchToLive(SwitchToLiveEvent e)
         {
+            // The buses share one subscription table: a full screen or digital zoom tile's switch is
+            // that screen's; this screen follows it on that screen's result.
+            if (e.Sender is ITileViewModelWrapper tile && (tile.FullScreen || tile.DigitalZoom))
+                return;
+
             SwitchToLiveCommand(e, true);
         }
 
         private void OnSwitchToPlayback(SwitchToPlaybackEvent e)
         {
+            if (e.Sender is ITileViewModelWrapper tile && (tile.FullScreen || tile.DigitalZoom))
+                return;
+
             var vm = new PlaybackMonitoringViewModel(NavigationProvider, EntitySelector);
             // Playback state is restored only if the last replaced model was a playback model.
             // Otherwise the cast gives null.
