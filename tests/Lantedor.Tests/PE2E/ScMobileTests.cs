@@ -258,6 +258,95 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
+        public void LiveTile_AndPlaybackTile_SaveASnapshotOfTheirLastFrame()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                var snapshots = Path.Combine(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR"), "sdcard", "DCIM", "SecurityCenterMobile");
+                // A tile's size reaches its view model once its resize settles (a quarter of a second).
+                host.Execute("wait 1");
+                Assert.Contains("toast: Snapshot saved: /DCIM/SecurityCenterMobile/", host.Execute("tap SnapshotButton"));
+                Assert.Single(Directory.GetFiles(snapshots, "Lobby (*).jpg"));
+
+                host.Execute("tap PlaybackJumpBack");
+                m_server.PlaybackTime(host);
+                host.Execute("wait 1");
+                Assert.Contains("toast: Snapshot saved: /DCIM/SecurityCenterMobile/", host.Execute("tap SnapshotButton"));
+                Assert.Equal(2, Directory.GetFiles(snapshots, "Lobby (*).jpg").Length);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        int StreamsCreated() => Regex.Matches(m_server.Output, "VideoStreamer created").Count;
+
+        [Fact]
+        public void FullScreen_JumpsBack_GoesToLive_AndShrinks_WithoutAStreamOfTheMainScreen()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("tap ExpandButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity");
+                var streams = StreamsCreated();
+                host.Execute("tap PlaybackJumpBack");
+                m_server.PlaybackTime(host);
+                host.Execute("tap GoToLiveButton");
+                m_server.WaitFor(host, " PlaybackSeek ImageButton\n");
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                host.Execute("tap ShrinkButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
+                MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                // One playback stream and one live stream, the full screen's; the main screen takes the live one back.
+                Assert.Equal(streams + 2, StreamsCreated());
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void FullScreen_ClearingTheTile_ReturnsToTheMainScreenWithoutIt()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("tap ExpandButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity");
+                host.Execute("tap ClearTileButton");
+                Assert.DoesNotContain("CameraNameTextView", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity"));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void DigitalZoom_JumpsBack_WithoutAStreamOfTheMainScreen()
+        {
+            var host = Live("Lobby");
+            try
+            {
+                host.Execute("tap DigitalZoomButton");
+                m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.DigitalZoomActivity");
+                var streams = StreamsCreated();
+                host.Execute("tap PlaybackJumpBack");
+                m_server.PlaybackTime(host);
+                host.Execute("wait 1");
+                Assert.Equal(streams + 1, StreamsCreated());
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void SavedLayout_SavedCleared_ReopensItsCamera_IsRenamed_AndDeleted()
         {
             var host = Live("Lobby");
