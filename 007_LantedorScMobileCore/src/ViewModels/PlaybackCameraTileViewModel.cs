@@ -614,7 +614,10 @@ namespace Lantedor.ScMobile.Core.ViewModels
         public override void SetNextState(CameraTileStateType state)
         {
             // State objects are created lazily and cached in m_states, so each state type is built
-            // once per tile and reused on later transitions.
+            // once per tile and reused on later transitions. The chosen state is captured inside the
+            // lock and assigned after it is released, so whatever CameraTileState's setter triggers
+            // runs outside m_lock (as in live mode).
+            CameraTileStateBase newState = null;
             lock (m_lock)
             {
                 Logger.TraceDebug("PlaybackCameraTileViewModel - Set Next state , Entity: {0} ", Entity == null ? "null Entity" : Entity.Guid.ToString());
@@ -633,7 +636,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateNone();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.Contacting:
@@ -642,7 +645,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateContacting();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.Starting:
@@ -651,7 +654,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateStarting();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.Streaming:
@@ -660,7 +663,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateStreaming();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.ConnectedWaiting:
@@ -669,7 +672,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateConnectedWaiting();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.CameraBlocked:
@@ -678,7 +681,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateCameraBlocked();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.Stopped:
@@ -687,7 +690,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateStopped();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.NoVideo:
@@ -696,7 +699,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateNoVideo();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.EndReached:
@@ -705,7 +708,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateEndReached();
                         }
 
-                        CameraTileState = m_states[state];
+                        newState = m_states[state];
                         break;
 
                     case CameraTileStateType.Buffering:
@@ -714,11 +717,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                             m_states[state] = new CameraTileStateBuffering();
                         }
 
-                        // A cached buffering state keeps its old progress, so it is reset to 0 on
-                        // every re-entry and listeners are told progress starts again.
-                        CameraTileState = m_states[state];
-                        ((CameraTileStateBuffering)CameraTileState).Progress = 0;
-                        RaiseBufferingProgress(0);
+                        newState = m_states[state];
                         break;
 
                     default:
@@ -726,6 +725,15 @@ namespace Lantedor.ScMobile.Core.ViewModels
                         // playback and throw while m_lock is still held.
                         throw new InvalidOperationException("Invalid CameraTile state for playback mode");
                 }
+            }
+
+            CameraTileState = newState;
+            if (newState is CameraTileStateBuffering buffering)
+            {
+                // A cached buffering state keeps its old progress, so it is reset to 0 on
+                // every re-entry and listeners are told progress starts again.
+                buffering.Progress = 0;
+                RaiseBufferingProgress(0);
             }
         }
 
