@@ -318,7 +318,12 @@ namespace Android.Views
 		protected virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 		protected virtual void OnFinishInflate() { }
 		internal void FinishInflate() => OnFinishInflate();
-		internal void AttachedToWindow() => OnAttachedToWindow();
+		/// <summary>As Android's dispatchAttachedToWindow: OnAttachedToWindow, then OnVisibilityChanged with the view's own visibility.</summary>
+		internal void AttachedToWindow()
+		{
+			OnAttachedToWindow();
+			OnVisibilityChanged(this, Visibility);
+		}
 
 		public void GetLocationOnScreen(int[] location) => GetLocationInWindow(location);
 
