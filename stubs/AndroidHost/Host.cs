@@ -139,7 +139,7 @@ namespace AndroidHost
 					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture))); break;
 					case "back": Ui(Back); break;
 					case "tap": Ui(() => Tap(Name())); break;
-					case "longtap": Ui(() => LongClick(Find(Name()))); break;
+					case "longtap": Ui(() => Click(Find(Name()), true)); break;
 					case "type": Ui(() => Type(Find(Arg(parts, 1)), parts.Length > 2 ? parts[2] : string.Empty)); break;
 					case "check": Ui(() => Check(Name())); break;
 					case "item": Ui(() => Item(List(parts.Length > 2 ? parts[1] : null), int.Parse(parts.Length > 2 ? parts[2] : Arg(parts, 1), CultureInfo.InvariantCulture))); break;
@@ -390,34 +390,21 @@ namespace AndroidHost
 			Click(Find(name));
 		}
 
-		/// <summary>As a finger's tap: the innermost view that takes clicks gets it (the view or an ancestor); a list row
-		/// that takes none picks the list's item.</summary>
-		static void Click(View view)
+		/// <summary>As a finger's tap (or long press): the innermost view that takes clicks (long clicks) gets it, the view
+		/// or an ancestor; a list row that takes none picks (long-presses) the list's item.</summary>
+		static void Click(View view, bool longPress = false)
 		{
 			for (var target = view; target != null; target = target.Parent)
 			{
-				if (target.PerformClick() || target.Clickable)
+				if (longPress ? target.PerformLongClick() || target.LongClickable : target.PerformClick() || target.Clickable)
 					return;
 				if (target.Parent is AdapterView list)
 				{
 					var position = list.IndexOfChild(target);
-					list.PerformItemClick(target, position, list.GetItemIdAtPosition(position));
-					return;
-				}
-			}
-		}
-
-		/// <summary>As a finger's long press: the innermost view that takes long clicks gets it; a list row that takes
-		/// none long-presses the list's item.</summary>
-		static void LongClick(View view)
-		{
-			for (var target = view; target != null; target = target.Parent)
-			{
-				if (target.PerformLongClick() || target.LongClickable)
-					return;
-				if (target.Parent is AdapterView list)
-				{
-					list.PerformItemLongClick(list.IndexOfChild(target));
+					if (longPress)
+						list.PerformItemLongClick(position);
+					else
+						list.PerformItemClick(target, position, list.GetItemIdAtPosition(position));
 					return;
 				}
 			}

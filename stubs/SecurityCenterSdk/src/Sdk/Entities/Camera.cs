@@ -247,7 +247,7 @@ namespace Lantedor.Sdk.Entities
                         MoveTo(m_pan, m_tilt, m_zoom * 2);
                         break;
                     case PtzCommandType.Center:
-                        // Arguments as made by PtzCoordinatesManagerHelpers.ConvertPtzArgument.
+                        // Arguments as the mobile server packs them (PtzCoordinatesManagerHelpers.ReadPtzArgument).
                         double x, y, zoomFactor;
                         PtzCoordinatesManagerHelpers.ReadPtzArgument(arg1, arg2, out x, out y, out zoomFactor);
                         MoveTo(m_pan + (x - 0.5) * m_ptzInfo.HorizontalFieldOfView / m_zoom,

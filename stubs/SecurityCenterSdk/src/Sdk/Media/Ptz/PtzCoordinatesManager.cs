@@ -49,8 +49,8 @@ namespace Lantedor.Sdk.Media.Ptz
 
         /// <summary>
         /// Runs a PTZ command. StartPanTilt: pan and tilt speeds (-100..100); StartZoom: zoom speed
-        /// (-100..100); SelectPreset / PtzActivateTourByIndex: the number; Center: the arguments made by
-        /// PtzCoordinatesManagerHelpers.ConvertPtzArgument; the others take none.
+        /// (-100..100); SelectPreset / PtzActivateTourByIndex: the number; Center: the arguments that
+        /// PtzCoordinatesManagerHelpers.ReadPtzArgument reads; the others take none.
         /// </summary>
         public void ControlPtz(PtzCommandType command, int arg1, int arg2)
         {
