@@ -422,16 +422,21 @@ namespace AndroidHost
 		static AdapterView List(string name) => (name == null ? Roots().SelectMany(Shown).OfType<AdapterView>().FirstOrDefault() : Find(name) as AdapterView)
 			?? throw new ArgumentException((name ?? "the screen") + " is not a list or spinner");
 
-		/// <summary>Taps row N of a list (as a finger on the row) or picks it in a spinner (selection).</summary>
+		/// <summary>Taps row N of a list (as a finger on the row: its innermost view that takes clicks, else the list's item)
+		/// or picks it in a spinner (selection).</summary>
 		static void Item(AdapterView list, int position)
 		{
 			if (position < 0 || position >= list.Count)
 				throw new ArgumentException("the list has " + list.Count + " items");
 			if (list is AbsSpinner)
 				list.SetSelection(position);
-			else
+			else if (!(list.GetChildAt(position) is ViewGroup row && Children(row).Any(ClickInnermost)))
 				Click(list.GetChildAt(position));
 		}
+
+		/// <summary>Clicks the view's innermost shown descendant that takes clicks, depth-first, else the view if it takes them.</summary>
+		static bool ClickInnermost(View view) => view.Visibility == ViewStates.Visible
+			&& (view is ViewGroup group && Children(group).Any(ClickInnermost) || view.PerformClick() || view.Clickable);
 
 		/// <summary>An options-menu item by id name or title ("home" is the action bar's up button).</summary>
 		static void Menu(string name)
