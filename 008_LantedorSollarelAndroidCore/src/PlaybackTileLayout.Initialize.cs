@@ -14,6 +14,7 @@ namespace Lantedor.Sollarel.Android.Core
             m_doubleClickSpan = TimeSpan.FromMilliseconds(DoubleClickDelayMs);
             m_controlsDisplayTimer = new System.Timers.Timer(ControlsTimerInterval);
             m_controlsDisplayTimer.Elapsed += OnControlsDisplayTimerElapsed;
+            m_timerChangeResOnViewResize = new System.Threading.Timer(OnResizedTimerCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             m_videoSequenceSkippedMessage = context.Resources.GetString(Resource.String.MessageMissingRecordingSkippedToClosest);
 
             m_progressLayoutVisibilityConverter = new CameraTileStateVisibilityConverter(CameraTileStateType.Contacting, CameraTileStateType.Starting, CameraTileStateType.Buffering,

@@ -80,6 +80,10 @@ namespace Lantedor.Tests.PE2E
             try
             {
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
+                // A tile's size reaches its view model once its resize settles (a quarter of a second).
+                host.Execute("wait 1");
+                Assert.Contains("toast: Snapshot saved in /DCIM/Sollarel/", host.Execute("tap SnapshotButton"));
+                Assert.Single(Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR"), "sdcard", "DCIM", "Sollarel"), "Lobby (*).jpg"));
             }
             finally
             {
