@@ -248,7 +248,7 @@ namespace Lantedor.Tests.P008
                 host.Execute("back");
 
                 host.Execute("menu Log out");
-                SollarelAppTests.WaitFor(host, "dialog AlertDialog \"Log out confirmation title\"");
+                SollarelAppTests.WaitFor(host, "dialog AlertDialog \"Log out\"");
                 host.Execute("tap Yes");
                 SollarelAppTests.WaitFor(host, "== Lantedor.Sollarel.Android.Core.LoginActivity");
             }
