@@ -183,7 +183,7 @@ namespace Lantedor.Tests.PE2E
                 host.Execute("tap PauseButton");
                 m_server.WaitFor(host, "      ResumeFromPauseButton ImageButton\n");
                 var paused = m_server.PlaybackTime(host);
-                host.Execute("wait 2");
+                Assert.DoesNotContain("End of the recording", host.Execute("wait 2"));
                 Assert.Equal(paused, m_server.PlaybackTime(host));
 
                 host.Execute("tap GoToLiveButton");

@@ -19,6 +19,7 @@ namespace Lantedor.Sdk.Entities
 {
     public class Camera : Entity
     {
+        private static readonly object s_drawLock = new object();
         private readonly object m_ptzLock = new object();
         private readonly PtzCoordinatesInfo m_ptzInfo;
         private readonly Dictionary<int, double[]> m_presets = new Dictionary<int, double[]>();
@@ -159,6 +160,7 @@ namespace Lantedor.Sdk.Entities
         {
             var position = PtzPosition;
             var bitmap = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
+            lock (s_drawLock)
             using (var graphics = Graphics.FromImage(bitmap))
             using (var font = new Font(FontFamily.GenericSansSerif, Math.Max(8, Height / 24f)))
             using (var handPen = new Pen(Color.Yellow))

@@ -183,6 +183,7 @@ namespace Lantedor.Sdk.Media
         private int m_ticking;
         private Camera m_camera;
         private bool m_live;
+        private bool m_paused;
         private DateTime m_position;
         private DateTime m_lastTick;
         private PlaybackRange m_currentRange;
@@ -312,6 +313,7 @@ namespace Lantedor.Sdk.Media
             {
                 camera = m_camera;
                 m_live = false;
+                m_paused = false;
                 m_position = time.ToUniversalTime();
                 m_lastTick = DateTime.UtcNow;
                 m_currentRange = null;
@@ -335,29 +337,31 @@ namespace Lantedor.Sdk.Media
             Start();
         }
 
+        /// <summary>Stops the clock and the frames; State stays Playing (Paused is the end of the recorded video).</summary>
         public void Pause()
         {
             lock (m_lock)
             {
-                if (m_live || State != PlayerState.Playing)
+                if (m_live || m_paused || State != PlayerState.Playing)
                 {
                     return;
                 }
                 Advance(DateTime.UtcNow);
                 m_currentRange = null;
+                m_paused = true;
             }
-            SetState(PlayerState.Paused);
         }
 
         public void ResumePlaying()
         {
             lock (m_lock)
             {
-                if (m_live || State != PlayerState.Paused)
+                if (m_live || (!m_paused && State != PlayerState.Paused))
                 {
                     return;
                 }
                 m_lastTick = DateTime.UtcNow;
+                m_paused = false;
             }
             SetState(PlayerState.Playing);
             Start();
@@ -463,7 +467,7 @@ namespace Lantedor.Sdk.Media
                     }
                     else
                     {
-                        if (State != PlayerState.Playing)
+                        if (State != PlayerState.Playing || m_paused)
                         {
                             return;
                         }
