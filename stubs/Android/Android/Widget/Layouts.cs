@@ -297,14 +297,16 @@ namespace Android.Widget
 			set => m_value = Math.Max(MinValue, Math.Min(MaxValue, value));
 		}
 
-		/// <summary>The user turns the wheel to a value (what a scroll does on a device).</summary>
+		/// <summary>The user turns the wheel to a value, one step at a time (what a scroll does on a device).</summary>
 		public void ScrollTo(int value)
 		{
 			Scroll?.Invoke(this, new ScrollEventArgs(this, NumberPickerScrollState.TouchScroll));
-			var old = m_value;
-			Value = value;
-			if (old != m_value)
+			for (var target = Math.Max(MinValue, Math.Min(MaxValue, value)); m_value != target;)
+			{
+				var old = m_value;
+				Value = m_value + Math.Sign(target - m_value);
 				ValueChanged?.Invoke(this, new ValueChangeEventArgs(this, old, m_value));
+			}
 			Scroll?.Invoke(this, new ScrollEventArgs(this, NumberPickerScrollState.Idle));
 		}
 
