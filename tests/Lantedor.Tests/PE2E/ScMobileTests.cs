@@ -221,6 +221,8 @@ namespace Lantedor.Tests.PE2E
             }
         }
 
+        int StreamsCreated() => Regex.Matches(m_server.Output, "VideoStreamer created").Count;
+
         [Fact]
         public void AfterLoggingOnAgain_FullScreenTakesTheTilesStream_ItsPtzModeReturnsWithIt_ShrinksBackWithIt_AndJumpBackSwitchesToPlayback()
         {
@@ -232,13 +234,13 @@ namespace Lantedor.Tests.PE2E
                 host.Execute("tap Yes");
                 LogOn(host);
                 ShowLive(host, "Parking PTZ");
-                var streams = Regex.Matches(m_server.Output, "VideoStreamer created").Count;
+                var streams = StreamsCreated();
 
                 host.Execute("tap ExpandButton");
                 Assert.Contains("CameraNameTextView TextView \"Parking PTZ\"", m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.FullScreenActivity"));
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
                 // The full screen takes the tile's stream; its PTZ mode opens once with it and returns with it.
-                Assert.Equal(streams, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
+                Assert.Equal(streams, StreamsCreated());
                 m_server.WaitFor(host, "StartPtzModeButton ImageButton\n");
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.PtzModeActivity", host.Execute("tap StartPtzModeButton"));
                 Assert.Contains("== Lantedor.ScMobile.Android.Core.FullScreenActivity", host.Execute("tap StopPtzModeButton"));
@@ -246,7 +248,7 @@ namespace Lantedor.Tests.PE2E
                 m_server.WaitFor(host, "== Lantedor.ScMobile.Android.Core.MainActivity");
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
                 // The tile takes the full screen's stream back.
-                Assert.Equal(streams, Regex.Matches(m_server.Output, "VideoStreamer created").Count);
+                Assert.Equal(streams, StreamsCreated());
 
                 host.Execute("tap PlaybackJumpBack");
                 m_server.PlaybackTime(host);
@@ -280,8 +282,6 @@ namespace Lantedor.Tests.PE2E
                 host.Stop();
             }
         }
-
-        int StreamsCreated() => Regex.Matches(m_server.Output, "VideoStreamer created").Count;
 
         [Fact]
         public void FullScreen_JumpsBack_GoesToLive_AndShrinks_WithoutAStreamOfTheMainScreen()
