@@ -74,9 +74,10 @@ namespace Lantedor.Mobile.Interop.Video
             // The refused-stream counter starts from zero for this process. The frames-lost
             // counter is overwritten on the first tick.
             m_videoRefusedCounter.RawValue = 0;
-            // Due time 0 and period -1 make this a one-shot timer that fires at once. Each tick
-            // re-arms it, so ticks never overlap.
-            m_timer = new Timer(OnTimerTick, null, 0, -1);
+            // Period -1 makes this a one-shot timer, and each tick re-arms it, so ticks never
+            // overlap. It is created stopped and started once stored: a tick re-arms m_timer.
+            m_timer = new Timer(OnTimerTick, null, Timeout.Infinite, -1);
+            m_timer.Change(0, -1);
         }
 
         #region IDisposable Members
