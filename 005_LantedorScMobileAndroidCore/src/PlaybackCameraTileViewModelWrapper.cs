@@ -275,17 +275,10 @@ namespace Lantedor.ScMobile.Android.Core {
                 new IntentParameter(IntentParameterType.SerializedEntity, EntityModelSerializationHelper.XmlSerialize(Entity)),
                 new IntentParameter(IntentParameterType.RelayedObjectKey, key),
             };
-            // Get frame local time
+            // The frame's UTC time, offset and zone, as the live tile hands them to the dialog
             var time = InternalModel.LastReceivedFrameTimeInformation;
             if (time != null) {
-                // UtcOffset is in minutes. For example, 12:00 UTC with -300 becomes 07:00 camera
-                // local.
-                var frameTimeLocalToCamera = time.FrameTimestamp.AddMinutes(time.UtcOffset);
-                intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeLocalToCamera, frameTimeLocalToCamera.ToString("s", CultureInfo.InvariantCulture)));
-                // A missing or "n/a" abbreviation is left out so the dialog shows no bogus zone.
-                if (!string.IsNullOrEmpty(time.TimezoneAbbreviation) && !string.Equals(time.TimezoneAbbreviation, "n/a", StringComparison.OrdinalIgnoreCase)) {
-                    intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeTimezoneAbbreviation, time.TimezoneAbbreviation));
-                }
+                intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeInformation, FrameTime.From(time).XmlSerialize()));
             }
             else {
                 var seekTimeInformation = InternalModel.LastSeekTime;

@@ -186,6 +186,13 @@ namespace Lantedor.Tests.PE2E
                 Assert.DoesNotContain("End of the recording", host.Execute("wait 2"));
                 Assert.Equal(paused, m_server.PlaybackTime(host));
 
+                // The seek screen opens at the playback frame's time and zone, not at the device's.
+                host.Execute("tap PlaybackTimestamp");
+                var seek = m_server.WaitFor(host, "SeekButton Button");
+                Assert.Contains("TextTime Button \"" + paused.ToString(@"hh\:mm\:ss") + "\"", seek);
+                Assert.Contains("TextTzAbbreviation TextView \"(UTC)\"", seek);
+                host.Execute("back");
+
                 host.Execute("tap GoToLiveButton");
                 Assert.DoesNotContain("PlaybackTimestamp", m_server.WaitFor(host, "      PlaybackSeek ImageButton\n"));
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
