@@ -214,9 +214,12 @@ namespace Android.Views
 			return OnTouchEvent(e);
 		}
 
+		/// <summary>As on a device, a finger lifted off the view (beyond the touch slop) clicks nothing.</summary>
 		public virtual bool OnTouchEvent(MotionEvent e)
 		{
-			if (Enabled && (Clickable || Click != null) && e.Action == MotionEventActions.Up)
+			var slop = ViewConfiguration.Get(Context).ScaledTouchSlop;
+			if (Enabled && (Clickable || Click != null) && e.Action == MotionEventActions.Up
+				&& e.GetX() >= -slop && e.GetY() >= -slop && e.GetX() < Width + slop && e.GetY() < Height + slop)
 				return PerformClick();
 			return false;
 		}
