@@ -275,23 +275,11 @@ namespace Lantedor.ScMobile.Android.Core {
                 new IntentParameter(IntentParameterType.SerializedEntity, EntityModelSerializationHelper.XmlSerialize(Entity)),
                 new IntentParameter(IntentParameterType.RelayedObjectKey, key),
             };
-            // The frame's UTC time, offset and zone, as the live tile hands them to the dialog
+            // The frame's UTC time, offset and zone, as the live tile hands them to the dialog; with no frame yet the
+            // dialog starts at the device's time.
             var time = InternalModel.LastReceivedFrameTimeInformation;
             if (time != null) {
                 intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeInformation, FrameTime.From(time).XmlSerialize()));
-            }
-            else {
-                var seekTimeInformation = InternalModel.LastSeekTime;
-                if (seekTimeInformation != null) {
-                    // The seek time is passed as it is here. Unlike the frame path, no offset is
-                    // applied.
-                    intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeLocalToCamera, seekTimeInformation.DateTime.ToString("s", CultureInfo.InvariantCulture)));
-                }
-                else {
-                    // With neither a frame nor a seek, the device's local clock is used as the
-                    // starting time.
-                    intentParams.Add(new IntentParameter(IntentParameterType.FrameTimeLocalToCamera, DateTime.Now.ToString("s", CultureInfo.InvariantCulture)));
-                }
             }
             NavigationProvider.NavigateToActivity(DependencyResolver.Container.Resolve<ICommonViewsProvider>().OldPlaybackSeekType, intentParams, false);
         }
