@@ -25,7 +25,7 @@ namespace AndroidHost
 {
 	public sealed class Host
 	{
-		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item [ID] N, scroll [ID], touch ID X Y, swipe ID X1 Y1 X2 Y2, pinch ID SCALE, menu ID, back, kill, wait SECONDS, screen, quit";
+		public const string Commands = "tap ID, longtap ID, type ID TEXT, check ID, item [ID] N, scroll [ID], touch ID X Y, swipe ID X1 Y1 X2 Y2 [SECONDS], pinch ID SCALE, menu ID, back, kill, wait SECONDS, screen, quit";
 
 		int m_toastsSeen;
 		int m_intentsSeen;
@@ -146,7 +146,7 @@ namespace AndroidHost
 					case "scroll": Ui(() => (List(parts.Length > 1 ? parts[1] : null) as AbsListView ?? throw new ArgumentException("not a scrolling list")).ScrollToEnd()); break;
 					case "menu": Ui(() => Menu(Name())); break;
 					case "touch": Fingers(Arg(parts, 1), 0, t => new[] { Number(command, 2), Number(command, 3) }); break;
-					case "swipe": Fingers(Arg(parts, 1), 10, t => new[] { Between(Number(command, 2), Number(command, 4), t), Between(Number(command, 3), Number(command, 5), t) }); break;
+					case "swipe": Fingers(Arg(parts, 1), 10, t => new[] { Between(Number(command, 2), Number(command, 4), t), Between(Number(command, 3), Number(command, 5), t) }, command.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length > 6 ? Number(command, 6) : 0); break;
 					case "pinch": Fingers(Arg(parts, 1), 10, t => Pinch(Number(command, 2), t)); break;
 					default: throw new ArgumentException("unknown command '" + parts[0] + "' (" + Commands + ")");
 				}
@@ -468,8 +468,9 @@ namespace AndroidHost
 		/// <summary>Fingers on a view as a touch screen reports them: at(t) gives their positions (x, y pairs, fractions
 		/// of the view's width and height) from t = 0 to 1 in the steps given; the first finger goes down first and up
 		/// last, a second one goes down after it and up before it. The events, about 30 ms apart, go from the window
-		/// down to the view (its parents may intercept them).</summary>
-		void Fingers(string name, int steps, Func<float, float[]> at)
+		/// down to the view (its parents may intercept them). The first finger rests where it went down for the seconds
+		/// held before the others go down and the fingers move (a press and hold).</summary>
+		void Fingers(string name, int steps, Func<float, float[]> at, float held = 0)
 		{
 			View view = null;
 			int left = 0, top = 0, width = 0, height = 0;
@@ -500,6 +501,7 @@ namespace AndroidHost
 			}
 			var first = at(0);
 			Send(MotionEventActions.Down, first);
+			Thread.Sleep(TimeSpan.FromSeconds(held));
 			if (first.Length > 2)
 				Send(MotionEventActions.Pointer2Down, first);
 			for (int i = 1; i <= steps; i++)

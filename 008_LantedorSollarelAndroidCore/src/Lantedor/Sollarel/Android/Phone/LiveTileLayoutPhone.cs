@@ -159,8 +159,13 @@ namespace Lantedor.Sollarel.Android.Phone
                 // Kept in UTC for the jump target. The preview below uses the camera's local time
                 // instead.
                 m_timestampToJumpFrom = liveViewModel.LastFrameReceived.Timestamp;
-				m_timestampForPreview = await timeZoneHelper.ConvertToEntityLocalAsync(liveViewModel.LastFrameReceived.Timestamp);
-				m_timezoneAbbrieviation = await timeZoneHelper.GetTimezoneAbbreviationFromUtcAsync(liveViewModel.LastFrameReceived.Timestamp);
+				// Without a time zone helper (the server reports no time zones) no preview is
+				// captured, so none shows.
+				if (timeZoneHelper != null)
+				{
+					m_timestampForPreview = await timeZoneHelper.ConvertToEntityLocalAsync(liveViewModel.LastFrameReceived.Timestamp);
+					m_timezoneAbbrieviation = await timeZoneHelper.GetTimezoneAbbreviationFromUtcAsync(liveViewModel.LastFrameReceived.Timestamp);
+				}
 			}
 		}
 

@@ -313,10 +313,15 @@ namespace Lantedor.Sollarel.Android.Phone
                 TimeZoneHelper timezoneHelper = viewModel.TimeZoneHelper;
 
                 m_timestampToJumpFrom = viewModel.LastFrameReceived.Timestamp;
-                // .Result blocks the calling thread until the asynchronous time zone conversion
-                // completes.
-                m_timestampForPreview = timezoneHelper.ConvertToEntityLocalAsync(m_timestampToJumpFrom).Result;
-                m_timezoneAbbrieviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
+                // Without a time zone helper (the server reports no time zones) the frame's camera
+                // time is not known, so no preview is captured and none shows.
+                if (timezoneHelper != null)
+                {
+                    // .Result blocks the calling thread until the asynchronous time zone conversion
+                    // completes.
+                    m_timestampForPreview = timezoneHelper.ConvertToEntityLocalAsync(m_timestampToJumpFrom).Result;
+                    m_timezoneAbbrieviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
+                }
             }
         }
 
@@ -436,11 +441,17 @@ namespace Lantedor.Sollarel.Android.Phone
             // null-checked, so any other type throws here.
             SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
             ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            ev.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+            ev.SliderHidden += OnPlaybackJumpbackSliderHidden;
+            ev.SliderStarted += OnPlaybackJumpbackSliderStarted;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
             ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
             SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
             v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            v.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
+            v.SliderHidden += OnPlaybackJumpForwardSliderHidden;
+            v.SliderStarted += OnPlaybackJumpForwardSliderStarted;
             v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
             // The gesture detector is attached only when digital zoom is on at binding time.
