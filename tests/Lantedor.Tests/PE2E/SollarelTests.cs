@@ -108,6 +108,27 @@ namespace Lantedor.Tests.PE2E
         }
 
         [Fact]
+        public void Sollarel_Playback_HeldSlideUpJumpBack_SeeksTheLevelBackFromTheFrameShown()
+        {
+            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            try
+            {
+                m_server.WaitFor(host, "PlaybackSeek ImageButton");
+                m_server.SeekAnHourBack(host);
+                var shown = m_server.PlaybackTime(host);
+                // Held a second and a half, the slider shows (at the frame then shown); released above it: its top
+                // level, 6 hours (jumplevels.xml), a time of day that may be the day before.
+                host.Execute("swipe PlaybackJumpBack 0.5 0.5 0.5 -3 1.5");
+                var target = (DateTime.Today + shown - TimeSpan.FromHours(6)).TimeOfDay;
+                Assert.InRange(m_server.PlaybackTime(host), target, target + TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
+
+        [Fact]
         public void Dralevo_SignsIn_ToItsLiveTile()
         {
             var host = Live("001_LantedorDralevoAndroidPhone", "Lantedor.Dralevo.Android.Phone");
