@@ -51,7 +51,7 @@ namespace Lantedor.Mobile.Core.Extensions
             var data = new Dictionary<string, object>();
             foreach (var key in bundle.KeySet())
             {
-                data.Add(key, bundle.GetString(key));
+                data.Add(key, bundle.Get(key));
             }
             return data;
         }
