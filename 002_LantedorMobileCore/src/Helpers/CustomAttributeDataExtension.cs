@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 
@@ -12,7 +13,7 @@ namespace Lantedor.Mobile.Core.Helpers
         /// </summary>
         public static Attribute ToAttribute(this CustomAttributeData data)
         {
-            var args = data.ConstructorArguments.Select(arg => arg.Value);
+            var args = data.ConstructorArguments.Select(ToValue);
             // The constructor is picked by the argument values. If the type is not an Attribute,
             // the result is null.
             var attribute = Activator.CreateInstance(data.AttributeType, args.ToArray()) as Attribute;
@@ -25,7 +26,7 @@ namespace Lantedor.Mobile.Core.Helpers
                     // Named arguments whose member cannot be found are skipped without an error.
                     if (field != null)
                     {
-                        field.SetValue(attribute, namedArg.TypedValue.Value);
+                        field.SetValue(attribute, ToValue(namedArg.TypedValue));
                     }
                 }
                 else
@@ -33,12 +34,28 @@ namespace Lantedor.Mobile.Core.Helpers
                     var property = data.AttributeType.GetRuntimeProperty(namedArg.MemberName);
                     if (property != null)
                     {
-                        property.SetValue(attribute, namedArg.TypedValue.Value);
+                        property.SetValue(attribute, ToValue(namedArg.TypedValue));
                     }
                 }
             }
 
             return attribute;
+        }
+
+        private static object ToValue(CustomAttributeTypedArgument arg)
+        {
+            var items = arg.Value as ReadOnlyCollection<CustomAttributeTypedArgument>;
+            if (items == null)
+            {
+                return arg.Value;
+            }
+
+            var array = Array.CreateInstance(arg.ArgumentType.GetElementType(), items.Count);
+            for (int i = 0; i < items.Count; i++)
+            {
+                array.SetValue(ToValue(items[i]), i);
+            }
+            return array;
         }
     }
 }
