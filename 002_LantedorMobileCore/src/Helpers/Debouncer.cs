@@ -28,7 +28,7 @@ public sealed class Debouncer : IDisposable
 
         // The max timer is armed only by the first trigger of a burst, so later triggers cannot
         // push it back.
-        if(m_triggerCount == 0)
+        if(m_triggerCount == 0 && !m_suspended)
         {
             m_maxTimer?.Change(m_maxTimeout, Timeout.Infinite);
         }
@@ -85,6 +85,7 @@ public sealed class Debouncer : IDisposable
     private void Resume()
     {
         m_suspended = false;
+        m_triggerCount = 0;
 
         // With discardOnAction, triggers that arrived during the action are dropped.
         if(m_triggeredWhileSuspended && !m_discardOnAction)
