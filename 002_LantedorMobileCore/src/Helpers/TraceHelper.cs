@@ -96,7 +96,7 @@ public static class TraceHelper
         var severityCounts = new Dictionary<string, int>();
         var tracerIDCounts = new Dictionary<string, int>();
         var app = Microsoft.Maui.Controls.Application.Current as IDiagnosticHost;
-        if(app != null)
+        if(app != null && app.DiagnosticTracer.LastDiagnostics.Any())
         {
             // LastDiagnostics needs at least one entry, since First throws on an empty sequence.
             // Start and End come from enumeration order, not min/max timestamps.
