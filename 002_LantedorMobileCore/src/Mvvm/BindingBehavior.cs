@@ -32,17 +32,14 @@ public class BindingBehavior<T> : BehaviorBase<T> where T : BindableObject
     {
         if (sender is T bindable)
         {
-            // Unsubscribes from the previously stored context, so the old context no longer calls
-            // this behavior.
-            if (_bindables.TryGetValue(sender as T, out var bindingContext))
-            {
-                UnsubscribeBindingContext(bindingContext);
-            }
-
             var newBindingContext = bindable.BindingContext as System.ComponentModel.INotifyPropertyChanged;
-            SubscribeBindingContext(newBindingContext);
+            _bindables.TryGetValue(bindable, out var bindingContext);
             // A context that is not INotifyPropertyChanged is stored as null.
             _bindables[bindable] = newBindingContext;
+            // Unsubscribes from the previously stored context, so the old context no longer calls
+            // this behavior once no other element uses it.
+            UnsubscribeBindingContext(bindingContext);
+            SubscribeBindingContext(newBindingContext);
             // Derived classes get a call with the new context, which may be null.
             OnPropertyChanged(newBindingContext);
         }
@@ -86,13 +83,16 @@ public class BindingBehavior<T> : BehaviorBase<T> where T : BindableObject
     {
         if (context != null)
         {
+            // A context shared by several elements is subscribed once, so each change is
+            // reported once.
+            context.PropertyChanged -= OnBindingContextPropertyChanged;
             context.PropertyChanged += OnBindingContextPropertyChanged;
         }
     }
 
     private void UnsubscribeBindingContext(System.ComponentModel.INotifyPropertyChanged context)
     {
-        if (context != null)
+        if (context != null && !_bindables.ContainsValue(context))
         {
             context.PropertyChanged -= OnBindingContextPropertyChanged;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Maui.Controls;
 
@@ -41,18 +42,19 @@ namespace Lantedor.Mobile.Core.Mvvm
             if (bindingContext == null)
                 return;
 
-            // We first resolve the bound element.
-            T bindable = default;
-            // The bound element is looked up by its binding context; if none matches, the
+            // We first resolve the bound elements.
+            var bindables = new List<T>();
+            // The bound elements are looked up by their binding context; if none matches, the
             // callbacks receive default, which is null for a reference T.
             foreach (var entry in Bindables)
             {
                 if (object.Equals(entry.Value, bindingContext))
                 {
-                    bindable = entry.Key;
-                    break;
+                    bindables.Add(entry.Key);
                 }
             }
+            if (bindables.Count == 0)
+                bindables.Add(default);
 
             if (PropertyName != null)
             {
@@ -65,10 +67,13 @@ namespace Lantedor.Mobile.Core.Mvvm
                 {
                     // Uses the property value's own Equals, so a boxed 1 does not match a
                     // ConditionValue of "1" or 1L.
-                    if (conditionalValue.Equals(ConditionValue))
-                        ConditionMatched(bindable);
-                    else
-                        ConditionUnmatched(bindable);
+                    foreach (var bindable in bindables)
+                    {
+                        if (conditionalValue.Equals(ConditionValue))
+                            ConditionMatched(bindable);
+                        else
+                            ConditionUnmatched(bindable);
+                    }
                 }
             }
         }
