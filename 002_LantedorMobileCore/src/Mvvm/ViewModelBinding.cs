@@ -70,6 +70,8 @@ namespace Lantedor.Mobile.Core.Mvvm
 
         void OnBindingTargetChanged(object oldValue, object newValue)
         {
+            (oldValue as BindableObject)?.RemoveBinding(BindingContextProperty);
+            _previousNonNullBindableObjectBindingContext = null;
             SetBinding(BindingContext);
         }
 
