@@ -81,23 +81,32 @@ internal sealed class GenNavigationRetryService : IGenNavigation
     {
         bool didNavigationFinish = false;
         int retryAttempts = 0;
+        Task? navigationTask = null;
         while (!didNavigationFinish && retryAttempts < MaxRetryAttemptsToPushPageOnNavigationStack)
         {
-            // Each attempt issues the push again. A previous attempt that is still pending is not
-            // cancelled first.
-            Task navigationTask = navigationCall();
+            // An attempt issues the push again only when the previous one has ended. A previous
+            // attempt that is still pending is awaited further instead.
+            if (navigationTask == null || navigationTask.IsCompleted)
+            {
+                navigationTask = navigationCall();
+            }
             Task navigationFailureTask = Task.Delay(TimeSpan.FromMilliseconds(TimeBeforeConsideringNavigationAFailureInMs));
 
             // see which task finishes first
             await Task.WhenAny(navigationTask, navigationFailureTask);
 
             // we want to evaluate on the next loop if we need to retry navigating
-            didNavigationFinish = navigationTask.IsCompleted;
+            didNavigationFinish = navigationTask.Status == TaskStatus.RanToCompletion;
 
             if (!didNavigationFinish)
             {
                 retryAttempts++;
             }
+        }
+
+        if (!didNavigationFinish && navigationTask != null && navigationTask.IsFaulted)
+        {
+            await navigationTask;
         }
 
         // Throws when every attempt ran past the delay without completing.
