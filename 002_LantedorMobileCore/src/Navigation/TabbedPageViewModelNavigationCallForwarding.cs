@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Lantedor.Mobile.Core.Extensions;
 using Microsoft.Extensions.Logging;
@@ -18,19 +19,24 @@ internal sealed class TabbedPageViewModelNavigationCallForwarding : INavigationP
         _logger = logger;
     }
 
-    public Task OnInitializeAsync(Page page, NavigationParameters navigationParameters)
+    public async Task OnInitializeAsync(Page page, NavigationParameters navigationParameters)
     {
         if (page is MultiPage<Page> tabbedPage)
         {
+            var tasks = new List<Task>();
             foreach (var child in tabbedPage.Children)
             {
-                // The children's InitializeAsync tasks are neither awaited nor observed. The
-                // returned task is already complete, and a child's failure does not surface here.
-                GetPageViewModel(child)?.InitializeAsync(navigationParameters);
+                // Every child's InitializeAsync is started before any is awaited, so they run at
+                // once. A child's failure is logged and surfaces here.
+                var viewModel = GetPageViewModel(child);
+                if (viewModel != null)
+                {
+                    tasks.Add(viewModel.InitializeAsync(navigationParameters).OnException(exc => _logger.LogError(exc, "Failed To Call InitializeAsync on {ViewModelName}", viewModel.GetType().Name)));
+                }
             }
-        }
 
-        return Task.CompletedTask;
+            await Task.WhenAll(tasks);
+        }
     }
 
     public void OnNavigatedFrom(Page page)
