@@ -56,9 +56,9 @@ internal sealed class AnalyticsAdditionalEventInfoAggregator : IAnalyticsService
 
         if (properties != null)
         {
-            // Union drops only identical key/value pairs; the same key with a different value is
-            // kept twice.
-            eventProperties = eventProperties.Union(properties);
+            // A caller's value replaces a provider's value for the same key, so each key is sent
+            // once.
+            eventProperties = eventProperties.Where(pair => !properties.Any(p => p.Key == pair.Key)).Union(properties);
         }
 
         _analyticsService.TrackEvent(title, eventProperties);
