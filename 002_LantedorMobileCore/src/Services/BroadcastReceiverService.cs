@@ -31,7 +31,7 @@ public class BroadcastReceiverService : BroadcastReceiver
     public override void OnReceive(Context? context, Intent? intent)
     {
         // Only a string payload is relayed. A missing or non-string payload is dropped.
-        Java.Lang.Object? payload = intent.Extras.Get(BroadcastPayloadKey);
+        Java.Lang.Object? payload = intent?.Extras?.Get(BroadcastPayloadKey);
         if (payload == null || !TryConvertToString(payload, out string? result))
         {
             return;
