@@ -131,8 +131,13 @@ namespace Lantedor.Mobile.Core.Services
             }
             else // Get the client's caller if we don't have it
             {
-                // This is the assembly of the method that directly called GetImageStream.
-                assembly = Assembly.GetCallingAssembly();
+                // This is the assembly of the nearest method outside this library on the call
+                // stack, so a call through BufferedImageSource still finds the client module.
+                var coreAssembly = typeof(BufferedImageProvider).Assembly;
+                assembly = new System.Diagnostics.StackTrace().GetFrames()
+                    .Select(f => f.GetMethod()?.DeclaringType)
+                    .FirstOrDefault(t => t != null && t.Assembly != coreAssembly)?.Assembly
+                    ?? Assembly.GetCallingAssembly();
             }
 
             if (assembly != null)
