@@ -44,9 +44,9 @@ namespace Lantedor.Mobile.Core.Services
                 newSettingsReceived |= enforce;
             }
 
-            // Only the incoming dictionary is applied here, not the whole cache.
+            // The whole cache is applied here, not only the incoming dictionary.
             if (newSettingsReceived)
-                InternalEnforce(settingsToApply);
+                InternalEnforce(_cachedSettings);
         }
 
         private void InternalEnforce(IDictionary<string, object> settingsToApply, bool enforce = true)
