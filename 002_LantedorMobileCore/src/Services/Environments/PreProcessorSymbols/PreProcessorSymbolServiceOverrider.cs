@@ -10,10 +10,13 @@ internal sealed class PreProcessorSymbolServiceOverrider : IPreProcessorSymbolSe
 
     public PreProcessorSymbolServiceOverrider(
         IPreProcessorSymbolService preProcessorSymbolServiceToOverride,
-        IValueProviderOverrider<IPreProcessorSymbolService> preProcessorSymbolOverridenValueProvider)
+        IValueProviderOverrider<IPreProcessorSymbolService> preProcessorSymbolOverridenValueProvider,
+        IEnvironmentService environmentService)
     {
         _preProcessorSymbolServiceToOverride = preProcessorSymbolServiceToOverride;
         _preProcessorSymbolOverridenValueProvider = preProcessorSymbolOverridenValueProvider;
+        // Read once, so overrides apply only if Development was active at construction.
+        _isDevEnvironment = environmentService.IsActive(CoreEnvironment.Development);
     }
 
     public bool IsDefined(string symbol)
