@@ -53,10 +53,10 @@ internal sealed class GenNavigationService : INavigationService
                 {
                     Page oldPage = _navImplementor.CurrentPage;
 
-                    // When no modal is open, a stack of two pages or fewer is not popped. The
+                    // When no modal is open, a stack holding only the root page is not popped. The
                     // result awaited for the current page is still cancelled, so its caller is
                     // released.
-                    if (!_navImplementor.HasModalPage && _navImplementor.NavigationStack.Count() <= 2)
+                    if (!_navImplementor.HasModalPage && _navImplementor.NavigationStack.Count() <= 1)
                     {
                         _navigationTaskList.CancelTaskForPage(oldPage);
                         _logger.LogWarning("Attempt to navigate back passed root page");
