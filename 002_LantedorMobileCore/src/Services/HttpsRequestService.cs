@@ -41,16 +41,11 @@ internal class HttpsRequestService : IHttpsRequestService
 
     public async Task<T?> GetData<T>(string url, CancellationToken cancellationToken)
     {
-        IDisposable? cancelClientRequestRegistration = null;
-
         try
         {
-            // The token is not passed to GetStringAsync. Cancellation instead calls
-            // CancelPendingRequests on the shared client, which affects every request pending on
-            // it.
-            cancelClientRequestRegistration = cancellationToken.Register(_client.CancelPendingRequests);
-
-            string jsonResult = await _client.GetStringAsync(url);
+            // The token is passed to GetStringAsync, so cancellation affects only this request and
+            // not other requests pending on the shared client.
+            string jsonResult = await _client.GetStringAsync(url, cancellationToken);
 
             // An empty or "null" JSON body yields default(T).
             return JsonConvert.DeserializeObject<T>(jsonResult);
@@ -60,10 +55,6 @@ internal class HttpsRequestService : IHttpsRequestService
             // Any failure, including cancellation, an HTTP error status or malformed JSON, is
             // logged and returns default(T) instead of throwing.
             _logger.LogError("https failed to return value on address " + url, ex);
-        }
-        finally
-        {
-            cancelClientRequestRegistration?.Dispose();
         }
 
         return default;
