@@ -39,7 +39,7 @@ internal sealed class ImageProcessingService : IImageProcessingService
 
     /// <summary>
     /// Returns false with the input bytes unchanged when both dimensions already fit. Otherwise the
-    /// output is ProportionalResize to the given width.
+    /// output is ProportionalResize to the largest width that keeps both dimensions within limits.
     /// </summary>
     public bool TryLimitImageSizeTo(byte[] imageData, int width, int height, out byte[] resizedImage)
     {
@@ -59,8 +59,9 @@ internal sealed class ImageProcessingService : IImageProcessingService
                 return false;
             }
 
-            // we resize the image to fit the max width
-            resizedImage = ProportionalResize(imageData, width);
+            // we resize the image to fit both the max width and the max height
+            int targetWidth = Math.Max(1, Math.Min(width, (int)((long)image.Width * height / image.Height)));
+            resizedImage = ProportionalResize(imageData, targetWidth);
             return true;
         }
     }
