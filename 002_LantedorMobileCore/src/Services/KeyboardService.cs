@@ -57,7 +57,7 @@ internal sealed class KeyboardService : IKeyboardService
 
     private InputMethodManager? GetInputMethodManager()
     {
-        return _applicationContextProvider.Activity.GetSystemService(Context.InputMethodService) as InputMethodManager;
+        return _applicationContextProvider.Activity?.GetSystemService(Context.InputMethodService) as InputMethodManager;
     }
 
     private static InputMethodManager? GetInputMethodManager(Context? activity)
