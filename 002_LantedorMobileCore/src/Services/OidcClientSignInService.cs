@@ -94,6 +94,10 @@ namespace Lantedor.Mobile.Core.Services
         {
             directory = directory.Trim();
             var targetedLocation = location;
+            if (directory.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
+            {
+                directory = directory.Substring("https://".Length);
+            }
             if (directory.Contains("/"))
             {
                 directory = directory.TrimEnd('/');
