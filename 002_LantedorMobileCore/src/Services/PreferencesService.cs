@@ -84,7 +84,8 @@ internal sealed class PreferencesService : IPreferencesService
     /// <inheritdoc cref="Get(Type, string, object)" />
     public T Get<T>(string key, T? defaultValue = default)
     {
-        return (T)Get(typeof(T), key, defaultValue)!;
+        object? value = Get(typeof(T), key, defaultValue);
+        return value is null or T ? (T)value! : defaultValue!;
     }
 
     /// <summary>
