@@ -62,18 +62,38 @@ internal sealed class PropertiesObserver : IPropertiesObserver
             GetConstantExpressionFromExpression(expression);
 
         object? sourceObject;
+        Expression resolvedExpression = memberExpression;
 
         // A lambda reading this.Title yields the source object itself as the constant. Otherwise
         // the constant holds the captured variable, and its field is read to get the source.
         if (constantExpression.Value is INotifyPropertyChanged notifiedPropertyChangedObject)
         {
             sourceObject = notifiedPropertyChangedObject;
+            resolvedExpression = constantExpression;
         }
         else
         {
             sourceObject = memberExpression.Member is FieldInfo fieldInfo
                 ? fieldInfo.GetValue(constantExpression.Value)
                 : null;
+        }
+
+        // Reads each member between the resolved object and the observed member, so a nested
+        // property is listened to on its own owner.
+        var pendingMembers = new Stack<MemberExpression>();
+        var owner = expression.Expression;
+        while (owner is MemberExpression ownerMember && owner != resolvedExpression)
+        {
+            pendingMembers.Push(ownerMember);
+            owner = ownerMember.Expression;
+        }
+
+        while (pendingMembers.Count > 0 && sourceObject is not null)
+        {
+            var member = pendingMembers.Pop().Member;
+            sourceObject = member is FieldInfo field
+                ? field.GetValue(sourceObject)
+                : ((PropertyInfo)member).GetValue(sourceObject);
         }
 
         Guard.IsNotNull(sourceObject);
@@ -83,8 +103,8 @@ internal sealed class PropertiesObserver : IPropertiesObserver
     }
 
     /// <summary>
-    /// Walks down to the innermost member. For vm.Child.Title this returns the read of vm, so the
-    /// root object is listened to while the name matched is Title.
+    /// Walks down to the innermost member. For vm.Child.Title this returns the read of vm, from
+    /// which the caller then reads Child to find the object listened to.
     /// </summary>
     private MemberExpressionWithChildConstantExpression GetConstantExpressionFromExpression(MemberExpression expression)
     {
