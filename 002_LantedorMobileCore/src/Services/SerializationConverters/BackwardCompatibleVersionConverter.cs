@@ -24,8 +24,9 @@ public sealed class BackwardCompatibleVersionConverter : VersionConverter
 				return base.ReadJson(reader, objectType, existingValue, serializer);
 			}
 
-			// Major and Minor default to 0. Build and Revision are kept only if present, so
-			// {"Major":1,"Minor":2,"Build":3} gives 1.2.3 and {"Major":1} gives 1.0.
+			// Major and Minor default to 0. Build and Revision are kept only if present and not
+			// negative, so {"Major":1,"Minor":2,"Build":3} gives 1.2.3, and {"Major":1} or
+			// {"Major":1,"Build":-1} gives 1.0.
 			case JsonToken.StartObject:
 				int? major = 0;
 				int? minor = 0;
@@ -63,8 +64,8 @@ public sealed class BackwardCompatibleVersionConverter : VersionConverter
 
 				StringBuilder sb = new StringBuilder();
 				var version =
-					build.HasValue ?
-						revision.HasValue ? new Version(sb.AppendJoin('.', major, minor, build, revision).ToString()) : new Version(sb.AppendJoin('.', major, minor, build).ToString()) :
+					build >= 0 ?
+						revision >= 0 ? new Version(sb.AppendJoin('.', major, minor, build, revision).ToString()) : new Version(sb.AppendJoin('.', major, minor, build).ToString()) :
 						new Version(sb.AppendJoin('.', major, minor).ToString());
 
 				return version;
