@@ -11,10 +11,10 @@ internal sealed class ValueProviderOverrider<TValueProvider> : IValueProviderOve
 
 	public ValueProviderOverrider(ICache cache)
 	{
-		// The cache key is a fixed literal, so every instance, whatever TValueProvider, shares one
+		// The cache key includes TValueProvider, so each provider type has its own
 		// dictionary. NeverRemove keeps overrides for the cache's lifetime.
 		_overridenValues = cache.GetOrCreate(
-			key: $"TValueProviderOverridenValues",
+			key: $"{typeof(TValueProvider).FullName}OverridenValues",
 			factory: () => new Dictionary<string, object>(),
 			options: new InMemoryCacheEntryOptions()
 				.SetPriority(InMemoryCacheItemPriority.NeverRemove)
