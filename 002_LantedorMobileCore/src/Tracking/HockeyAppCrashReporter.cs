@@ -28,6 +28,7 @@ namespace Lantedor.Mobile.Core.Tracking
 
 		private int m_consecutivePostingFailures;
 		private bool m_disposed;
+		private bool m_uploadRunning;
 		private Lazy<ILogger> m_lazyLogger;
 		private string m_lazyUserId;
 
@@ -65,6 +66,7 @@ namespace Lantedor.Mobile.Core.Tracking
 				m_crashesList = new FatalCrashesList();
 			}
 
+			m_uploadRunning = true;
 			Task.Run(() => UploadHockeyAppCrash());
 		}
 
@@ -113,10 +115,13 @@ namespace Lantedor.Mobile.Core.Tracking
 					m_crashesList.Dequeue();
 
 				PersistCrashList();
+
+				if (m_uploadRunning)
+					return;
+				m_uploadRunning = true;
 			}
 
-			// A new upload chain starts even if one is already waiting, so two chains may run at
-			// once.
+			// A new upload chain starts only when no chain is running or waiting.
 			Task.Run(() => UploadHockeyAppCrash());
 		}
 
@@ -136,7 +141,11 @@ namespace Lantedor.Mobile.Core.Tracking
 				// The report stays queued until the upload succeeds, so a crash mid-upload does
 				// not lose it.
 				lock (m_crashesList)
+				{
 					crash = m_crashesList.Peek();
+					if (crash == null)
+						m_uploadRunning = false;
+				}
 
 				if (crash != null)
 				{
@@ -192,13 +201,13 @@ namespace Lantedor.Mobile.Core.Tracking
 							PersistCrashList();
 						}
 
-						Task.Run(() => UploadHockeyAppCrash());
 						// The tracker is optional; a null or disabled tracker skips the crash
 						// notice.
 						if (m_tracker?.IsEnabled ?? false)
 						{
 							m_tracker?.SendCrash();
 						}
+						Task.Run(() => UploadHockeyAppCrash());
 					}
 					else if (m_consecutivePostingFailures <= HockeyAppDataProvider.MaxConsecutivePostingFailures)
 					{
@@ -215,6 +224,8 @@ namespace Lantedor.Mobile.Core.Tracking
 			}
 			catch
 			{
+				lock (m_crashesList)
+					m_uploadRunning = false;
 			} // We're done, just ignore
 		}
 
