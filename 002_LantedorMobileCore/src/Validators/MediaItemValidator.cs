@@ -13,9 +13,9 @@ namespace Lantedor.Mobile.Core.Validators
         /// </summary>
         private const string _fileNameRegex = "^.{1,50}$";
         /// <summary>
-        /// Used with Multiline, so ^ and $ also match at line breaks within the description.
+        /// The whole description, line breaks included, must be at most 2048 characters long.
         /// </summary>
-        private const string _fileDescriptionRegex = "^.{0,2048}$";
+        private const string _fileDescriptionRegex = "\\A[\\s\\S]{0,2048}\\z";
 
         public MediaItemValidator() : base(new MediaItemFluentValidator())
         {
