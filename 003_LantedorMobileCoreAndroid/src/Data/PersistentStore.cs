@@ -31,8 +31,8 @@ namespace Lantedor.Mobile.Core.Android.Data
         private readonly IAndroidStore m_androidStore;
 
         /// <summary>
-        /// This field stays null until the MessageBus getter has run once, so change notifications
-        /// are skipped until then.
+        /// This field stays null until the MessageBus getter has run once; change notifications
+        /// run the getter before publishing.
         /// </summary>
         private Lantedor.Mobile.Core.Messaging.IMessageBus m_messageBus;
         private bool m_messageBusInitialized = false;
@@ -229,7 +229,7 @@ namespace Lantedor.Mobile.Core.Android.Data
             IMessageBus tmpRef = null;
             lock (m_lockMessageBus)
             {
-                tmpRef = m_messageBus;
+                tmpRef = this.MessageBus;
             }
 
             if (tmpRef != null)
