@@ -137,7 +137,7 @@ namespace Lantedor.Mobile.Core.Android.Http
         {
             m_httpWebRequest = WebRequest.Create(uri) as HttpWebRequest;
 
-            if (Timeout != TimeSpan.MinValue)
+            if (Timeout != TimeSpan.MinValue && Timeout != TimeSpan.Zero)
             {
                 // HttpWebRequest.Timeout is in milliseconds; a TimeSpan above int.MaxValue
                 // milliseconds makes Convert throw OverflowException.
