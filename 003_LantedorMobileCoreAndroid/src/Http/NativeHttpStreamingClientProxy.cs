@@ -37,8 +37,8 @@ namespace Lantedor.Mobile.Core.Android.Http
             httpUrlConnection.RequestMethod = "GET";
             httpUrlConnection.SetRequestProperty("Connection", "Keep-Alive");
 
-            // The caller gets no way to cancel, so the watcher started in GetResponse waits on a
-            // token that never fires.
+            // The caller gets no way to cancel, so the cancellation registered in GetResponse
+            // never fires.
             return await Task.Run(() => GetResponse(new CancellationToken(), httpUrlConnection));
         }
 
@@ -102,7 +102,7 @@ namespace Lantedor.Mobile.Core.Android.Http
 
             // The stream is handed to the caller unread, so the body is streamed rather than
             // buffered here.
-            var responseStream = httpUrlConnection.InputStream;
+            var responseStream = (int)responseCode >= 400 ? httpUrlConnection.ErrorStream : httpUrlConnection.InputStream;
 
             var httpStatus = responseCode.ConvertToHttpStatusCode();
 
@@ -125,9 +125,7 @@ namespace Lantedor.Mobile.Core.Android.Http
 
         private void HandleCancellation(CancellationToken cancellationToken, HttpURLConnection httpUrlConnection)
         {
-            // Waiting if cancelled
-            WaitHandle.WaitAny(new[] { cancellationToken.WaitHandle });
-
+            // Runs once the token is cancelled; its source may already be disposed by then.
             if (cancellationToken.IsCancellationRequested)
             {
                 if (httpUrlConnection != null)
@@ -166,9 +164,9 @@ namespace Lantedor.Mobile.Core.Android.Http
             if (Timeout != TimeSpan.MinValue)
             {
                 httpUrlConnection.ConnectTimeout = Convert.ToInt32(Timeout.TotalMilliseconds);
-                // The read timeout is a fixed 10 seconds whenever a connect timeout is given;
-                // ReadWriteTimeout is not applied.
-                httpUrlConnection.ReadTimeout = Convert.ToInt32(TimeSpan.FromSeconds(10).TotalMilliseconds);
+                // The read timeout is ReadWriteTimeout when set, else 10 seconds, whenever a
+                // connect timeout is given.
+                httpUrlConnection.ReadTimeout = Convert.ToInt32((ReadWriteTimeout > TimeSpan.Zero ? ReadWriteTimeout : TimeSpan.FromSeconds(10)).TotalMilliseconds);
             }
             else
             {
@@ -187,8 +185,8 @@ namespace Lantedor.Mobile.Core.Android.Http
         private void StartCancellationTask(CancellationToken cancellationToken, HttpURLConnection httpUrlConnection)
         {
             // Starting the cancellation task
-            Task.Factory.StartNew(() => HandleCancellation(cancellationToken, httpUrlConnection)).ContinueWith(
-                t => Logger.TraceDebug(t.Exception.ToString()), TaskContinuationOptions.OnlyOnFaulted);
+            cancellationToken.Register(() => Task.Factory.StartNew(() => HandleCancellation(cancellationToken, httpUrlConnection)).ContinueWith(
+                t => Logger.TraceDebug(t.Exception.ToString()), TaskContinuationOptions.OnlyOnFaulted));
         }
     }
 }
