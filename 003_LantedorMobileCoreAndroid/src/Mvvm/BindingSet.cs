@@ -354,7 +354,7 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 
 		/// <summary>
 		/// When no converter is given, object is used as the source type, so the value is applied
-		/// only if it is already a TProp.
+		/// only if it is already a TProp, or null when TProp accepts null.
 		/// </summary>
 		private void RegisterTargetUpdateAction<TTarget, TProp>(TTarget target, Expression<Func<TTarget, TProp>> targetPropertyPath, MemberExpression sourceMemberExpression)
 			=> RegisterTargetUpdateAction<TTarget, TProp, object>(target, targetPropertyPath, sourceMemberExpression, null);
@@ -387,9 +387,9 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 				//cast the new value to the target's type, or
 				//convert it from the source.
 				TProp newValue;
-				// With no converter, a null source value fails the "is" test and nothing is
-				// applied, so the target keeps its old value.
-				if (converter == null && sourceNewValue is TProp)
+				// With no converter, a null source value is applied when TProp accepts null;
+				// otherwise nothing is applied, so the target keeps its old value.
+				if (converter == null && (sourceNewValue is TProp || (sourceNewValue == null && default(TProp) == null)))
 				{
 					newValue = (TProp)sourceNewValue;
 				}
