@@ -248,6 +248,18 @@ namespace Lantedor.ScMobile.Android.Core.Activities.LogicalView
                 m_lazyEntityBrowserFragment.NavigationStarted -= OnEntityNavigationStarted;
             }
 
+            if (m_entityBrowserButton != null)
+            {
+                m_entityBrowserButton.Click -= OnSwitchToEntityBrowser;
+                m_entityBrowserButton = null;
+            }
+
+            if (m_savedLayoutsBrowserButton != null)
+            {
+                m_savedLayoutsBrowserButton.Click -= OnSwitchToSavedLayoutsBrowser;
+                m_savedLayoutsBrowserButton = null;
+            }
+
             if (m_lazySavedLayoutsBrowserFragment != null)
             {
                 m_lazySavedLayoutsBrowserFragment.Dispose();
