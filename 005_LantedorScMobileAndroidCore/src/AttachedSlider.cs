@@ -34,7 +34,7 @@ namespace Lantedor.ScMobile.Android.Core
 
         /// <summary>
         /// Generated level bitmaps and tick positions, in the pixels of the tick guide's intrinsic
-        /// size. A single instance is cached in s_drawingInfo and shared by every slider.
+        /// size. The last built instance is cached in s_drawingInfo and shared by sliders with the same ticks and drawables.
         /// </summary>
         private class DrawingInfo
         {
@@ -71,10 +71,11 @@ namespace Lantedor.ScMobile.Android.Core
         public event EventHandler<int> LevelSelected;
 
         /// <summary>
-        /// Built once, for the first slider only. Every later instance reuses these bitmaps,
-        /// whatever its own tick count or drawable attributes.
+        /// Rebuilt whenever a slider's tick count or drawable attributes differ from the cached
+        /// ones. Later instances with the same ones reuse these bitmaps.
         /// </summary>
         private static DrawingInfo s_drawingInfo;
+        private static Tuple<int, int, int, int> s_drawingInfoKey;
         private int? m_defaultLevelOnShow;
         private string[] m_displayValues;
         private bool m_disposed;
@@ -202,7 +203,7 @@ namespace Lantedor.ScMobile.Android.Core
             }
 
             // Update the slider width for placing touch locations.
-            m_sliderWidth = Convert.ToInt32(m_ratio * specSize);
+            m_sliderWidth = Convert.ToInt32(m_ratio * drawableHeight);
 
             // Measurement is set by invoking the SetMeasuredDimension() method
             SetMeasuredDimension(
@@ -550,7 +551,8 @@ namespace Lantedor.ScMobile.Android.Core
             // Guards the shared static cache so only one instance generates the bitmaps.
             lock (s_lockDrawingInfo)
             {
-                if (s_drawingInfo == null)
+                var key = Tuple.Create(numTicks, tickerguiderId, tickerId, sliderId);
+                if (s_drawingInfo == null || !key.Equals(s_drawingInfoKey))
                 {
                     var tickGuide = Resources.GetDrawable(tickerguiderId);
                     var tick = Resources.GetDrawable(tickerId);
@@ -564,6 +566,7 @@ namespace Lantedor.ScMobile.Android.Core
                     var drawableSliderRelativePositions = BuildDrawableSliderRelativePositions(numTicks, drawableHeight);
                     var drawableLevels = GenerateDrawables(drawableSliderRelativePositions, drawableWidth, drawableHeight, tickGuide, tick, slider);
                     s_drawingInfo = new DrawingInfo(drawableWidth, drawableHeight, drawableLevels, drawableSliderRelativePositions);
+                    s_drawingInfoKey = key;
                 }
                 return s_drawingInfo;
             }
