@@ -677,8 +677,11 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 await viewModel.ApplyStreamResolution().ContinueWith(t =>
                 {
-                    Logger.TraceError(t.Exception);
-                }, TaskContinuationOptions.OnlyOnFaulted);
+                    if (t.IsFaulted)
+                    {
+                        Logger.TraceError(t.Exception);
+                    }
+                });
             }
         }
 
@@ -867,7 +870,13 @@ namespace Lantedor.ScMobile.Android.Core
                             {
                                 // An empty frame buffer produces no bitmap. The handler then
                                 // receives a null bitmap together with the frame data, and is
-                                // skipped only when both are null.
+                                // skipped only when both are null. A bitmap freed meanwhile on low
+                                // memory is not drawn.
+                                if (currentBmp != null && currentBmp.IsRecycled)
+                                {
+                                    return;
+                                }
+
                                 if (currentBmp != null || localLastFrameReceived != null)
                                 {
                                     imageActionHandler(frameImgBuffer.Length != 0 ? currentBmp : null, localLastFrameReceived);
@@ -1106,12 +1115,15 @@ namespace Lantedor.ScMobile.Android.Core
                     this.m_imageActionHandler?.Invoke(null, null);
 
                     // When it is low memory we can't pool the recycled bitmap, just loose it
-                    var tempBmp = CurrentFrameBitmap;
-                    CurrentFrameBitmap = null;
-                    if (tempBmp != null)
+                    lock (m_lock)
                     {
-                        tempBmp.Recycle();
-                        tempBmp.Dispose();
+                        var tempBmp = CurrentFrameBitmap;
+                        CurrentFrameBitmap = null;
+                        if (tempBmp != null)
+                        {
+                            tempBmp.Recycle();
+                            tempBmp.Dispose();
+                        }
                     }
                 });
             }
