@@ -200,7 +200,7 @@ namespace Lantedor.ScMobile.Android.Core.Common
             IMessageBus messageBus;
             lock (m_lockMessageBus)
             {
-                messageBus = m_messageBus;
+                messageBus = MessageBus;
             }
             if (messageBus != null)
             {
