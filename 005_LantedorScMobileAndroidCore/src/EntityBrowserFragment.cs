@@ -485,7 +485,7 @@ namespace Lantedor.ScMobile.Android.Core
                 this.m_rootView = null;
             }
 
-            this.ListAdapter = this.m_adapter;
+            this.ListAdapter = null;
             this.ListView.SetOnScrollListener(null);
             this.ListView.Dispose();
 
