@@ -245,7 +245,6 @@ namespace Lantedor.ScMobile.Android.Core
                 return;
 
             var tileViewModel = TileViewModel;
-            Logger.TraceDebug("Fullscreen OnUnselectedEntity. camera= {0}", TileViewModel.TileViewModel.Entity.Guid);
 
             // Send the result to the caller
             if (tileViewModel != null)
@@ -254,6 +253,7 @@ namespace Lantedor.ScMobile.Android.Core
 
                 if (entity != null)
                 {
+                    Logger.TraceDebug("Fullscreen OnUnselectedEntity. camera= {0}", entity.Guid);
                     var state = new FullScreenState()
                     {
                         Entity = entity,
