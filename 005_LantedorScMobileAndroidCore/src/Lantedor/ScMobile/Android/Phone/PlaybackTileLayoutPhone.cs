@@ -140,7 +140,10 @@ namespace Lantedor.ScMobile.Android.Phone
 
             //We first clear the playback timeline manually
             Clear();
-            viewModel.GotoLiveCommand.Execute();
+            if (viewModel != null)
+            {
+                viewModel.GotoLiveCommand.Execute();
+            }
         }
 
         /// <summary>
