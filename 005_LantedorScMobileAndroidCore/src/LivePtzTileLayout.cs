@@ -1353,6 +1353,7 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             // Snapshot button
             if (m_snapshotButton != null)
             {
+                m_snapshotButton.Click -= OnSnapshotButtonClicked;
                 m_snapshotButton.Click += OnSnapshotButtonClicked;
                 bool m_snapshotButtonEnabledValue = m_snapshotButton.Enabled;
                 m_snapshotButton.Enabled = m_snapshotButtonEnabledValue;
@@ -1362,6 +1363,7 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             }
 
             // Big play button
+            m_bigPlayButton.Click -= OnBigPlayButtonClicked;
             m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
             // Ptz preset layout clickable area
@@ -1376,20 +1378,24 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             m_ptzPresetSpinner.Adapter = m_viewModel.PtzPresetsAdapterProvider.CreateAdapter(Context);
 
             // Stop ptz mode button
+            m_stopPtzModeButton.Click -= OnStopPtzModeButtonClicked;
             m_stopPtzModeButton.Click += OnStopPtzModeButtonClicked;
             var m_stopPtzModeButtonVisibilityValue = m_stopPtzModeButton.Visibility;
             m_stopPtzModeButton.Visibility = m_stopPtzModeButtonVisibilityValue;
             bindingSet.BindOneWay<ImageButton, ViewStates, bool>(m_stopPtzModeButton, obj => obj.Visibility, vm => vm.DigitalZoom, m_stopPtzModeVisibilityConverter);
 
+            m_ptzPresetLayout.Click -= OnPtzPresetClicked;
             m_ptzPresetLayout.Click += OnPtzPresetClicked;
             // The selection is reset while no listener is attached.
             ClearPtzPresetSpinnerSelection();
             m_ptzPresetSpinner.OnItemSelectedListener = m_viewModel.PtzPresetsAdapterProvider;
 
             // Add bookmark button
+            m_addBookmarkButton.Click -= OnAddBookmark;
             m_addBookmarkButton.Click += OnAddBookmark;
 
             // Add bookmark button wrapper
+            m_addBookmarkButtonWrapperLayout.Click -= OnAddBookmark;
             m_addBookmarkButtonWrapperLayout.Click += OnAddBookmark;
 
             // Privilege change
@@ -1429,6 +1435,7 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             m_digitalZoomButton.Enabled = digitalZoomButtonEnabledValue;
             bindingSet.BindOneWay<ImageButton, bool, CameraTileStateType>(m_digitalZoomButton, obj => obj.Enabled, vm => vm.StateType, m_digitalZoomButtonEnableConverter);
 
+            m_digitalZoomButton.Click -= OnDigitalZoomClicked;
             m_digitalZoomButton.Click += OnDigitalZoomClicked;
             bindingSet.BindAction<DigitalZoomArgs>(OnDigitalZoomChanged, vm => vm.DigitalZoomParams, () => !m_disposed);
 
@@ -1436,6 +1443,7 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             m_zoomLevel.Visibility = zoomLevelVisibilityValue;
             bindingSet.BindOneWay<ZoomLevelView, ViewStates, bool>(m_zoomLevel, obj => obj.Visibility, vm => vm.DigitalZoom, m_zoomLevelVisibilityConverter);
             bindingSet.BindOneWay<ZoomLevelView, DigitalZoomArgs>(m_zoomLevel, obj => obj.ZoomParams, vm => vm.DigitalZoomParams);
+            m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
             m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
 
             // Allow derived classes to setup their own bindings
