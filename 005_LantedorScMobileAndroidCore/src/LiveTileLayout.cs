@@ -997,12 +997,16 @@ namespace Lantedor.ScMobile.Android.Core
                 m_shrinkButton.Visibility = shrinkButtonVisibilityTmpValue;
                 bindingSet.BindOneWay(m_shrinkButton, obj => obj.Visibility, vm => vm.FullScreen, vm => vm.CanUseDigitalZoom, m_shrinkButtonVisibilityConverter);
 
+                m_clearTileButton.Click -= OnClearTileButtonClicked;
                 m_clearTileButton.Click += OnClearTileButtonClicked;
 
+                m_expandButton.Click -= OnExpandButtonClicked;
                 m_expandButton.Click += OnExpandButtonClicked;
+                m_shrinkButton.Click -= OnShrinkButtonClicked;
                 m_shrinkButton.Click += OnShrinkButtonClicked;
                 if (m_snapshotButton != null)
                 {
+                    m_snapshotButton.Click -= OnSnapshotButtonClicked;
                     m_snapshotButton.Click += OnSnapshotButtonClicked;
                     var snapshotButtonEnabledTmpValue = m_snapshotButton.Enabled;
                     m_snapshotButton.Enabled = snapshotButtonEnabledTmpValue;
@@ -1011,9 +1015,12 @@ namespace Lantedor.ScMobile.Android.Core
                     bindingSet.BindOneWay(m_snapshotButtonWrapper, ctrl => ctrl.Enabled, vm => vm.StateType, m_videoFrameDependentControlConverter);
                 }
                 
+                m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
+                m_addBookmarkButtonWrapperLayout.Click -= OnAddBookmark;
                 m_addBookmarkButtonWrapperLayout.Click += OnAddBookmark;
 
+                m_bigPlayButton.Click -= OnBigPlayButtonClicked;
                 m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
                 // The () => !m_disposed guard keeps these callbacks from touching controls that
@@ -1026,6 +1033,7 @@ namespace Lantedor.ScMobile.Android.Core
                 if (cameraEntity != null)
                 {
                     m_enablePtzModeButton.Visibility = cameraEntity.IsPtz && !ViewModel.DigitalZoom ? ViewStates.Visible : ViewStates.Gone; 
+                    m_enablePtzModeButton.Click -= OnEnablePtzModeButtonClicked;
                     m_enablePtzModeButton.Click += OnEnablePtzModeButtonClicked;
 
                 }
@@ -1056,6 +1064,7 @@ namespace Lantedor.ScMobile.Android.Core
                 m_digitalZoomButton.Enabled = digitalZoomButtonEnabledTmpValue;
                 bindingSet.BindOneWay(m_digitalZoomButton, obj => obj.Enabled, vm => vm.StateType, m_digitalZoomButtonEnableConverter);
 
+                m_digitalZoomButton.Click -= OnDigitalZoomClicked;
                 m_digitalZoomButton.Click += OnDigitalZoomClicked;
                 bindingSet.BindAction<DigitalZoomArgs>(OnDigitalZoomChanged, vm => vm.DigitalZoomParams, () => !m_disposed);
 
@@ -1067,6 +1076,7 @@ namespace Lantedor.ScMobile.Android.Core
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.Visibility, vm => vm.DigitalZoom, m_zoomLevelVisibilityConverter);
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.ZoomParams, vm => vm.DigitalZoomParams);
 
+                m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
                 m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
 
                 // Get the device specific controls.
