@@ -112,10 +112,23 @@ namespace Lantedor.ScMobile.Android.Core
                     if (context.ViewModel.ForceSsl)
                     {
                         context.ViewModel.ForceSsl = false;
-                        var testLinkResult = await context.ViewModel.TestLinkAsync();
-                        context.ViewModel.ForceSsl = true;
+                        bool testLinkSucceeded;
+                        try
+                        {
+                            var testLinkResult = await context.ViewModel.TestLinkAsync();
+                            testLinkSucceeded = testLinkResult.Succeeded;
+                        }
+                        catch (Exception testLinkError)
+                        {
+                            Logger.TraceError("Link test error: {0}", testLinkError);
+                            testLinkSucceeded = false;
+                        }
+                        finally
+                        {
+                            context.ViewModel.ForceSsl = true;
+                        }
                         // the http connection also failed
-                        if (!testLinkResult.Succeeded)
+                        if (!testLinkSucceeded)
                         {
                             var exception = (ConnectionErrorException)result.Error;
                             Logger.TraceError("ConnectionErrorException error: {0}", exception);
