@@ -364,9 +364,14 @@ namespace Lantedor.ScMobile.Android.Core
 
                     if ( m_snapSelectionToRecordedSequences )
                     {  
-                        // Re-snaps the current selection against the new ranges; the setter raises
-                        // TimeChanged if this moves it.
+                        // Re-snaps the current selection against the new ranges; TimeChanged is
+                        // raised below if this moves it.
+                        DateTime oldTime = SelectedTime;
                         SelectedTime = FindSelectionSnappedToRecording( SelectedTime );  
+                        if ( oldTime != SelectedTime )
+                        {
+                            TimeChanged?.Invoke( this, SelectedTime );
+                        }
                     }
                 }
                 else
