@@ -478,15 +478,14 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         /// <summary>
-        /// Switches the visible controls between the summary and one picker. Time editing first
-        /// reloads the time picker from the current seek time.
+        /// Switches the visible controls between the summary and one picker. Editing first
+        /// reloads both pickers from the current seek time.
         /// </summary>
         private void SetEditMode(EditionMode editMode)
         {
-            // The reload happens only on a change into TimeEditable. The date picker relies on its
-            // binding alone.
+            // The reload happens only on a change into an editable mode.
             if (m_currentEditionMode != editMode
-                && editMode == EditionMode.TimeEditable)
+                && editMode != EditionMode.NotEditable)
             {
                 m_utcToCameraLocalConverter.ConvertAsync(ViewModel.SeekTimeUtc)
                     .ContinueWith(t =>
@@ -503,6 +502,7 @@ namespace Lantedor.ScMobile.Android.Core
                             RunOnUiThread(() =>
                                 {
                                     m_timePicker.Time = localSeekTime;
+                                    m_datePicker.DateTime = localSeekTime;
                                 });
                         }
                     });
