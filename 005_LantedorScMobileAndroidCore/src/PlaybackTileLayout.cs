@@ -988,6 +988,9 @@ namespace Lantedor.ScMobile.Android.Core
                 // This detaches and forgets the model without disposing it. m_viewModel must be
                 // non-null here.
                 m_viewModel.DigitalZoomSingleTap -= OnTileContentLayoutClick;
+                m_viewModel.ClearedTile -= OnClearImageViewResources;
+                m_viewModel.VideoSequenceSkippedEvent -= OnVideoSequenceSkipped;
+                m_viewModel.VideoSeekRequestSentEvent -= OnVideoSeekRequestSentEvent;
                 // Make sure the viewmodel can know when we are doing a ClearViewModel only
                 m_viewModel.ClearBindingSet();
                 m_viewModel = null;
@@ -1396,18 +1399,26 @@ namespace Lantedor.ScMobile.Android.Core
                 bindingSet.BindOneWay(m_shrinkButton, obj => obj.Visibility, vm => vm.FullScreen, vm => vm.CanUseDigitalZoom, m_shrinkButtonVisibilityConverter);
 
                 // Button Events
+                m_clearTileButtonWrapperLayout.Click -= OnClearTileButtonClicked;
                 m_clearTileButtonWrapperLayout.Click += OnClearTileButtonClicked;
+                m_clearTileButton.Click -= OnClearTileButtonClicked;
                 m_clearTileButton.Click += OnClearTileButtonClicked;
+                m_expandButton.Click -= OnExpandButtonClicked;
                 m_expandButton.Click += OnExpandButtonClicked;
+                m_shrinkButton.Click -= OnShrinkButtonClicked;
                 m_shrinkButton.Click += OnShrinkButtonClicked;
+                m_liveOverviewButton.Click -= OnLiveOverviewButtonClicked;
                 m_liveOverviewButton.Click += OnLiveOverviewButtonClicked;
+                m_LiveOverviewButtonWrapperLayout.Click -= OnLiveOverviewButtonClicked;
                 m_LiveOverviewButtonWrapperLayout.Click += OnLiveOverviewButtonClicked;
+                m_bigPlayButton.Click -= OnBigPlayButtonClicked;
                 m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
                 // The snapshot button is optional. Its wrapper is bound only when the button
                 // exists.
                 if (m_snapshotButton != null)
                 {
+                    m_snapshotButton.Click -= OnSnapshotButtonClicked;
                     m_snapshotButton.Click += OnSnapshotButtonClicked;
                     bool snapshotButtonEnabled = m_snapshotButton.Enabled;
                     m_snapshotButton.Enabled = snapshotButtonEnabled;
@@ -1415,7 +1426,9 @@ namespace Lantedor.ScMobile.Android.Core
                     bindingSet.BindOneWay(m_snapshotButtonWrapperLayout, ctrl => ctrl.Enabled, vm => vm.StateType, m_videoFrameDependentControlConverter);
                 }
 
+                m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
+                m_addBookmarkButtonWrapperLayout.Click -= OnAddBookmark;
                 m_addBookmarkButtonWrapperLayout.Click += OnAddBookmark;
 
                 // Frames from the model are delivered to VideoFrameHandler from here on.
@@ -1449,6 +1462,7 @@ namespace Lantedor.ScMobile.Android.Core
                 bool digitalZoomEnabled = m_digitalZoomButton.Enabled;
                 m_digitalZoomButton.Enabled = digitalZoomEnabled;
                 bindingSet.BindOneWay(m_digitalZoomButton, obj => obj.Enabled, vm => vm.StateType, m_digitalZoomButtonEnableConverter);
+                m_digitalZoomButton.Click -= OnDigitalZoomClicked;
                 m_digitalZoomButton.Click += OnDigitalZoomClicked;
                 bindingSet.BindAction(OnDigitalZoomChanged, vm => vm.DigitalZoomParams, () => !m_disposed);
 
@@ -1458,6 +1472,7 @@ namespace Lantedor.ScMobile.Android.Core
 
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.Visibility, vm => vm.DigitalZoom, m_zoomLevelVisibilityConverter);
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.ZoomParams, vm => vm.DigitalZoomParams);
+                m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
                 m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
 
                 // Subclasses add their bindings to this same set before the view size is sent.
