@@ -107,7 +107,7 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 var imageView = v as ImageView;
 
-                if (imageView == null)
+                if (imageView == null || imageView.Drawable == null)
                 {
                     return false;
                 }
@@ -439,9 +439,11 @@ namespace Lantedor.ScMobile.Android.Core
                     {
                         // Confirmations run on a thread-pool task so the listener call does not
                         // block touch handling. Faults are only logged by the continuation.
+                        var tapSurface = this.m_currentPtzSurface;
+                        var tapMovement = this.m_firstPointerMovement;
                         Task centerAndClickTask = Task.Factory.StartNew(() =>
                                 {
-                                    return this.m_listener.OnPtzActionConfirmed(PtzCommand.CenterAndClick, this.m_currentPtzSurface, this.m_firstPointerMovement, null);
+                                    return this.m_listener.OnPtzActionConfirmed(PtzCommand.CenterAndClick, tapSurface, tapMovement, null);
                                 });
                        
                         centerAndClickTask.ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
@@ -461,9 +463,11 @@ namespace Lantedor.ScMobile.Android.Core
             this.m_outOfDeadZoneOnce = true;
             if ((MotionEventActions)currentTouchAction == MotionEventActions.Up)
             {
+                var swipeSurface = this.m_currentPtzSurface;
+                var swipeMovement = this.m_firstPointerMovement;
                 Task panTiltTask = Task.Factory.StartNew(() =>
                         {
-                            return this.m_listener.OnPtzActionConfirmed(PtzCommand.PanTilt, this.m_currentPtzSurface, this.m_firstPointerMovement, null);
+                            return this.m_listener.OnPtzActionConfirmed(PtzCommand.PanTilt, swipeSurface, swipeMovement, null);
                         });
 
                 panTiltTask.ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
@@ -530,9 +534,12 @@ namespace Lantedor.ScMobile.Android.Core
 
             if ((MotionEventActions)currentTouchAction == MotionEventActions.Up)
             {
+                var pinchSurface = this.m_currentPtzSurface;
+                var pinchFirstMovement = this.m_firstPointerMovement;
+                var pinchSecondMovement = this.m_secondPointerMovement;
                 Task zoomTask = Task.Factory.StartNew(() =>
                         {
-                            return this.m_listener.OnPtzActionConfirmed(PtzCommand.Zoom, this.m_currentPtzSurface, this.m_firstPointerMovement, this.m_secondPointerMovement);
+                            return this.m_listener.OnPtzActionConfirmed(PtzCommand.Zoom, pinchSurface, pinchFirstMovement, pinchSecondMovement);
                         });
 
                 zoomTask.ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
