@@ -59,7 +59,7 @@ namespace Lantedor.ScMobile.Android.Core
                 return;
             }
 
-            var preset = (PtzPreset)(position - 1);
+            var preset = (PtzPreset)Enum.GetValues(typeof(PtzPreset)).Cast<int>().OrderBy(v => v).ElementAt(position);
             // The listener call runs on a thread-pool task, so selection handling returns at once.
             Task clickPresetTask = Task.Factory.StartNew(() =>
                     {
