@@ -125,9 +125,17 @@ namespace Lantedor.ScMobile.Android.Core
                 this.m_rootView = null;
             }
 
+            // The next view gets its adapter and empty-list views again in OnResume, so this
+            // view's adapter is detached and released with its bus subscriptions.
+            var adapter = this.ListAdapter as SavedLayoutsBrowserAdapter;
+            this.ListAdapter = null;
+            adapter?.Dispose();
+
             // The list view is released before base.OnDestroyView, while the fragment still holds
             // it.
             this.ListView.Dispose();
+
+            this.m_listAdapterIsInitialized = false;
 
             base.OnDestroyView();
         }
@@ -140,7 +148,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             base.OnResume();
 
-            // This runs once per fragment, and only after Initialize has supplied a view model.
+            // This runs once per fragment view, and only after Initialize has supplied a view model.
             // Later resumes keep the existing adapter. m_rootView must already be set by
             // OnCreateView, because the empty-list views are looked up inside it.
             if (this.m_viewModel != null && this.m_listAdapterIsInitialized == false)
@@ -266,6 +274,11 @@ namespace Lantedor.ScMobile.Android.Core
         /// <param name="message">The message.</param>
         private void RefreshMessageForEmptyList(SavedTileLayoutChangedMessage message)
         {
+            if (this.m_emptyListLayout == null || this.m_emptyListTextView == null)
+            {
+                return;
+            }
+
             if (this.ListIsEmpty(message))
             {
                 this.DisplayEmptyListLayout();
