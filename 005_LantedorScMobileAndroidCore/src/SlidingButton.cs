@@ -61,7 +61,10 @@ namespace Lantedor.ScMobile.Android.Core
                     // found.
                     if (m_slider.IsValueCreated)
                     {
-                        m_slider.Value.LevelSelected -= OnAttachedSliderLevelSelection;
+                        if (m_slider.Value != null)
+                        {
+                            m_slider.Value.LevelSelected -= OnAttachedSliderLevelSelection;
+                        }
                         var disposable = m_slider.Value as IDisposable;
                         if (disposable != null)
                         {
@@ -283,7 +286,12 @@ namespace Lantedor.ScMobile.Android.Core
             }
             else
             {
-                return ExtendedFindView(id, parentGroup.Parent as ViewGroup);
+                var ancestorGroup = parentGroup.Parent as ViewGroup;
+                if (ancestorGroup == null)
+                {
+                    return null;
+                }
+                return ExtendedFindView(id, ancestorGroup);
             }
         }
     }
