@@ -53,27 +53,34 @@ namespace Lantedor.ScMobile.Android.Core
             // Only the label update is posted back.
             Task.Factory.StartNew(() =>
             {
-                // The app may not be done initializing yet;
-                // the version label is only set when the device info is available.
-                var deviceInfo = DependencyResolver.Container.Resolve<IScMobileDeviceInfo>();
-                if (deviceInfo != null)
+                try
                 {
-                    var version = deviceInfo.VersionName;
-                    // Views may only be touched on the main thread.
-                    MainThreadHelper.Post(() =>
+                    // The app may not be done initializing yet;
+                    // the version label is only set when the device info is available.
+                    var deviceInfo = DependencyResolver.Container.Resolve<IScMobileDeviceInfo>();
+                    if (deviceInfo != null)
                     {
-                        var versionLabel = FindViewById<TextView>(Resource.Id.SplashScreenFooter);
-                        var versionDescription = Resources.GetString(Resource.String.SplashScreenFooter);
-                        // The footer resource is a format string with {0} for the version name.
-                        versionLabel.Text = string.Format(versionDescription, version);
-                    });
+                        var version = deviceInfo.VersionName;
+                        // Views may only be touched on the main thread.
+                        MainThreadHelper.Post(() =>
+                        {
+                            var versionLabel = FindViewById<TextView>(Resource.Id.SplashScreenFooter);
+                            var versionDescription = Resources.GetString(Resource.String.SplashScreenFooter);
+                            // The footer resource is a format string with {0} for the version name.
+                            versionLabel.Text = string.Format(versionDescription, version);
+                        });
+                    }
+
+                    LogBuildVersion();
+
+                    // Upgrades are applied before LoginActivity starts, so login sees the upgraded
+                    // state.
+                    UpgradeManager.Instance.ApplyUpgrades();
                 }
-
-                LogBuildVersion();
-
-                // Upgrades are applied before LoginActivity starts, so login sees the upgraded
-                // state.
-                UpgradeManager.Instance.ApplyUpgrades();
+                catch (Exception e)
+                {
+                    new Logger(this).TraceError("SplashScreenActivity - Exception during startup: {0}", e);
+                }
 
                 // The delay comes after logging and upgrades, so the splash shows for 2000 ms plus
                 // however long that work took.
