@@ -549,12 +549,12 @@ namespace Lantedor.ScMobile.Android.Core
 			if (!m_isEnabled)
 			{
 				//overlap onto background canvas			
-				var oldClip = canvas.ClipBounds;
 				// Shades only the background bound with alpha 200, then restores the previous
 				// clip.
-				canvas.ClipRect(backgroundBound, Region.Op.Replace);
+				canvas.Save();
+				canvas.ClipRect(backgroundBound);
 				canvas.DrawARGB(100*2, 136, 136, 136);
-				canvas.ClipRect(oldClip, Region.Op.Replace);
+				canvas.Restore();
 			}
 		}
 
@@ -1287,8 +1287,8 @@ namespace Lantedor.ScMobile.Android.Core
 			// converted units inside the clip.
 			var clipHeight = bounds.Height();
 
-			var oldClip = canvas.ClipBounds;
-			canvas.ClipRect(bounds, Region.Op.Replace);
+			canvas.Save();
+			canvas.ClipRect(bounds);
 
 			for (var dx = bounds.Left - clipHeight; dx < bounds.Right; dx += ScreenUtils.ConvertToPixels(5))
 			{
@@ -1296,7 +1296,7 @@ namespace Lantedor.ScMobile.Android.Core
 			}
 
 			//restore layout
-			canvas.ClipRect(oldClip, Region.Op.Replace);
+			canvas.Restore();
 		}
 
 		private void FireCursorMotion(TimelineEventArgs.TimelineAction action, DateTime position = default(DateTime))
