@@ -194,7 +194,7 @@ namespace Lantedor.ScMobile.Core.Authentication
                         // If no one uses the result of our login command, we can cancel
                         if (this.m_pendingReLoginTasks.Count == 0)
                         {
-                            this.m_reloginCancellationTokenSource.Cancel();
+                            this.m_reloginCancellationTokenSource?.Cancel();
                         }
                     }
 
@@ -247,6 +247,13 @@ namespace Lantedor.ScMobile.Core.Authentication
             {
                 if (this.ConnectionId == Guid.Empty)
                 {
+                    foreach (var item in this.m_pendingReLoginTasks.ToList())
+                    {
+                        item.TrySetCanceled();
+                        this.m_pendingReLoginTasks.Remove(item);
+                    }
+
+                    this.m_reloginCancellationTokenSource = null;
                     return;
                 }
 
@@ -273,7 +280,7 @@ namespace Lantedor.ScMobile.Core.Authentication
 
                 foreach (var item in this.m_pendingReLoginTasks.ToList())
                 {
-                    item.SetResult(loginCommandResult);
+                    item.TrySetResult(loginCommandResult);
                     this.m_pendingReLoginTasks.Remove(item);
                 }
 
