@@ -29,8 +29,9 @@ namespace Lantedor.ScMobile.Core
         {
             lock (m_lock)
             {
-                // Does nothing when OnStreaming has not yet created a completion source.
-                m_taskCompletionSrc?.SetCanceled();
+                // Does nothing when OnStreaming has not yet created a completion source, or when
+                // Complete has already ended it.
+                m_taskCompletionSrc?.TrySetCanceled();
             }
         }
 
@@ -43,7 +44,7 @@ namespace Lantedor.ScMobile.Core
             {
                 // Ends the awaited task in OnStreaming, letting the tile move on to the state set
                 // before this call.
-                m_taskCompletionSrc?.SetResult(true);
+                m_taskCompletionSrc?.TrySetResult(true);
             }
         }
 
