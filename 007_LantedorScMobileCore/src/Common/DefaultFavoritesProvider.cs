@@ -219,12 +219,11 @@ namespace Lantedor.ScMobile.Core.Common
         /// </summary>
         private void RaiseValueChanged(Guid entityId, bool isFavorite)
         {
-            // Reads the field, not the MessageBus property. Nothing is published until that
-            // property has been read and has resolved a bus.
+            // Reads the MessageBus property, which resolves the bus on first use.
             IMessageBus messageBus;
             lock (m_lockMessageBus)
             {
-                messageBus = m_messageBus;
+                messageBus = MessageBus;
             }
 
             messageBus?.Publish<FavoritesChangedMessage>(new FavoritesChangedMessage(this, entityId, isFavorite));
