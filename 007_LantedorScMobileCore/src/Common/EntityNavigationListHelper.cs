@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.Mobile.Core.Diagnostics;
 using Lantedor.ScMobile.Core.Entities;
@@ -17,11 +18,13 @@ namespace Lantedor.ScMobile.Core.Common
     {
         private Dictionary<Guid, EntityListCacheModel> m_entitiesDictionaryCache = new Dictionary<Guid, EntityListCacheModel>();
         private object m_lock = new object();
+        private readonly Guid m_connectionGuid;
 
         public EntityNavigationListHelper(Guid root, Guid connectionGuid = default(Guid))
         {
-            // The Guid.Empty entry is the only one built with connectionGuid besides the optional
-            // root below. Roots added later by GetEntityListCacheModel get the default Guid.
+            // Every entry, including roots added later by GetEntityListCacheModel, is built with
+            // connectionGuid.
+            m_connectionGuid = connectionGuid;
             EntityListCacheModel mainEntityCache = new EntityListCacheModel(Guid.Empty, connectionGuid);
             m_entitiesDictionaryCache.Add(Guid.Empty, mainEntityCache);
 
@@ -37,7 +40,7 @@ namespace Lantedor.ScMobile.Core.Common
         {
             lock (m_lock)
             {
-                // This also drops the Guid.Empty entry. A later lookup recreates it without the
+                // This also drops the Guid.Empty entry. A later lookup recreates it with the
                 // connection Guid.
                 m_entitiesDictionaryCache.Clear();
             }
@@ -167,9 +170,9 @@ namespace Lantedor.ScMobile.Core.Common
                 else
                 {
                     Logger.TraceDebug("Did not find entity cache for root {0}. Adding it to the dictionary.", root);
-                    // Created without a connection Guid, unlike the entries made in the
+                    // Created with the same connection Guid as the entries made in the
                     // constructor.
-                    entityCacheModel = new EntityListCacheModel(root);
+                    entityCacheModel = new EntityListCacheModel(root, m_connectionGuid);
                     m_entitiesDictionaryCache.Add(root, entityCacheModel);
                 }
             }
@@ -295,6 +298,7 @@ namespace Lantedor.ScMobile.Core.Common
             public bool HasMoreEntities { get { return m_hasMoreEntities; } }
 
             private object m_lock = new object();
+            private readonly SemaphoreSlim m_loadSemaphore = new SemaphoreSlim(1, 1);
 
             public EntityListCacheModel(Guid root, Guid connectionGuid = default(Guid))
             {
@@ -313,23 +317,31 @@ namespace Lantedor.ScMobile.Core.Common
                 // The offset is page × 50, so page 0 asks for 0 and page 2 asks for 100.
                 bool success = false;
 
-                // We need to load the current page.
-                var result = await m_entityListViewModel.LoadPageAsync(m_currentPage * DefaultPageSize, null, null).ConfigureAwait(false);
-
-                // If load is successful.
-                if (result.Succeeded)
+                await m_loadSemaphore.WaitAsync().ConfigureAwait(false);
+                try
                 {
-                    // On failure the page counter is left unchanged, so the next call retries the
-                    // same offset.
-                    lock (m_lock)
+                    // We need to load the current page.
+                    var result = await m_entityListViewModel.LoadPageAsync(m_currentPage * DefaultPageSize, null, null).ConfigureAwait(false);
+
+                    // If load is successful.
+                    if (result.Succeeded)
                     {
-                        m_entitiesCache.AddRange(m_entityListViewModel.Entities);
-                        m_currentPage++;
-                        // More pages are expected until the loaded count equals the TotalEntities
-                        // last reported.
-                        m_hasMoreEntities = (m_entityListViewModel.TotalEntities == m_entitiesCache.Count) ? false : true;
+                        // On failure the page counter is left unchanged, so the next call retries the
+                        // same offset.
+                        lock (m_lock)
+                        {
+                            m_entitiesCache.AddRange(m_entityListViewModel.Entities);
+                            m_currentPage++;
+                            // More pages are expected until the loaded count reaches the TotalEntities
+                            // last reported, or until a page comes back empty.
+                            m_hasMoreEntities = m_entityListViewModel.Entities.Count > 0 && m_entitiesCache.Count < m_entityListViewModel.TotalEntities;
+                        }
+                        success = true;
                     }
-                    success = true;
+                }
+                finally
+                {
+                    m_loadSemaphore.Release();
                 }
 
                 return success;
