@@ -50,8 +50,10 @@ namespace Lantedor.ScMobile.Core.Common
                 throw new ArgumentNullException("config");
             }
 
+            string lastLogon = this.LastLogon;
             this.RemoveConfiguration(config.Address);
             this.Configurations.Add(config);
+            this.LastLogon = lastLogon;
         }
 
         /// <summary>
