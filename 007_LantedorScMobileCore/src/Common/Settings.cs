@@ -31,7 +31,7 @@ namespace Lantedor.ScMobile.Core.Common
         {
             bool debugMode = DebugModeEnabled;
             bool showResolution = ShowResolutionOnTiles;
-            return new Settings { DebugModeEnabled = debugMode, ShowResolutionOnTiles = showResolution };
+            return new Settings { DebugModeEnabled = debugMode, ShowResolutionOnTiles = showResolution, SecuredScreen = SecuredScreen };
         }
         #endregion
     }
