@@ -15,7 +15,7 @@ namespace Lantedor.ScMobile.Core.Entities
         public string IsFederatedDirectoryAsString { get; set; }
 
         /// <summary>
-        /// True only for a case-insensitive "true"; throws if the element was never set, which the
+        /// True only for a case-insensitive "true"; false if the element was never set, which the
         /// parameterless constructor allows.
         /// </summary>
         [XmlIgnore]
@@ -23,7 +23,7 @@ namespace Lantedor.ScMobile.Core.Entities
         {
             get
             {
-                return IsFederatedDirectoryAsString.Equals(bool.TrueString, StringComparison.OrdinalIgnoreCase);
+                return String.Equals(IsFederatedDirectoryAsString, bool.TrueString, StringComparison.OrdinalIgnoreCase);
             }
         }
 
