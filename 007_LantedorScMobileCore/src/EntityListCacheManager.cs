@@ -247,9 +247,9 @@ namespace Lantedor.ScMobile.Core
             }
             else
             {
-                // Loads exactly the requested page, then reads the result back from the cache it
-                // was written into.
-                var loadPageResult = await LoadPageAsync(root, count, entityTypes, serverId, username, start: start);
+                // Loads every item from the start of the list to the end of the requested page,
+                // then reads the result back from the cache it was written into.
+                var loadPageResult = await LoadPageAsync(root, start + count, entityTypes, serverId, username);
 
                 if (loadPageResult.Succeeded)
                 {
@@ -354,16 +354,17 @@ namespace Lantedor.ScMobile.Core
                             if (entityListCacheModel.EntityTypes.SequenceEqual(orderedEntityTypes))
                             {
                                 var cachedList = entityListCacheModel.Children.ToList();
+                                var loadStart = Math.Min(start, cachedList.Count);
 
                                 // Example: with 50 cached, start 40 and count 20, the 10 items
                                 // 40-49 are returned. If the server total is not 50, items 40-59
                                 // are loaded in the background.
                                 if (start + count > cachedList.Count) // We need to perform an online update
                                 {
-                                    var endIndex = cachedList.Count - start;
+                                    var endIndex = Math.Max(0, cachedList.Count - start);
                                     var resultList = new IEntity[endIndex];
 
-                                    Array.Copy(cachedList.ToArray(), start, resultList, 0, endIndex);
+                                    Array.Copy(cachedList.ToArray(), loadStart, resultList, 0, endIndex);
 
                                     // Even if we only have part of this result ready, we still return what we know.
                                     // When the task completes, the controller will perform a check and issue a followup request to get the new data until done.
@@ -377,7 +378,7 @@ namespace Lantedor.ScMobile.Core
                                         // Fire-and-forget, so faults are only logged. It is called
                                         // under m_lock, which is reentrant, so LoadPageAsync's own
                                         // locks run on this thread until its first await.
-                                        LoadPageAsync(root, count, entityTypes, serverId, username, start, requestId: requestId, sendNotification: true).ContinueWith(t =>
+                                        LoadPageAsync(root, start + count - loadStart, entityTypes, serverId, username, loadStart, requestId: requestId, sendNotification: true).ContinueWith(t =>
                                         {
                                             Logger.TraceError(t.Exception);
 
@@ -398,7 +399,7 @@ namespace Lantedor.ScMobile.Core
                                 {
                                     Logger.TraceInformation("EntityListCacheManager - Found cache data data is stale");
 
-                                    LoadPageAsync(root, count, entityTypes, serverId, username, start, requestId: requestId, sendNotification: true).ContinueWith(t =>
+                                    LoadPageAsync(root, start + count - loadStart, entityTypes, serverId, username, loadStart, requestId: requestId, sendNotification: true).ContinueWith(t =>
                                     {
                                         Logger.TraceError(t.Exception);
 
@@ -472,10 +473,14 @@ namespace Lantedor.ScMobile.Core
                 await CancelAsync();
             }
 
+            CancellationTokenSource loadPageCts;
+            TaskCompletionSource<int> loadPageTcs;
             lock (m_lock)
             {
                 m_loadPageCts = new CancellationTokenSource();
                 m_loadPageTaskCompletionSource = new TaskCompletionSource<int>();
+                loadPageCts = m_loadPageCts;
+                loadPageTcs = m_loadPageTaskCompletionSource;
             }
 
             try
@@ -485,18 +490,21 @@ namespace Lantedor.ScMobile.Core
                 var connectionInfo = ScMobileAuthenticationProvider.ConnectionInfo;
                 // Because of ConfigureAwait(false), everything below may run on a thread-pool
                 // thread, including the MessageBus publish.
-                var result = await RestApiCallHelper.ExecuteAsyncWithRetry(serverId, connectionInfo, m_loadPageCts.Token,
+                var result = await RestApiCallHelper.ExecuteAsyncWithRetry(serverId, connectionInfo, loadPageCts.Token,
                     conInfo => InternalExecuteCommand(conInfo, root, start, count, entityFilter, search)).ConfigureAwait(false);
 
                 // A cancelled load returns its result without caching it, since a newer load has
                 // replaced it or the server cache is being removed.
-                if (m_loadPageCts.Token.IsCancellationRequested)
+                if (loadPageCts.Token.IsCancellationRequested)
                 {
                     lock (m_lock)
                     {
-                        m_loadPageCts = null;
-                        m_loadPageTaskCompletionSource.TrySetResult(0);
-                        m_loadPageTaskCompletionSource = null;
+                        if (m_loadPageCts == loadPageCts)
+                        {
+                            m_loadPageCts = null;
+                            m_loadPageTaskCompletionSource = null;
+                        }
+                        loadPageTcs.TrySetResult(0);
                     }
 
                     CallWasCancelled = true;
@@ -533,9 +541,12 @@ namespace Lantedor.ScMobile.Core
                 // Completing the TaskCompletionSource releases a caller waiting in CancelAsync.
                 lock (m_lock)
                 {
-                    m_loadPageCts = null;
-                    m_loadPageTaskCompletionSource.TrySetResult(0);
-                    m_loadPageTaskCompletionSource = null;
+                    if (m_loadPageCts == loadPageCts)
+                    {
+                        m_loadPageCts = null;
+                        m_loadPageTaskCompletionSource = null;
+                    }
+                    loadPageTcs.TrySetResult(0);
                 }
 
                 return result;
@@ -547,13 +558,16 @@ namespace Lantedor.ScMobile.Core
             }
             finally
             {
-                // Also runs after an exception. The null check covers the paths that have already
-                // cleared the state.
+                // Also runs after an exception. The identity check skips the paths that have
+                // already cleared the state, and leaves the state of a newer load alone.
                 lock (m_lock)
                 {
-                    m_loadPageCts = null;
-                    m_loadPageTaskCompletionSource?.TrySetResult(0);
-                    m_loadPageTaskCompletionSource = null;
+                    if (m_loadPageCts == loadPageCts)
+                    {
+                        m_loadPageCts = null;
+                        m_loadPageTaskCompletionSource = null;
+                    }
+                    loadPageTcs.TrySetResult(0);
                 }
             }
         }
