@@ -10,8 +10,8 @@ namespace Lantedor.ScMobile.Core.RestApi
     {
         protected ScMobileAuthenticatedPersistentPostCommand(ConnectionInfo connectionInfo, string subUrl, string boundary) : this(connectionInfo, ScMobileApiHelper.DefaultCommandTimeoutInSecs, subUrl, boundary)
         {
-            // This check runs only after the chained constructor, which already dereferenced
-            // connectionInfo.
+            // This check runs only after the chained constructor, which already checked
+            // connectionInfo before reading it.
             if (connectionInfo == null)
             {
                 throw new AuthenticationException("Must be connected before executing a persistent authenticated command");
@@ -19,15 +19,24 @@ namespace Lantedor.ScMobile.Core.RestApi
         }
 
         /// <summary>
-        /// The base call reads connectionInfo before the body runs, so the body's null check comes
-        /// after that use.
+        /// The base call runs before the body, so connectionInfo is checked in the base call before
+        /// it is read.
         /// </summary>
-        protected ScMobileAuthenticatedPersistentPostCommand(ConnectionInfo connectionInfo, System.TimeSpan timeout, string subUrl, string boundary) : base(timeout, connectionInfo.ServerInformation.ServerUrl, subUrl, ScMobileApiHelper.AuthenticatedMultipartPostHeaders(connectionInfo, boundary))
+        protected ScMobileAuthenticatedPersistentPostCommand(ConnectionInfo connectionInfo, System.TimeSpan timeout, string subUrl, string boundary) : base(timeout, RequireConnection(connectionInfo).ServerInformation.ServerUrl, subUrl, ScMobileApiHelper.AuthenticatedMultipartPostHeaders(connectionInfo, boundary))
         {
             if (connectionInfo == null)
             {
                 throw new AuthenticationException("Must be connected before executing a persistent authenticated command");
             }
+        }
+
+        private static ConnectionInfo RequireConnection(ConnectionInfo connectionInfo)
+        {
+            if (connectionInfo == null)
+            {
+                throw new AuthenticationException("Must be connected before executing a persistent authenticated command");
+            }
+            return connectionInfo;
         }
     }
 }
