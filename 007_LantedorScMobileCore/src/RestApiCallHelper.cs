@@ -108,23 +108,26 @@ namespace Lantedor.ScMobile.Core
 
         private static async Task<RestApiCommandResult<T>> ReLogin<T>(Guid connectionId, ConnectionInfo connectionInfo, Func<ConnectionInfo, Task<RestApiCommandResult<T>>> executeAsyncFunc)
         {
+            TaskCompletionSource<int> tcs = new TaskCompletionSource<int>();
+            CancellationTokenSource cts = new CancellationTokenSource();
             lock (m_ctsLock)
             {
                 // Each sign-in replaces the shared sources. With two at once, the later one
                 // overwrites the earlier one.
-                m_reloginTaskCompletionSource = new TaskCompletionSource<int>();
-                m_reloginCts = new CancellationTokenSource();
+                m_reloginTaskCompletionSource = tcs;
+                m_reloginCts = cts;
             }
 
             RestApiCommandResult<LoginCommandResult> resultToReturn =
-                await (DependencyResolver.Container.Resolve<IAuthenticationProvider>() as AuthenticationProvider).ReLoginAsync(connectionId, connectionInfo, m_reloginCts.Token).ConfigureAwait(false);
+                await (DependencyResolver.Container.Resolve<IAuthenticationProvider>() as AuthenticationProvider).ReLoginAsync(connectionId, connectionInfo, cts.Token).ConfigureAwait(false);
 
-            TaskCompletionSource<int> tcs;
             lock (m_ctsLock)
             {
-                tcs = m_reloginTaskCompletionSource;
-                m_reloginCts = null;
-                m_reloginTaskCompletionSource = null;
+                if (m_reloginTaskCompletionSource == tcs)
+                {
+                    m_reloginCts = null;
+                    m_reloginTaskCompletionSource = null;
+                }
             }
             // Completed outside the lock, so continuations of CancelAsync do not run while the
             // lock is held.
@@ -158,14 +161,18 @@ namespace Lantedor.ScMobile.Core
             if (!settingModel.Https)
             {
                 //update the communication settings
+                CancellationTokenSource serverApiCts = new CancellationTokenSource();
                 lock (m_ctsLock)
                 {
-                    m_serverApiCts = new CancellationTokenSource();
+                    m_serverApiCts = serverApiCts;
                 }
-                await (DependencyResolver.Container.Resolve<IAuthenticationProvider>() as IScMobileAuthenticationProvider).UpdateCommunicationSettingsAsync(settingModel, m_serverApiCts.Token);
+                await (DependencyResolver.Container.Resolve<IAuthenticationProvider>() as IScMobileAuthenticationProvider).UpdateCommunicationSettingsAsync(settingModel, serverApiCts.Token);
                 lock (m_ctsLock)
                 {
-                    m_serverApiCts = null;
+                    if (m_serverApiCts == serverApiCts)
+                    {
+                        m_serverApiCts = null;
+                    }
                 }
             }
         }
