@@ -144,7 +144,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
 
                 // Only the first token that starts with boundary= or application/xml decides the
                 // outcome. Tokens of any other kind are skipped.
-                var contentTypeTokens = HttpResponseInformation.ContentType.Split(';');
+                var contentTypeTokens = HttpResponseInformation.ContentType.Split(';').Select(t => t.Trim());
                 foreach (var token in contentTypeTokens)
                 {
                     if (token.StartsWith(BoundaryEntry, StringComparison.OrdinalIgnoreCase))
@@ -314,7 +314,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
             {
                 DoorEvent?.Invoke(this, new DoorEventEventArgs(AutoMapperFactory.SharedMapperInstance.Map<DoorEventNotificationXml, DoorEventNotification>(doorEventNotificationXml)));
             }
-            else
+            else if (Debugger.IsAttached)
             {
                 Debugger.Break();
             }
@@ -370,18 +370,27 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
                         // Copy the content of the previous buffer so that we don't lose the boundary
                         Buffer.BlockCopy(bytesLeftInPreviousBuffer, 0, m_boundaryBuffer, 0, bytesLeftInPreviousBuffer.Length);
 
-                        // Read the following part of the stream to complete the buffer
-                        totalBytesRead = HttpResponseInformation.ResponseStream.Read(m_boundaryBuffer, bytesLeftInPreviousBuffer.Length, m_boundaryBuffer.Length - bytesLeftInPreviousBuffer.Length);
-                        // A read always happens here, even when the kept bytes already hold a full
-                        // header, so that part is decoded only after more data arrives. A
-                        // zero-byte read ends the stream as Closed.
-                        if (totalBytesRead == 0)
+                        int keptDataPos;
+                        string keptContentType;
+                        int keptContentLength;
+                        if (TryExtractEventHeaderInformation(bytesLeftInPreviousBuffer.Length, out keptDataPos, out keptContentType, out keptContentLength))
                         {
-                            HandleStreamClosed();
-                            return;
+                            totalBytesRead = bytesLeftInPreviousBuffer.Length;
                         }
+                        else
+                        {
+                            // Read the following part of the stream to complete the buffer
+                            totalBytesRead = HttpResponseInformation.ResponseStream.Read(m_boundaryBuffer, bytesLeftInPreviousBuffer.Length, m_boundaryBuffer.Length - bytesLeftInPreviousBuffer.Length);
+                            // A read happens here only when the kept bytes do not hold a full
+                            // header. A zero-byte read ends the stream as Closed.
+                            if (totalBytesRead == 0)
+                            {
+                                HandleStreamClosed();
+                                return;
+                            }
 
-                        totalBytesRead += bytesLeftInPreviousBuffer.Length;
+                            totalBytesRead += bytesLeftInPreviousBuffer.Length;
+                        }
                     }
                     else
                     {
@@ -509,6 +518,11 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
                     // this exception is thrown internally by .net. Eat it silently
                 }
             }
+            catch (Exception) when (m_cancellationTokenSource.IsCancellationRequested)
+            {
+                // The stream was disposed by a stop while a read was in progress
+                HandleStreamClosed();
+            }
             catch (IOException ioex)
             {
                 // This exception can only happen when the server crashed
@@ -609,7 +623,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
                 }
             }
 
-            if (contentLengthPos == -1 || dataPos == -1)
+            if (contentLengthPos == -1 || dataPos == -1 || dataPos > totalBytesRead)
             {
                 return false;
             }
