@@ -138,7 +138,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video
 
                 // Only the first token that starts with boundary= or application/xml decides the
                 // outcome. Tokens of any other kind are skipped.
-                var contentTypeTokens = HttpResponseInformation.ContentType.Split(';');
+                var contentTypeTokens = HttpResponseInformation.ContentType.Split(';').Select(t => t.Trim());
                 foreach (var token in contentTypeTokens)
                 {
                     if (token.StartsWith(BoundaryEntry, StringComparison.OrdinalIgnoreCase))
@@ -355,7 +355,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video
                     HandleStreamClosed();
                 }
             }
-            else
+            else if (Debugger.IsAttached)
             {
                 Debugger.Break();
             }
@@ -579,6 +579,11 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Video
                     // Do nothing.
                     // this exception is thrown internally by .net. Eat it silently
                 }
+            }
+            catch (Exception) when (m_cancellationTokenSource.IsCancellationRequested)
+            {
+                // The stream was disposed by a stop while a read was in progress
+                HandleStreamClosed();
             }
             catch (IOException ioex)
             {
