@@ -31,8 +31,8 @@ namespace Lantedor.ScMobile.Core {
         /// </summary>
         public CredentialModel LastCredential {
             get {
-                // The username match here ignores case, but RemoveCredential compares
-                // case-sensitively.
+                // The username match here ignores case, as does the credential removal in
+                // RemoveCredential.
                 return Credentials.FirstOrDefault(x => x.Username.Equals(LastUser, StringComparison.OrdinalIgnoreCase));
             }
         }
@@ -112,7 +112,7 @@ namespace Lantedor.ScMobile.Core {
         }
 
         public void RemoveCredential(string username) {
-            m_listCredentials.RemoveAll(x => x.Username == username);
+            m_listCredentials.RemoveAll(x => string.Equals(x.Username, username, StringComparison.OrdinalIgnoreCase));
 
             // LastUser is cleared whenever it matches the username,
             // even if no credential was stored for it.
