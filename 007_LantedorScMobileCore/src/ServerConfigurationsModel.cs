@@ -93,8 +93,10 @@ namespace Lantedor.ScMobile.Core
             // Removing by address first keeps addresses unique: adding "Srv" after "srv" replaces
             // the old entry, it does not add a second one. The new entry goes to the end of the
             // list.
+            var lastLogon = LastLogon;
             RemoveConfiguration(config.Address);
             m_listServerConfigurations.Add(config);
+            LastLogon = lastLogon;
         }
 
         /// <summary>
