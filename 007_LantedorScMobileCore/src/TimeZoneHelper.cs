@@ -105,6 +105,10 @@ namespace Lantedor.ScMobile.Core
 
             var adjSpanForMinimumTime = await FindAdjustmentSpanForConversionToLocalAsync(minimumTime);
             var adjSpanForMaximalTime = await FindAdjustmentSpanForConversionToLocalAsync(maximumUtcTime);
+            if (adjSpanForMinimumTime == null || adjSpanForMaximalTime == null)
+            {
+                throw new TimezoneException(m_scEntityTimeZoneId, $"Failed to fetch an adjustment rule for \"{m_scEntityTimeZoneId}\"");
+            }
             // Spans are compared by their UTC start date to decide whether they are the same span.
             if (adjSpanForMinimumTime.UtcStartDate == adjSpanForMaximalTime.UtcStartDate)
             {
