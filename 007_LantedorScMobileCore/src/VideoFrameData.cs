@@ -43,7 +43,7 @@ namespace Lantedor.ScMobile.Core
 
         public override int GetHashCode()
         {
-            return (Frame != null ? Frame.GetHashCode() : 0)
+            return (Frame != null ? Frame.Length.GetHashCode() : 0)
                    ^ Timestamp.GetHashCode()
                    ^ UtcOffset.GetHashCode()
                    ^ (TimeZoneAbbreviation != null ? TimeZoneAbbreviation.GetHashCode() : 0);
