@@ -99,14 +99,14 @@ namespace Lantedor.ScMobile.Core.ViewModels
             m_lazyTimeZoneHelper = new Lazy<TimeZoneHelper>(() =>
             {
                 var timeZoneId = CameraTimeZoneId;
-                // A failed factory is not retried by Lazy<T> in its default mode, so a first read
-                // before the id is set leaves the same exception cached for later reads.
+                // A failed factory is not cached in PublicationOnly mode, so a first read before
+                // the id is set throws and a later read retries once the id has arrived.
                 if (string.IsNullOrEmpty(timeZoneId))
                 {
                     throw new InvalidOperationException("TimeZoneHelper cannot be used until a SecurityCenter camera timezone id has been received from the server");
                 }
                 return new TimeZoneHelper(timeZoneId, ScMobileAuthenticationProvider.ConnectionInfo);
-            });
+            }, LazyThreadSafetyMode.PublicationOnly);
 
             m_states = new Dictionary<CameraTileStateType, CameraTileStateBase>();
             // The initial state is set here so CameraTileState, IsActive and StateType have a
