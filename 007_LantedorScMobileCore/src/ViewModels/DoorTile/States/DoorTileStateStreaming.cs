@@ -42,7 +42,7 @@ namespace Lantedor.ScMobile.Core.ViewModels.DoorTile.States
             lock (m_lock)
             {
                 // Setting the task canceled makes the awaiting OnStreaming move to Stopped.
-                m_taskCompletionSrc?.SetCanceled();
+                m_taskCompletionSrc?.TrySetCanceled();
             }
         }
 
