@@ -111,7 +111,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 // Retry only when the door stream had really started and no retry is already
                 // running, so an error hit while the first connect is still failing never starts a
                 // retry.
-                if (!m_isRetryingStream && m_isDoorStreamStarted && value.StateType == DoorTileStateType.Error)
+                if (!m_isRetryingStream && m_isDoorStreamStarted && ShouldTryRestartingStream && !m_shouldNotRetryStreaming && value.StateType == DoorTileStateType.Error)
                 {
                     // Fire-and-forget: the setter cannot await, so only a faulted retry is
                     // observed, and then just logged. The early return skips the start/stop
@@ -389,6 +389,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
         /// </summary>
         public async Task<RestApiCommandResult<DoorEntitiesResult>> GetAttachedCameras()
         {
+            var reserved = false;
             try
             {
                 if (m_doorSidesCache == null)
@@ -401,6 +402,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                         }
 
                         m_cancellationTokenSrc = new CancellationTokenSource();
+                        reserved = true;
                     }
 
                     var result = await this.ExecuteAsyncWithRetry(m_cancellationTokenSrc.Token, ScMobileAuthenticationProvider.ConnectionInfo, (conInfo) =>
@@ -423,8 +425,9 @@ namespace Lantedor.ScMobile.Core.ViewModels
             }
             finally
             {
-                // Null-conditional here because the cached path never reserved a token source; on
-                // that path this also clears any source another command still holds.
+                // Only a token source reserved by this call is released; the cached path and a
+                // rejected call leave any source another command holds untouched.
+                if (reserved)
                 lock (m_cmdLock)
                 {
                     m_cancellationTokenSrc?.Dispose();
