@@ -227,10 +227,15 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 result = await m_entityListCache.FetchFromCache(start, PageSize, Root, EntityFilter, requestId);
                 if (result != null)
                 {
+                    // A cache hit cancels any network load still running so that its page does not
+                    // overwrite Entities.
+                    if (CallInProgress)
+                    {
+                        Cancel();
+                    }
+
                     Entities = new List<IEntity>(result.Children);
                     TotalEntities = result.TotalEntities;
-                    // A cache hit returns before any cancellation, so a network load still running
-                    // is left to finish and may then overwrite Entities.
                     return new RestApiCommandResult<ListEntitiesCommandResult>(new ListEntitiesCommandResult(result.TotalEntities, result.Children.ToList()), "");
                 }
             }
@@ -243,23 +248,26 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 await CancelAsync();
             }
 
-            m_loadPageCts = new CancellationTokenSource();
-            m_loadPageTaskCompletionSource = new TaskCompletionSource<int>();
+            var loadPageCts = m_loadPageCts = new CancellationTokenSource();
+            var loadPageTcs = m_loadPageTaskCompletionSource = new TaskCompletionSource<int>();
 
             try
             {
                 CallWasCancelled = false;
-                var getChildrenCommandResult = await ExecuteAsyncWithRetry(m_loadPageCts.Token, ScMobileAuthenticationProvider.ConnectionInfo, (conInfo) =>InternalExecuteCommand(conInfo, start, search)).ConfigureAwait(false);
+                var getChildrenCommandResult = await ExecuteAsyncWithRetry(loadPageCts.Token, ScMobileAuthenticationProvider.ConnectionInfo, (conInfo) =>InternalExecuteCommand(conInfo, start, search)).ConfigureAwait(false);
 
                 // A cancelled call still returns its result but leaves Entities and TotalEntities
                 // untouched so stale data does not overwrite a newer load.
-                if (m_loadPageCts.Token.IsCancellationRequested)
+                if (loadPageCts.Token.IsCancellationRequested)
                 {
                     lock (m_lock)
                     {
-                        m_loadPageCts = null;
-                        m_loadPageTaskCompletionSource.TrySetResult(0);
-                        m_loadPageTaskCompletionSource = null;
+                        if (m_loadPageCts == loadPageCts)
+                        {
+                            m_loadPageCts = null;
+                            m_loadPageTaskCompletionSource = null;
+                        }
+                        loadPageTcs.TrySetResult(0);
                     }
 
                     CallWasCancelled = true;
@@ -280,9 +288,12 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 // Completing the task source releases any CancelAsync caller waiting on this load.
                 lock (m_lock)
                 {
-                    m_loadPageCts = null;
-                    m_loadPageTaskCompletionSource.TrySetResult(0);
-                    m_loadPageTaskCompletionSource = null;
+                    if (m_loadPageCts == loadPageCts)
+                    {
+                        m_loadPageCts = null;
+                        m_loadPageTaskCompletionSource = null;
+                    }
+                    loadPageTcs.TrySetResult(0);
                 }
 
                 return getChildrenCommandResult;
@@ -299,12 +310,12 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 // TrySetResult makes a second completion harmless.
                 lock (m_lock)
                 {
-                    m_loadPageCts = null;
-                    if (m_loadPageTaskCompletionSource != null)
+                    if (m_loadPageCts == loadPageCts)
                     {
-                        m_loadPageTaskCompletionSource.TrySetResult(0);
+                        m_loadPageCts = null;
+                        m_loadPageTaskCompletionSource = null;
                     }
-                    m_loadPageTaskCompletionSource = null;
+                    loadPageTcs.TrySetResult(0);
                 }
             }
         }
