@@ -213,6 +213,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
         /// <returns><see cref="ServerApiCommandResult"/> object containing the result of the underlying command.</returns>
         public async Task<Tuple<RestApiCommandResult<ServerApiCommandResult>, bool>> GetServerApiVersionAsync()
         {
+            var ownsServerApiTasks = false;
             try
             {
                 Task<RestApiCommandResult<ServerApiCommandResult>> httpTask = null;
@@ -229,6 +230,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     }
 
                     m_serverApiCts = new CancellationTokenSource();
+                    ownsServerApiTasks = true;
                     var httpsCommand = new ServerApiCommand(new Uri($"https://{Server}"));
                     // Both commands share one token source so Cancel, or the finally block, can
                     // stop every attempt at once.
@@ -332,16 +334,19 @@ namespace Lantedor.ScMobile.Core.ViewModels
             }
             finally
             {
-                lock (m_lock)
+                if (ownsServerApiTasks)
                 {
-                    // Cancelling here stops any attempt still running after the method returns.
-                    // The field is then set to null; Cancel reaches it only while the task list is
-                    // not empty, and the list is cleared after this point.
-                    m_serverApiCts.Cancel();
-                    m_serverApiCts = null;
-                }
+                    lock (m_lock)
+                    {
+                        // Cancelling here stops any attempt still running after the method returns.
+                        // The field is then set to null; Cancel reaches it only while the task list is
+                        // not empty, and the list is cleared after this point.
+                        m_serverApiCts.Cancel();
+                        m_serverApiCts = null;
+                    }
 
-                m_serverApiTasks.Clear();
+                    m_serverApiTasks.Clear();
+                }
             }
         }
 
