@@ -318,10 +318,13 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 return new RestApiCommandResult<EmptyCommandResult>(new InvalidOperationException("Playback tile is already paused."), "");
             }
 
-            // IsPaused becomes true even if the command failed, so the caller must check the
-            // result and not just the flag.
+            // IsPaused becomes true only if the command succeeded, so the flag follows the
+            // server session.
             var result = await new CameraPlaybackPauseCommand(ScMobileAuthenticationProvider.ConnectionInfo, InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
-            IsPaused = true;
+            if (result.Succeeded)
+            {
+                IsPaused = true;
+            }
             return result;
         }
 
@@ -558,9 +561,12 @@ namespace Lantedor.ScMobile.Core.ViewModels
             {
                 return new RestApiCommandResult<EmptyCommandResult>(new InvalidOperationException("Playback tile is not paused."), "");
             }
-            // Like Pause, the flag is cleared whatever the outcome of the command.
+            // Like Pause, the flag changes only if the command succeeded.
             var result = await new CameraPlaybackPlayCommand(ScMobileAuthenticationProvider.ConnectionInfo, InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
-            IsPaused = false;
+            if (result.Succeeded)
+            {
+                IsPaused = false;
+            }
             return result;
         }
 
