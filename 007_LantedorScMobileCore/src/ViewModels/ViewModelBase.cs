@@ -64,6 +64,10 @@ namespace Lantedor.ScMobile.Core.ViewModels
             lock (m_ctsLock)
             {
                 // Order is important !! 
+                if (m_serverApiCts != null)
+                {
+                    m_serverApiCts.Cancel();
+                }
                 if (m_reloginCts != null)
                 {
                     m_reloginCts.Cancel();
@@ -142,17 +146,21 @@ namespace Lantedor.ScMobile.Core.ViewModels
 
         private async Task<RestApiCommandResult<T>> ReLogin<T>(ConnectionInfo connectionInfo, Func<ConnectionInfo, Task<RestApiCommandResult<T>>> executeAsyncFunc)
         {
+            TaskCompletionSource<int> ownTaskCompletionSource;
+            CancellationToken reloginToken;
             lock (m_ctsLock)
             {
-                // Both are replaced unguarded, so a second concurrent relogin takes over the first
-                // one's token and completion source.
+                // Both fields are replaced unguarded, so a second concurrent relogin takes them
+                // over; each relogin keeps its own token and completion source locally.
                 m_reloginTaskCompletionSource = new TaskCompletionSource<int>();
                 m_reloginCts = new CancellationTokenSource();
+                ownTaskCompletionSource = m_reloginTaskCompletionSource;
+                reloginToken = m_reloginCts.Token;
             }
 
             var reloginResult =
                 await
-                    AuthenticationProvider.ReLoginAsync(ConnectionId, connectionInfo, m_reloginCts.Token)
+                    AuthenticationProvider.ReLoginAsync(ConnectionId, connectionInfo, reloginToken)
                         .ConfigureAwait(false);
 
             TaskCompletionSource<int> tmpTaskCompletionSource;
@@ -160,9 +168,12 @@ namespace Lantedor.ScMobile.Core.ViewModels
             {
                 // Copied under the lock and completed outside it, so continuations of CancelAsync
                 // never run while the lock is held.
-                tmpTaskCompletionSource = m_reloginTaskCompletionSource;
-                m_reloginCts = null;
-                m_reloginTaskCompletionSource = null;
+                tmpTaskCompletionSource = ownTaskCompletionSource;
+                if (m_reloginTaskCompletionSource == ownTaskCompletionSource)
+                {
+                    m_reloginCts = null;
+                    m_reloginTaskCompletionSource = null;
+                }
             }
             tmpTaskCompletionSource.TrySetResult(0);
 
@@ -192,17 +203,21 @@ namespace Lantedor.ScMobile.Core.ViewModels
             // Also, depending on the server configuration (ex: default ports replaced by others), we may fail to contact it during a failover.
             if (serverConfigurations.Https == false)
             {
+                var serverApiCts = new CancellationTokenSource();
                 lock (m_ctsLock)
                 {
-                    m_serverApiCts = new CancellationTokenSource();
+                    m_serverApiCts = serverApiCts;
                 }
 
                 await ScMobileAuthenticationProvider.UpdateCommunicationSettingsAsync(serverConfigurations,
-                    m_serverApiCts.Token);
+                    serverApiCts.Token);
 
                 lock (m_ctsLock)
                 {
-                    m_serverApiCts = null;
+                    if (m_serverApiCts == serverApiCts)
+                    {
+                        m_serverApiCts = null;
+                    }
                 }
             }
         }
