@@ -253,9 +253,9 @@ namespace Lantedor.Sollarel.Android.Core
             IMessageBus bus;
             lock (this.m_lockMessageBus)
             {
-                // Only the field is read, not the property, so publishing never triggers a
-                // container lookup. The call runs under m_lock, taken by the caller.
-                bus = this.m_messageBus;
+                // The property is read, so the bus is resolved on first use if needed.
+                // The call runs under m_lock, taken by the caller.
+                bus = this.MessageBus;
             }
 
             if (bus != null)
