@@ -184,7 +184,7 @@ namespace Lantedor.Sollarel.Android.Core
                     var intent = new Intent(this.ApplicationContext, viewsProvider.LoginPageType);
 
                     // Clear the stack and start a new activity
-                    intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
+                    intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
 
                     this.StartActivity(intent);
                 }
