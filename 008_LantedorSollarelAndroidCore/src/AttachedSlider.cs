@@ -158,7 +158,7 @@ namespace Lantedor.Sollarel.Android.Core
 			{
 				scaleHeight = (size * 6) / 10;
 			}
-			m_sliderWidth = Convert.ToInt32(m_ratio * size);
+			m_sliderWidth = Convert.ToInt32(m_ratio * scaleHeight);
 			SetMeasuredDimension(Math.Max(m_sliderWidth, m_maxDisplayValueTextWidth), scaleHeight + m_maxDisplayValueTextHeight + m_paddingDisplayValueText);
 		}
 
@@ -513,8 +513,8 @@ namespace Lantedor.Sollarel.Android.Core
 			{
 				int[] loc = new int[2];
 				GetLocationOnScreen(loc);
-				m_top = loc[1];
-				m_height = Height;
+				m_top = loc[1] + m_maxDisplayValueTextHeight + m_paddingDisplayValueText;
+				m_height = Height - (m_maxDisplayValueTextHeight + m_paddingDisplayValueText);
 				m_screenLocation = loc;
 
 				m_touchYRanges = new TouchSpan[m_sliderPositions.Length];
