@@ -492,9 +492,18 @@ namespace Lantedor.Sollarel.Android.Core
             }
 
             var intent = new Intent(CurrentContext, activityType);
-            // Only Value is sent here, unlike NavigateToActivity, so a parameter that carries only
-            // Data arrives without its payload.
-            parameters.ForEach(p => intent.PutExtra(p.Type.ToExtraString(), p.Value));
+            // As in NavigateToActivity, a parameter with an empty Value sends its Data instead.
+            parameters.ForEach(p =>
+            {
+                if (string.IsNullOrEmpty(p.Value))
+                {
+                    intent.PutExtra(p.Type.ToExtraString(), p.Data);
+                }
+                else
+                {
+                    intent.PutExtra(p.Type.ToExtraString(), p.Value);
+                }
+            });
             StartActivityForResult(intent, (int) requestCode);
         }
 
