@@ -40,6 +40,11 @@ namespace Lantedor.Sollarel.Android.Core
 		/// Store the list of navigation
 		/// </summary>
 		private List<ISollarelEntity> m_navigationList = new List<ISollarelEntity>();
+
+		/// <summary>
+		/// Parent entity given at construction, queried again once the navigation list is empty
+		/// </summary>
+		private ISollarelEntity m_rootParentEntity;
 		#endregion
 
 		#region Properties
@@ -116,6 +121,7 @@ namespace Lantedor.Sollarel.Android.Core
 		{
 			// When this is null, GetNextPage falls back to the list model's own ParentEntity.
 			NavigatedParentEntity = parentEntity;
+			m_rootParentEntity = parentEntity;
 		}
 
 		/// <summary>
@@ -321,6 +327,7 @@ namespace Lantedor.Sollarel.Android.Core
 				if (CanNavigate(item))
 				{
 					this.m_navigationList.Add(item);
+					NavigatedParentEntity = item;
 					// Reset runs under the lock, but GetNextPage adds to m_entities without it.
 					this.Reset();
 				}
@@ -334,12 +341,12 @@ namespace Lantedor.Sollarel.Android.Core
 		{
 			lock (this.m_lock)
 			{
-				// Only the navigation list is trimmed here; items are not reset and
-				// NavigatedParentEntity is not changed.
-				if ((NavigatedParentEntity != null) && (!m_entityListModel.CallInProgress))
+				// Items are not reset here; NavigatedParentEntity goes back to the previous level.
+				if ((NavigatedParentEntity != null) && (!m_entityListModel.CallInProgress) && (this.m_navigationList.Count > 0))
 				{
 					int last = this.m_navigationList.Count-1;
 					this.m_navigationList.RemoveAt(last);
+					NavigatedParentEntity = (last > 0) ? this.m_navigationList[last - 1] : m_rootParentEntity;
 					return true;
 				}
 			}
@@ -357,6 +364,7 @@ namespace Lantedor.Sollarel.Android.Core
 				if (NavigatedParentEntity != null)
 				{
 					this.m_navigationList.Clear();
+					NavigatedParentEntity = m_rootParentEntity;
 					return true;
 				}
 			}
