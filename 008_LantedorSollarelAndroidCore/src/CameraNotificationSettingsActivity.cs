@@ -64,12 +64,16 @@ namespace Lantedor.Sollarel.Android.Core
             ActionBar.SetDisplayHomeAsUpEnabled(true);
             ActionBar.SetDisplayShowHomeEnabled(false);
             var serializedParentEntity = Intent.GetStringExtra(IntentParameterType.CurrentBrowsingParentEntity.ToExtraString());
-            var t = SupportFragmentManager.BeginTransaction();
-            // Created before the subscription below, because the bus is reached through this
-            // fragment, whose constructor resolves it.
-            m_lazyNotificationSettingsViewFragment = new NotificationSettingsViewFragment(serializedParentEntity);
-            t.Add(Resource.Id.NotificationRootLayout, m_lazyNotificationSettingsViewFragment);
-            t.Commit();
+            // A fragment restored with the activity is kept; only a missing one is added.
+            if (NotificationSettingsViewFragment == null)
+            {
+                var t = SupportFragmentManager.BeginTransaction();
+                // Created before the subscription below, because the bus is reached through this
+                // fragment, whose constructor resolves it.
+                m_lazyNotificationSettingsViewFragment = new NotificationSettingsViewFragment(serializedParentEntity);
+                t.Add(Resource.Id.NotificationRootLayout, m_lazyNotificationSettingsViewFragment);
+                t.Commit();
+            }
 
             m_tokenNotificationDirtyStateChanged = NotificationSettingsViewFragment.RequestsBus.Subscribe(m_handlerNotificationDirtyStateChangedEvent);
         }
