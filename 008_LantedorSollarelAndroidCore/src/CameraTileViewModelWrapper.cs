@@ -599,7 +599,7 @@ namespace Lantedor.Sollarel.Android.Core
             if (viewModel != null)
             {
                 await viewModel.ApplyStreamResolution()
-                    .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                    .ContinueWith(t => { if (t.IsFaulted) Logger.TraceError(t.Exception); });
             }
         }
 
