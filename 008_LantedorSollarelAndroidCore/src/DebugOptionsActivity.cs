@@ -126,6 +126,9 @@ namespace Lantedor.Sollarel.Android.Core
                 // Saves only on a real change, so the binding setting Checked from the view model
                 // does not write the same value again. Registration is requested again on every
                 // change.
+                if (ViewModel == null)
+                    return;
+
                 if(e.IsChecked != ViewModel.UseDevSetupForNotifications)
                 {
                     ViewModel.UseDevSetupForNotifications = e.IsChecked;
