@@ -138,7 +138,7 @@ namespace Lantedor.Sollarel.Android.Core.Dialogs
             // Edit mode works on a copy, so the caller's schedule is untouched until the event
             // hands back the new values; Cancel leaves it unchanged.
             m_notificationSchedule = new NotificationSchedule();
-            m_notificationSchedule.IsEnabled = true;
+            m_notificationSchedule.IsEnabled = schedule.IsEnabled;
             m_notificationSchedule.StartTime = schedule.StartTime;
             m_notificationSchedule.EndTime = schedule.EndTime;
             // The day list is copied so that toggling days never changes the list of the schedule
