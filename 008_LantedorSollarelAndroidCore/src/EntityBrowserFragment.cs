@@ -188,6 +188,9 @@ namespace Lantedor.Sollarel.Android.Core
                 m_adapter = null;
             }
 
+            // The views are gone, so the next Initialize must bind again.
+            m_viewModel = null;
+
             // base.OnDestroyView runs last because the ListView is still accessed above.
             base.OnDestroyView();
         }
