@@ -105,6 +105,8 @@ namespace Lantedor.Sollarel.Android.Phone
             Color textColor = m_context.Resources.GetColor(userSiteTextColor);
             viewHolder.EntityTextView.SetTextColor(textColor);
             IWhiteLabelProvider whiteLabelProvider = DependencyResolver.Container.Resolve<IWhiteLabelProvider>();
+            viewHolder.EntityTextView.Enabled = true;
+            viewHolder.BottomMessageTextView.Enabled = true;
             // Inactive wins over suspended: an inactive and suspended site shows the inactive icon
             // and keeps its text enabled.
             if (!userSite.IsActive)
@@ -114,8 +116,7 @@ namespace Lantedor.Sollarel.Android.Phone
             else if (userSite.IsAccountSuspended)
             {
                 viewHolder.EntityImageView.SetImageDrawable(whiteLabelProvider.Drawables.SiteSuspended);
-                // Disabled text marks a suspended site; recycled rows are never re-enabled here,
-                // so a later active site may stay dimmed.
+                // Disabled text marks a suspended site; other sites re-enable it above.
                 viewHolder.EntityTextView.Enabled = false;
                 viewHolder.BottomMessageTextView.Enabled = false;
             }
@@ -150,6 +151,8 @@ namespace Lantedor.Sollarel.Android.Phone
             Color textColor = m_context.Resources.GetColor(userSiteTextColor);
             viewHolder.EntityTextView.SetTextColor(textColor);
 
+            viewHolder.EntityTextView.Enabled = true;
+            viewHolder.BottomMessageTextView.Enabled = true;
             if (clientAccount.IsAccessibleByParentAccount)
             {
                 viewHolder.EntityImageView.SetImageResource(Resource.Drawable.client_account_accessible);
@@ -176,6 +179,8 @@ namespace Lantedor.Sollarel.Android.Phone
             viewHolder.BottomMessageTextView.Visibility = ViewStates.Gone;
 
             viewHolder.EntityTextView.Text = item.Name;
+            viewHolder.EntityTextView.Enabled = true;
+            viewHolder.BottomMessageTextView.Enabled = true;
             var thumbnail = GetThumbnail(item.Guid, viewHolder.ThumbnailBitmap);
             if (thumbnail != null)
             {
