@@ -86,7 +86,10 @@ namespace Lantedor.Sollarel.Android.Core
             var currentFrame = LastFrameReceived;
             if(currentFrame != null)
             {
-                frameTimeUtc = currentFrame.Timestamp;
+                if (currentFrame.Timestamp != DateTime.MinValue && currentFrame.Timestamp != DateTime.MaxValue)
+                {
+                    frameTimeUtc = currentFrame.Timestamp;
+                }
                 if (!string.IsNullOrEmpty(currentFrame.TimeZoneAbbreviation))
                 {
                     listParams.Add(new IntentParameter(IntentParameterType.FrameTimeTimezoneAbbreviation, currentFrame.TimeZoneAbbreviation));
