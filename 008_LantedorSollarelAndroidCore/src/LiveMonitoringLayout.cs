@@ -174,6 +174,18 @@ namespace Lantedor.Sollarel.Android.Core
                                  t.Item3.CellView.AddView(t.Item3.CellContent as View, layoutParams);
                              }
                          });
+
+            // A tile left out of the new pattern may still have its view model in use (tiles are
+            // renumbered), so the content lets go of it before the old cells are disposed.
+            oldLayout.ForEach(cell =>
+            {
+                if (cell.CellContent?.ViewModel != null)
+                {
+                    cell.CellContent.ClearViewModel();
+                }
+
+                cell.Dispose();
+            });
         }
 
         #endregion
