@@ -320,6 +320,12 @@ namespace Lantedor.Sollarel.Android.Core
                             await OnPtzZoom(ptzSurface, finger1, finger2);
                             break;
                         }
+                    case PtzCommand.PanTilt:
+                        {
+                            // Send a pan/tilt command
+                            await OnPtzPanTilt(ptzSurface, finger1);
+                            break;
+                        }
                 }
             }
             catch (Exception e)
