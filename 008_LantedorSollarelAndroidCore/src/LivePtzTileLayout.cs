@@ -802,18 +802,22 @@ namespace Lantedor.Sollarel.Android.Core
                 // The snapshot button is optional in layouts, unlike the other buttons used below.
                 if (m_snapshotButton != null)
                 {
+                    m_snapshotButton.Click -= OnSnapshotButtonClicked;
                     m_snapshotButton.Click += OnSnapshotButtonClicked;
 
                     m_snapshotButton.Enabled = m_snapshotButton.Enabled;
                     bindingSet.BindOneWay(m_snapshotButton, ctrl => ctrl.Enabled, vm => vm.StateType, m_videoFrameDependentControlConverter);
                 }
 
+                m_bigPlayButton.Click -= OnBigPlayButtonClicked;
                 m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
+                m_stopPtzModeButton.Click -= OnStopPtzModeButtonClicked;
                 m_stopPtzModeButton.Click += OnStopPtzModeButtonClicked;
                 m_stopPtzModeButton.Visibility = m_stopPtzModeButton.Visibility;
                 bindingSet.BindOneWay(m_stopPtzModeButton, obj => obj.Visibility, vm => vm.DigitalZoom, m_stopPtzModeVisibilityConverter);
 
+                m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
 
                 m_addBookmarkButton.Enabled = m_addBookmarkButton.Enabled;
@@ -844,6 +848,7 @@ namespace Lantedor.Sollarel.Android.Core
                 m_digitalZoomButton.Enabled = m_digitalZoomButton.Enabled;
                 bindingSet.BindOneWay(m_digitalZoomButton, obj => obj.Enabled, vm => vm.StateType, m_digitalZoomButtonEnableConverter);
 
+                m_digitalZoomButton.Click -= OnDigitalZoomClicked;
                 m_digitalZoomButton.Click += OnDigitalZoomClicked;
 
                 // The action is guarded by !m_disposed so that zoom updates are ignored after the
@@ -856,6 +861,7 @@ namespace Lantedor.Sollarel.Android.Core
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.Visibility, vm => vm.DigitalZoom, m_zoomLevelVisibilityConverter);
                 bindingSet.BindOneWay(m_zoomLevel, obj => obj.ZoomParams, vm => vm.DigitalZoomParams);
 
+                m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
                 m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
 
                 //Update with derived class
