@@ -774,6 +774,7 @@ namespace Lantedor.Sollarel.Android.Core
                 // removed, so the timer never hides them.
                 if (ViewModel.IsLive)
                 {
+                    m_controlsDisplayTimer.Elapsed -= OnControlsDisplayTimerElapsed;
                     m_controlsDisplayTimer.Elapsed += OnControlsDisplayTimerElapsed;
                     m_controlsDisplayTimer.AutoReset = true;
                 }
@@ -844,12 +845,16 @@ namespace Lantedor.Sollarel.Android.Core
                     m_shrinkButton.Visibility = ViewStates.Gone;
                 }
 
+                m_clearTileButton.Click -= OnClearTileButtonClicked;
                 m_clearTileButton.Click += OnClearTileButtonClicked;
+                m_expandButton.Click -= OnExpandButtonClicked;
                 m_expandButton.Click += OnExpandButtonClicked;
+                m_shrinkButton.Click -= OnShrinkButtonClicked;
                 m_shrinkButton.Click += OnShrinkButtonClicked;
 
                 if (m_snapshotButton != null)
                 {
+                    m_snapshotButton.Click -= OnSnapshotButtonClicked;
                     m_snapshotButton.Click += OnSnapshotButtonClicked;
                     {
                         // Enabled
@@ -859,8 +864,10 @@ namespace Lantedor.Sollarel.Android.Core
                     }
                 }
 
+                m_bigPlayButton.Click -= OnBigPlayButtonClicked;
                 m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
+                m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
                 // Enabled
                 var addBookmarkBtnEnebled = m_addBookmarkButton.Enabled;
@@ -877,6 +884,7 @@ namespace Lantedor.Sollarel.Android.Core
                     m_enablePtzModeButton.Visibility = camera.IsPtz && !ViewModel.DigitalZoom
                         ? ViewStates.Visible
                         : ViewStates.Gone;
+                    m_enablePtzModeButton.Click -= OnEnablePtzModeButtonClicked;
                     m_enablePtzModeButton.Click += OnEnablePtzModeButtonClicked;
                 }
                 else
@@ -907,6 +915,7 @@ namespace Lantedor.Sollarel.Android.Core
                     viewSet.BindOneWay(m_digitalZoomButton, obj => obj.Enabled, vm => vm.StateType, m_digitalZoomButtonEnableConverter);
                 }
 
+                m_digitalZoomButton.Click -= OnDigitalZoomClicked;
                 m_digitalZoomButton.Click += OnDigitalZoomClicked;
 
                 // The zoom matrix action stops applying once the tile is disposed.
@@ -919,6 +928,7 @@ namespace Lantedor.Sollarel.Android.Core
                     viewSet.BindOneWay(m_zoomLevel, obj => obj.Visibility, vm => vm.DigitalZoom,
                         m_zoomLevelVisibilityConverter);
                     viewSet.BindOneWay(m_zoomLevel, obj => obj.ZoomParams, vm => vm.DigitalZoomParams);
+                    m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
                     m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
                 }
 
