@@ -52,7 +52,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             //If the savedInstanceState is null then it's the first time the app is being created
             //Otherwise it's a restore (from a device rotation for example) and we don't want to recreate the fragment
-            if (savedInstanceState == null || notificationData != null)
+            if (savedInstanceState == null)
             {
                 var transaction = SupportFragmentManager.BeginTransaction();
                 m_lazyLogicalViewFragment = new LogicalViewFragment();
