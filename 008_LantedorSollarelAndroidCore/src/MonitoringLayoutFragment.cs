@@ -125,7 +125,7 @@ namespace Lantedor.Sollarel.Android.Core
                     .BindAction(
                         OnMonitoringViewModelChanged,
                         vm => vm.MonitoringFragmentViewModel,
-                        () => Handle != IntPtr.Zero && m_viewModel != null);
+                        () => Handle != IntPtr.Zero && m_viewModel != null && m_monitoringLayoutParent != null);
             }
         }
 
