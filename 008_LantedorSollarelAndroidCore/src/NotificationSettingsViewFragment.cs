@@ -145,6 +145,12 @@ namespace Lantedor.Sollarel.Android.Core
                 m_viewModelNotificationsSettings = new NotificationsSettingsViewModel(NavigationProvider, m_cameraSelector.EventsBus);                
             }
 
+            if (m_tokenCameraSelected != null)
+            {
+                RequestsBus.Unsubscribe<CameraSelectedEvent>(m_tokenCameraSelected);
+                m_tokenCameraSelected.Dispose();
+            }
+
             // Closes the pane only when at least one camera is selected, so the schedule it
             // reveals belongs to a camera. A selection event with nothing selected leaves the pane
             // open.
