@@ -182,11 +182,11 @@ namespace Lantedor.Sollarel.Android.Core
 						mappedData.PutString(key, notificationData[key]);
 					}
 
-					// These indexers throw KeyNotFoundException if the payload lacks Title,
-					// Message or MobileAppAction, even after the values were copied.
-					Logger.TraceInformation("{0}: {1}", "Title", notificationData["Title"]);
-					Logger.TraceInformation("{0}: {1}", "Message", notificationData["Message"]);
-					Logger.TraceInformation("{0}: {1}", "MobileAppAction", notificationData["MobileAppAction"]);
+					// Title, Message or MobileAppAction may be absent from the payload; they are
+					// logged as empty in that case.
+					Logger.TraceInformation("{0}: {1}", "Title", notificationData.ContainsKey("Title") ? notificationData["Title"] : string.Empty);
+					Logger.TraceInformation("{0}: {1}", "Message", notificationData.ContainsKey("Message") ? notificationData["Message"] : string.Empty);
+					Logger.TraceInformation("{0}: {1}", "MobileAppAction", notificationData.ContainsKey("MobileAppAction") ? notificationData["MobileAppAction"] : string.Empty);
 
 					Logger.TraceInformation("AccountId {0}", parameters.AccountId.ToString());
 					Logger.TraceInformation("CameraId {0}", parameters.CameraId.ToString());
