@@ -293,6 +293,7 @@ namespace Lantedor.Sollarel.Android.Core
                     {
                         await m_viewModel.CancelAsyncCurrentRequest();
                     }
+                    m_lastOperation = RestCallType.Load;
                     StartLoadingSettings(selectedEvent.EntitySelectionProperty.Entity.Guid);
                 });
             }
