@@ -263,12 +263,13 @@ namespace Lantedor.Sollarel.Android.Core
 		/// </summary>
 		private void SetEditMode(EditionMode editMode)
 		{
-			if ((m_currentEditionMode != editMode) && (editMode == EditionMode.TimeEditable))
+			if ((m_currentEditionMode != editMode) && (editMode != EditionMode.NotEditable))
 			{
-				// Reload the picker from the view model when time editing opens, so edits
+				// Reload both pickers from the view model when date or time editing opens, so edits
 				// abandoned with Back or left over from an earlier edit are dropped. It is skipped
-				// when the mode is already TimeEditable so a second tap on the time does not reset
+				// when the mode is already the requested one so a second tap does not reset
 				// a picker the user is changing.
+				m_datePicker.DateTime = ViewModel.SeekTime;
 				m_timePicker.Time = ViewModel.SeekTime;
 			}
 
