@@ -365,6 +365,9 @@ namespace Lantedor.Sollarel.Android.Core {
         }
 
         private void OnQueryBookmarksRestApiSuccess(GetBookmarksCommandResult result, DateTime startUtc, DateTime endUtc) {
+            if (startUtc != m_timelineDataQueryState.QueryRangeFromUtc || endUtc != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             // A null list becomes empty rather than staying null. Null means "not yet received" in
             // UpdateTimelineDataIfReady, so without this the state would never reach
             // DataAvailable.
@@ -387,6 +390,9 @@ namespace Lantedor.Sollarel.Android.Core {
         }
 
         private void OnQueryCameraPlaybackSequencesRestApiSuccess(CameraPlaybackSequencesCommandResult cameraPlaybackSequencesCommandResult, DateTime utcQueryFrom, DateTime utcQueryTo) {
+            if (utcQueryFrom != m_timelineDataQueryState.QueryRangeFromUtc || utcQueryTo != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
             // The time ranges of all video sequences are flattened into one list. They are not
             // merged here.
@@ -405,6 +411,9 @@ namespace Lantedor.Sollarel.Android.Core {
         }
 
         private void OnQueryMotionEventsRestApiSuccess(MotionEventsResult result, DateTime startUtc, DateTime endUtc) {
+            if (startUtc != m_timelineDataQueryState.QueryRangeFromUtc || endUtc != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             if (result.MotionEvents != null) {
                 m_timelineDataQueryState.MotionBlocks = result.MotionEvents;
             }
@@ -586,10 +595,10 @@ namespace Lantedor.Sollarel.Android.Core {
         }
 
         public override void Stop() {
-            // This field is never assigned in this class; the overview wrapper lives in
-            // LiveOverviewViewModel.
-            if (m_liveOverviewViewModelWrapper != null) {
-                m_liveOverviewViewModelWrapper.Stop();
+            // The overview wrapper lives in LiveOverviewViewModel.
+            var liveOverview = LiveOverviewViewModel;
+            if (liveOverview != null) {
+                liveOverview.Stop();
             }
             base.Stop();
         }
