@@ -547,6 +547,12 @@ namespace Lantedor.Sollarel.Android.Core
             var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
             newTileViewModel.OriginalEntity = m_originalEntity;
 
+            if (currentTileViewModel != null)
+            {
+                currentTileViewModel.Stop();
+                currentTileViewModel.Dispose();
+            }
+
             TileViewModel = newTileViewModel;
             m_latestTimestamp = viewModelTimestamp;
             m_latestEntity = newTileViewModel.Entity;
