@@ -802,7 +802,7 @@ namespace Lantedor.Sollarel.Android.Core
                     // received frame is redrawn, so the tile does not stay blank after rebinding.
                     m_pauseButton.Visibility = ViewStates.Gone;
                     m_resumeFromPauseButton.Visibility = ViewStates.Visible;
-                    byte[] frame = liveVm.LastFrameReceived.Frame;
+                    byte[] frame = liveVm.LastFrameReceived?.Frame;
 
                     // decoding with BitmapFactory to avoid JPEG errorhandling warnings.
                     var bitmapOptions = new BitmapFactory.Options
@@ -812,7 +812,7 @@ namespace Lantedor.Sollarel.Android.Core
                     };
                     // An empty frame array is skipped, which leaves the image view as
                     // UpdateBindings cleared it.
-                    if (frame.Length > 0)
+                    if (frame != null && frame.Length > 0)
                     {
                         var bitmap = BitmapFactory.DecodeByteArray(frame, 0, frame.Length, bitmapOptions);
 
@@ -1003,6 +1003,7 @@ namespace Lantedor.Sollarel.Android.Core
                 // if live mode, we hide the controls after 15s
                 if (ViewModel.IsLive)
                 {
+                    m_controlsDisplayTimer.Elapsed -= OnControlsDisplayTimerElapsed;
                     m_controlsDisplayTimer.Elapsed += OnControlsDisplayTimerElapsed;
                     m_controlsDisplayTimer.AutoReset = true;
                 }
@@ -1085,15 +1086,21 @@ namespace Lantedor.Sollarel.Android.Core
                 m_shrinkButton.Visibility = bindingDefaultShrinkButton;
                 m_shrinkButton.Visibility = ViewStates.Gone;
 
+                m_clearTileButton.Click -= OnClearTileButtonClicked;
                 m_clearTileButton.Click += OnClearTileButtonClicked;
+                m_expandButton.Click -= OnExpandButtonClicked;
                 m_expandButton.Click += OnExpandButtonClicked;
+                m_shrinkButton.Click -= OnShrinkButtonClicked;
                 m_shrinkButton.Click += OnShrinkButtonClicked;
+                m_liveOverviewButton.Click -= OnLiveOverviewButtonClicked;
                 m_liveOverviewButton.Click += OnLiveOverviewButtonClicked;
 
+                m_bigPlayButton.Click -= OnBigPlayButtonClicked;
                 m_bigPlayButton.Click += OnBigPlayButtonClicked;
 
                 if (m_snapshotButton != null)
                 {
+                    m_snapshotButton.Click -= OnSnapshotButtonClicked;
                     m_snapshotButton.Click += OnSnapshotButtonClicked;
 
                     var bindingDefaultSnapshotButton = m_snapshotButton.Enabled;
@@ -1106,6 +1113,7 @@ namespace Lantedor.Sollarel.Android.Core
                         );
                 }
 
+                m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
 
                 var bindingDefaultAddBookmark = m_addBookmarkButton.Enabled;
@@ -1168,6 +1176,7 @@ namespace Lantedor.Sollarel.Android.Core
                     m_digitalZoomButtonEnableConverter
                     );
 
+                m_digitalZoomButton.Click -= OnDigitalZoomClicked;
                 m_digitalZoomButton.Click += OnDigitalZoomClicked;
 
                 m_digitalZoomDetector = ViewModel.DigitalZoomGesturesDetector;
@@ -1196,6 +1205,7 @@ namespace Lantedor.Sollarel.Android.Core
                     obj => obj.ZoomParams,
                     vm => vm.DigitalZoomParams
                     );
+                m_zoomLevel.DigitalZoomCancelled -= OnDigitalZoomCancelled;
                 m_zoomLevel.DigitalZoomCancelled += OnDigitalZoomCancelled;
 
                 UpdateDeviceSpecificBindings(set);
