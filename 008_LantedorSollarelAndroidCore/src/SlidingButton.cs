@@ -71,7 +71,7 @@ namespace Lantedor.Sollarel.Android.Core
 				{
 					// The slider is only unhooked and disposed if it was ever resolved; the lazy
 					// is otherwise left untouched.
-					if (m_slider.IsValueCreated)
+					if (m_slider.IsValueCreated && m_slider.Value != null)
 					{
 						m_slider.Value.LevelSelected -= OnAttachedSliderLevelSelection;
 						m_slider.Value.LevelChanged -= OnAttachedSliderLevelChanged;
@@ -294,7 +294,8 @@ namespace Lantedor.Sollarel.Android.Core
 			{
 				return v;
 			}
-			return ExtendedFindView(id, parentGroup.Parent as ViewGroup);
+			var nextGroup = parentGroup.Parent as ViewGroup;
+			return nextGroup == null ? null : ExtendedFindView(id, nextGroup);
 		}
 
 		#endregion
