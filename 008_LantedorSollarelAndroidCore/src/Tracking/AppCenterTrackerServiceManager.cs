@@ -92,7 +92,8 @@ namespace Lantedor.Sollarel.Android.Core.Tracking
                 new Dictionary<string, string>
                 {
                     { "Variable", variable },
-                    { "Duration", duration.Seconds.ToString() }
+                    { "Label", label },
+                    { "Duration", ((long)duration.TotalSeconds).ToString() }
                 });
         }
 
