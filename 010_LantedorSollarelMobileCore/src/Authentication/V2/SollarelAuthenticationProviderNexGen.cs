@@ -244,9 +244,9 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
                 foreach (var pendingLoginToMobileServer in m_dictPendingLoginToMobileServer.Values)
                 {
-                    // The waiting lists are completed while the lock is still held. SetCanceled is
-                    // not a Try method, so each waiter must not have been completed yet.
-                    pendingLoginToMobileServer.ForEach(tcs => tcs.TaskCompletionSource.SetCanceled());
+                    // The waiting lists are completed while the lock is still held. TrySetCanceled
+                    // is used because a waiter may already have been completed by its own token.
+                    pendingLoginToMobileServer.ForEach(tcs => tcs.TaskCompletionSource.TrySetCanceled());
                 }
 
                 m_dictPendingLoginToMobileServer.Clear();
@@ -265,7 +265,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
                 foreach (var pendingRelogin in m_dictPendingRelogin.Values)
                 {
-                    pendingRelogin.ForEach(tcs => tcs.TaskCompletionSource.SetCanceled());
+                    pendingRelogin.ForEach(tcs => tcs.TaskCompletionSource.TrySetCanceled());
                 }
 
                 m_dictPendingRelogin.Clear();
@@ -373,6 +373,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
             var key = new PendingMobileServerConnectionKey(userId, accountId, accountName);
 
             Task<RestApiCommandResult<LoginCommandResult>> task;
+            var internalToken = CancellationToken.None;
             var firstOne = false;
             CancellationTokenSource cts = null;
             
@@ -382,6 +383,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     pendingLoginToMobileServerList = new List<PendingMobileServerConnection>();
                     cts = new CancellationTokenSource();
+                    internalToken = cts.Token;
                     m_dictPendingLoginToMobileServer.Add(key, pendingLoginToMobileServerList);
                     m_dictCancellationInternalLoginToMobileServer.Add(key, cts);
                     firstOne = true;
@@ -403,7 +405,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 // Everyone else, including this caller, waits on its own completion source, and
                 // the post step completes all of them. The internal login uses the shared token
                 // source, not any single caller's token.
-                InternalLoginToMobileServerAsync(userId, accountId, accountName, cts.Token)
+                InternalLoginToMobileServerAsync(userId, accountId, accountName, internalToken)
                     .ContinueWith(t => PostInternalLoginToMobileServerAsync(t, userId, accountId, accountName))
                     .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
@@ -478,6 +480,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
             }
 
             Task<RestApiCommandResult<LoginCommandResult>> task;
+            var internalToken = CancellationToken.None;
             var firstOne = false;
             CancellationTokenSource cts = null;
 
@@ -489,6 +492,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     pendingLoginToMobileServerList = new List<PendingRelogin>();
                     cts = new CancellationTokenSource();
+                    internalToken = cts.Token;
                     m_dictPendingRelogin.Add(connectionId, pendingLoginToMobileServerList);
                     m_dictCancellationRelogin.Add(connectionId, cts);
                     firstOne = true;
@@ -511,7 +515,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                     mobileUserConnectionInfo.UserId,
                     mobileUserConnectionInfo.AccountId,
                     mobileUserConnectionInfo.AccountName,
-                    cts.Token).ContinueWith(t => PostInternalReloginAsync(t, connectionId))
+                    internalToken).ContinueWith(t => PostInternalReloginAsync(t, connectionId))
                     .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
 
