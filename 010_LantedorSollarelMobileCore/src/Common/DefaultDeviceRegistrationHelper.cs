@@ -136,6 +136,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
 
             // When the cancellation token source is passed (unit test) we don't want to override it.
             m_cancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
+            CancellationToken cancellationToken = m_cancellationTokenSource.Token;
 
             // With a stored id, the server is only called when the push channel changed; an
             // unchanged channel returns true without a request.
@@ -182,13 +183,13 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                                                                                                 if (k == null) { throw new Exception(); }
                                                                                                 return k;
                                                                                             },
-                            m_cancellationTokenSource.Token,
+                            cancellationToken,
                             RetryDelayInMilliseconds);
                     }
 
                     // A result that arrives after cancellation is not saved, so a newer attempt or
                     // a delete wins.
-                    if (updateDeviceRegistrationResult == null || string.IsNullOrEmpty(updateDeviceRegistrationResult.DeviceRegistrationId) || m_cancellationTokenSource.Token.IsCancellationRequested)
+                    if (updateDeviceRegistrationResult == null || string.IsNullOrEmpty(updateDeviceRegistrationResult.DeviceRegistrationId) || cancellationToken.IsCancellationRequested)
                     {
                         return false;
                     }
@@ -215,7 +216,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
 
             // Unlike the update path, the created result is not checked for an empty id before
             // saving.
-            if (createDeviceRegistrationResult == null || m_cancellationTokenSource.Token.IsCancellationRequested)
+            if (createDeviceRegistrationResult == null || cancellationToken.IsCancellationRequested)
             {
                 return false;
             }
