@@ -29,6 +29,12 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels
                     // The first read loads the settings from the store and caches them. Later
                     // reads return the cached value without reloading.
                     m_settings = PersistentStore.Load<SollarelSettings>(SollarelSettings.StoreKey);
+
+                    if (m_settings == null)
+                    {
+                        m_settings = new SollarelSettings();
+                    }
+
                     return m_settings.DebugModeEnabled;
                 }
             }
