@@ -366,6 +366,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                 base.Cancel();
 
                 CameraTileState?.Cancel();
+                var streamCancellationTokenSrc = m_streamCancellationTokenSrc;
                 RemoveStreamDecoder();
 
                 lock (m_cmdLock)
@@ -377,7 +378,6 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
                     // The field is cleared before cancelling so that a new GetStreamDecoder call
                     // is not rejected as already in progress.
-                    var streamCancellationTokenSrc = m_streamCancellationTokenSrc;
                     m_streamCancellationTokenSrc = null;
                     if (streamCancellationTokenSrc != null && !streamCancellationTokenSrc.IsCancellationRequested)
                     {
@@ -812,10 +812,19 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
                 }
                 else if (state == CameraTileStateType.Error)
                 {
-                    // Error shows Contacting at once, then streams again after the retry delay;
-                    // the outer await completes once Stream has been started, not when it ends.
-                    CameraTileState = new CameraTileStateContacting();
-                    await Task.Delay(CommandRetryDelayMs).ContinueWith(async (_) => await Stream());
+                    // Error waits for the retry delay, then shows Contacting and streams again,
+                    // unless the tile was cancelled meanwhile; the outer await completes once
+                    // Stream has been started, not when it ends.
+                    await Task.Delay(CommandRetryDelayMs).ContinueWith(async (_) =>
+                    {
+                        if (m_shouldNotRetryStreaming)
+                        {
+                            return;
+                        }
+
+                        CameraTileState = new CameraTileStateContacting();
+                        await Stream();
+                    });
                 }
             }
         }
