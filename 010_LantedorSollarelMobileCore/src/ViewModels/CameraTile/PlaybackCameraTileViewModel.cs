@@ -643,8 +643,8 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
         }
 
         /// <summary>
-        /// A retry resumes from the last frame received, keeping its time zone and resolution, not
-        /// from the original start time. Without a received frame, the retry uses the previous
+        /// A retry resumes from the last frame received, as UTC with no time zone, keeping its
+        /// resolution, not from the original start time. Without a received frame, the retry uses the previous
         /// request parameters unchanged.
         /// </summary>
         protected override async Task RetryStreamingOnce(CameraTileStateType state)
@@ -652,7 +652,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
             if (LastReceivedFrameTimeInformation != null)
             {
                 m_requestParameters = new StreamRequestParameters(StreamRequestParameters.CameraId, LastReceivedFrameTimeInformation.FrameTimestamp,
-                    StreamRequestParameters.StartTimeTimeZoneId,
+                    null,
                     StreamRequestParameters.StreamResolution);
             }
             await base.RetryStreamingOnce(state);
