@@ -26,9 +26,9 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             lock (m_lock)
             {
-                // SetCanceled throws if the source has already been completed or canceled, so a
-                // second Cancel or a Cancel after Complete surfaces as an exception to the caller.
-                m_taskCompletionSrc?.SetCanceled();
+                // TrySetCanceled does nothing if the source has already been completed or canceled,
+                // so a second Cancel or a Cancel after Complete is ignored.
+                m_taskCompletionSrc?.TrySetCanceled();
             }
         }
 
@@ -36,9 +36,9 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
         {
             lock (m_lock)
             {
-                // SetResult throws if called twice on the same source, so only one completing
-                // event per OnStreaming wait is expected.
-                m_taskCompletionSrc?.SetResult(true);
+                // TrySetResult does nothing if the source is already completed, so only the first
+                // completing event per OnStreaming wait takes effect.
+                m_taskCompletionSrc?.TrySetResult(true);
             }
         }
 
