@@ -80,7 +80,7 @@ namespace Lantedor.Mobile.Interop.Video
 
             m_imageTransform = new ImageTransform(jpegEncoder, parameters, m_imageResolution);
             m_preGeneratedFrames = new HashTable<string, Dictionary<string, byte[]>>();
-            m_preGeneratedFrames[GenerateFrame.Blocked] = new Dictionary<string, byte[]>();
+            m_preGeneratedFrames[GenerateFrame.Blocked.ToString()] = new Dictionary<string, byte[]>();
         }
 
         #endregion
@@ -199,6 +199,7 @@ namespace Lantedor.Mobile.Interop.Video
 
         private void OnFrameDecoded(object sender, FrameDecodedEventArgs e)
         {
+            bool inProgressSet = false;
             try
             {
                 // A frame that is both disposed and has no time is a placeholder and is ignored
@@ -239,6 +240,7 @@ namespace Lantedor.Mobile.Interop.Video
                     // From here on, every path must clear m_inProgress: the empty-frame branch
                     // does it directly, the handler does it in OnRgbDecodedFrame.
                     m_inProgress = true;
+                    inProgressSet = true;
                 }
 
                 if (State != VideoSourceState.Closed)
@@ -275,6 +277,10 @@ namespace Lantedor.Mobile.Interop.Video
             }
             catch (Exception ex)
             {
+                if (inProgressSet)
+                {
+                    m_inProgress = false;
+                }
                 if (m_logger != null)
                 {
                     m_logger.TraceError(ex);
@@ -341,8 +347,8 @@ namespace Lantedor.Mobile.Interop.Video
             {
                 // Recreates the culture map if the entry is missing or has another type, so the
                 // lookup below never sees null.
-                var preGeneratedImages = m_preGeneratedFrames[GenerateFrame.Blocked] as Dictionary<string, byte[]> ?? new Dictionary<string, byte[]>();
-                m_preGeneratedFrames[GenerateFrame.Blocked] = preGeneratedImages;
+                var preGeneratedImages = m_preGeneratedFrames[GenerateFrame.Blocked.ToString()] as Dictionary<string, byte[]> ?? new Dictionary<string, byte[]>();
+                m_preGeneratedFrames[GenerateFrame.Blocked.ToString()] = preGeneratedImages;
                 // Keyed by culture display name; two cultures with the same display name share one
                 // image.
                 if (!preGeneratedImages.ContainsKey(streamer.UserCulture.DisplayName))
