@@ -175,6 +175,7 @@ namespace Lantedor.Mobile.Interop.Video
                 {
                     m_context.Response.Write(payload);
                     m_context.Response.Write(NewLineBytes);
+                    m_context.Response.Flush();
                 }
 
                 return payload.Length;
