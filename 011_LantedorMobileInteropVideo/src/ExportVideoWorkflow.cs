@@ -311,10 +311,17 @@ namespace Lantedor.Mobile.Interop.Video
             }
 
             // A timeout, an error or a missing record all mark the export failed with
-            // DatabaseFailure. No slot has been reserved yet, so nothing needs to be undone.
+            // DatabaseFailure. For an owner export, the slot reserved earlier is released first.
             if (getExportVideoInfo.Timeout || getExportVideoInfo.Error != null || getExportVideoInfo.Result == null)
             {
                 m_logger.TraceDebug("OnDoExportVideoAsync[{0}]: GetExportVideoInfoAction - Can't retrieve information.", notification.ExportId);
+                if (notification.Owner)
+                {
+                    lock (m_lockExportVideo)
+                    {
+                        m_processingTable.Remove(notification.ExportId);
+                    }
+                }
                 m_updateExportVideoInfoNotificationPort.Post(
                     new UpdateExportVideoInfoNotification(
                         notification.ExportId,
