@@ -90,6 +90,8 @@ namespace Lantedor.Mobile.Interop.Video
 
         private void Dispose(bool disposing)
         {
+            // Held across the whole teardown so a running timer tick finishes first.
+            lock (m_syncRoot)
             if (!m_disposed)
             {
                 if (disposing)
@@ -148,24 +150,32 @@ namespace Lantedor.Mobile.Interop.Video
         /// </summary>
         private void OnTimerTick(object state)
         {
-            int frameLost;
-            lock (m_syncFramesLost)
-            {
-                // Read and reset under the same lock as ReportFrameLost, so no increment falls
-                // between the read and the reset.
-                frameLost = m_numberOfFramesLost;
-                m_numberOfFramesLost = 0;
-            }
-            // Because the tally is reset each tick, the counter shows the frames lost during the
-            // last second.
-            m_framesLostCounter.RawValue = frameLost;
             lock (m_syncRoot)
             {
-                //Ensure that the cpu value is normalized based on the number of logical processor.
-                m_cpuUsageForVideoProcess.Write(m_cpuCounter.NextValue() / Environment.ProcessorCount);
+                if (m_disposed)
+                {
+                    return;
+                }
+
+                int frameLost;
+                lock (m_syncFramesLost)
+                {
+                    // Read and reset under the same lock as ReportFrameLost, so no increment falls
+                    // between the read and the reset.
+                    frameLost = m_numberOfFramesLost;
+                    m_numberOfFramesLost = 0;
+                }
+                // Because the tally is reset each tick, the counter shows the frames lost during the
+                // last second.
+                m_framesLostCounter.RawValue = frameLost;
+                lock (m_syncRoot)
+                {
+                    //Ensure that the cpu value is normalized based on the number of logical processor.
+                    m_cpuUsageForVideoProcess.Write(m_cpuCounter.NextValue() / Environment.ProcessorCount);
+                }
+                // Re-arming at the end keeps a full second between ticks, even when a tick runs long.
+                m_timer.Change(1000, -1);
             }
-            // Re-arming at the end keeps a full second between ticks, even when a tick runs long.
-            m_timer.Change(1000, -1);
         }
 
         #region IFailSafeEnforcer Members
