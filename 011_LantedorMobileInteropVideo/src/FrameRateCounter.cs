@@ -58,13 +58,16 @@ namespace Lantedor.Mobile.Interop.Video
 
         private void ResetIfNeeded()
         {
-            // Read before the lock, so the reader and updater threads can both close a window at
-            // once.
+            // Read before the lock as a quick check; it is repeated inside the lock so only one of
+            // the reader and updater threads closes a window.
             if (m_stopwatch == null || m_stopwatch.ElapsedMilliseconds < 2000)
                 return;
 
             lock (m_stopwatch)
             {
+                if (m_stopwatch.ElapsedMilliseconds < 2000)
+                    return;
+
                 m_stopwatch.Stop();
 
                 // Seconds are truncated to whole numbers. Example: 50 frames and 5 MiB in 2.9 s
