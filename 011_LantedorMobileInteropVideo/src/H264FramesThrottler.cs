@@ -114,7 +114,15 @@ namespace Lantedor.Mobile.Interop.Video
 				// Null values come from Clear and are skipped.
 				if (h264Frame.Value != null && VideoFrameReady != null)
 				{
-					VideoFrameReady(this, new VideoFrameReadyEventArgs(h264Frame.Value));
+					try
+					{
+						VideoFrameReady(this, new VideoFrameReadyEventArgs(h264Frame.Value));
+					}
+					catch (Exception ex)
+					{
+						System.Diagnostics.Trace.WriteLine("VideoFrameReady handler failed: " + ex);
+						Close();
+					}
 				}
 			}
 		}
