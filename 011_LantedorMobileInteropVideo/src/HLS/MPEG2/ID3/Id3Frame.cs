@@ -38,8 +38,8 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2.ID3
             writer.Write(8, Version);
             writer.Write(8, (byte)0); // Revision
             writer.Write(8, (byte)0); // Flags: no unsync, no extended header
-            // The tag size is written as a plain 32-bit big-endian count of the frame bytes.
-            writer.Write(32, (uint)(frameBytes.Length));
+            // The tag size is written as a 32-bit syncsafe count of the frame bytes.
+            writer.Write(32, ToSyncSafe((uint)(frameBytes.Length)));
             writer.Align();
             List<byte> output = new List<byte>();
             output.AddRange(lst);
@@ -69,11 +69,16 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2.ID3
             bytes.AddRange(m_frameId);
             var frameHeader = new byte[6];
             var writer = new BitWriter(frameHeader);
-            writer.Write(32, (uint)FrameSize); // 4B frame size excluding the header
+            writer.Write(32, ToSyncSafe((uint)FrameSize)); // 4B frame size excluding the header
             writer.Write(16, (ushort)Flags); // 2B flags
             writer.Align();
             bytes.AddRange(frameHeader);
             return bytes.ToArray();
+        }
+
+        private static uint ToSyncSafe(uint value)
+        {
+            return (value & 0x7F) | ((value & 0x3F80) << 1) | ((value & 0x1FC000) << 2) | ((value & 0xFE00000) << 3);
         }
 
         protected abstract byte[] RenderFrameFields();
