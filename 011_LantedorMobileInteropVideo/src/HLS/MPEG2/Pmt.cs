@@ -108,8 +108,8 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                 section.PayloadEnd += (ushort)( descriptor.Length + 2 );
                 section.Length += (ushort)( descriptor.Length + 2 );
             }
-            // The cast keeps the low 8 bits of the length.
-            ushort programInfoLength = (byte)( ( section.PayloadEnd ) - SectionHeaderSize );
+            // The cast keeps the full 16-bit length.
+            ushort programInfoLength = (ushort)( ( section.PayloadEnd ) - SectionHeaderSize );
             section.Data[ 10 ] = (byte)( ( ( ( programInfoLength >> 8 ) ) ) | 240 );
             section.Data[ 11 ] = (byte)( programInfoLength & 255 );
             foreach ( PmtEs es in ElementaryStreams )
