@@ -73,7 +73,7 @@ namespace Lantedor.Mobile.Interop.Video
                 // decoding. Playback frames are never dropped.
                 if (!h264Content.IsPlaybackFrame && h264Content.IsKeyFrame && m_h264Frames.Count > 0)
                 {
-                    var oldDateTime = m_h264Frames.Peek().DateTime;
+                    var oldDateTime = m_h264Frames.Peek().DateTime.AddMilliseconds(m_droppedVideoTimeSpan.TotalMilliseconds);
                     Trace.WriteLine("Dropping Frames. Current count: " + m_h264Frames.Count);
                     m_h264Frames.Clear();
                     var timespan = h264Content.DateTime - oldDateTime;
