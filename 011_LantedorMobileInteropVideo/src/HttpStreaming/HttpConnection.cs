@@ -388,8 +388,9 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 			lock (m_lock)
 			{
 				NetworkStream networkStream = m_tcpClient.GetStream();
+				bool lastReadFilledBuffer = false;
 
-				while (m_tcpClient.Connected && (networkStream.DataAvailable || !m_firstReadDone))
+				while (m_tcpClient.Connected && (networkStream.DataAvailable || !m_firstReadDone || (lastReadFilledBuffer && !NextRequestHeaderAvailable())))
 				{
 					// read from the ssl stream directly
 					m_chunkBuffer = new byte[ChunkSize];
@@ -405,6 +406,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 					}
 
 					m_firstReadDone = true;
+					lastReadFilledBuffer = bytesRead == m_chunkBuffer.Length;
 
 					BytesReceived += bytesRead;
 					LastReadTime = DateTime.Now;
