@@ -168,9 +168,9 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             get
             {
                 var queryParamsCollection = new NameValueCollection();
-                if (!string.IsNullOrEmpty(QueryString))
+                if (!string.IsNullOrEmpty(RawQueryString))
                 {
-                    string queryParams = QueryString.Substring(1, QueryString.Length - 1);
+                    string queryParams = RawQueryString.Substring(1, RawQueryString.Length - 1);
                     string[] queries = queryParams.Split('&');
                     foreach (string query in queries)
                     {
@@ -184,7 +184,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
                             {
                                 value = query.Substring(index, query.Length - index);
                             }
-                            queryParamsCollection.Add(key, value);
+                            queryParamsCollection.Add(HttpUtility.UrlDecode(key), HttpUtility.UrlDecode(value));
                         }
                     }
                 }
@@ -308,7 +308,9 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
                     m_requestLineIsValid = true;
                     ParseHeaders();
                     string tempUrlString = String.Format(CultureInfo.InvariantCulture, "{0}{1}{2}{3}", m_prefix, UserHostName, m_uriPath, RawQueryString);
-                    Url = new Uri(tempUrlString);
+                    Uri url;
+                    m_requestLineIsValid = Uri.TryCreate(tempUrlString, UriKind.Absolute, out url);
+                    Url = url;
                     CheckKeepAlive();
                 }
             }
