@@ -186,6 +186,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             if (SendChunked)
             {
                 m_httpResponseWriter.SendData(FormatChunkSize(0));
+                m_httpResponseWriter.SendData(Encoding.UTF8.GetBytes("\r\n"));
             }
         }
 
