@@ -425,7 +425,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
                         SecureHttpConnection sslConnection;
 
                         sslStream.AuthenticateAsServer(
-                            m_certificate, false, SslProtocols.Default, true); // specific settings as needed per server ...
+                            m_certificate, false, SslProtocols.Tls12, true); // specific settings as needed per server ...
 
                         sslConnection = new SecureHttpConnection(tcpClient, sslStream);
 
