@@ -53,6 +53,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 			switch (upRequest)
 			{
 				case "MJPEG": isStreamingH264 = false; break;
+				case "H264": isStreamingH264 = true; break;
 				default: context.SendHttpError(HttpStatusCode.BadRequest); return;
 			}
 
