@@ -139,6 +139,10 @@ namespace Lantedor.Mobile.Interop.Video
                 {
                     m_ptzCommandExecuter.EnqueueDoPtz(message);
                 }
+                else
+                {
+                    message.PostResult(ActionDone.Instance);
+                }
             }
             else
             {
