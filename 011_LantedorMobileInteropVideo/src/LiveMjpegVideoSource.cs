@@ -159,11 +159,15 @@ namespace Lantedor.Mobile.Interop.Video
                 message.PostResult(ActionDone.Instance);
                 return;
             }
-            // Non-PTZ cameras have no executer, so the message is neither queued nor answered
-            // here.
+            // Non-PTZ cameras have no executer, so the message is completed here without being
+            // queued.
             if (m_ptzCommandExecuter != null)
             {
                 m_ptzCommandExecuter.EnqueueDoPtz(message);
+            }
+            else
+            {
+                message.PostResult(ActionDone.Instance);
             }
         }
 
