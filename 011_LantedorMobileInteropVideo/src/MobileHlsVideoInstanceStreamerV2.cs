@@ -185,12 +185,15 @@ namespace Lantedor.Mobile.Interop.Video
         protected override void Dispose(bool disposing)
         {
             // Unregister muxer events and deleting.
-            if (m_muxer != null)
+            lock (m_framesProcessingLock)
             {
-                // Unregistering before clearing the muxer stops further packet callbacks into a
-                // disposed instance.
-                m_muxer.UnregisterForPacketEvents(OnNewTsPacketAvailable);
-                m_muxer = null;
+                if (m_muxer != null)
+                {
+                    // Unregistering before clearing the muxer stops further packet callbacks into a
+                    // disposed instance.
+                    m_muxer.UnregisterForPacketEvents(OnNewTsPacketAvailable);
+                    m_muxer = null;
+                }
             }
 
             if (disposing)
@@ -198,12 +201,16 @@ namespace Lantedor.Mobile.Interop.Video
                 if (m_timer != null)
                     m_timer.Dispose();
 
-                if (m_waitForRequest != null)
-                    m_waitForRequest.Dispose();
+                lock (m_waitForRequestLock)
+                {
+                    if (m_waitForRequest != null)
+                        m_waitForRequest.Dispose();
+                }
             }
 
             m_timer = null;
-            m_waitForRequest = null;
+            lock (m_waitForRequestLock)
+                m_waitForRequest = null;
 
             // Queued segment requests are closed so clients are not left waiting. A failure ends
             // the loop for the rest.
@@ -222,7 +229,8 @@ namespace Lantedor.Mobile.Interop.Video
                 }
             }
 
-            m_videoInput = null;
+            lock (m_framesProcessingLock)
+                m_videoInput = null;
 
             base.Dispose(disposing);
         }
@@ -238,21 +246,32 @@ namespace Lantedor.Mobile.Interop.Video
             // cannot be lost to a later Reset.
             if (m_pendingRequests.IsEmpty)
             {
+                ManualResetEvent waitForRequest;
                 lock (m_waitForRequestLock)
                 {
+                    waitForRequest = m_waitForRequest;
+                    if (waitForRequest == null)
+                        return;
                     if (m_pendingRequests.IsEmpty)
                     {
-                        m_waitForRequest.Reset();
+                        waitForRequest.Reset();
                     }
                 }
-                if (!m_firstTsRequestArrived)
+                try
                 {
-                    //Taking little bit more time in case the client is late or the dll thread to process video before TS files are created.
-                    m_waitForRequest.WaitOne(20000);
+                    if (!m_firstTsRequestArrived)
+                    {
+                        //Taking little bit more time in case the client is late or the dll thread to process video before TS files are created.
+                        waitForRequest.WaitOne(20000);
+                    }
+                    else
+                    {
+                        waitForRequest.WaitOne(10000);
+                    }
                 }
-                else
+                catch (ObjectDisposedException)
                 {
-                    m_waitForRequest.WaitOne(10000);
+                    return;
                 }
                 if (m_pendingRequests.IsEmpty)
                 {
@@ -369,7 +388,7 @@ namespace Lantedor.Mobile.Interop.Video
 
                 // The class checks these casts elsewhere. A null content or null data is simply
                 // skipped.
-                if (encodedVideoFrameContent == null || encodedVideoFrameContent.Data == null) return;
+                if (encodedVideoFrameContent == null || encodedVideoFrameContent.Data == null || m_muxer == null || m_videoInput == null) return;
 
                 var currentCaptureTime = videoFrame.DateTime;
 
