@@ -239,7 +239,7 @@ namespace Lantedor.Mobile.Interop.Video
         {
             if (!m_sdkVideoSource.TimeLineRange.ContainsTime(frameTime))
             {
-                SetTimeLineRange(frameTime, () => { m_readyForPlayback = true; });
+                SetTimeLineRange(frameTime, () => { m_readyForPlayback = true; m_runPlaybackActionPort.Post(EmptyValue.SharedInstance); });
             }
         }
         
