@@ -101,7 +101,6 @@ namespace Lantedor.Mobile.Interop.Video
                 m_invertTiltAxis = default(bool);
                 m_invertPanAxis = default(bool);
                 m_tiltFlipMode = default(FlipMode);
-                m_supportImageRelativePositioning = false;
             }
         }
 
