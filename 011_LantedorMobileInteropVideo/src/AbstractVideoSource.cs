@@ -128,6 +128,14 @@ namespace Lantedor.Mobile.Interop.Video
             }
         }
 
+        public int CountReceivedKiloBytesPerSecond
+        {
+            get
+            {
+                return m_frameRateReceivedCounter.CountKiloBytesPerSecond;
+            }
+        }
+
         public int CountSentKiloBytesPerSecond
         {
             get

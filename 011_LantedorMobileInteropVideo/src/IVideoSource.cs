@@ -56,6 +56,7 @@ namespace Lantedor.Mobile.Interop.Video
         /// </summary>
         Int32 CounterSentFramesPerSecond { get; }
         Int32 CountSentKiloBytesPerSecond { get; }
+        Int32 CountReceivedKiloBytesPerSecond { get; }
         Int32 CounterReceivedFramesPerSecond { get; }
         VideoSourceState State { get; }
 

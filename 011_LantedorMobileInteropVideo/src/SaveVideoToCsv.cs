@@ -180,13 +180,14 @@ namespace Lantedor.Mobile.Interop.Video
 					{
 						// InvariantCulture keeps numbers in the same format whatever the server
 						// locale is. A null array throws here and the caller logs it.
-						alreadyHaveHeader.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7}", new object[]
+						alreadyHaveHeader.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8}", new object[]
 						{
 							retrievingTime,
 							data.CameraId,
 							data.CameraName,
 							data.CounterReceivedFramesPerSecond,
 							data.CounterSentFramesPerSecond,
+							data.CountReceivedKiloBytesPerSecond,
 							data.CountSentKiloBytesPerSecond,
 							data.State,
 							data.StreamersCount

@@ -12,6 +12,7 @@ namespace Lantedor.Mobile.Interop.Video
 		public int StreamersCount { get; set; }
 		public int CounterReceivedFramesPerSecond { get; set; }
 		public int CounterSentFramesPerSecond { get; set; }
+		public int CountReceivedKiloBytesPerSecond { get; set; }
 		public int CountSentKiloBytesPerSecond { get; set; }
 		public VideoSourceState State { get; set; }
 		public bool IsLive { get; set; }

@@ -177,6 +177,7 @@ namespace Lantedor.Mobile.Interop.Video
             CameraId = videoSource.CameraId,
             StreamersCount = videoSource.StreamersCount,
             CounterSentFramesPerSecond = videoSource.CounterSentFramesPerSecond,
+            CountReceivedKiloBytesPerSecond = videoSource.CountReceivedKiloBytesPerSecond,
             CountSentKiloBytesPerSecond = videoSource.CountSentKiloBytesPerSecond,
             CounterReceivedFramesPerSecond = videoSource.CounterReceivedFramesPerSecond,
             State = videoSource.State,
