@@ -199,9 +199,9 @@ namespace Lantedor.Mobile.Interop.Video
                     switch (protocol.ToUpperInvariant())
                     {
                         case "FLV":
-                            // This passes false for the web-session flag, the same value as the
+                            // This passes true for the web-session flag, unlike the
                             // mobile FLV path.
-                            videoStreamer = new FlvH264VideoStreamerV1(instanceId, cameraGuid, sessionInfo, false);
+                            videoStreamer = new FlvH264VideoStreamerV1(instanceId, cameraGuid, sessionInfo, true);
                             break;
                         default:
                             throw new ArgumentException(string.Format("protocol {0} not supported", protocol), "protocol");
