@@ -94,7 +94,7 @@ namespace Lantedor.Mobile.Interop.Video
       m_playbackCacheController = playbackCacheController;
 
       // The JPEG codec is found by its format GUID. If none is installed, this is null.
-      m_jpegEncoder = ImageCodecInfo.GetImageDecoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
+      m_jpegEncoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
 
       // This is a static setting, so it applies to every AbstractVideoSource in the process, not
       // just this instance's.
@@ -167,8 +167,8 @@ namespace Lantedor.Mobile.Interop.Video
       IEnumerable<VideoSourceData> videoSources;
       lock (m_lockCacheAndPendings)
       {
-        // The projection is materialised by ToArray outside the lock, but it still reads the live
-        // sources lazily at that point.
+        // The projection is materialised by ToArray inside the lock, so the live sources are read
+        // while the cache cannot change.
         videoSources = VideoCache.Values
           .Where(videoSource => videoSource.StreamersCount > 0)
           .Select(videoSource => new VideoSourceData
@@ -183,7 +183,7 @@ namespace Lantedor.Mobile.Interop.Video
             State = videoSource.State,
             IsLive = videoSource.IsLive,
             StreamType = videoSource.StreamType,
-          });
+          }).ToArray();
       }
 
       command.PostResult(videoSources.ToArray());
