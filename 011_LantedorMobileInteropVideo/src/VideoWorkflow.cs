@@ -194,6 +194,7 @@ namespace Lantedor.Mobile.Interop.Video
             this.m_httpStreamingConfiguration = config.GetAndRegister<HttpStreamingConfiguration>(this.m_httpStreamingConfigurationChangedPort);
 
             // The connection must be initialized before sub-workflows take its SdkMaster.
+            this.m_sdkConnection = this.m_sdkConnection ?? new VideoSecurityCenterWorkflow();
             this.m_sdkConnection.Initialize(this.m_securityCenterConfiguration, ports);
 
             int index = 0;
