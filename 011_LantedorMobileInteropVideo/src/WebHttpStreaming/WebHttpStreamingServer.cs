@@ -200,7 +200,7 @@ namespace Lantedor.Mobile.Interop.Video.WebHttpStreaming
                 DebuggerHelper.Break();
                 if (context != null)
                 {
-                    SendHttpErrorAndPostNotification(context, (HttpStatusCode)httpException.ErrorCode);
+                    SendHttpErrorAndPostNotification(context, HttpStatusCode.InternalServerError);
                 }
             }
             catch (Exception ex)
