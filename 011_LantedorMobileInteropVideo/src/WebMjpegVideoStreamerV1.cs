@@ -185,6 +185,7 @@ namespace Lantedor.Mobile.Interop.Video
             LastRequestTicks = Environment.TickCount;
 
             VideoFrame videoFrame = null;
+            HttpListenerContext previousContext = null;
 
             lock (this)
             {
@@ -197,10 +198,14 @@ namespace Lantedor.Mobile.Interop.Video
                 }
                 else
                 {
-                    // Replaces any client already parked, which is then never answered from here.
+                    // Replaces any client already parked, which is then answered with 204 below.
+                    previousContext = m_httpListenerContext;
                     m_httpListenerContext = listenerContext;
                 }
             }
+
+            if (previousContext != null)
+                SendStopStreamingResponse(previousContext);
 
             if (videoFrame == null)
                 return;
