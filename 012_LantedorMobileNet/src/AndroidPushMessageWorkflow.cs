@@ -178,12 +178,13 @@ namespace Lantedor.Mobile.Net
                 // GCM expects the header in the form "key=<api key>".
                 myhttpWebRequest.Headers.Add("Authorization", "key=" + AuthenticationId);
                 var senddata = new StringBuilder();
-                senddata.AppendFormat("registration_id={0}", regId);
+                senddata.AppendFormat("registration_id={0}", Uri.EscapeDataString(regId ?? string.Empty));
+                // The payload comes URL-encoded from its message (AndroidAlarmNotificationMessage),
+                // so it is written as is.
                 senddata.AppendFormat("&data.payload={0}", payload);
-                senddata.AppendFormat("&collapse_key={0}", cKey);
-                // The form values are not URL-encoded and are converted as ASCII, so characters
-                // outside ASCII become '?' in the body.
-                var sendBytes = Encoding.ASCII.GetBytes(senddata.ToString());
+                senddata.AppendFormat("&collapse_key={0}", Uri.EscapeDataString(cKey ?? string.Empty));
+                // The other form values are URL-encoded and the body is converted as UTF-8.
+                var sendBytes = Encoding.UTF8.GetBytes(senddata.ToString());
                 myhttpWebRequest.ContentLength = sendBytes.Length;
                 var stream = myhttpWebRequest.GetRequestStream();
                 stream.Write(sendBytes, 0, sendBytes.Length);
@@ -294,6 +295,8 @@ namespace Lantedor.Mobile.Net
                             }
                         }
                     }
+
+                    myhttpWebResponse.Close();
                 }
 
                 // Every WebException reports Error, including a 401 or 503 whose message was
@@ -335,19 +338,19 @@ namespace Lantedor.Mobile.Net
 
             var sentMap = new Dictionary<string, List<string>>();
 
-            foreach (var regIdToCKeyToPayload in QueuedMessages)
+            foreach (var regIdToCKeyToPayload in new List<KeyValuePair<string, Dictionary<string, string>>>(QueuedMessages))
             {
                 // SendPushMessageForDevice sets m_timerIsEnqueued again when a send is refused and
                 // a new timer is scheduled, so the loop stops here and the remaining messages stay
                 // queued for that timer.
-                if (m_timerIsEnqueued)
+                if (m_timerIsEnqueued || QueuedMessages.Count == 0)
                 {
                     break;
                 }
 
                 foreach (var cKeyToPayload in regIdToCKeyToPayload.Value)
                 {
-                    if (m_timerIsEnqueued)
+                    if (m_timerIsEnqueued || QueuedMessages.Count == 0)
                     {
                         break;
                     }
@@ -379,6 +382,14 @@ namespace Lantedor.Mobile.Net
                     {
                         Logger.TraceError("Error sending queued Android push message. (reg ID:{0})", regId);
                         m_updateHealthMonitorPort.Post(new UpdateHealthMonitor(new HealthData(HealthDataId.PushNotification, HealthState.Error)));
+                        if (!m_timerIsEnqueued)
+                        {
+                            if (!sentMap.ContainsKey(regId))
+                            {
+                                sentMap.Add(regId, new List<string>());
+                            }
+                            sentMap[regId].Add(cKey);
+                        }
                     }
                     
                     if (UnitTestNotificationPort != null)
@@ -389,10 +400,14 @@ namespace Lantedor.Mobile.Net
             }
 
             // Sent entries are removed only after the loop because QueuedMessages cannot be
-            // changed while it is being enumerated. Only entries that were sent are removed;
-            // failed ones stay queued.
+            // changed while it is being enumerated. Entries that were sent, or that failed with no
+            // retry scheduled, are removed; the others stay queued.
             foreach (var regIdToCKeys in sentMap)
             {
+                if (!QueuedMessages.ContainsKey(regIdToCKeys.Key))
+                {
+                    continue;
+                }
                 foreach (var cKey in regIdToCKeys.Value)
                 {
                     QueuedMessages[regIdToCKeys.Key].Remove(cKey);
