@@ -228,8 +228,11 @@ internal class FeedbackConnectionWorkflow : WorkflowBase
                 Convert.ToDateTime(token.Attributes(XName.Get("deleteTime")).First().Value, CultureInfo.InvariantCulture);
 
             tupleList.Add(new LantedorFeedbackTuple(deviceToken, deleteTime));
-            // A notification is posted on every iteration with the same growing list, so earlier
-            // tokens are sent again each time.
+        }
+
+        // A single notification carries all the tokens of the reply.
+        if (tupleList.Count > 0)
+        {
             notification = new DisablePushForTokensNotification(tupleList);
             m_disablePushForTokensListPort.Post(notification);
         }
