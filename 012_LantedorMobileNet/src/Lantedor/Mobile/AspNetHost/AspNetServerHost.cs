@@ -567,7 +567,10 @@ namespace Lantedor.Mobile.AspNetHost
             {
                 GlobalManager.Logger.TraceError(ex, "Exception while receiving HTTP connection.");
                 // If EndGetContext itself threw, context is still null here.
-                context.SendHttpError(HttpStatusCode.InternalServerError);
+                if (context != null)
+                {
+                    context.SendHttpError(HttpStatusCode.InternalServerError);
+                }
             }
         }
 
