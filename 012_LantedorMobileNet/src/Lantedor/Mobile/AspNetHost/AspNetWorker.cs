@@ -141,8 +141,8 @@ namespace Lantedor.Mobile.AspNetHost
                 return DateTime.Now;
             }
 
-            // The certificate date string is parsed with en-US rules.
-            return DateTime.Parse(m_request.ClientCertificate.GetEffectiveDateString(), new CultureInfo("En-us"));
+            // The certificate date string is parsed with the current culture rules it was formatted with.
+            return DateTime.Parse(m_request.ClientCertificate.GetEffectiveDateString(), CultureInfo.CurrentCulture);
         }
 
         public override DateTime GetClientCertificateValidUntil()
@@ -151,7 +151,7 @@ namespace Lantedor.Mobile.AspNetHost
             {
                 return DateTime.Now;
             }
-            return DateTime.Parse(m_request.ClientCertificate.GetExpirationDateString(), new CultureInfo("En-us"));
+            return DateTime.Parse(m_request.ClientCertificate.GetExpirationDateString(), CultureInfo.CurrentCulture);
         }
 
         public override string GetFilePath()
@@ -384,8 +384,8 @@ namespace Lantedor.Mobile.AspNetHost
         {
             if (buffer == null) return -1;
             if (offset < 0 || size < 0) return -1;
-            if (size > (offset + buffer.Length)) return -1;
-            if (offset > size) return -1;
+            if (size > (buffer.Length - offset)) return -1;
+            if (offset > buffer.Length) return -1;
             if (size > buffer.Length) return -1;
             if (size - offset > buffer.Length) return -1;
 
@@ -438,9 +438,9 @@ namespace Lantedor.Mobile.AspNetHost
             try
             {
 #pragma warning disable 612,618
-                // ownsHandle is true, so closing sf in the finally block also closes the handle
-                // passed in.
-                sf = new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, true);
+                // ownsHandle is false, so closing sf in the finally block leaves the handle
+                // passed in open for its owner.
+                sf = new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false);
 #pragma warning restore 612,618
                 f = new FileStream(sf, FileAccess.Read);
 
