@@ -43,16 +43,6 @@ namespace Lantedor.Mobile.Net
         {
             m_logger = GlobalLogManager.CreateInstanceLogger(this);
             
-            try
-            {
-                ServicePointManager.ServerCertificateValidationCallback = 
-                    (param0, param1, param2, param3) => true;
-            }
-            catch (Exception x)
-            {
-                m_logger.TraceError(x, "Unable to set the ServerCertificateValidationCallback.");
-            }
-            
             m_serverId = serverId;
         }
         #endregion
@@ -190,17 +180,24 @@ namespace Lantedor.Mobile.Net
             }
             catch (Exception x)
             {
-                m_logger.TraceError(x, "FinishWebRequest - EndGetResponse error");
-                state.Context.SendHttpError(HttpStatusCode.InternalServerError);
-                return;
+                var webException = x as WebException;
+                if (webException != null && webException.Response is HttpWebResponse)
+                    webResponse = (HttpWebResponse)webException.Response;
+                else
+                {
+                    m_logger.TraceError(x, "FinishWebRequest - EndGetResponse error");
+                    state.Context.SendHttpError(HttpStatusCode.InternalServerError);
+                    return;
+                }
             }
 
             // make sure we can construct and send the real answer to the original caller
             try
             {
                 // deal with the authentication cookie
-                if (webResponse.Headers.AllKeys.Contains("Cookie"))
-                    state.Context.Response.Cookies = webResponse.Cookies;
+                if (webResponse.Headers.AllKeys.Contains("Set-Cookie"))
+                    foreach (var cookie in webResponse.Headers.GetValues("Set-Cookie"))
+                        state.Context.Response.AppendHeader("Set-Cookie", cookie);
 
                 // deal with the cache control
                 if (webResponse.Headers.AllKeys.Contains("Cache-Control"))
@@ -222,13 +219,21 @@ namespace Lantedor.Mobile.Net
                 state.Context.Response.ContentType = webResponse.ContentType;
 
                 // make sure we configure the proper lenght, if not other proxy will cut our stream early
-                state.Context.Response.ContentLength64 = webResponse.ContentLength;
+                if (webResponse.ContentLength >= 0)
+                    state.Context.Response.ContentLength64 = webResponse.ContentLength;
 
                 // be the sneaky proxy and send back the data on the wire just as we receive it.
                 byte[] data;
                 using (var reader = new BinaryReader(webResponse.GetResponseStream()))
                 {
-                    data = reader.ReadBytes((int)webResponse.ContentLength);
+                    if (webResponse.ContentLength >= 0)
+                        data = reader.ReadBytes((int)webResponse.ContentLength);
+                    else
+                        using (var buffer = new MemoryStream())
+                        {
+                            reader.BaseStream.CopyTo(buffer);
+                            data = buffer.ToArray();
+                        }
                 }
 
                 // make a new async call to send the real stream to the caller
@@ -237,6 +242,16 @@ namespace Lantedor.Mobile.Net
             catch (Exception x)
             {
                 m_logger.TraceError(x, "FinishWebRequest - Build response error");
+                webResponse.Close();
+                try
+                {
+                    state.Context.SendHttpError(HttpStatusCode.InternalServerError);
+                }
+                catch (Exception e)
+                {
+                    m_logger.TraceDebug(e, "FinishWebRequest - Send error response failed");
+                    state.Context.Response.Abort();
+                }
             }
         }
 
@@ -298,6 +313,9 @@ namespace Lantedor.Mobile.Net
             {
                 // build the web request to the target
                 var webRequest = (HttpWebRequest)WebRequest.Create(url);
+                // The farm member answers at its IP address with its own, often self-signed,
+                // certificate: it is accepted for this request only, not for the whole process.
+                webRequest.ServerCertificateValidationCallback = (param0, param1, param2, param3) => true;
                 webRequest.Method = context.Request.HttpMethod;
                 if (context.Request.Headers.AllKeys.Contains(HttpRequestHeader.Accept.ToString()))
                     webRequest.Accept = context.Request.Headers[HttpRequestHeader.Accept.ToString()];
