@@ -87,8 +87,12 @@ namespace Lantedor.Mobile.Net.RestApi
                 }
                 catch (XmlSchemaException e)
                 {
-                    // Only schema errors are mapped to 400. A malformed guid throws
-                    // FormatException from the Guid constructor and is not caught here.
+                    // Schema errors, including a malformed guid, are mapped to 400.
+                    m_logger.TraceError(e.Message);
+                    context.SendHttpError(HttpStatusCode.BadRequest);
+                }
+                catch (XmlException e)
+                {
                     m_logger.TraceError(e.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);
                 }
@@ -129,7 +133,8 @@ namespace Lantedor.Mobile.Net.RestApi
                 var alarmGuidAttribute = alarmElement.Attribute("guid");
                 if (alarmGuidAttribute == null)
                     throw new XmlSchemaException("<alarm> element is missing 'guid' attribute");
-                var alarmGuid = new Guid(alarmGuidAttribute.Value);
+                if (Guid.TryParse(alarmGuidAttribute.Value, out Guid alarmGuid) == false)
+                    throw new XmlSchemaException("'guid' attribute cannot be parsed as a guid");
 
                 // The attribute name is matched case-sensitively as "instanceid", even though the
                 // error message spells it "instanceId".
