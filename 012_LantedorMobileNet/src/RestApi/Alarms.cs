@@ -175,8 +175,8 @@ namespace Lantedor.Mobile.Net.RestApi
 
         public void OnProcess(HttpListenerContext context, UriTemplateMatch result, Session session)
         {
-            var alarmGuid = new Guid(result.BoundVariables["guid"]);
-            if (Guid.Empty.Equals(alarmGuid))
+            Guid alarmGuid;
+            if (!Guid.TryParse(result.BoundVariables["guid"], out alarmGuid) || Guid.Empty.Equals(alarmGuid))
             {
                 m_logger.TraceError("Invalid guid ({0}) passed to AlarmInstanceDetail action", alarmGuid);
                 context.SendHttpError(HttpStatusCode.BadRequest);
