@@ -123,8 +123,7 @@ namespace Lantedor.Mobile.Net.RestApi
                     XElement addBookmarkRoot = document.Descendants("addbookmark").FirstOrDefault();
                     if (addBookmarkRoot == null)
                     {
-                        // XmlSchemaException derives from XmlException, so the catch below turns
-                        // this into a 400.
+                        // The XmlSchemaException catch below turns this into a 400.
                         throw new XmlSchemaException("No <addbookmark> element found");
                     }
 
@@ -169,6 +168,11 @@ namespace Lantedor.Mobile.Net.RestApi
                     m_addBookmarkPort.Post(action);
                 }
                 catch (XmlException error)
+                {
+                    m_logger.TraceError(error.Message);
+                    context.SendHttpError(HttpStatusCode.BadRequest);
+                }
+                catch (XmlSchemaException error)
                 {
                     m_logger.TraceError(error.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);
