@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using Lantedor.Diagnostics.Logging;
@@ -80,8 +81,7 @@ namespace Lantedor.Mobile.Net.RestApi
                     TimeZoneInfo sourceTimeZoneInfo;
                     if (timeZoneElement != null)
                     {
-                        // Only XmlSchemaException is caught below, so an unknown zone id or
-                        // malformed XML raises other exceptions that leave this method unhandled.
+                        // An unknown zone id or malformed XML is caught below and answered with a 400.
                         sourceTimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZoneElement.Value);
                     }
                     else
@@ -104,6 +104,16 @@ namespace Lantedor.Mobile.Net.RestApi
                     context.SendApiAnswer(serializer);
                 }
                 catch (XmlSchemaException e)
+                {
+                    m_logger.TraceError(e.Message);
+                    context.SendHttpError(HttpStatusCode.BadRequest);
+                }
+                catch (XmlException e)
+                {
+                    m_logger.TraceError(e.Message);
+                    context.SendHttpError(HttpStatusCode.BadRequest);
+                }
+                catch (TimeZoneNotFoundException e)
                 {
                     m_logger.TraceError(e.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);
