@@ -247,9 +247,14 @@ namespace Lantedor.Mobile.Net.RestApi
 			string stringValue = value as string;
 			if ( stringValue == null )
 			{
-				// Values that are not strings are written with ToString and no quotes, so a bool
-				// comes out as True or False and a DateTime in the current culture's format.
-				return value.ToString();
+				// Values that are not strings are written without quotes in the invariant culture;
+				// a bool comes out as true or false and a DateTime as a quoted sortable string, as
+				// the XML replies write it (2020-01-02T03:04:05).
+				if ( value is bool )
+					return (bool)value ? "true" : "false";
+				if ( value is DateTime )
+					return string.Format( CultureInfo.InvariantCulture, "\"{0}\"", ( (DateTime)value ).ToString( "s", CultureInfo.InvariantCulture ) );
+				return Convert.ToString( value, CultureInfo.InvariantCulture );
 			}
 
 			// Escape secure character in JSON response by adding '\' in front of them.
@@ -270,9 +275,18 @@ namespace Lantedor.Mobile.Net.RestApi
 		/// </summary>
 		private static string Escape( string value )
 		{
-			return value
+			string escaped = value
 				.Replace( @"\", @"\\" )
 				.Replace( @"""", @"\""" );
+			StringBuilder builder = new StringBuilder( escaped.Length );
+			foreach ( char c in escaped )
+			{
+				if ( c < ' ' )
+					builder.Append( "\\u" ).Append( ( (int)c ).ToString( "x4", CultureInfo.InvariantCulture ) );
+				else
+					builder.Append( c );
+			}
+			return builder.ToString();
 		}
 		#endregion
 	}
