@@ -108,6 +108,21 @@ namespace Lantedor.Mobile.Net.RestApi
                 m_logger.TraceWarning(pException.Message);
                 context.SendHttpError(HttpStatusCode.BadRequest);
             }
+            catch (XmlException pException)
+            {
+                m_logger.TraceWarning(pException.Message);
+                context.SendHttpError(HttpStatusCode.BadRequest);
+            }
+            catch (FormatException pException)
+            {
+                m_logger.TraceWarning(pException.Message);
+                context.SendHttpError(HttpStatusCode.BadRequest);
+            }
+            catch (OverflowException pException)
+            {
+                m_logger.TraceWarning(pException.Message);
+                context.SendHttpError(HttpStatusCode.BadRequest);
+            }
         }
 
         /// <summary>
