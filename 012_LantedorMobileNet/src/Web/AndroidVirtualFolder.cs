@@ -173,12 +173,12 @@ namespace Lantedor.Mobile.Net.Web
                     break;
                 }
             }
-            // Trims the 9 characters of " Android " from the segment, so " Android 2.3.4" gives
-            // "2.3.4". This assumes there is one leading space before the word.
-            var trim = " Android ".Length;
+            // Takes the text after the word "Android" in the segment and trims surrounding
+            // spaces, so " Android 2.3.4" gives "2.3.4".
+            var trim = androidVersion.IndexOf("Android", StringComparison.Ordinal) + "Android".Length;
             var num = androidVersion.Length - trim;
 
-            androidVersion = androidVersion.Substring(trim, num);
+            androidVersion = androidVersion.Substring(trim, num).Trim();
 
             if (androidVersion.IndexOf('.') < 0)
             {
@@ -195,8 +195,13 @@ namespace Lantedor.Mobile.Net.Web
             {
                 '.'
             })[1];
-            var majorVersion = Convert.ToInt16(osMajorVersion, CultureInfo.InvariantCulture);
-            var minorVersion = Convert.ToInt16(osMinorVersion, CultureInfo.InvariantCulture);
+            short majorVersion;
+            short minorVersion;
+            if (!Int16.TryParse(osMajorVersion, NumberStyles.Integer, CultureInfo.InvariantCulture, out majorVersion) ||
+                !Int16.TryParse(osMinorVersion, NumberStyles.Integer, CultureInfo.InvariantCulture, out minorVersion))
+            {
+                return "2.0";
+            }
             GlobalManager.Logger.TraceDebug("OS Major Version: {0} OS Minor Version: {1}", osMajorVersion, osMinorVersion);
             if (majorVersion < 2)
             {
