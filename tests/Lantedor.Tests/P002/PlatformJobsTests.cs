@@ -130,5 +130,17 @@ namespace Lantedor.Tests.P002
             Assert.Equal("mdm.local", settings.ServerName);
             Assert.True(settings.ServerNameEnforced);
         }
+
+        [Fact]
+        public void BroadcastReceiver_IntentWithoutExtras_IsDropped()
+        {
+            var receiver = new BroadcastReceiverService();
+            var received = new List<TelecomMessage>();
+            receiver.OnMessageReceived += (_, message) => received.Add(message);
+
+            receiver.OnReceive(null, new Android.Content.Intent(BroadcastReceiverService.BroadcastWebRtcIntentKeyForeground));
+
+            Assert.Empty(received);
+        }
     }
 }

@@ -96,5 +96,18 @@ namespace Lantedor.Tests.P002
             Assert.Null(providers);
             listener.Stop();
         }
+
+        [Fact]
+        public void Analytics_EventPropertyNamedLikeADeviceProperty_IsSentOnceWithTheEventsValue()
+        {
+            var container = MobileCoreHost.Create();
+            var sink = new RecordedAnalytics();
+            container.RegisterInstance<IAnalyticsService>(sink);
+
+            container.Resolve<IAnalyticsService>().TrackEvent("Paired", new Dictionary<string, string> { ["Phone"] = "Paired phone" });
+
+            var (_, properties) = Assert.Single(sink.Events);
+            Assert.Equal("Paired phone", properties["Phone"]);
+        }
     }
 }
