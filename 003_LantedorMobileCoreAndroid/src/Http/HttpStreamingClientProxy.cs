@@ -105,7 +105,16 @@ namespace Lantedor.Mobile.Core.Android.Http
         {
             // The request field is shared, so a second GetAsync on this instance before this call
             // ends would replace the request being ended here.
-            var webResponse = m_httpWebRequest.EndGetResponse(asyncResult) as HttpWebResponse;
+            HttpWebResponse webResponse;
+            try
+            {
+                webResponse = m_httpWebRequest.EndGetResponse(asyncResult) as HttpWebResponse;
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse errorResponse)
+            {
+                // An error status comes back with its body instead of as an exception.
+                webResponse = errorResponse;
+            }
 
             Dictionary<string, IEnumerable<string>> headers = new Dictionary<string, IEnumerable<string>>();
             foreach (var key in webResponse.Headers.AllKeys)
