@@ -143,5 +143,21 @@ namespace Lantedor.Tests.P002
             Assert.True(elapsed.Wait(TimeSpan.FromSeconds(5)));
             timer.Stop();
         }
+
+        public class StoredAppInfo
+        {
+            public Version AppVersion { get; set; }
+        }
+
+        [Fact]
+        public void VersionStoredInObjectForm_WithUnsetBuildAndRevision_IsReadBack()
+        {
+            var serialization = MobileCoreHost.Create().Resolve<ISerializationService>();
+
+            var stored = serialization.DeserializeObject<StoredAppInfo>(
+                "{\"AppVersion\":{\"Major\":1,\"Minor\":2,\"Build\":-1,\"Revision\":-1,\"MajorRevision\":-1,\"MinorRevision\":-1}}");
+
+            Assert.Equal(new Version(1, 2), stored.AppVersion);
+        }
     }
 }

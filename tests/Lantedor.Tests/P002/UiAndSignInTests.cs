@@ -109,5 +109,21 @@ namespace Lantedor.Tests.P002
             var (_, properties) = Assert.Single(sink.Events);
             Assert.Equal("Paired phone", properties["Phone"]);
         }
+
+        [Fact]
+        public async Task Navigation_GoesBackFromTheFirstPushedPageToTheRootPage()
+        {
+            var container = MobileCoreHost.Create();
+            container.Resolve<IPageRegistration>().RegisterPage("Cameras", typeof(CameraListPage));
+            var navigation = container.Resolve<IGenNavigation>();
+            var root = new ContentPage();
+            navigation.InitWithRootNavigation(new NavigationPage(root));
+            var navigationService = container.Resolve<INavigationService>();
+
+            Assert.True((await navigationService.NavigateAsync("Cameras")).Success);
+
+            Assert.True((await navigationService.GoBackAsync()).Success);
+            Assert.Same(root, navigation.CurrentPage);
+        }
     }
 }

@@ -113,5 +113,18 @@ namespace Lantedor.Tests.P003
 				Assert.ThrowsAny<IOException>(() => response.ResponseStream.Read(buffer, 0, 1));
 			}
 		}
+
+		[Fact]
+		public async Task AStreamRequestWithAnErrorStatusGivesTheStatusAndTheErrorBody()
+		{
+			using (var server = new HttpServer(c => HttpServer.Reply(c, 404, "no such camera")))
+			{
+				var proxy = new NativeHttpStreamingClientProxy { RequestHeaders = Headers(), Timeout = TimeSpan.FromSeconds(5) };
+				var response = await proxy.GetAsync(new Uri(server.Uri, "live"), CancellationToken.None);
+
+				Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+				Assert.Equal("no such camera", new StreamReader(response.ResponseStream).ReadToEnd());
+			}
+		}
 	}
 }

@@ -51,5 +51,19 @@ namespace Lantedor.Tests.P003
 			Assert.Equal(PersistentStoreExceptionCode.NotSupportedSerializerType, Assert.Throws<PersistentStoreException>(() => store.Save("p003.double", 1.5)).Code);
 			Assert.Equal(PersistentStoreExceptionCode.NotSupportedSerializerType, Assert.Throws<PersistentStoreException>(() => store.Load<Version>("p003.version")).Code);
 		}
+
+		[Fact]
+		public void ASaveIsPublishedWithoutReadingTheMessageBusFirst()
+		{
+			var store = new PersistentStore();
+			string changedKey = null;
+			var handler = new SubscriptionReferenceHandler<PersistentDataChangedMessage<StoredServer>>(m => changedKey = m.Key);
+			m_bus.Subscribe(handler);
+
+			store.Save("p003.server", new StoredServer { Host = "127.0.0.1", Port = 8100 });
+
+			Assert.Equal("p003.server", changedKey);
+			GC.KeepAlive(handler);
+		}
 	}
 }
