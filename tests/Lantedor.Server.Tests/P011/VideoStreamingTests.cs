@@ -156,6 +156,35 @@ namespace Lantedor.Server.Tests.P011
                 Assert.Equal("fail", (string)System.Xml.Linq.XElement.Load(playback.GetResponseStream()).Attribute("status"));
             }
         }
+
+        [Fact]
+        public void LiveH264StreamSendsH264Frames()
+        {
+            string session = m_server.Session("admin");
+            var request = (HttpWebRequest)WebRequest.Create(string.Format(CultureInfo.InvariantCulture,
+                "http://127.0.0.1:{0}/streaming/Cameras/{1}/Stream/h264?version=1", VideoServerFixture.StreamingPort, VideoServerFixture.Lobby.ToString("N")));
+            request.Headers["Authorization"] = "SessionId " + session;
+            request.Timeout = 20000;
+            request.ReadWriteTimeout = 20000;
+            request.KeepAlive = false;
+            using (var response = (HttpWebResponse)request.GetResponse())
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                StreamEvent.ReadNext(response.GetResponseStream(), "h264frame");
+            }
+        }
+
+        [Fact]
+        public void PtzCommandOnACameraWithoutPtzIsAnswered()
+        {
+            string admin = m_server.Session("admin");
+            string ptz = "Cameras/" + VideoServerFixture.Lobby.ToString("N") + "?RouteTo=" + VideoServerFixture.ServerId;
+            using (HttpWebResponse stream = VideoServerFixture.OpenStream(VideoServerFixture.Lobby, admin, "version=2"))
+            {
+                StreamEvent.ReadNext(stream.GetResponseStream(), "mjpegframe");
+                Assert.Equal("ok", VideoServerFixture.Post(ptz, "<ptz><preset>1</preset></ptz>", admin));
+            }
+        }
     }
 
     /// <summary>Export of a camera's video over a time range, through the export workflow's ports.</summary>
