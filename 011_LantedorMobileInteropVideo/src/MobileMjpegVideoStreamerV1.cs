@@ -77,6 +77,7 @@ namespace Lantedor.Mobile.Interop.Video
                     m_context.Response.Flush();
                     // send frame
                     m_context.Response.Write(videoFrame.Data);
+                    m_context.Response.Flush();
                     // Only JPEG payload bytes are counted; part headers are left out.
                     OutboundBytesCount += videoFrame.Data.Length;
 
