@@ -44,6 +44,7 @@ namespace Lantedor.Mobile.Interop.Video
 			m_context.Response.Write(bytes);
 			m_context.Response.Flush();
 			m_context.Response.Write(videoFrame.Data);
+			m_context.Response.Flush();
 			OutboundBytesCount += videoFrame.Data.Length;
 			m_frameRateCounter.UpdateCounters(videoFrame.Data.Length);
 		}
