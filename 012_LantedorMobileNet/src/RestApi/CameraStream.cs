@@ -96,14 +96,15 @@ namespace Lantedor.Mobile.Net.RestApi
                 case "MJPEG":
                     h264 = false;
                     break;
+                case "H264":
+                    h264 = true;
+                    break;
                 default:
                     context.SendHttpError(HttpStatusCode.BadRequest);
                     return;
             }
 
-            // The h264 flag is always false here because only MJPEG passes the switch, so only the
-            // MJPEG setting can block a request today; the H.264 branch matters only if a case is
-            // added.
+            // Each stream type is blocked by its own setting.
             if ((h264 && m_streamingConfiguration.DisableH264Streaming) || (!h264 && m_streamingConfiguration.DisableMjpegStreaming))
             {
                 context.SendApiError(new RestApiException(new LanguageResourceInfo(1799)));

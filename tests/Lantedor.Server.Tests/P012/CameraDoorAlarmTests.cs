@@ -53,7 +53,7 @@ namespace Lantedor.Server.Tests.P012
             Assert.Equal("/streaming/Cameras/" + ServerFixture.Lobby.ToString("N") + "/Stream/mjpeg", location.AbsolutePath);
             Assert.Contains("start=2026-12-13T", location.Query);
 
-            Assert.Equal(400, Api.Send("GET", Camera(ServerFixture.Lobby, "/Stream/h264?version=2"), accept: "*/*", session: m_admin).Status);
+            Assert.Equal(302, Api.Send("GET", Camera(ServerFixture.Lobby, "/Stream/h264?version=2"), accept: "*/*", session: m_admin).Status);
         }
 
         [Fact]
