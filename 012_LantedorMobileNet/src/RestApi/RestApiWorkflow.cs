@@ -282,8 +282,8 @@ namespace Lantedor.Mobile.Net.RestApi
 				// Send an http error to the client
 				if (context != null)
 				{
-					// The listener's native error code is sent as if it were an HTTP status.
-					SendHttpErrorAndPostNotification(context, (HttpStatusCode)httpListenerException.ErrorCode);
+					// A listener error is answered with a server error.
+					SendHttpErrorAndPostNotification(context, HttpStatusCode.InternalServerError);
 				}
 			}
 			catch (Exception ex)
