@@ -121,7 +121,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     foreach (var taskCompletionSource in m_pendingReLoginTasks[token].ToList())
                     {
-                        taskCompletionSource.SetCanceled();
+                        taskCompletionSource.TrySetCanceled();
                     }
                 }
             }
@@ -341,7 +341,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     foreach (var taskCompletionSource in m_pendingReLoginTasks[token].ToList())
                     {
-                        taskCompletionSource.SetCanceled();
+                        taskCompletionSource.TrySetCanceled();
                     }
                 }
             }
