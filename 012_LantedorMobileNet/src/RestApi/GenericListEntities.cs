@@ -105,11 +105,16 @@ namespace Lantedor.Mobile.Net.RestApi
 
             var guid = Guid.Empty;
             // With no Guid bound, the lookup runs with Guid.Empty. A value that is not a Guid
-            // throws FormatException, which this method does not catch.
+            // is answered with 400.
             var guidAsString = result.BoundVariables["Guid"];
             if (guidAsString != null)
             {
-                guid = new Guid(guidAsString);
+                if (!Guid.TryParse(guidAsString, out guid))
+                {
+                    m_logger.TraceError("Invalid guid ({0}) passed to list entities action", guidAsString);
+                    context.SendHttpError(HttpStatusCode.BadRequest);
+                    return;
+                }
             }
 
             int uriCount = 0;
