@@ -85,7 +85,7 @@ namespace Lantedor.Server.Tests.P012
             Reply reply = Api.Send("GET", "Cameras/" + ServerFixture.Lobby.ToString("N") + "/Info", accept: "application/jsonrequest", session: session);
             Assert.Equal("application/jsonrequest", reply.ContentType);
             Assert.StartsWith("{\"rsp\": {", reply.Body);
-            Assert.Contains("\"canViewLive\":True", reply.Body);
+            Assert.Contains("\"canViewLive\":true", reply.Body);
 
             Reply error = Api.Send("POST", "users?action=login", string.Empty, accept: "application/jsonrequest", basic: "operator:nope");
             Assert.Contains("\"code\":401", error.Body);
