@@ -62,6 +62,15 @@ namespace Lantedor.Server.Tests.P012
             Assert.Equal(400, Api.Post(Camera(ServerFixture.ParkingPtz, string.Empty), "<action><zoom/></action>", m_admin).Status);
             Assert.Equal(400, Api.Post(Camera(ServerFixture.ParkingPtz, string.Empty), "<action><ptz><spin/></ptz></action>", m_admin).Status);
         }
+
+        [Fact]
+        public void BookmarkWithoutItsAddBookmarkElementIsABadRequest()
+        {
+            Reply reply = Api.Post(Camera(ServerFixture.Lobby, "/AddBookmark?instanceId=" + Guid.NewGuid()),
+                "<bookmark><timestamp>2026-12-13T08:30:00</timestamp><message>Parcel left</message></bookmark>", m_admin);
+
+            Assert.Equal(400, reply.Status);
+        }
     }
 
     [Collection("server")]

@@ -162,5 +162,15 @@ namespace Lantedor.Tests.P010
                 new NotificationScheduleModel { EntityId = camera, Schedules = new List<ScheduleModel> { night, overlap } }));
             Assert.Equal(NotificationServiceErrorStatus.Conflict, conflict.ErrorStatus);
         }
+
+        [Fact]
+        public async Task MobileServerLogin_WithATokenAlreadyCancelled_IsAnsweredCancelled()
+        {
+            var auth = await P010.SignedIn(m_cloud, P010.Alice, P010.AliceKey);
+
+            var login = await auth.LoginToMobileServerAsync(101, 1, "Head office", new CancellationToken(true));
+
+            Assert.IsType<OperationCanceledException>(login.Error);
+        }
     }
 }
