@@ -233,12 +233,18 @@ namespace Lantedor.Sollarel.Android.Phone
 		protected override void UpdateDeviceSpecificBindings(IBindingSet<CameraTileViewModelWrapper> bindingSet)
 		{
 			var playbackSlider = m_playbackJumpBackButton as SlidingButton;
+			playbackSlider.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
 			playbackSlider.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+			playbackSlider.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
 			playbackSlider.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+			playbackSlider.SliderHidden -= OnPlaybackJumpbackSliderHidden;
 			playbackSlider.SliderHidden += OnPlaybackJumpbackSliderHidden;
+			playbackSlider.SliderStarted -= OnPlaybackJumpbackSliderStarted;
 			playbackSlider.SliderStarted += OnPlaybackJumpbackSliderStarted;
 			playbackSlider.SetDefaultValueOnShow((int)CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds);
+			m_seekPlaybackButton.Click -= OnPlaybackSeekButtonClicked;
 			m_seekPlaybackButton.Click += OnPlaybackSeekButtonClicked;
+			m_entityImageView.LayoutChange -= OnEntityImageViewLayoutChange;
 			m_entityImageView.LayoutChange += OnEntityImageViewLayoutChange;
 
 			if (ViewModel.DigitalZoom)
