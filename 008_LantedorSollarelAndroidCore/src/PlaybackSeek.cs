@@ -403,9 +403,10 @@ namespace Lantedor.Sollarel.Android.Core
 
         private void SetEditMode( EditionMode editMode )
         {
-            // The time picker is loaded with the converted seek time only when entering time
-            // editing, so returning to time editing does not re-apply it.
-            if( m_currentEditionMode != editMode && editMode == EditionMode.TimeEditable )
+            // Both pickers are loaded with the converted seek time when entering date or time
+            // editing, so edits abandoned with Back are dropped; staying in the same mode does not
+            // re-apply it.
+            if( m_currentEditionMode != editMode && editMode != EditionMode.NotEditable )
             {
                 // Get local SeekTime before editing when possible
                 m_utcToCameraLocalConverter.ConvertAsync( ViewModel.SeekTimeUtc ).ContinueWith( t =>
@@ -420,6 +421,7 @@ namespace Lantedor.Sollarel.Android.Core
                                                                                                         var localSeekTime = t.Result;
                                                                                                         RunOnUiThread( () =>
                                                                                                                        {
+                                                                                                                           m_datePicker.DateTime = localSeekTime;
                                                                                                                            m_timePicker.Time = localSeekTime;
                                                                                                                        } );
                                                                                                     }
