@@ -141,5 +141,34 @@ namespace Lantedor.Tests.PE2E
                 Stop(host);
             }
         }
+
+        [Fact]
+        public void Sollarel_Seek_ADateEditLeftWithBack_IsNotAppliedByTheTimesDone()
+        {
+            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            try
+            {
+                m_server.WaitFor(host, "PlaybackSeek ImageButton");
+                host.Execute("tap PlaybackSeek");
+                var date = System.Text.RegularExpressions.Regex.Match(m_server.WaitFor(host, "SeekButton Button"), "TextDate Button \"([^\"]+)\"").Groups[1].Value;
+                // A day back picked on the date picker, then left with Back; then the time is opened and Done tapped.
+                host.Execute("tap TextDate");
+                MobileServerProcess.OnUiThread(() =>
+                {
+                    var picker = host.CurrentActivity.FindViewById<global::Android.Widget.DatePicker>(Id.DatePicker);
+                    picker.DateTime = picker.DateTime.AddDays(-1);
+                    return 0;
+                });
+                host.Execute("back");
+                host.Execute("tap TextTime");
+                host.Execute("tap DoneButton");
+                host.Execute("wait 0.5");
+                Assert.Contains("TextDate Button \"" + date + "\"", host.Screen());
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
     }
 }
