@@ -102,8 +102,8 @@ namespace Lantedor.ScMobile.Core.Common
         /// <param name="username">The username.</param>
         public void RemoveCredential(string username)
         {
-            // Matching here is exact, case included.
-            Credentials.RemoveAll(x => x.Username == username);
+            // The username match ignores case, as LastCredential does.
+            Credentials.RemoveAll(x => string.Equals(x.Username, username, StringComparison.OrdinalIgnoreCase));
             if (LastUser == username)
                 LastUser = string.Empty;
         }
