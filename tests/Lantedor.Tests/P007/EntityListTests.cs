@@ -103,5 +103,27 @@ namespace Lantedor.Tests.P007
                 Assert.Equal(new[] { "Lobby area", "Lobby camera", "Front door" }, restarted.Entities.Select(e => e.Name));
             }
         }
+
+        [Fact]
+        public async Task Cache_PageBeyondTheCachedItems_IsLoadedInTheBackground()
+        {
+            P007.Setup(withEntityCache: true);
+            using (var server = await P007.LoggedInServer())
+            {
+                var cameras = Enumerable.Range(1, 9).Select(i => P007.CameraXml(Guid.NewGuid(), "Camera " + i)).ToArray();
+                server.Routes["GET Root/Entities"] = (c, r) => Page(c, r, cameras);
+                var vm = new EntityListViewModel(pageSize: 3);
+                var updated = new TaskCompletionSource<bool>();
+                vm.EntityCacheUpdatedHandler = (s, e) => updated.TrySetResult(true);
+                Assert.True((await vm.LoadPageAsync(0)).Succeeded);
+
+                // The user scrolls on to the third page while only the first one is cached.
+                Assert.True((await vm.LoadPageAsync(6)).Succeeded);
+                Assert.Equal(9, vm.TotalEntities);
+                await updated.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                await vm.LoadPageAsync(6);
+                Assert.Equal(new[] { "Camera 7", "Camera 8", "Camera 9" }, vm.Entities.Select(e => e.Name));
+            }
+        }
     }
 }

@@ -89,5 +89,46 @@ namespace Lantedor.Tests.P007
             Assert.IsType<ConnectionErrorException>((await unreachable.LoginAsync(false)).Error);
             Assert.False((await unreachable.GetServerApiVersionAsync()).Item1.Succeeded);
         }
+
+        [Fact]
+        public async Task RenamingTheLastServer_KeepsItAsTheLastServer()
+        {
+            P007.Setup();
+            using (var server = await P007.LoggedInServer())
+            {
+                var vm = new LoginViewModel();
+                var config = vm.ServerConfigs.LastConfiguration;
+                config.AddressFriendlyName = "Head office";
+
+                vm.UpdateConfiguration(config);
+
+                var reopened = new Lantedor.ScMobile.Core.SecurityCenterPersistentStore().ServerConfigurations;
+                Assert.Equal(server.Address, reopened.LastLogon);
+                Assert.Equal("Head office", reopened.LastConfiguration.AddressFriendlyName);
+            }
+        }
+
+        [Fact]
+        public async Task ReLogin_AfterALogout_EndsAndTheNextSessionStillLogsInAgain()
+        {
+            P007.Setup();
+            using (var server = await P007.LoggedInServer())
+            {
+                var connectionId = P007.Auth.ConnectionId;
+                Assert.True((await P007.Auth.LogoutAsync()).Succeeded);
+
+                // A call still under way meets the expired session after the logout.
+                var relogin = P007.Auth.ReLoginAsync(connectionId, null, System.Threading.CancellationToken.None);
+                Assert.Same(relogin, await Task.WhenAny(relogin, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.False(relogin.Result.Succeeded);
+
+                // The user logs in again; when that session expires, the next call logs in again.
+                Assert.True((await new LoginViewModel { Server = server.Address, Username = "admin", Password = "pw" }.LoginAsync(false)).Succeeded);
+                server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-43</sessionId><apiVersion>5.10</apiVersion></rsp>");
+                var again = P007.Auth.ReLoginAsync(P007.Auth.ConnectionId, P007.Auth.ConnectionInfo, System.Threading.CancellationToken.None);
+                Assert.Same(again, await Task.WhenAny(again, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.Equal("S-43", again.Result.Result.SessionId);
+            }
+        }
     }
 }
