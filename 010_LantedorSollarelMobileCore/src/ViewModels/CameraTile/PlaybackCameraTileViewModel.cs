@@ -280,9 +280,10 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
             var result = await new CameraPlaybackPauseCommand(GetConnectionInfo(), InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
 
-            // The flag is set once the pause command has returned, whatever its result. Resume
-            // relies on this flag to reject a second resume.
-            IsPaused = true;
+            // The flag is set only if the pause command succeeded, so it follows the server
+            // session. Resume relies on this flag to reject a second resume.
+            if (result.Succeeded)
+                IsPaused = true;
 
             return result;
         }
@@ -475,9 +476,10 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
             var result = await new CameraPlaybackPlayCommand(GetConnectionInfo(), InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
 
-            // The flag is cleared once the play command has returned, whatever its result. Pause
-            // tests this flag before sending a command.
-            IsPaused = false;
+            // The flag is cleared only if the play command succeeded. Pause tests this flag
+            // before sending a command.
+            if (result.Succeeded)
+                IsPaused = false;
 
             return result;
         }
