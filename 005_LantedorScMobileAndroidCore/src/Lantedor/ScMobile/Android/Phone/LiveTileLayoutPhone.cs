@@ -152,7 +152,9 @@ namespace Lantedor.ScMobile.Android.Phone
 
         protected override void UpdateDeviceSpecificBindings(IBindingSet<CameraTileViewModelWrapper> bindingSet)
         {
+            m_playbackJumpBackButton.Click -= OnPlaybackJumpBackButtonClicked;
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
+            m_seekPlaybackButton.Click -= OnPlaybackSeekButtonClicked;
             m_seekPlaybackButton.Click += OnPlaybackSeekButtonClicked;
             var enable = m_seekPlaybackButton.Enabled;
             m_seekPlaybackButton.Enabled = enable;
@@ -164,6 +166,7 @@ namespace Lantedor.ScMobile.Android.Phone
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.CanViewPlayback);
 
             var slidingButton = m_playbackJumpBackButton as SlidingButton;
+            slidingButton.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
             slidingButton.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
             // When the slider opens it shows the same default span a plain click uses.
             slidingButton.SetDefaultValueOnShow((int)CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds);
