@@ -367,15 +367,18 @@ namespace Lantedor.ScMobile.Android.Phone
             // It is whatever m_goToLiveVisibilityConverter maps false to.
             bindingSet.BindOneWay(m_goToLiveButton, obj => obj.Visibility, vm => false, m_goToLiveVisibilityConverter);
 
+            m_playbackJumpBackButton.Click -= OnPlaybackJumpBackButtonClicked;
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
             SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
+            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
             ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
             ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
             SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
+            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
             v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
             v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
@@ -427,14 +430,19 @@ namespace Lantedor.ScMobile.Android.Phone
             m_resumeFromPauseButton.Visibility = ViewStates.Gone;
             bindingSet.BindOneWay(m_resumeFromPauseButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
+            m_goToLiveButton.Click -= OnGoToLiveButtonClicked;
             m_goToLiveButton.Click += OnGoToLiveButtonClicked;
 
+            m_pauseButton.Click -= OnPauseButtonClicked;
             m_pauseButton.Click += OnPauseButtonClicked;
+            m_resumeFromPauseButton.Click -= OnResumeFromPauseButtonClicked;
             m_resumeFromPauseButton.Click += OnResumeFromPauseButtonClicked;
             // The jump forward click is attached here, while jump back was attached in
             // UpdateDeviceSpecificBindings. Dispose detaches both.
+            m_playbackJumpForwardButton.Click -= OnPlaybackJumpForwardButtonClicked;
             m_playbackJumpForwardButton.Click += OnPlaybackJumpForwardButtonClicked;
 
+            m_currentTimestampTextView.Click -= OnCurrentTimestampClicked;
             m_currentTimestampTextView.Click += OnCurrentTimestampClicked;
 
             bindingSet.BindOneWay(m_playbackTimeline, obj => obj.TimelineQueryState, vm => vm.TimelineDataRequestState);
@@ -443,6 +451,7 @@ namespace Lantedor.ScMobile.Android.Phone
             bindingSet.BindOneWay(m_playbackTimeline, obj => obj.Visibility, vm => vm.TimelineVisible,
                                     m_timelineVisibilityConverter);
 
+            m_playbackTimeline.CursorMotion -= OnTimelineCursorMotion;
             m_playbackTimeline.CursorMotion += OnTimelineCursorMotion;
             // Only the new timeline asks for data. The old timeline only reports cursor motion.
             m_playbackTimeline.RegisterTimelineDataQueryHandler(OnTimelineDataQueryRequest);
@@ -453,6 +462,7 @@ namespace Lantedor.ScMobile.Android.Phone
             // one.
             bindingSet.BindOneWay(m_playbackTimelineOld, obj => obj.Visibility, vm => vm.TimelineVisible, m_timelineOldVisibilityConverter);
 
+            m_playbackTimelineOld.CursorMotion -= OnTimelineCursorMotion;
             m_playbackTimelineOld.CursorMotion += OnTimelineCursorMotion;
 
             // The action is skipped once the layout is disposed, so no touch exemption is
