@@ -83,6 +83,9 @@ namespace Lantedor.ScMobile.Android.Core
             // written to SeekTime, because only Done does that.
             if (m_currentEditionMode != EditionMode.NotEditable)
             {
+                // The pickers are reset to the seek time, so a later Done does not apply the abandoned edit.
+                m_datePicker.DateTime = ViewModel.SeekTime;
+                m_timePicker.Time = ViewModel.SeekTime;
                 SetEditMode(EditionMode.NotEditable);
                 return;
             }
