@@ -316,12 +316,12 @@ namespace Lantedor.ScMobile.Android.Core
 
             if (!m_isEnabled)
             {
-                // Replace discards the current clip, so the original bounds are saved to restore
-                // it after the grey overlay.
-                Rect tmpRect = canvas.ClipBounds;
-                canvas.ClipRect(rectTimeline, Region.Op.Replace);
+                // The canvas state is saved, so the original clip is restored after the grey
+                // overlay.
+                canvas.Save();
+                canvas.ClipRect(rectTimeline);
                 canvas.DrawARGB(200, 0x88, 0x88, 0x88);
-                canvas.ClipRect(tmpRect, Region.Op.Replace);
+                canvas.Restore();
             }
         }
 
