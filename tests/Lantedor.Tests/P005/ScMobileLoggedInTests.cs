@@ -142,5 +142,44 @@ namespace Lantedor.Tests.P005
                 host.Stop();
             }
         }
+
+        [Fact]
+        public void PlaybackSeek_BackFromTheTimePicker_DropsTheEdit_SoDoneOnTheDateKeepsTheShownTime()
+        {
+            using var server = Server();
+            var year = DateTime.UtcNow.Year;
+            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
+            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
+                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+            server.Xml($"GET Cameras/{Camera}/Playback/Sequences", "<rsp status=\"ok\"><videoSequences/></rsp>");
+            server.Xml($"GET Cameras/{Camera}/Bookmarks", "<rsp status=\"ok\"><bookmarks/></rsp>");
+            server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");
+            var host = LiveTile(server);
+            try
+            {
+                WaitFor(host, "      PlaybackSeek ImageButton\n");
+                host.Execute("tap PlaybackSeek");
+                var seek = WaitFor(host, "    SeekButton Button \"Seek\"\n");
+                var shown = System.Text.RegularExpressions.Regex.Match(seek, "TextTime Button \"([^\"]+)\"").Groups[1].Value;
+                var hour = TimeSpan.Parse(shown).Hours;
+
+                // An hour is picked, then dropped with Back; Done on the date picker then keeps the shown time.
+                host.Execute("tap TextTime");
+                WaitFor(host, "HourPicker");
+                host.Execute("type HourPicker " + (hour > 0 ? hour - 1 : 1));
+                host.Execute("back");
+                WaitFor(host, "SeekButton Button");
+                host.Execute("tap TextDate");
+                host.Execute("wait 0.5");
+                host.Execute("tap DoneButton");
+                WaitFor(host, "SeekButton Button");
+                var after = host.Execute("wait 1");
+                Assert.Contains("TextTime Button \"" + shown + "\"", after);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
     }
 }
