@@ -239,7 +239,6 @@ namespace Lantedor.Sollarel.Android.Core
         private void OnUnselectedEntity(EntityUnselectedEvent ev)
         {
             var tileViewModel = TileViewModel;
-            Logger.TraceDebug("Fullscreen OnUnselectedEntity. camera= {0}", TileViewModel.TileViewModel.Entity.Guid);
 
             // Send the result to the caller
             if (tileViewModel != null)
@@ -248,6 +247,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                 if (entity != null)
                 {
+                    Logger.TraceDebug("Fullscreen OnUnselectedEntity. camera= {0}", entity.Guid);
                     var state = new FullScreenState()
                     {
                         Entity = entity,
