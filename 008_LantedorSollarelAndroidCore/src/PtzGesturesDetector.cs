@@ -85,7 +85,7 @@ namespace Lantedor.Sollarel.Android.Core
       lock (m_lock)
       {
         var imageView = v as ImageView;
-        if (imageView == null)
+        if (imageView == null || imageView.Drawable == null)
         {
           return false;
         }
@@ -404,7 +404,9 @@ namespace Lantedor.Sollarel.Android.Core
           {
             // Tap confirmation runs on a worker task so the touch thread is not blocked. Faults
             // are logged by the continuation and never reach the UI.
-            Task task = Task.Factory.StartNew(() => m_listener.OnPtzActionConfirmed(PtzCommand.CenterAndClick, m_currentPtzSurface, m_firstPointerMovement, null));
+            var tapSurface = m_currentPtzSurface;
+            var tapMovement = m_firstPointerMovement;
+            Task task = Task.Factory.StartNew(() => m_listener.OnPtzActionConfirmed(PtzCommand.CenterAndClick, tapSurface, tapMovement, null));
             task.ContinueWith(t => Logger.TraceError((Exception)t.Exception), TaskContinuationOptions.OnlyOnFaulted);
           }
         }
@@ -441,7 +443,10 @@ namespace Lantedor.Sollarel.Android.Core
           // If a user has do end the gesture let's zoom
           if (currentTouchAction == (int)MotionEventActions.Up)
           {
-            Task task = Task.Factory.StartNew(() => m_listener.OnPtzActionConfirmed(PtzCommand.Zoom, m_currentPtzSurface, m_firstPointerMovement, m_secondPointerMovement));
+            var pinchSurface = m_currentPtzSurface;
+            var pinchFirstMovement = m_firstPointerMovement;
+            var pinchSecondMovement = m_secondPointerMovement;
+            Task task = Task.Factory.StartNew(() => m_listener.OnPtzActionConfirmed(PtzCommand.Zoom, pinchSurface, pinchFirstMovement, pinchSecondMovement));
             task.ContinueWith(t => Logger.TraceError((Exception)t.Exception), TaskContinuationOptions.OnlyOnFaulted);
           }
           else // Otherwise, we need to check the distance between the two pointers.  If it's the same as before, there's nothing to do so return.
