@@ -67,33 +67,39 @@ namespace Lantedor.Sollarel.Android.Core
             // Task used to offload the startup work from the UI thread.
             Task.Factory.StartNew(() =>
                 {
-                    // This runs on a pool thread. Any view access must go through RunOnUiThread,
-                    // as the footer update below does.
-                    IScMobileDeviceInfo deviceInfo = DependencyResolver.Container.Resolve<IScMobileDeviceInfo>();
-
-                    // If the device info is missing, the footer keeps its layout text and startup
-                    // still proceeds.
-                    if (deviceInfo != null)
+                    try
                     {
-                        var version = deviceInfo.VersionName;
-                        this.RunOnUiThread(() =>
+                        // This runs on a pool thread. Any view access must go through RunOnUiThread,
+                        // as the footer update below does.
+                        IScMobileDeviceInfo deviceInfo = DependencyResolver.Container.Resolve<IScMobileDeviceInfo>();
+
+                        // If the device info is missing, the footer keeps its layout text and startup
+                        // still proceeds.
+                        if (deviceInfo != null)
                         {
-                            var text = this.FindViewById<TextView>(Resource.Id.SplashScreenFooter);
+                            var version = deviceInfo.VersionName;
+                            this.RunOnUiThread(() =>
+                            {
+                                var text = this.FindViewById<TextView>(Resource.Id.SplashScreenFooter);
 
-                            //retrieve a localized string from the values/string xml file
-                            var footerString = this.Resources.GetString(Resource.String.SplashScreenFooter);
+                                //retrieve a localized string from the values/string xml file
+                                var footerString = this.Resources.GetString(Resource.String.SplashScreenFooter);
                             
-                            //pass in the number
-                            text.Text = string.Format(footerString, version);
-                        });
+                                //pass in the number
+                                text.Text = string.Format(footerString, version);
+                            });
+                        }
+
+                        // A failure here is logged below and skips the upgrades, but not the navigation.
+                        this.LogBuildVersion();
+
+                        //Migration script or any repairing code should be placed in the ApplyUpgrades call
+                        UpgradeManager.Instance.ApplyUpgrades();
                     }
-
-                    // This throws on failure, so a logging error skips the upgrades and navigation
-                    // below and reaches only the faulted continuation.
-                    this.LogBuildVersion();
-
-                    //Migration script or any repairing code should be placed in the ApplyUpgrades call
-                    UpgradeManager.Instance.ApplyUpgrades();
+                    catch (Exception ex)
+                    {
+                        Logger.TraceError(ex);
+                    }
 
                     // Simulates a visual download time of tasks
                     Task.Delay(DisplayTime).Wait();
