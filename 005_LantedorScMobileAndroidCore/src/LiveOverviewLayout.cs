@@ -156,7 +156,11 @@ namespace Lantedor.ScMobile.Android.Core
 
 		private void OnResumeButtonClick(object sender, EventArgs eventArgs)
 		{
-			ViewModel.ResumeStreamCommand.Execute();
+			var viewModel = ViewModel;
+			if (viewModel != null)
+			{
+				viewModel.ResumeStreamCommand.Execute();
+			}
 		}
 
 		/// <summary>
@@ -307,6 +311,7 @@ namespace Lantedor.ScMobile.Android.Core
 					vm => vm.StateType,
 					m_resumeButtonVisibilityConverter);
 
+				m_resumeButton.Click -= OnResumeButtonClick;
 				m_resumeButton.Click += OnResumeButtonClick;
 
 				// Frames arrive through VideoFrameHandler, which is ignored after disposal.
