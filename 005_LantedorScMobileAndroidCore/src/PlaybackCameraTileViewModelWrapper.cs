@@ -340,6 +340,9 @@ namespace Lantedor.ScMobile.Android.Core {
         }
 
         private void OnQueryBookmarksRestApiSuccess(GetBookmarksCommandResult result, DateTime startUtc, DateTime endUtc) {
+            if (startUtc != m_timelineDataQueryState.QueryRangeFromUtc || endUtc != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             // A null list becomes empty rather than staying null. Null means "not yet received" in
             // UpdateTimelineDataIfReady, so without this the state would never reach
             // DataAvailable.
@@ -362,6 +365,9 @@ namespace Lantedor.ScMobile.Android.Core {
         }
 
         private void OnQueryCameraPlaybackSequencesRestApiSuccess(CameraPlaybackSequencesCommandResult cameraPlaybackSequencesCommandResult, DateTime utcQueryFrom, DateTime utcQueryTo) {
+            if (utcQueryFrom != m_timelineDataQueryState.QueryRangeFromUtc || utcQueryTo != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             var availablePlaybackSequences = new List<VideoSequenceTimeRange>();
             // The time ranges of all video sequences are flattened into one list. They are not
             // merged here.
@@ -380,6 +386,9 @@ namespace Lantedor.ScMobile.Android.Core {
         }
 
         private void OnQueryMotionEventsRestApiSuccess(MotionEventsResult result, DateTime startUtc, DateTime endUtc) {
+            if (startUtc != m_timelineDataQueryState.QueryRangeFromUtc || endUtc != m_timelineDataQueryState.QueryRangeToUtc) {
+                return;
+            }
             if (result.MotionEvents != null) {
                 m_timelineDataQueryState.MotionBlocks = result.MotionEvents;
             }
