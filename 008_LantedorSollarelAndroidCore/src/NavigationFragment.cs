@@ -201,8 +201,19 @@ namespace Lantedor.Sollarel.Android.Core
 
             var intent = new Intent(CurrentContext, activityType);
             // Each parameter type maps to its extra key through ToExtraString, the same mapping
-            // MainActivity uses to read the notification bundle.
-            parameters.ForEach(p => intent.PutExtra(ExtensionIntentParameterType.ToExtraString(p.Type), p.Value));
+            // MainActivity uses to read the notification bundle. As in NavigateToActivity, a
+            // parameter with an empty Value sends its Data instead.
+            parameters.ForEach(p =>
+            {
+                if (string.IsNullOrEmpty(p.Value))
+                {
+                    intent.PutExtra(ExtensionIntentParameterType.ToExtraString(p.Type), p.Data);
+                }
+                else
+                {
+                    intent.PutExtra(ExtensionIntentParameterType.ToExtraString(p.Type), p.Value);
+                }
+            });
             StartActivityForResult(intent, (int)requestCode);
         }
     }
