@@ -594,8 +594,8 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 int[] location = new int[2];
                 GetLocationOnScreen(location);
-                m_top = location[1];
-                m_height = Height;
+                m_top = location[1] + m_maxDisplayValueTextHeight + m_paddingDisplayValueText;
+                m_height = Height - (m_maxDisplayValueTextHeight + m_paddingDisplayValueText);
                 m_screenLocation = location;
                 m_touchYRanges = new TouchSpan[m_sliderPositions.Length];
 
