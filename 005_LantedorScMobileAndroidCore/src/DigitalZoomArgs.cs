@@ -74,24 +74,25 @@ namespace Lantedor.ScMobile.Android.Core
             var translationXFullFrame = TranslationXPixels / viewRect.Width() * sourceFrameRect.Width();
             var translationYFullFrame = TranslationYPixels / viewRect.Height() * sourceFrameRect.Height();
 
-            // Only the low edge is clamped, so a large pan can push right or bottom past the frame
-            // edge.
+            // Both edges are clamped, so a large pan keeps the box inside the frame.
             zoomBoxLeft -= translationXFullFrame;
+            zoomBoxLeft = Math.Min(zoomBoxLeft, sourceFrameRect.Width() - zoomBoxWidth);
             if (zoomBoxLeft < 0)
             {
                 zoomBoxLeft = 0;
             }
 
             zoomBoxTop -= translationYFullFrame;
+            zoomBoxTop = Math.Min(zoomBoxTop, sourceFrameRect.Height() - zoomBoxHeight);
             if (zoomBoxTop < 0)
             {
                 zoomBoxTop = 0;
             }
 
             var left = Convert.ToInt32(zoomBoxLeft);
-            var right = left + Convert.ToInt32(zoomBoxWidth);
+            var right = Math.Min(sourceFrameRect.Width(), left + Convert.ToInt32(zoomBoxWidth));
             var top = Convert.ToInt32(zoomBoxTop);
-            var bottom = top + Convert.ToInt32(zoomBoxHeight);
+            var bottom = Math.Min(sourceFrameRect.Height(), top + Convert.ToInt32(zoomBoxHeight));
 
             return new Rect(left, top, right, bottom);
         }
