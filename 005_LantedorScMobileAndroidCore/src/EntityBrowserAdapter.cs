@@ -95,6 +95,11 @@ namespace Lantedor.ScMobile.Android.Core
 		protected MessageBusHandler<ThumbnailAddedOrUpdatedMessage> m_thumbnailsAddedOrUpdatedHandler;
 
 		/// <summary>
+		/// Token to support release subscription to thumbnail added or updated messages
+		/// </summary>
+		private SubscriptionToken m_tokenThumbnailsAddedOrUpdated;
+
+		/// <summary>
 		/// Lock to ensure that thumbnails are fetched one by one 
 		/// </summary>
 		protected readonly object m_thumbnailsLock = new object();
@@ -216,10 +221,10 @@ namespace Lantedor.ScMobile.Android.Core
 
 			m_thumbnailsAddedOrUpdatedHandler = new MessageBusHandler<ThumbnailAddedOrUpdatedMessage>(OnThumbnailsAddedOrUpdated);
 
-			// The token from this subscription is not kept, so Dispose never releases it, and the
-			// handler can still fire after disposal; the m_disposed checks in the UI callbacks
-			// guard against that.
-			ThumbnailProvider.MessageBus.Subscribe(m_thumbnailsAddedOrUpdatedHandler);
+			// The token from this subscription is kept so Dispose releases it; a message already
+			// in flight can still fire after disposal, and the m_disposed checks in the UI
+			// callbacks guard against that.
+			m_tokenThumbnailsAddedOrUpdated = ThumbnailProvider.MessageBus.Subscribe(m_thumbnailsAddedOrUpdatedHandler);
 		}
 		#endregion
 
@@ -252,6 +257,8 @@ namespace Lantedor.ScMobile.Android.Core
 				m_tokenSwitchToLive.Dispose();
 
 				m_tokenSwitchToPlayback.Dispose();
+
+				m_tokenThumbnailsAddedOrUpdated.Dispose();
 
 				// After this, Count, Clear, Select and LoadNextPage throw NullReferenceException,
 				// so callers must stop using the adapter once it is disposed.
@@ -477,7 +484,7 @@ namespace Lantedor.ScMobile.Android.Core
 			try
 			{
 				// Wrapped in a try because posting to an activity that is being torn down can
-				// throw, and this handler is never unsubscribed.
+				// throw.
 				m_context.RunOnUiThread(() =>
 				{
 					try
