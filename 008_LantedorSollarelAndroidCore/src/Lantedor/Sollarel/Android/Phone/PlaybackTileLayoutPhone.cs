@@ -285,17 +285,23 @@ namespace Lantedor.Sollarel.Android.Phone
             m_resumeFromPauseButton.Visibility = ViewStates.Gone;
             bindingSet.BindOneWay(m_resumeFromPauseButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
+            m_goToLiveButton.Click -= OnGoToLiveButtonClicked;
             m_goToLiveButton.Click += OnGoToLiveButtonClicked;
+            m_pauseButton.Click -= OnPauseButtonClicked;
             m_pauseButton.Click += OnPauseButtonClicked;
+            m_resumeFromPauseButton.Click -= OnResumeFromPauseButtonClicked;
             m_resumeFromPauseButton.Click += OnResumeFromPauseButtonClicked;
             // The jump back button gets no Click subscription here, although Dispose removes one.
+            m_playbackJumpForwardButton.Click -= OnPlaybackJumpForwardButtonClicked;
             m_playbackJumpForwardButton.Click += OnPlaybackJumpForwardButtonClicked;
+            m_currentTimestampTextView.Click -= OnCurrentTimestampClicked;
             m_currentTimestampTextView.Click += OnCurrentTimestampClicked;
 
 
             bindingSet.BindOneWay(m_playbackTimeline, obj => obj.TimelineQueryState, vm => vm.TimelineDataRequestState);
             bindingSet.BindOneWay(m_playbackTimeline, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
             bindingSet.BindOneWay(m_playbackTimeline, obj => obj.Visibility, vm => vm.TimelineVisible, m_timelineVisibilityConverter);
+            m_playbackTimeline.CursorMotion -= OnTimelineCursorMotion;
             m_playbackTimeline.CursorMotion += OnTimelineCursorMotion;
             m_playbackTimeline.RegisterTimelineDataQueryHandler(OnTimelineDataQueryRequest);
 
@@ -436,21 +442,30 @@ namespace Lantedor.Sollarel.Android.Phone
             // It is whatever m_goToLiveVisibilityConverter maps false to.
             bindingSet.BindOneWay(m_goToLiveButton, obj => obj.Visibility, vm => false, m_goToLiveVisibilityConverter);
 
+            m_playbackJumpBackButton.Click -= OnPlaybackJumpBackButtonClicked;
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
             SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
+            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
             ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            ev.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
             ev.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+            ev.SliderHidden -= OnPlaybackJumpbackSliderHidden;
             ev.SliderHidden += OnPlaybackJumpbackSliderHidden;
+            ev.SliderStarted -= OnPlaybackJumpbackSliderStarted;
             ev.SliderStarted += OnPlaybackJumpbackSliderStarted;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
             ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
             SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
+            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
             v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            v.SlidingLevelChanged -= OnPlaybackJumpForwardSlidingLevelChanged;
             v.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
+            v.SliderHidden -= OnPlaybackJumpForwardSliderHidden;
             v.SliderHidden += OnPlaybackJumpForwardSliderHidden;
+            v.SliderStarted -= OnPlaybackJumpForwardSliderStarted;
             v.SliderStarted += OnPlaybackJumpForwardSliderStarted;
             v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
