@@ -53,7 +53,7 @@ namespace Lantedor.Server.Tests.P012
             Assert.Equal("/streaming/Cameras/" + ServerFixture.Lobby.ToString("N") + "/Stream/mjpeg", location.AbsolutePath);
             Assert.Contains("start=2026-12-13T", location.Query);
 
-            Assert.Equal(400, Api.Send("GET", Camera(ServerFixture.Lobby, "/Stream/h264?version=2"), accept: "*/*", session: m_admin).Status);
+            Assert.Equal(302, Api.Send("GET", Camera(ServerFixture.Lobby, "/Stream/h264?version=2"), accept: "*/*", session: m_admin).Status);
         }
 
         [Fact]
@@ -61,6 +61,15 @@ namespace Lantedor.Server.Tests.P012
         {
             Assert.Equal(400, Api.Post(Camera(ServerFixture.ParkingPtz, string.Empty), "<action><zoom/></action>", m_admin).Status);
             Assert.Equal(400, Api.Post(Camera(ServerFixture.ParkingPtz, string.Empty), "<action><ptz><spin/></ptz></action>", m_admin).Status);
+        }
+
+        [Fact]
+        public void BookmarkWithoutItsAddBookmarkElementIsABadRequest()
+        {
+            Reply reply = Api.Post(Camera(ServerFixture.Lobby, "/AddBookmark?instanceId=" + Guid.NewGuid()),
+                "<bookmark><timestamp>2026-12-13T08:30:00</timestamp><message>Parcel left</message></bookmark>", m_admin);
+
+            Assert.Equal(400, reply.Status);
         }
     }
 

@@ -280,9 +280,10 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
             var result = await new CameraPlaybackPauseCommand(GetConnectionInfo(), InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
 
-            // The flag is set once the pause command has returned, whatever its result. Resume
-            // relies on this flag to reject a second resume.
-            IsPaused = true;
+            // The flag is set only if the pause command succeeded, so it follows the server
+            // session. Resume relies on this flag to reject a second resume.
+            if (result.Succeeded)
+                IsPaused = true;
 
             return result;
         }
@@ -475,9 +476,10 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
 
             var result = await new CameraPlaybackPlayCommand(GetConnectionInfo(), InstanceId, ServerId).ExecuteAsync().ConfigureAwait(false);
 
-            // The flag is cleared once the play command has returned, whatever its result. Pause
-            // tests this flag before sending a command.
-            IsPaused = false;
+            // The flag is cleared only if the play command succeeded. Pause tests this flag
+            // before sending a command.
+            if (result.Succeeded)
+                IsPaused = false;
 
             return result;
         }
@@ -643,8 +645,8 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
         }
 
         /// <summary>
-        /// A retry resumes from the last frame received, keeping its time zone and resolution, not
-        /// from the original start time. Without a received frame, the retry uses the previous
+        /// A retry resumes from the last frame received, as UTC with no time zone, keeping its
+        /// resolution, not from the original start time. Without a received frame, the retry uses the previous
         /// request parameters unchanged.
         /// </summary>
         protected override async Task RetryStreamingOnce(CameraTileStateType state)
@@ -652,7 +654,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile
             if (LastReceivedFrameTimeInformation != null)
             {
                 m_requestParameters = new StreamRequestParameters(StreamRequestParameters.CameraId, LastReceivedFrameTimeInformation.FrameTimestamp,
-                    StreamRequestParameters.StartTimeTimeZoneId,
+                    null,
                     StreamRequestParameters.StreamResolution);
             }
             await base.RetryStreamingOnce(state);
