@@ -189,7 +189,7 @@ namespace Lantedor.Tests.PE2E
                 // The seek screen opens at the playback frame's time and zone, not at the device's.
                 host.Execute("tap PlaybackTimestamp");
                 var seek = m_server.WaitFor(host, "SeekButton Button");
-                Assert.Contains("TextTime Button \"" + paused.ToString(@"hh\:mm\:ss") + "\"", seek);
+                Assert.Contains("TextTime Button \"" + paused.ToString(@"h\:mm\:ss") + "\"", seek);
                 Assert.Contains("TextTzAbbreviation TextView \"(UTC)\"", seek);
                 host.Execute("back");
 
