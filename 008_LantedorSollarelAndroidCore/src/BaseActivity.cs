@@ -380,14 +380,7 @@ namespace Lantedor.Sollarel.Android.Core
 
             foreach (var param in parameters)
             {
-                if (string.IsNullOrEmpty(param.Value))
-                {
-                    baseViewIntent.PutExtra(param.Type.ToExtraString(), param.Data);
-                }
-                else
-                {
-                    baseViewIntent.PutExtra(param.Type.ToExtraString(), param.Value);
-                }
+                PutExtra(baseViewIntent, param);
             }
 
             StartActivity(baseViewIntent);
@@ -493,18 +486,23 @@ namespace Lantedor.Sollarel.Android.Core
 
             var intent = new Intent(CurrentContext, activityType);
             // As in NavigateToActivity, a parameter with an empty Value sends its Data instead.
-            parameters.ForEach(p =>
-            {
-                if (string.IsNullOrEmpty(p.Value))
-                {
-                    intent.PutExtra(p.Type.ToExtraString(), p.Data);
-                }
-                else
-                {
-                    intent.PutExtra(p.Type.ToExtraString(), p.Value);
-                }
-            });
+            parameters.ForEach(p => PutExtra(intent, p));
             StartActivityForResult(intent, (int) requestCode);
+        }
+
+        /// <summary>
+        /// Puts a parameter's Value as the intent extra, or its Data when the Value is empty.
+        /// </summary>
+        internal static void PutExtra(Intent intent, IntentParameter parameter)
+        {
+            if (string.IsNullOrEmpty(parameter.Value))
+            {
+                intent.PutExtra(parameter.Type.ToExtraString(), parameter.Data);
+            }
+            else
+            {
+                intent.PutExtra(parameter.Type.ToExtraString(), parameter.Value);
+            }
         }
 
         public void TurnOffNotificationHandler()

@@ -203,17 +203,7 @@ namespace Lantedor.Sollarel.Android.Core
             // Each parameter type maps to its extra key through ToExtraString, the same mapping
             // MainActivity uses to read the notification bundle. As in NavigateToActivity, a
             // parameter with an empty Value sends its Data instead.
-            parameters.ForEach(p =>
-            {
-                if (string.IsNullOrEmpty(p.Value))
-                {
-                    intent.PutExtra(ExtensionIntentParameterType.ToExtraString(p.Type), p.Data);
-                }
-                else
-                {
-                    intent.PutExtra(ExtensionIntentParameterType.ToExtraString(p.Type), p.Value);
-                }
-            });
+            parameters.ForEach(p => BaseActivity.PutExtra(intent, p));
             StartActivityForResult(intent, (int)requestCode);
         }
     }
