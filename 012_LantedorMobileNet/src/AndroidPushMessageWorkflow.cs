@@ -366,15 +366,6 @@ namespace Lantedor.Mobile.Net
                         // Retry-After starts again at 4 seconds.
                         RetryAfter = ExponentialBackoffStart;
 
-                        if (!sentMap.ContainsKey(regId))
-                        {
-                            sentMap.Add(regId, new List<string>());
-                        }
-                        if (!sentMap[regId].Contains(cKeyToPayload.Key))
-                        {
-                            sentMap[regId].Add(cKeyToPayload.Key);
-                        }
-
                         m_updateLastNotificationForTokenPort.Post(new UpdateLastNotificationForTokenMessage(regId, DateTime.Now));
                         m_updateHealthMonitorPort.Post(new UpdateHealthMonitor(new HealthData(HealthDataId.PushNotification, HealthState.Operational)));
                     }
@@ -382,12 +373,17 @@ namespace Lantedor.Mobile.Net
                     {
                         Logger.TraceError("Error sending queued Android push message. (reg ID:{0})", regId);
                         m_updateHealthMonitorPort.Post(new UpdateHealthMonitor(new HealthData(HealthDataId.PushNotification, HealthState.Error)));
-                        if (!m_timerIsEnqueued)
+                    }
+
+                    // A sent entry, or a failed one with no retry scheduled, is removed after the loop.
+                    if (success || !m_timerIsEnqueued)
+                    {
+                        if (!sentMap.ContainsKey(regId))
                         {
-                            if (!sentMap.ContainsKey(regId))
-                            {
-                                sentMap.Add(regId, new List<string>());
-                            }
+                            sentMap.Add(regId, new List<string>());
+                        }
+                        if (!sentMap[regId].Contains(cKey))
+                        {
                             sentMap[regId].Add(cKey);
                         }
                     }
