@@ -168,11 +168,8 @@ namespace Lantedor.Mobile.Interop.Video
                 // Because the tally is reset each tick, the counter shows the frames lost during the
                 // last second.
                 m_framesLostCounter.RawValue = frameLost;
-                lock (m_syncRoot)
-                {
-                    //Ensure that the cpu value is normalized based on the number of logical processor.
-                    m_cpuUsageForVideoProcess.Write(m_cpuCounter.NextValue() / Environment.ProcessorCount);
-                }
+                //Ensure that the cpu value is normalized based on the number of logical processor.
+                m_cpuUsageForVideoProcess.Write(m_cpuCounter.NextValue() / Environment.ProcessorCount);
                 // Re-arming at the end keeps a full second between ticks, even when a tick runs long.
                 m_timer.Change(1000, -1);
             }
