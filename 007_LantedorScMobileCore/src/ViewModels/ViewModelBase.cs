@@ -163,19 +163,17 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     AuthenticationProvider.ReLoginAsync(ConnectionId, connectionInfo, reloginToken)
                         .ConfigureAwait(false);
 
-            TaskCompletionSource<int> tmpTaskCompletionSource;
             lock (m_ctsLock)
             {
-                // Copied under the lock and completed outside it, so continuations of CancelAsync
-                // never run while the lock is held.
-                tmpTaskCompletionSource = ownTaskCompletionSource;
+                // Cleared only if no later relogin took the fields over. The source is completed
+                // outside the lock, so continuations of CancelAsync never run while it is held.
                 if (m_reloginTaskCompletionSource == ownTaskCompletionSource)
                 {
                     m_reloginCts = null;
                     m_reloginTaskCompletionSource = null;
                 }
             }
-            tmpTaskCompletionSource.TrySetResult(0);
+            ownTaskCompletionSource.TrySetResult(0);
 
             if (!reloginResult.Succeeded)
                 return new RestApiCommandResult<T>(reloginResult.Error, "");
