@@ -370,10 +370,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.StreamDecoders.Door
                         // Copy the content of the previous buffer so that we don't lose the boundary
                         Buffer.BlockCopy(bytesLeftInPreviousBuffer, 0, m_boundaryBuffer, 0, bytesLeftInPreviousBuffer.Length);
 
-                        int keptDataPos;
-                        string keptContentType;
-                        int keptContentLength;
-                        if (TryExtractEventHeaderInformation(bytesLeftInPreviousBuffer.Length, out keptDataPos, out keptContentType, out keptContentLength))
+                        if (TryExtractEventHeaderInformation(bytesLeftInPreviousBuffer.Length, out _, out _, out _))
                         {
                             totalBytesRead = bytesLeftInPreviousBuffer.Length;
                         }
