@@ -163,7 +163,7 @@ namespace Lantedor.Mobile.Net.RestApi
                         success => OnCameraAddBookmarkSuccess(context),
                         error => OnCameraAddBookmarkError(action.Error, context),
                         timeout => context.SendHttpError(HttpStatusCode.ServiceUnavailable));
-                    // The post happens inside the try, but only XmlException is caught. An error
+                    // The post happens inside the try, but only XML errors are caught. An error
                     // from posting still propagates.
                     m_addBookmarkPort.Post(action);
                 }
