@@ -109,15 +109,21 @@ namespace Lantedor.Tests.P005
             return playback;
         }
 
+        /// <summary>The server answers with API level 4 (time zone queries) and knows Eastern Standard Time as EST all year.</summary>
+        static void AnswerAsANewerServerInEst(FakeMobileServer server)
+        {
+            var year = DateTime.UtcNow.Year;
+            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
+            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
+                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+        }
+
         [Fact]
         public void LiveTile_OnAServerWithTimeZoneQueries_SeeksFromTheNewerScreen_IntoThePlaybackTimeline()
         {
             using var server = Server();
-            var year = DateTime.UtcNow.Year;
             var hourAgo = DateTime.UtcNow.AddHours(-1).ToString("s");
-            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
-            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
-                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+            AnswerAsANewerServerInEst(server);
             server.Xml($"GET Cameras/{Camera}/Playback/Sequences", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{hourAgo}</start><end>{DateTime.UtcNow.AddHours(1):s}</end>" +
                 "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
             server.Xml($"GET Cameras/{Camera}/Bookmarks", $"<rsp status=\"ok\"><bookmarks><bookmark><message>Suspect</message><offsetInMinutes>-300</offsetInMinutes><timestamp>{hourAgo}</timestamp></bookmark></bookmarks></rsp>");
@@ -147,10 +153,7 @@ namespace Lantedor.Tests.P005
         public void PlaybackSeek_BackFromTheTimePicker_DropsTheEdit_SoDoneOnTheDateKeepsTheShownTime()
         {
             using var server = Server();
-            var year = DateTime.UtcNow.Year;
-            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-42</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
-            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
-                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+            AnswerAsANewerServerInEst(server);
             server.Xml($"GET Cameras/{Camera}/Playback/Sequences", "<rsp status=\"ok\"><videoSequences/></rsp>");
             server.Xml($"GET Cameras/{Camera}/Bookmarks", "<rsp status=\"ok\"><bookmarks/></rsp>");
             server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");

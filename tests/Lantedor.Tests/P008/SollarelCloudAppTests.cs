@@ -45,6 +45,20 @@ namespace Lantedor.Tests.P008
         }
 
 
+        /// <summary>Signs Alice in with Lobby as her camera and opens its notification schedules; gives Lobby's id.</summary>
+        Guid OpenLobbysSchedules()
+        {
+            var lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201"); // a camera with a schedule in the cloud's data
+            m_cloud.MobileServer.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(lobby, "Lobby", false)}</entities></rsp>");
+            SignIn(P010.P010.Alice, P010.P010.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby");
+            m_host.Execute("menu Notifications");
+            SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
+            m_host.Execute("tap Lobby");
+            SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
+            return lobby;
+        }
+
         /// <summary>What the cloud stand-in holds for Alice: a GET with her STS token.</summary>
         string AliceInTheCloud(string path)
         {
@@ -68,14 +82,7 @@ namespace Lantedor.Tests.P008
         [Fact]
         public void ANotificationScheduleChange_IsSaved()
         {
-            var lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201"); // a camera with a schedule in the cloud's data
-            m_cloud.MobileServer.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(lobby, "Lobby", false)}</entities></rsp>");
-            SignIn(P010.P010.Alice, P010.P010.AliceKey);
-            SollarelAppTests.WaitFor(m_host, "[0] Lobby");
-            m_host.Execute("menu Notifications");
-            SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
-            m_host.Execute("tap Lobby");
-            SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
+            var lobby = OpenLobbysSchedules();
 
             m_host.Execute("check SwitchAlwaysEnabled");
             m_host.Execute("tap SaveButton");
@@ -146,14 +153,7 @@ namespace Lantedor.Tests.P008
         [Fact]
         public void EditingADisabledSchedule_KeepsItDisabled()
         {
-            var lobby = new Guid("5f1c0f0e-0000-4000-8000-000000000201"); // a camera with a schedule in the cloud's data
-            m_cloud.MobileServer.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{P007.P007.CameraXml(lobby, "Lobby", false)}</entities></rsp>");
-            SignIn(P010.P010.Alice, P010.P010.AliceKey);
-            SollarelAppTests.WaitFor(m_host, "[0] Lobby");
-            m_host.Execute("menu Notifications");
-            SollarelAppTests.WaitFor(m_host, "[0] Lobby | Selected");
-            m_host.Execute("tap Lobby");
-            SollarelAppTests.WaitFor(m_host, "[1] 00:00:00 - 23:59:00");
+            OpenLobbysSchedules();
             // The weekend schedule is off in the cloud's data; editing its days keeps it off.
             m_host.Execute("item ScheduleList 1");
             m_host.Execute("tap FridayButton");
