@@ -401,7 +401,7 @@ namespace Lantedor.Mobile.Net.Web
             }
 
             // Make sure that the name does not refer to the bin folder
-            var lowerCasePath = CultureInfo.InvariantCulture.TextInfo.ToLower(localPath);
+            var lowerCasePath = CultureInfo.InvariantCulture.TextInfo.ToLower(localPath) + "/";
             if (lowerCasePath.IndexOf("/bin/", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return false;
