@@ -85,14 +85,9 @@ namespace Lantedor.Mobile.Net.RestApi
 
                     m_alarmActionPort.Post(request);
                 }
-                catch (XmlSchemaException e)
+                catch (Exception e) when (e is XmlSchemaException || e is XmlException)
                 {
                     // Schema errors, including a malformed guid, are mapped to 400.
-                    m_logger.TraceError(e.Message);
-                    context.SendHttpError(HttpStatusCode.BadRequest);
-                }
-                catch (XmlException e)
-                {
                     m_logger.TraceError(e.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);
                 }

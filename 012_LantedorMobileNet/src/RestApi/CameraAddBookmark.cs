@@ -167,12 +167,7 @@ namespace Lantedor.Mobile.Net.RestApi
                     // from posting still propagates.
                     m_addBookmarkPort.Post(action);
                 }
-                catch (XmlException error)
-                {
-                    m_logger.TraceError(error.Message);
-                    context.SendHttpError(HttpStatusCode.BadRequest);
-                }
-                catch (XmlSchemaException error)
+                catch (Exception error) when (error is XmlException || error is XmlSchemaException)
                 {
                     m_logger.TraceError(error.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);

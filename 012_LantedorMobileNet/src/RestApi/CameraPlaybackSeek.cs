@@ -103,17 +103,7 @@ namespace Lantedor.Mobile.Net.RestApi
                         SerializableCommandResults.Unused, true);
                     context.SendApiAnswer(serializer);
                 }
-                catch (XmlSchemaException e)
-                {
-                    m_logger.TraceError(e.Message);
-                    context.SendHttpError(HttpStatusCode.BadRequest);
-                }
-                catch (XmlException e)
-                {
-                    m_logger.TraceError(e.Message);
-                    context.SendHttpError(HttpStatusCode.BadRequest);
-                }
-                catch (TimeZoneNotFoundException e)
+                catch (Exception e) when (e is XmlSchemaException || e is XmlException || e is TimeZoneNotFoundException)
                 {
                     m_logger.TraceError(e.Message);
                     context.SendHttpError(HttpStatusCode.BadRequest);

@@ -103,22 +103,7 @@ namespace Lantedor.Mobile.Net.RestApi
                     m_legacyPtzActionPort.Post(notification);
                 }
             }
-            catch (XmlSchemaException pException)
-            {
-                m_logger.TraceWarning(pException.Message);
-                context.SendHttpError(HttpStatusCode.BadRequest);
-            }
-            catch (XmlException pException)
-            {
-                m_logger.TraceWarning(pException.Message);
-                context.SendHttpError(HttpStatusCode.BadRequest);
-            }
-            catch (FormatException pException)
-            {
-                m_logger.TraceWarning(pException.Message);
-                context.SendHttpError(HttpStatusCode.BadRequest);
-            }
-            catch (OverflowException pException)
+            catch (Exception pException) when (pException is XmlSchemaException || pException is XmlException || pException is FormatException || pException is OverflowException)
             {
                 m_logger.TraceWarning(pException.Message);
                 context.SendHttpError(HttpStatusCode.BadRequest);
