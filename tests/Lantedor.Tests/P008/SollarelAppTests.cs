@@ -31,9 +31,9 @@ namespace Lantedor.Tests.P008
             return Host.Start(Path.Combine(AppContext.BaseDirectory, assembly + ".dll"));
         }
 
-        internal static Host StartSollarel(string locator = "http://127.0.0.1:9") => Start("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone", locator);
+        internal static Host StartSollarel(string locator = "http://127.0.0.1:9") => Start("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone", locator);
 
-        static Host StartDralevo() => Start("001_LantedorDralevoAndroidPhone", "Lantedor.Dralevo.Android.Phone");
+        static Host StartDralevo() => Start("Lantedor.Dralevo.Android.Phone", "Lantedor.Dralevo.Android.Phone");
 
         internal static void Stop(Host host)
         {

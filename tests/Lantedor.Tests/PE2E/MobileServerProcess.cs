@@ -49,7 +49,7 @@ namespace Lantedor.Tests.PE2E
             var arguments = $"\"{harness}\" --rest {ports[0]} --streaming {ports[1]} --blackberry-ota {ports[2]} --android-ota {ports[3]} --admin {ports[4]} --push {ports[5]}";
             if (!licensed)
             {
-                var bin = Path.Combine(Root, "014_LantedorMobileServer", "bin", Configuration, "net48");
+                var bin = Path.Combine(Root, "Lantedor.Mobile.Server", "bin", Configuration, "net48");
                 var configuration = XDocument.Load(Path.Combine(bin, "Lantedor.Mobile.Server.config.xml"));
                 configuration.Root.Element("RestApiConfiguration").SetAttributeValue("Port", ports[0]);
                 configuration.Root.Element("HttpStreamingConfiguration").SetAttributeValue("Port", ports[1]);

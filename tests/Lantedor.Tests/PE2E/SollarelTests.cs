@@ -60,7 +60,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Sollarel_SignsInThroughTheCloud_DownToTheServerSession_AndBrowsesItsCameras()
         {
-            var host = SignIn("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            var host = SignIn("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone");
             try
             {
                 Assert.Contains("== Lantedor.Sollarel.Android.Core.MainActivity", m_server.WaitFor(host, "[0] Lobby"));
@@ -76,7 +76,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Sollarel_LiveTile_ShowsTheCamerasFrames()
         {
-            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            var host = Live("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone");
             try
             {
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
@@ -94,7 +94,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Sollarel_Playback_SeeksToTheChosenTime()
         {
-            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            var host = Live("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone");
             try
             {
                 m_server.WaitFor(host, "PlaybackSeek ImageButton");
@@ -110,7 +110,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Sollarel_Playback_HeldSlideUpJumpBack_SeeksTheLevelBackFromTheFrameShown()
         {
-            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            var host = Live("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone");
             try
             {
                 m_server.WaitFor(host, "PlaybackSeek ImageButton");
@@ -131,7 +131,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Dralevo_SignsIn_ToItsLiveTile()
         {
-            var host = Live("001_LantedorDralevoAndroidPhone", "Lantedor.Dralevo.Android.Phone");
+            var host = Live("Lantedor.Dralevo.Android.Phone", "Lantedor.Dralevo.Android.Phone");
             try
             {
                 MobileServerProcess.FramesArrive(host, Id.VideoFrameImage);
@@ -145,7 +145,7 @@ namespace Lantedor.Tests.PE2E
         [Fact]
         public void Sollarel_Seek_ADateEditLeftWithBack_IsNotAppliedByTheTimesDone()
         {
-            var host = Live("009_LantedorSollarelAndroidPhone", "Lantedor.Sollarel.Android.Phone");
+            var host = Live("Lantedor.Sollarel.Android.Phone", "Lantedor.Sollarel.Android.Phone");
             try
             {
                 m_server.WaitFor(host, "PlaybackSeek ImageButton");
