@@ -19,7 +19,7 @@ namespace Lantedor.Mobile.Core.Mvvm
         /// </summary>
         protected override void OnPropertyChanged(object bindingContext)
         {
-            EvalutateCondition(bindingContext);
+            EvaluateCondition(bindingContext);
         }
 
 
@@ -37,7 +37,7 @@ namespace Lantedor.Mobile.Core.Mvvm
         }
 
 
-        private void EvalutateCondition(object bindingContext)
+        private void EvaluateCondition(object bindingContext)
         {
             if (bindingContext == null)
                 return;

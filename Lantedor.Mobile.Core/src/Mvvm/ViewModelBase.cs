@@ -386,10 +386,10 @@ public abstract class ViewModelBase : Bindable, IViewModel, IDestructible, INavi
     {
         // Portrait and unknown orientations both count as not landscape. Display changes that keep
         // the landscape flag unchanged, such as density, never reach the virtual hook.
-        var isLanscape = e.Orientation == DisplayOrientation.Landscape;
-        if (isLanscape != IsLandscape)
+        var isLandscape = e.Orientation == DisplayOrientation.Landscape;
+        if (isLandscape != IsLandscape)
         {
-            IsLandscape = isLanscape;
+            IsLandscape = isLandscape;
             OnDeviceDisplayInfoChanged(e);
         }
     }

@@ -43,9 +43,9 @@ namespace Lantedor.Mobile.Core.Services
                 // True means the composer opened, not that the mail was sent.
                 return true;
             }
-            catch (FeatureNotSupportedException fbsEx)
+            catch (FeatureNotSupportedException ex)
             {
-                OnEmailError(new EmailErrorEventArgs(EmailErrorType.FeatureNotSupported, fbsEx));
+                OnEmailError(new EmailErrorEventArgs(EmailErrorType.FeatureNotSupported, ex));
                 return false;
             }
             catch (Exception ex)

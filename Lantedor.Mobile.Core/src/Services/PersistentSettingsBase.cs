@@ -77,7 +77,7 @@ public abstract class PersistentSettingsBase : IPersistentSettings, INotifyPrope
     {
         // Invokes every public property getter. Collections other than strings are flattened to
         // one string, with a CRLF after each item. An empty collection gives an empty string.
-        var dico = new Dictionary<string, object>();
+        var settings = new Dictionary<string, object>();
         PropertyInfo[] props = GetType().GetProperties();
         foreach (PropertyInfo prop in props)
         {
@@ -91,15 +91,15 @@ public abstract class PersistentSettingsBase : IPersistentSettings, INotifyPrope
                     sb.Append($"{o}\r\n");
                 }
 
-                dico.Add(prop.Name, string.IsNullOrEmpty(sb.ToString()) ? string.Empty : sb.ToString());
+                settings.Add(prop.Name, string.IsNullOrEmpty(sb.ToString()) ? string.Empty : sb.ToString());
             }
             else
             {
-                dico.Add(prop.Name, val);
+                settings.Add(prop.Name, val);
             }
         }
 
-        return dico;
+        return settings;
     }
 
     /// <summary>
@@ -108,9 +108,9 @@ public abstract class PersistentSettingsBase : IPersistentSettings, INotifyPrope
     /// <returns>String with all settings formatted as "setting: value"</returns>
     public string GetAllSettingsToString()
     {
-        var dico = GetAllSettings();
+        var settings = GetAllSettings();
         StringBuilder sb = new();
-        foreach (KeyValuePair<string, object> kvp in dico)
+        foreach (KeyValuePair<string, object> kvp in settings)
         {
             sb.Append($"{kvp.Key}: {kvp.Value}\r\n");
         }

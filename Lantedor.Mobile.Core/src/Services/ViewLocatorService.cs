@@ -27,16 +27,16 @@ public class ViewLocatorService : IViewLocatorService
     {
         var foundAttributes = new List<AttachedViewData>();
         Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-        foreach (var a in assemblies)
+        foreach (var assembly in assemblies)
         {
             try
             {
                 // Dynamic assemblies are skipped
-                if (!a.IsDynamic)
+                if (!assembly.IsDynamic)
                 {
                     // Only public types are inspected. Assemblies that throw here are caught below
                     // and skipped.
-                    Type[] exportedTypes = a.GetExportedTypes();
+                    Type[] exportedTypes = assembly.GetExportedTypes();
                     foreach (Type exportedType in exportedTypes) // ex: EventDetailsPage
                     {
                         object[] attributes = exportedType.GetCustomAttributes(typeof(AttachedViewModelAttribute), false);

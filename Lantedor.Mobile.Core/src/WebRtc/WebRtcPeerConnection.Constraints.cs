@@ -5,6 +5,6 @@ namespace Lantedor.Mobile.Core.WebRtc
     partial class WebRtcPeerConnection
     {
         /// <summary>Offers and answers are created without extra constraints.</summary>
-        private static MediaConstraints DefaultMediaContraints => new MediaConstraints();
+        private static MediaConstraints DefaultMediaConstraints => new MediaConstraints();
     }
 }

@@ -76,7 +76,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             {
                 OnCreateSuccessHandler = (sdp) => tcs.SetResult(sdp.FromBindings()),
                 OnCreateFailureHandler = (error) => tcs.SetException(new ErrorStringException(error))
-            }, DefaultMediaContraints);
+            }, DefaultMediaConstraints);
 
             return tcs.Task;
         }
@@ -92,7 +92,7 @@ namespace Lantedor.Mobile.Core.WebRtc
             {
                 OnCreateSuccessHandler = (sdp) => tcs.SetResult(sdp.FromBindings()),
                 OnCreateFailureHandler = (error) => tcs.SetException(new ErrorStringException(error))
-            }, DefaultMediaContraints);
+            }, DefaultMediaConstraints);
 
             return tcs.Task;
         }

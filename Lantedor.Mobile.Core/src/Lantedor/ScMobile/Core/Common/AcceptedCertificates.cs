@@ -44,10 +44,10 @@ namespace Lantedor.ScMobile.Core.Common
 				throw new ArgumentException(@"thumbprint of certificate cannot be empty", nameof(certificate));
 
 			List<AcceptedCertificate> accepted;
-			var temp = hostname.ToLowerInvariant();
+			var hostKey = hostname.ToLowerInvariant();
 			// A new host gets a copy of the certificate, while an existing host stores the
 			// caller's object itself, so later changes by the caller show up in that list.
-			if (AcceptedCertificateCollections.TryGetValue(temp, out accepted) == false)
+			if (AcceptedCertificateCollections.TryGetValue(hostKey, out accepted) == false)
 			{
 				accepted = new List<AcceptedCertificate>();
 				var cert = new AcceptedCertificate
@@ -70,7 +70,7 @@ namespace Lantedor.ScMobile.Core.Common
 
 			// Writes the list back under the lower-cased key; for an existing host this is the
 			// same list object.
-			AcceptedCertificateCollections[temp] = accepted;
+			AcceptedCertificateCollections[hostKey] = accepted;
 		}
 
 		/// <summary>
@@ -152,8 +152,8 @@ namespace Lantedor.ScMobile.Core.Common
 				// The Once entries are copied with ToList first so that removing them from the
 				// list does not disturb this query.
 				var once = value.Where(c => c.AcceptedType == AcceptedType.Once).ToList();
-				foreach (var item2 in once)
-					value.Remove(item2);
+				foreach (var onceCertificate in once)
+					value.Remove(onceCertificate);
 				// A host whose list becomes empty keeps its key with an empty list; it is not
 				// removed.
 				if (once.Count > 0)
