@@ -67,7 +67,7 @@ public static class TraceHelper
         {
             DisplayInfo info = DeviceDisplay.MainDisplayInfo;
             // Unlike the battery value, these use the current culture.
-            var properties = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "Orientation", info.Orientation.ToString() },
                 { "Rotation", info.Rotation.ToString() },
@@ -75,8 +75,6 @@ public static class TraceHelper
                 { "Height", info.Height.ToString() },
                 { "ScreenDensity", info.Density.ToString() }
             };
-
-            return properties;
         }
 
         catch

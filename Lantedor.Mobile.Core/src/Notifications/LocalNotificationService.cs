@@ -23,7 +23,6 @@ internal sealed class LocalNotificationService : ILocalNotificationService
 
     public async Task<INotificationResult> NotifyAsync(INotificationOptions options)
     {
-        var result = await _toastNotificator.Notify(options);
-        return result;
+        return await _toastNotificator.Notify(options);
     }
 }

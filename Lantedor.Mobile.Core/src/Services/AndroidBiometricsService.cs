@@ -103,9 +103,7 @@ internal sealed class AndroidBiometricsService(IApplicationContextProvider appli
 		dialog.Authenticate(info, new BiometricPrompt.CryptoObject(cipher));
 			
 		// Completes on the first callback only; later callbacks are ignored by TrySetResult.
-		var result = await handler.GetTask();
-
-		return result;
+		return await handler.GetTask();
 	}
 
 	/// <inheritdoc />
@@ -128,8 +126,7 @@ internal sealed class AndroidBiometricsService(IApplicationContextProvider appli
 	{
 		KeyStore? keyStore = GetInitializedKeyStore();
 		// Returns null when no key exists under that name; key store entries take no password.
-		IKey? secretKey = keyStore.GetKey(keyName, null);
-		return secretKey;
+		return keyStore.GetKey(keyName, null);
 	}
 
 	private Cipher? GetCipher()

@@ -84,9 +84,8 @@ public abstract class PersistentSettingsBase : IPersistentSettings, INotifyPrope
             object val = prop.GetValue(this, null);
             if (val is IEnumerable list and not IEnumerable<char>)
             {
-                IEnumerable enumerable = val as IEnumerable;
                 StringBuilder sb = new();
-                foreach (object o in enumerable)
+                foreach (object o in list)
                 {
                     sb.Append($"{o}\r\n");
                 }

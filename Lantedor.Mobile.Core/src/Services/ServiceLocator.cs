@@ -92,8 +92,6 @@ internal sealed class ServiceLocator : IServiceLocator
         }
 
         // Cast is lazy over the cached set itself, not over a copy.
-        var castedInstances = cachedServices.Cast<T>();
-
-        return castedInstances;
+        return cachedServices.Cast<T>();
     }
 }

@@ -63,12 +63,9 @@ public sealed class BackwardCompatibleVersionConverter : VersionConverter
 				while (reader.TokenType != JsonToken.EndObject);
 
 				StringBuilder sb = new StringBuilder();
-				var version =
-					build >= 0 ?
+				return build >= 0 ?
 						revision >= 0 ? new Version(sb.AppendJoin('.', major, minor, build, revision).ToString()) : new Version(sb.AppendJoin('.', major, minor, build).ToString()) :
 						new Version(sb.AppendJoin('.', major, minor).ToString());
-
-				return version;
 		}
 
 		// Reached for any other token, including Null.
