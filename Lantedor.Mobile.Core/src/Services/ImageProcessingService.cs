@@ -132,7 +132,7 @@ internal sealed class ImageProcessingService : IImageProcessingService
     /// <param name="content">The content to scale, as a byte array.</param>
     /// <param name="scalingFactor">The amount by which the content with scale.</param>
     /// <returns>A scaled byte array</returns>
-    public byte[] Scale(byte[] content, float scalingFactor, int compressionQuality = 50)
+    public byte[] Scale(byte[] content, float scalingFactor, int compressionQuality = JpegDesiredQuality)
     {
         Guard.IsNotNull(content);
         Guard.IsGreaterThan(scalingFactor, 0);
