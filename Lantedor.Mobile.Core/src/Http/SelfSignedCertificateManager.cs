@@ -171,23 +171,23 @@ namespace Lantedor.Mobile.Core.Http
                 if (oldAcceptedCertificates.AcceptedCertificateCollections.Any()) {
                     Logger.TraceInformation("Found legacy certificates, will attempt to clone them and save them with the new class in the persistent store...");
                     m_acceptedCertificates = new AcceptedCertificates();
-                    foreach (var newHostKvp in oldAcceptedCertificates.AcceptedCertificateCollections) {
-                        string hostname = newHostKvp.Key;
-                        foreach (var certificate in newHostKvp.Value) {
+                    foreach (var hostEntry in oldAcceptedCertificates.AcceptedCertificateCollections) {
+                        string hostname = hostEntry.Key;
+                        foreach (var certificate in hostEntry.Value) {
 
                             // Any legacy accept type other than Once or Always falls back to Once.
-                            var isAcceptedType = AcceptedType.Once;
+                            var acceptedType = AcceptedType.Once;
                             switch (certificate.AcceptedType) {
                                 case Lantedor.ScMobile.Core.Common.AcceptedType.Once:
-                                    isAcceptedType = AcceptedType.Once;
+                                    acceptedType = AcceptedType.Once;
                                     break;
                                 case Lantedor.ScMobile.Core.Common.AcceptedType.Always:
-                                    isAcceptedType = AcceptedType.Always;
+                                    acceptedType = AcceptedType.Always;
                                     break;
                             }
 
                             var newCert = new AcceptedCertificate {
-                                AcceptedType = isAcceptedType,
+                                AcceptedType = acceptedType,
                                 Thumbprint = certificate.Thumbprint.ToArray()
                             };
                             m_acceptedCertificates.AddUpdateAcceptedCertificate (hostname, newCert);

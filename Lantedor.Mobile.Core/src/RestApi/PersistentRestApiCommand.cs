@@ -71,8 +71,8 @@ namespace Lantedor.Mobile.Core.RestApi
 
                 // The request is not disposed here, because the returned multipart request is
                 // still in use.
-                IPersistentRestApiRequest createRequest = CreateRequest(DefaultRequestHeaders);
-                return await OnExecuteAsync(createRequest, cancellationToken).ConfigureAwait(false);
+                IPersistentRestApiRequest request = CreateRequest(DefaultRequestHeaders);
+                return await OnExecuteAsync(request, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

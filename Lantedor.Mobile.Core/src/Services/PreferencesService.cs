@@ -60,16 +60,16 @@ internal sealed class PreferencesService : IPreferencesService
             else
             {
                 // This is a complex object
-                string value1 = Preferences.Get(key, string.Empty);
+                string persistedString = Preferences.Get(key, string.Empty);
                 // When parsing fails the raw string is returned, not an instance of the requested
                 // type.
-                if (type.TryParse(value1, out object? parsedValue))
+                if (type.TryParse(persistedString, out object? parsedValue))
                 {
                     return parsedValue;
                 }
 
-                _logger.LogDebug("Type {PersistedType} with string representation {PersistedString} not parsed.", type, value1);
-                return value1;
+                _logger.LogDebug("Type {PersistedType} with string representation {PersistedString} not parsed.", type, persistedString);
+                return persistedString;
             }
         }
         catch (Exception exception)
