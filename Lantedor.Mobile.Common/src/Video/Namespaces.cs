@@ -1,4 +1,4 @@
-// Namespaces the video files (011) import without using a type from them. A namespace exists only
+// Namespaces the video files of Lantedor.Mobile.Interop.Video import without using a type from them. A namespace exists only
 // through a type, so each holds this one marker.
 namespace Lantedor.Mobile.Common.Data { internal static class NamespaceMarker { } }
 namespace Lantedor.Mobile.Common.Http { internal static class NamespaceMarker { } }
