@@ -257,13 +257,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                     // empty, disabled schedule for the requested entity instead of as an error.
                     if (exception?.ErrorCode == ((int)HttpStatusCode.NotFound))
                     {
-                        NotificationScheduleModel emptySchedule = new NotificationScheduleModel
+                        return new NotificationScheduleModel
                         {
                             AlwaysEnabled = false,
                             Schedules = new List<ScheduleModel>(),
                             EntityId = entityId
                         };
-                        return emptySchedule;
                     }
 
                     Logger.TraceError("NotificationService LoadNotificationScheduleAsync failed : {0}", commandResult.Error);
@@ -600,20 +599,16 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public SollarelSettings Clone()
         {
             var clone = new SollarelSettings();
-            var debugMode = DebugModeEnabled;
-            var testMode = TestModeEnabled;
-            var showTile = ShowResolutionOnTiles;
-            var lastdate = LastShownDate;
             if (m_customLocatorServicelUri != null)
             {
                 // Combining the URI with an empty relative part produces a separate Uri instance
                 // with the same address.
                 clone.LocatorServiceUri = new Uri(m_customLocatorServicelUri, string.Empty);
             }
-            clone.DebugModeEnabled = debugMode;
-            clone.TestModeEnabled = testMode;
-            clone.ShowResolutionOnTiles = showTile;
-            clone.LastShownDate = lastdate;
+            clone.DebugModeEnabled = DebugModeEnabled;
+            clone.TestModeEnabled = TestModeEnabled;
+            clone.ShowResolutionOnTiles = ShowResolutionOnTiles;
+            clone.LastShownDate = LastShownDate;
             return clone;
         }
     }

@@ -568,8 +568,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         {
             try
             {
-                var result = await PortalApi.TraceAccountActivityAsync(CurrentSollarelCredentials, accountId, accountName, TraceableActivity.Logon, CancellationToken.None);
-                return result;
+                return await PortalApi.TraceAccountActivityAsync(CurrentSollarelCredentials, accountId, accountName, TraceableActivity.Logon, CancellationToken.None);
             }
             catch (Exception ex)
             {
