@@ -88,12 +88,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                 return false;
             }
 
-            var responseStr = await MobileFrontEndProxy.DeleteDeviceRegistrationAsync(
+            var response = await MobileFrontEndProxy.DeleteDeviceRegistrationAsync(
                 deviceRegistration.DeviceRegistrationId);
 
             // A null response means the server delete did not succeed, so the stored setting is
             // kept for another attempt.
-            if (responseStr == null)
+            if (response == null)
             {
                 return false;
             }
@@ -156,15 +156,15 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                     MobilePushFrontEndResult updateDeviceRegistrationResult =
                         await RetryHelper.ExecuteWithRetry(async () =>
                                                            {
-                                                               MobilePushFrontEndResult k = await MobileFrontEndProxy.UpdateDeviceRegistrationAsync(
+                                                               MobilePushFrontEndResult result = await MobileFrontEndProxy.UpdateDeviceRegistrationAsync(
                                                                    deviceRegistration.DeviceRegistrationId,
                                                                    platform,
                                                                    pushChannel,
                                                                    CancellationTokenSource.CreateLinkedTokenSource(m_cancellationTokenSource.Token).Token);
                                                                // A null result is turned into an exception so the
                                                                // retry helper tries again after the delay.
-                                                               if (k == null) { throw new Exception(); }
-                                                               return k;
+                                                               if (result == null) { throw new Exception(); }
+                                                               return result;
                                                            },
                             m_cancellationTokenSource.Token,
                             RetryDelayInMilliseconds);
@@ -176,12 +176,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                     {
                         updateDeviceRegistrationResult = await RetryHelper.ExecuteWithRetry(async () =>
                                                                                             {
-                                                                                                MobilePushFrontEndResult k = await MobileFrontEndProxy.CreateDeviceRegistrationAsync(
+                                                                                                MobilePushFrontEndResult result = await MobileFrontEndProxy.CreateDeviceRegistrationAsync(
                                                                                                     platform,
                                                                                                     pushChannel,
                                                                                                     CancellationTokenSource.CreateLinkedTokenSource(m_cancellationTokenSource.Token).Token);
-                                                                                                if (k == null) { throw new Exception(); }
-                                                                                                return k;
+                                                                                                if (result == null) { throw new Exception(); }
+                                                                                                return result;
                                                                                             },
                             cancellationToken,
                             RetryDelayInMilliseconds);
@@ -204,12 +204,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             // canceled.
             MobilePushFrontEndResult createDeviceRegistrationResult = await RetryHelper.ExecuteWithRetry(async () =>
                                                                   {
-                                                                      MobilePushFrontEndResult k = await MobileFrontEndProxy.CreateDeviceRegistrationAsync(
+                                                                      MobilePushFrontEndResult result = await MobileFrontEndProxy.CreateDeviceRegistrationAsync(
                                                                               platform,
                                                                               pushChannel,
                                                                               CancellationTokenSource.CreateLinkedTokenSource(m_cancellationTokenSource.Token).Token);
-                                                                      if (k == null) { throw new Exception(); }
-                                                                      return k;
+                                                                      if (result == null) { throw new Exception(); }
+                                                                      return result;
                                                                   },
                                                                   m_cancellationTokenSource.Token,
                                                                   RetryDelayInMilliseconds);

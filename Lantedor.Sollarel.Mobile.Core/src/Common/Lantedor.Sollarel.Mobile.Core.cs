@@ -329,12 +329,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                 return notificationEx;
             }
 
-            var exeception = new NotificationServiceException(ex.Message, ex);
+            var exception = new NotificationServiceException(ex.Message, ex);
             var restApiEx = ex as RestApiResponseException;
             if (restApiEx == null)
             {
-                exeception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
-                return exeception;
+                exception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
+                return exception;
             }
 
             // Only 409 and 503 get a specific status. Every other HTTP code, and every exception
@@ -342,19 +342,19 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             switch (restApiEx.ErrorCode)
             {
                 case 409:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.Conflict;
+                    exception.ErrorStatus = NotificationServiceErrorStatus.Conflict;
                     break;
 
                 case 503:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.ServiceUnavailable;
+                    exception.ErrorStatus = NotificationServiceErrorStatus.ServiceUnavailable;
                     break;
 
                 default:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
+                    exception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
                     break;
             }
 
-            return exeception;
+            return exception;
         }
     }
 }
@@ -549,7 +549,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public static Uri WhiteLabelLocatorServiceUri { get; set; }
         public static readonly string StoreKey = "SollarelSettings";
 
-        private Uri m_customLocatorServicelUri;
+        private Uri m_customLocatorServiceUri;
 
         [DataMember]
         public bool DebugModeEnabled { get; set; }
@@ -568,9 +568,9 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         {
             get
             {
-                if (m_customLocatorServicelUri != null)
+                if (m_customLocatorServiceUri != null)
                 {
-                    return m_customLocatorServicelUri;
+                    return m_customLocatorServiceUri;
                 }
 
                 if (WhiteLabelLocatorServiceUri != null)
@@ -582,7 +582,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             }
             set
             {
-                m_customLocatorServicelUri = value;
+                m_customLocatorServiceUri = value;
             }
         }
 
@@ -599,11 +599,11 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public SollarelSettings Clone()
         {
             var clone = new SollarelSettings();
-            if (m_customLocatorServicelUri != null)
+            if (m_customLocatorServiceUri != null)
             {
                 // Combining the URI with an empty relative part produces a separate Uri instance
                 // with the same address.
-                clone.LocatorServiceUri = new Uri(m_customLocatorServicelUri, string.Empty);
+                clone.LocatorServiceUri = new Uri(m_customLocatorServiceUri, string.Empty);
             }
             clone.DebugModeEnabled = DebugModeEnabled;
             clone.TestModeEnabled = TestModeEnabled;
@@ -676,12 +676,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common.Notifications
         {
             // The dictionary is copied, so adding or removing flags on the clone leaves the source
             // unchanged.
-            Dictionary<NotificationFeatureEnum, bool> dic = new Dictionary<NotificationFeatureEnum, bool>();
+            Dictionary<NotificationFeatureEnum, bool> featureFlags = new Dictionary<NotificationFeatureEnum, bool>();
             foreach (var item in FeatureFlags)
             {
-                dic.Add(item.Key, item.Value);
+                featureFlags.Add(item.Key, item.Value);
             }
-            return new NotificationFeatures() { FeatureFlags = dic };
+            return new NotificationFeatures() { FeatureFlags = featureFlags };
         }
     }
 }

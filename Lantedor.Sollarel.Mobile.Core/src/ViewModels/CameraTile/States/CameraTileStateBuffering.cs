@@ -38,8 +38,8 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                 case PlayerState.Buffering:
                     // Progress is only raised for playback tiles. For other contexts, buffering
                     // updates are ignored here.
-                    var conditionalContext = context as IPlaybackCameraTileContext;
-                    if (conditionalContext != null)
+                    var playbackContext = context as IPlaybackCameraTileContext;
+                    if (playbackContext != null)
                     {
                         int buffering;
                         // ExtraInfo is free text. For example, "42" gives 42, while null or "42%"
@@ -47,7 +47,7 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                         if (!int.TryParse(playerStateEvent.ExtraInfo, out buffering))
                             buffering = 0;
                         Progress = buffering;
-                        conditionalContext.RaiseBufferingProgress(buffering);
+                        playbackContext.RaiseBufferingProgress(buffering);
                     }
                     break;
                 default:
