@@ -107,19 +107,19 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         /// </summary>
         public void ForceLogout(bool clearPersistentData)
         {
-            var tokens = m_connections.Keys;
+            var connectionIds = m_connections.Keys;
             var connections = new List<ConnectionInfo>();
 
-            foreach (var token in tokens)
+            foreach (var connectionId in connectionIds)
             {
-                var mobileUser = m_connections[token];
+                var mobileUser = m_connections[connectionId];
                 connections.Add(mobileUser.ConnectionInfo);
 
                 // Waiting ReLoginAsync callers are cancelled here so they stop waiting for the
                 // session being dropped; this lookup does not take m_lock.
-                if (m_pendingReLoginTasks.ContainsKey(token))
+                if (m_pendingReLoginTasks.ContainsKey(connectionId))
                 {
-                    foreach (var taskCompletionSource in m_pendingReLoginTasks[token].ToList())
+                    foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
                     {
                         taskCompletionSource.TrySetCanceled();
                     }
@@ -327,19 +327,19 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         public async Task<RestApiCommandResult<LogoutCommandResult>> LogoutAsync()
         {
             var resultCommands = new List<RestApiCommandResult<LogoutCommandResult>>();
-            // The copy of the tokens and connection infos is taken before clearing, because the
+            // The copy of the connection ids and connection infos is taken before clearing, because the
             // logout commands below still need each session.
-            var tokens = m_connections.Keys;
+            var connectionIds = m_connections.Keys;
             var connections = new List<ConnectionInfo>();
 
-            foreach (var token in tokens)
+            foreach (var connectionId in connectionIds)
             {
-                var mobileUser = m_connections[token];
+                var mobileUser = m_connections[connectionId];
                 connections.Add(mobileUser.ConnectionInfo);
 
-                if (m_pendingReLoginTasks.ContainsKey(token))
+                if (m_pendingReLoginTasks.ContainsKey(connectionId))
                 {
-                    foreach (var taskCompletionSource in m_pendingReLoginTasks[token].ToList())
+                    foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
                     {
                         taskCompletionSource.TrySetCanceled();
                     }

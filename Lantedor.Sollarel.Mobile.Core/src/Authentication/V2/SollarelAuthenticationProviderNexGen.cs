@@ -246,7 +246,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     // The waiting lists are completed while the lock is still held. TrySetCanceled
                     // is used because a waiter may already have been completed by its own token.
-                    pendingLoginToMobileServer.ForEach(tcs => tcs.TaskCompletionSource.TrySetCanceled());
+                    pendingLoginToMobileServer.ForEach(pending => pending.TaskCompletionSource.TrySetCanceled());
                 }
 
                 m_dictPendingLoginToMobileServer.Clear();
@@ -265,7 +265,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
                 foreach (var pendingRelogin in m_dictPendingRelogin.Values)
                 {
-                    pendingRelogin.ForEach(tcs => tcs.TaskCompletionSource.TrySetCanceled());
+                    pendingRelogin.ForEach(pending => pending.TaskCompletionSource.TrySetCanceled());
                 }
 
                 m_dictPendingRelogin.Clear();
@@ -488,21 +488,21 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
             {
                 // One relogin runs per connection ID. Concurrent callers for the same connection
                 // share it and all receive the same result.
-                if (!m_dictPendingRelogin.TryGetValue(connectionId, out var pendingLoginToMobileServerList))
+                if (!m_dictPendingRelogin.TryGetValue(connectionId, out var pendingReloginList))
                 {
-                    pendingLoginToMobileServerList = new List<PendingRelogin>();
+                    pendingReloginList = new List<PendingRelogin>();
                     cts = new CancellationTokenSource();
                     internalToken = cts.Token;
-                    m_dictPendingRelogin.Add(connectionId, pendingLoginToMobileServerList);
+                    m_dictPendingRelogin.Add(connectionId, pendingReloginList);
                     m_dictCancellationRelogin.Add(connectionId, cts);
                     firstOne = true;
                 }
 
-                var pendingLoginToMobileServer = new PendingRelogin(connectionId, cancellationToken, OnReLoginCancelled);
+                var pendingRelogin = new PendingRelogin(connectionId, cancellationToken, OnReLoginCancelled);
 
-                pendingLoginToMobileServerList.Add(pendingLoginToMobileServer);
+                pendingReloginList.Add(pendingRelogin);
 
-                task = pendingLoginToMobileServer.TaskCompletionSource.Task;
+                task = pendingRelogin.TaskCompletionSource.Task;
             }
 
             if (firstOne)
@@ -765,21 +765,21 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         /// <summary>
         /// Mirrors the post step for mobile server logins, keyed by connection ID.
         /// </summary>
-        private Task PostInternalReloginAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, Guid connection)
+        private Task PostInternalReloginAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, Guid connectionId)
         {
             ICollection<PendingRelogin> list = null;
 
             lock (m_lockPendingRelogin)
             {
-                if (m_dictPendingRelogin.TryGetValue(connection, out list))
+                if (m_dictPendingRelogin.TryGetValue(connectionId, out list))
                 {
-                    m_dictPendingRelogin.Remove(connection);
+                    m_dictPendingRelogin.Remove(connectionId);
                 }
 
-                if (m_dictCancellationRelogin.ContainsKey(connection) && m_dictCancellationRelogin.ContainsKey(connection))
+                if (m_dictCancellationRelogin.ContainsKey(connectionId) && m_dictCancellationRelogin.ContainsKey(connectionId))
                 {
-                    m_dictCancellationRelogin[connection].Dispose();
-                    m_dictCancellationRelogin.Remove(connection);
+                    m_dictCancellationRelogin[connectionId].Dispose();
+                    m_dictCancellationRelogin.Remove(connectionId);
                 }
             }
 
