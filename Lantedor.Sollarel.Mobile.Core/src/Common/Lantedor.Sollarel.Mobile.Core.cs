@@ -341,11 +341,11 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             // that is not a REST response exception, maps to Unknown.
             switch (restApiEx.ErrorCode)
             {
-                case 409:
+                case (int)HttpStatusCode.Conflict:
                     exception.ErrorStatus = NotificationServiceErrorStatus.Conflict;
                     break;
 
-                case 503:
+                case (int)HttpStatusCode.ServiceUnavailable:
                     exception.ErrorStatus = NotificationServiceErrorStatus.ServiceUnavailable;
                     break;
 
