@@ -257,13 +257,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                     // empty, disabled schedule for the requested entity instead of as an error.
                     if (exception?.ErrorCode == ((int)HttpStatusCode.NotFound))
                     {
-                        NotificationScheduleModel emptySchedule = new NotificationScheduleModel
+                        return new NotificationScheduleModel
                         {
                             AlwaysEnabled = false,
                             Schedules = new List<ScheduleModel>(),
                             EntityId = entityId
                         };
-                        return emptySchedule;
                     }
 
                     Logger.TraceError("NotificationService LoadNotificationScheduleAsync failed : {0}", commandResult.Error);
@@ -330,32 +329,32 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
                 return notificationEx;
             }
 
-            var exeception = new NotificationServiceException(ex.Message, ex);
+            var exception = new NotificationServiceException(ex.Message, ex);
             var restApiEx = ex as RestApiResponseException;
             if (restApiEx == null)
             {
-                exeception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
-                return exeception;
+                exception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
+                return exception;
             }
 
             // Only 409 and 503 get a specific status. Every other HTTP code, and every exception
             // that is not a REST response exception, maps to Unknown.
             switch (restApiEx.ErrorCode)
             {
-                case 409:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.Conflict;
+                case (int)HttpStatusCode.Conflict:
+                    exception.ErrorStatus = NotificationServiceErrorStatus.Conflict;
                     break;
 
-                case 503:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.ServiceUnavailable;
+                case (int)HttpStatusCode.ServiceUnavailable:
+                    exception.ErrorStatus = NotificationServiceErrorStatus.ServiceUnavailable;
                     break;
 
                 default:
-                    exeception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
+                    exception.ErrorStatus = NotificationServiceErrorStatus.Unknown;
                     break;
             }
 
-            return exeception;
+            return exception;
         }
     }
 }
@@ -550,7 +549,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public static Uri WhiteLabelLocatorServiceUri { get; set; }
         public static readonly string StoreKey = "SollarelSettings";
 
-        private Uri m_customLocatorServicelUri;
+        private Uri m_customLocatorServiceUri;
 
         [DataMember]
         public bool DebugModeEnabled { get; set; }
@@ -569,9 +568,9 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         {
             get
             {
-                if (m_customLocatorServicelUri != null)
+                if (m_customLocatorServiceUri != null)
                 {
-                    return m_customLocatorServicelUri;
+                    return m_customLocatorServiceUri;
                 }
 
                 if (WhiteLabelLocatorServiceUri != null)
@@ -583,7 +582,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
             }
             set
             {
-                m_customLocatorServicelUri = value;
+                m_customLocatorServiceUri = value;
             }
         }
 
@@ -600,20 +599,16 @@ namespace Lantedor.Sollarel.Mobile.Core.Common
         public SollarelSettings Clone()
         {
             var clone = new SollarelSettings();
-            var debugMode = DebugModeEnabled;
-            var testMode = TestModeEnabled;
-            var showTile = ShowResolutionOnTiles;
-            var lastdate = LastShownDate;
-            if (m_customLocatorServicelUri != null)
+            if (m_customLocatorServiceUri != null)
             {
                 // Combining the URI with an empty relative part produces a separate Uri instance
                 // with the same address.
-                clone.LocatorServiceUri = new Uri(m_customLocatorServicelUri, string.Empty);
+                clone.LocatorServiceUri = new Uri(m_customLocatorServiceUri, string.Empty);
             }
-            clone.DebugModeEnabled = debugMode;
-            clone.TestModeEnabled = testMode;
-            clone.ShowResolutionOnTiles = showTile;
-            clone.LastShownDate = lastdate;
+            clone.DebugModeEnabled = DebugModeEnabled;
+            clone.TestModeEnabled = TestModeEnabled;
+            clone.ShowResolutionOnTiles = ShowResolutionOnTiles;
+            clone.LastShownDate = LastShownDate;
             return clone;
         }
     }
@@ -681,12 +676,12 @@ namespace Lantedor.Sollarel.Mobile.Core.Common.Notifications
         {
             // The dictionary is copied, so adding or removing flags on the clone leaves the source
             // unchanged.
-            Dictionary<NotificationFeatureEnum, bool> dic = new Dictionary<NotificationFeatureEnum, bool>();
+            Dictionary<NotificationFeatureEnum, bool> featureFlags = new Dictionary<NotificationFeatureEnum, bool>();
             foreach (var item in FeatureFlags)
             {
-                dic.Add(item.Key, item.Value);
+                featureFlags.Add(item.Key, item.Value);
             }
-            return new NotificationFeatures() { FeatureFlags = dic };
+            return new NotificationFeatures() { FeatureFlags = featureFlags };
         }
     }
 }
