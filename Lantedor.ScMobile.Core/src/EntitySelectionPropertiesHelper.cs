@@ -34,17 +34,17 @@ namespace Lantedor.ScMobile.Core {
         public static IEntitySelectionProperties XmlDeserialize(string xml) {
             // Try to deserialize the current format which uses SelectionProperties as a root
             try {
-                var tempHelper = xml.ParseXml<InnerXmlModelSelectionProperty>();
+                var innerModelSelectionProperty = xml.ParseXml<InnerXmlModelSelectionProperty>();
 
-                var entity = EntityModelSerializationHelper.XmlDeserialize(tempHelper.Entity);
+                var entity = EntityModelSerializationHelper.XmlDeserialize(innerModelSelectionProperty.Entity);
                 if (entity.EntityType == EntityType.Camera) {
                     // The current format carries no overview flag, so restored cameras always get
                     // isOverview false.
-                    return new CameraSelectionProperties(entity, tempHelper.IsLive, new DateTimeInformation(tempHelper.Timestamp, null), isOverview: false);
+                    return new CameraSelectionProperties(entity, innerModelSelectionProperty.IsLive, new DateTimeInformation(innerModelSelectionProperty.Timestamp, null), isOverview: false);
                 }
 
                 if (entity.EntityType == EntityType.Door) {
-                    return new DoorSelectionProperties(entity, tempHelper.IsLive);
+                    return new DoorSelectionProperties(entity, innerModelSelectionProperty.IsLive);
                 }
 
                 return null;

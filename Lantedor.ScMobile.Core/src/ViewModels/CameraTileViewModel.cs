@@ -140,10 +140,10 @@ namespace Lantedor.ScMobile.Core.ViewModels
         /// <summary>
         /// Handles debug setting notifications.
         /// </summary>
-        /// <param name="obj">Notification object.</param>
-        private void OnDebugSettingChanged(DebugSettingNotification obj)
+        /// <param name="notification">Notification object.</param>
+        private void OnDebugSettingChanged(DebugSettingNotification notification)
         {
-            var settings = obj.New ?? new DebugSettingsModel();
+            var settings = notification.New ?? new DebugSettingsModel();
             ShowFrameResolutionChanged?.Invoke(this, settings.ShowResolutionOnTiles);
         }
 

@@ -271,9 +271,9 @@ namespace Lantedor.ScMobile.Core.ViewModels
             PrivilegesChangedEvent?.Invoke(this, eventArgs);
         }
 
-        private void OnShowFrameResolutionChanged(object sender, bool b)
+        private void OnShowFrameResolutionChanged(object sender, bool showResolution)
         {
-            ShowFrameResolutionChanged?.Invoke(sender, b);
+            ShowFrameResolutionChanged?.Invoke(sender, showResolution);
         }
         #endregion
 
@@ -808,7 +808,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
             if (!camResult.Succeeded)
             {
                 Logger.TraceError(camResult.Error);
-                HandleRestApiExeption(camResult);
+                HandleRestApiException(camResult);
                 return;
             }
 
@@ -1008,7 +1008,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
         #region Internal test methods
         internal void TestHandleRestApiException<T>(RestApiCommandResult<T> exception)
         {
-            HandleRestApiExeption(exception);
+            HandleRestApiException(exception);
         }
 
         internal void TestSetCameraState(CameraTileStateBase camState)
@@ -1029,7 +1029,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
             m_cancelInProgress = true;
         }
 
-        internal void TestSetCurrentCameraVideModel(LiveCameraTileViewModel viewModel)
+        internal void TestSetCurrentCameraViewModel(LiveCameraTileViewModel viewModel)
         {
             m_currentCameraViewModel = viewModel;
 
@@ -1126,7 +1126,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
         /// A non-HTTP REST error carries the server's own message; HTTP 401 means invalid
         /// credentials; any other HTTP code is an unexpected error.
         /// </summary>
-        private void HandleRestApiExeption<T>(RestApiCommandResult<T> result)
+        private void HandleRestApiException<T>(RestApiCommandResult<T> result)
         {
             if (result.Error is RestApiResponseException)
             {

@@ -126,12 +126,12 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     throw new ArgumentException("Inconsistencies between the count of children and the values index and totalEntities");
                 }
 
-                var enumeralor = children.GetEnumerator();
+                var enumerator = children.GetEnumerator();
                 int currentIndex = index;
 
-                while (enumeralor.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    m_childEntities[currentIndex] = enumeralor.Current;
+                    m_childEntities[currentIndex] = enumerator.Current;
                     currentIndex++;
                 }
 

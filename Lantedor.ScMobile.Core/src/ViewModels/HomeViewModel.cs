@@ -160,7 +160,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 // The completion source is captured before the fields are cleared so it can still
                 // be completed afterwards, outside the lock, releasing any CancelAsync caller
                 // waiting on it.
-                var c = m_entityExistsCancelTaskCompletionSource;
+                var cancelTaskCompletionSource = m_entityExistsCancelTaskCompletionSource;
 
                 lock (m_lock)
                 {
@@ -168,7 +168,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
 					m_entityExistsCancelTaskCompletionSource = null;
                 }
 
-                c.TrySetResult(0);
+                cancelTaskCompletionSource.TrySetResult(0);
             }
         }
 
@@ -217,16 +217,16 @@ namespace Lantedor.ScMobile.Core.ViewModels
 		private Task<RestApiCommandResult<CameraInfoCommandResult>> InternalGetCameraInfo(
 					ConnectionInfo connectionInfo, Guid cameraId)
 		{
-			var c = new CameraInfoCommand(connectionInfo, cameraId);
+			var command = new CameraInfoCommand(connectionInfo, cameraId);
 			// Any existing Accept-Language is replaced with "en" so the server's error message is
 			// in English, because the caller compares that message text literally.
-			if (c.DefaultRequestHeaders.ContainsKey("Accept-Language"))
-				c.DefaultRequestHeaders.Remove("Accept-Language");
-			c.DefaultRequestHeaders.Add("Accept-Language", new Collection<string> { "en" });
+			if (command.DefaultRequestHeaders.ContainsKey("Accept-Language"))
+				command.DefaultRequestHeaders.Remove("Accept-Language");
+			command.DefaultRequestHeaders.Add("Accept-Language", new Collection<string> { "en" });
 
 			// The token comes from the field set by EntityExists, so this helper is only valid
 			// while a check is in progress.
-			return c.ExecuteAsync(m_entityExistsCts.Token);
+			return command.ExecuteAsync(m_entityExistsCts.Token);
 		}
 		#endregion
 	}

@@ -312,7 +312,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                 // taken.
                 if (failedTasks > 1)
                 {
-                    var finalResult = GetMostReleventFailure(new List<RestApiCommandResult<ServerApiCommandResult>> { httpTask.Result, httpsTask.Result });
+                    var finalResult = GetMostRelevantFailure(new List<RestApiCommandResult<ServerApiCommandResult>> { httpTask.Result, httpsTask.Result });
                     // The boolean tells the caller whether the chosen result came from HTTPS, so a
                     // later login can use the same protocol.
                     return new Tuple<RestApiCommandResult<ServerApiCommandResult>, bool>(finalResult, finalResult == httpsTask.Result);
@@ -526,7 +526,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
         /// Get the most revelant failure from a group of failures.
         /// </summary>
         /// <param name="results">Failures to sort through.</param>
-        private static RestApiCommandResult<ServerApiCommandResult> GetMostReleventFailure(List<RestApiCommandResult<ServerApiCommandResult>> results)
+        private static RestApiCommandResult<ServerApiCommandResult> GetMostRelevantFailure(List<RestApiCommandResult<ServerApiCommandResult>> results)
         {
             // Server response errors are ranked above certificate errors, and those above any
             // other failure. With equal kinds the first entry, the HTTP result, wins.
@@ -545,11 +545,11 @@ namespace Lantedor.ScMobile.Core.ViewModels
             return results.First();
         }
 
-        private void OnDebugSettingChanged(DebugSettingNotification obj)
+        private void OnDebugSettingChanged(DebugSettingNotification notification)
         {
             // When the notification carries no new settings, the value reported is the default
             // held by a new DebugSettingsModel.
-            DevModeChanged?.Invoke(this, new DevModeChangedArgs(obj.New?.DebugModeEnabled ?? new DebugSettingsModel().DebugModeEnabled));
+            DevModeChanged?.Invoke(this, new DevModeChangedArgs(notification.New?.DebugModeEnabled ?? new DebugSettingsModel().DebugModeEnabled));
         }
 
         public class DevModeChangedArgs : EventArgs

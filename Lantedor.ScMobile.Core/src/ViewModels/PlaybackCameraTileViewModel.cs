@@ -75,8 +75,8 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     // The handler is copied to a local first so that a subscriber removed on
                     // another thread between the null check and the call cannot cause a null
                     // dereference.
-                    var evenHandler = IsPauseChanged;
-                    evenHandler?.Invoke(this, value);
+                    var eventHandler = IsPauseChanged;
+                    eventHandler?.Invoke(this, value);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Lantedor.ScMobile.Core.RestCommands.Xml.Door
         /// setters keep the two in step.
         /// </summary>
         private bool m_canExplicitlyUnlockDoor;
-        private string m_canExplicityUnlockDoorString;
+        private string m_canExplicitlyUnlockDoorString;
         private bool m_canOverrideUnlockSchedules;
         private string m_canOverrideUnlockSchedulesString;
         private bool m_canChangeMaintenanceMode;
@@ -33,11 +33,11 @@ namespace Lantedor.ScMobile.Core.RestCommands.Xml.Door
         [XmlElement("canExplicitlyUnlockDoor", typeof(string), IsNullable = false)]
         public string CanExplicitlyUnlockDoorAsString
         {
-            get { return m_canExplicityUnlockDoorString; }
+            get { return m_canExplicitlyUnlockDoorString; }
 
             set
             {
-                m_canExplicityUnlockDoorString = value;
+                m_canExplicitlyUnlockDoorString = value;
                 // "True", "TRUE" and "true" give true; "1", "yes", empty or null give false.
                 if (!string.IsNullOrEmpty(value) && value.Equals("true", StringComparison.OrdinalIgnoreCase))
                 {
