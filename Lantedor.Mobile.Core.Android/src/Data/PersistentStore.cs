@@ -226,15 +226,15 @@ namespace Lantedor.Mobile.Core.Android.Data
         {
             // The reference is copied under the lock and Publish is called outside it, so a slow
             // subscriber does not hold the lock.
-            IMessageBus tmpRef = null;
+            IMessageBus messageBus = null;
             lock (m_lockMessageBus)
             {
-                tmpRef = this.MessageBus;
+                messageBus = this.MessageBus;
             }
 
-            if (tmpRef != null)
+            if (messageBus != null)
             {
-                tmpRef.Publish(new PersistentDataChangedMessage<T>(this, key, data));
+                messageBus.Publish(new PersistentDataChangedMessage<T>(this, key, data));
             }
         }
 
@@ -248,12 +248,12 @@ namespace Lantedor.Mobile.Core.Android.Data
                 {
                     lock (m_lockMessageBus)
                     {
-                        IMessageBus tmpRef = m_messageBus;
+                        IMessageBus messageBus = m_messageBus;
                         // Resolution is tried only once; if no bus is registered at that first
                         // read, notifications stay off for the lifetime of this instance.
-                        if(IoC.DependencyResolver.Container.TryResolve<IMessageBus>(out tmpRef))
+                        if(IoC.DependencyResolver.Container.TryResolve<IMessageBus>(out messageBus))
                         {
-                            m_messageBus = tmpRef;
+                            m_messageBus = messageBus;
                         }
                         m_messageBusInitialized = true;
                     }

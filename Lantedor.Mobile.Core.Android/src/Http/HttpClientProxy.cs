@@ -341,23 +341,23 @@ namespace Lantedor.Mobile.Core.Android.Http
         /// </summary>
         private static async Task<HttpResponseInformation> ExtractResponseInformation(HttpResponseMessage response)
         {
-            var dict = new Dictionary<string, IEnumerable<string>>();
+            var headers = new Dictionary<string, IEnumerable<string>>();
             
             foreach (var header in response.Headers)
             {
-                dict.Add(header.Key, header.Value);
+                headers.Add(header.Key, header.Value);
             }
 
             foreach (var header in response.Content.Headers)
             {
-                dict.Add(header.Key, header.Value);
+                headers.Add(header.Key, header.Value);
             }
 
             // The body is always read as a string, decoded with the charset from Content-Type when
             // one is given.
             var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-            return new HttpResponseInformation(response.StatusCode, dict, content);
+            return new HttpResponseInformation(response.StatusCode, headers, content);
         }
 
         /// <summary>

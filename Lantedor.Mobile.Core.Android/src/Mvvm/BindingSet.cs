@@ -322,7 +322,7 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 			//On UI changes, update the source.
 			if (twoWay)
 			{
-				EventHandler<global::Android.Text.TextChangedEventArgs> action = (object send, global::Android.Text.TextChangedEventArgs args) =>
+				EventHandler<global::Android.Text.TextChangedEventArgs> action = (object sender, global::Android.Text.TextChangedEventArgs args) =>
 				{
 					var sourcePropertyInfo = sourceMemberExpression.Member as PropertyInfo;
 					if (sourcePropertyInfo != null)
