@@ -151,9 +151,8 @@ namespace Lantedor.Mobile.Core.Android.Diagnostics
         /// </summary>
         public bool CheckAccesToPublicStorage()
         {
-            // "mounted" is the value of Android's Environment.MediaMounted constant, meaning
-            // external storage is readable and writable.
-            return global::Android.OS.Environment.ExternalStorageState.Equals("mounted");
+            // MediaMounted means external storage is readable and writable.
+            return global::Android.OS.Environment.ExternalStorageState.Equals(global::Android.OS.Environment.MediaMounted);
         }
 
         /// <summary>
@@ -184,7 +183,7 @@ namespace Lantedor.Mobile.Core.Android.Diagnostics
 
             // The dump failing here is not caught, so an exception from it reaches the caller
             // after the log copies are already made.
-            if (includeMemoryDump && global::Android.OS.Environment.ExternalStorageState.Equals("mounted"))
+            if (includeMemoryDump && global::Android.OS.Environment.ExternalStorageState.Equals(global::Android.OS.Environment.MediaMounted))
             {
                 var destFolder = context.GetExternalFilesDir(null);
                 if (destFolder != null)
@@ -308,7 +307,7 @@ namespace Lantedor.Mobile.Core.Android.Diagnostics
             {
                 if (File.Exists(filepath))
                 {
-                    if (global::Android.OS.Environment.ExternalStorageState.Equals("mounted"))
+                    if (global::Android.OS.Environment.ExternalStorageState.Equals(global::Android.OS.Environment.MediaMounted))
                     {
                         var destFolder = context.GetExternalFilesDir(null);
                         if (destFolder != null)
