@@ -25,9 +25,9 @@ namespace Lantedor.Mobile.Core.Android.Security
 		public static string DecryptString(IPrivateKey privateKey, string cipherText)
 		{
 			// Must use the same transformation as EncryptString, or decryption fails.
-			using (Cipher output = Cipher.GetInstance(CIPHER_ALGORITHM))
+			using (Cipher cipher = Cipher.GetInstance(CIPHER_ALGORITHM))
 			{
-				output.Init(CipherMode.DecryptMode, privateKey);
+				cipher.Init(CipherMode.DecryptMode, privateKey);
 
 				using (MemoryStream cipherInputStream = new MemoryStream(Convert.FromBase64String(cipherText)))
 				{
@@ -35,7 +35,7 @@ namespace Lantedor.Mobile.Core.Android.Security
 					{
 						try
 						{
-							using (CipherInputStream cinput = new CipherInputStream(cipherInputStream, output))
+							using (CipherInputStream cinput = new CipherInputStream(cipherInputStream, cipher))
 							{
 								try
 								{
@@ -92,26 +92,26 @@ namespace Lantedor.Mobile.Core.Android.Security
 
 		public static string EncryptString(IPublicKey publicKey, string plainText)
 		{
-			using (Cipher input = Cipher.GetInstance(CIPHER_ALGORITHM))
+			using (Cipher cipher = Cipher.GetInstance(CIPHER_ALGORITHM))
 			{
-				input.Init(CipherMode.EncryptMode, publicKey);
+				cipher.Init(CipherMode.EncryptMode, publicKey);
 
 				using (MemoryStream outStream = new MemoryStream())
 				{
 					try
 					{
-						using (CipherOutputStream cinput = new CipherOutputStream(outStream, input))
+						using (CipherOutputStream cipherOutputStream = new CipherOutputStream(outStream, cipher))
 						{
 							// Prefixing the character count lets DecryptString cut the value back
 							// out exactly. Example: "abc" becomes "3,abc", which is 10 bytes in
 							// UTF-16.
 							var bytes = Encoding.Unicode.GetBytes(string.Format("{0},{1}", plainText.Length, plainText));
 
-							cinput.Write(bytes);
-							cinput.Flush();
+							cipherOutputStream.Write(bytes);
+							cipherOutputStream.Flush();
 							// Closing the cipher stream runs the final cipher step, so the
 							// encrypted block is only in outStream after this call.
-							cinput.Close();
+							cipherOutputStream.Close();
 
 							outStream.Flush();
 
@@ -183,7 +183,7 @@ namespace Lantedor.Mobile.Core.Android.Security
 		/// </summary>
 		private static T ExecuteWithRetry<T>(Func<T> func)
 		{
-			int retryLeft = 1;
+			int attempt = 1;
 
 			while (true)
 			{
@@ -193,12 +193,12 @@ namespace Lantedor.Mobile.Core.Android.Security
 				}
 				catch (GeneralSecurityException)
 				{
-					if (retryLeft >= 2)
+					if (attempt >= 2)
 					{
 						throw;
 					}
 
-					retryLeft++;
+					attempt++;
 				}
 			}
 		}
