@@ -112,8 +112,7 @@ namespace Lantedor.ScMobile.Core
             {
                 var commandResult = restResult.Result;
                 var res = commandResult.TimezoneInfo;
-                var result = AutoMapperFactory.SharedMapperInstance.Map<AdjustmentRuleRestResult, AdjustmentRuleModel>(res);
-                return result;
+                return AutoMapperFactory.SharedMapperInstance.Map<AdjustmentRuleRestResult, AdjustmentRuleModel>(res);
             }
             else
             {

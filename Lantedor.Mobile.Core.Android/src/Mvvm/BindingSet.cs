@@ -328,9 +328,9 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 					if (sourcePropertyInfo != null)
 					{
 						var sourceValue = sourcePropertyInfo.GetValue(m_source) as string;
-						// Text is read through TextView because the comparison with the source
-						// string is by value, and an equal string ends the round trip.
-						var targetText = ((global::Android.Widget.TextView)target).Text;
+						// The comparison with the source string is by value, and an equal string
+						// ends the round trip.
+						var targetText = target.Text;
 						if (sourceValue == targetText)
 							return;
 

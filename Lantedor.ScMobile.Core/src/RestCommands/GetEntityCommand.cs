@@ -56,8 +56,7 @@ namespace Lantedor.ScMobile.Core.RestCommands
                 // The entity is taken from the first descendant element. A reply with no
                 // descendants passes null to the deserializer.
                 var firstDescendant = xElementResult.Descendants().FirstOrDefault();
-                // The cast throws if the deserialized object does not implement IEntity.
-                var result = (IEntity)ScMobileRestApiSerializationHelper.XmlDeserialize(firstDescendant);
+                var result = ScMobileRestApiSerializationHelper.XmlDeserialize(firstDescendant);
                 return new RestApiCommandResult<IEntity>(result, "");
             }
 
