@@ -113,7 +113,7 @@ namespace Lantedor.ScMobile.Core
                     if (requestException.IsHttpError)
                     {
                         Logger.TraceError("CameraTile - RestApiError http error. Type:{0}  Error: {1}", typeof(T), result.Error);
-                        if (requestException.ErrorCode == 401)
+                        if (requestException.ErrorCode == (int)System.Net.HttpStatusCode.Unauthorized)
                         {
                             context.SetErrorState(CameraTileFailureReason.InvalidCredentials);
                         }

@@ -82,7 +82,7 @@ namespace Lantedor.ScMobile.Core
             {
                 var resultError = resultToReturn.Error as RestApiResponseException;
                 // An HTTP 401 leads straight to signing in again and retrying once.
-                if (resultError != null && resultError.IsHttpError && resultError.ErrorCode == 401)
+                if (resultError != null && resultError.IsHttpError && resultError.ErrorCode == (int)System.Net.HttpStatusCode.Unauthorized)
                 {
                     //Authenticate.
                     resultToReturn = await ReLogin(connectionId, connectionInfo, executeAsyncFunc);

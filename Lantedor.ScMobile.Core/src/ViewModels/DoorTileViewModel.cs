@@ -1141,7 +1141,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     Logger.TraceError("DoorTileViewModel -- RestApiError http error. Type:{0}  Error: {1}", typeof(T), result.Error);
 
                     // Http error
-                    if (restError.ErrorCode == 401)
+                    if (restError.ErrorCode == (int)System.Net.HttpStatusCode.Unauthorized)
                     {
                         SetErrorState(DoorTileFailureReason.InvalidCredentials);
                     }

@@ -82,7 +82,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
 
                     // Only this exact error code and English message mean the camera is gone;
                     // matching the text is why the request forces English below.
-                    if (restApiResponseException.ErrorCode == 1000 && restApiResponseException.Message.Equals("The selected entity has been deleted or is not available."))
+                    if (restApiResponseException.ErrorCode == (int)ScMobileRestApiErrorCode.SecurityCenterError && restApiResponseException.Message.Equals("The selected entity has been deleted or is not available."))
                     {
                         return Tuple.Create<bool?, Exception>(false, null);
                     }

@@ -138,7 +138,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
                     if (res.Succeeded)
                         return Tuple.Create<bool?, Exception>(true, null);
                     else if (res.Error is RestApiResponseException ex &&
-                             ex.ErrorCode == 1000 &&
+                             ex.ErrorCode == (int)ScMobileRestApiErrorCode.SecurityCenterError &&
                              ex.Message == "The selected entity has been deleted or is not available.")
                         return Tuple.Create<bool?, Exception>(false, null);
                     else //Another error occured. We should not assume that the entity still exists, nor that it does not. 

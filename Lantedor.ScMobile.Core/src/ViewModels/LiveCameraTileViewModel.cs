@@ -255,7 +255,7 @@ namespace Lantedor.ScMobile.Core.ViewModels
 					RestApiResponseException responseEx = result.Error as RestApiResponseException;
 					// Only an application-level error 1000 disables the command; HTTP errors and
 					// other codes leave it enabled so the next click tries again.
-					if (responseEx != null && !responseEx.IsHttpError && responseEx.ErrorCode == 1000)
+					if (responseEx != null && !responseEx.IsHttpError && responseEx.ErrorCode == (int)ScMobileRestApiErrorCode.SecurityCenterError)
 					{
 						// Stays false for the rest of this view model's life; later calls return
 						// NotSupportedException without contacting the server.
