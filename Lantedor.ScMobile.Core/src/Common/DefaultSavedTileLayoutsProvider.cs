@@ -137,17 +137,17 @@ namespace Lantedor.ScMobile.Core.Common
 
             SavedTileLayoutsModel savedTileLayouts = PersistentStore.SavedLayouts;
 
-            bool ret = savedTileLayouts.RemoveTileLayout(serverId, username.ToLowerInvariant(), layoutId);
+            bool removed = savedTileLayouts.RemoveTileLayout(serverId, username.ToLowerInvariant(), layoutId);
 
             // The store is written and a message published only when a layout was actually
             // removed.
-            if (ret)
+            if (removed)
             {
                 PersistentStore.SavedLayouts = savedTileLayouts;
                 List<Guid> layouts = new List<Guid> { layoutId };
                 RaiseValueChanged(null, layouts, null);
             }
-            return ret;
+            return removed;
         }
 
         #endregion

@@ -99,7 +99,7 @@ namespace Lantedor.ScMobile.Core.Entities
         {
             Type entityType = typeof(T);
 
-            // because in class EntitySerializatioHelper we are calling Serialize<IEntity>(entity)
+            // because in class EntitySerializationHelper we are calling Serialize<IEntity>(entity)
             if (typeof(T) == typeof(Entity) || typeof(T) == typeof(IEntity))
                 entityType = GetEntityType(entity as Entity);
             else
