@@ -113,9 +113,7 @@ namespace Lantedor.ScMobile.Core.Common
                 // Callers get new list and favorite objects. ExtraInfo is the same dictionary
                 // instance, though, so changing it, including IsPtz on a returned CameraFavorite,
                 // changes the stored favorite.
-                var favorites = m_favorites.GetFavorites(serverId, userName.ToLowerInvariant()).Select(favorite => ClonePersistedFavorite(favorite)).ToList();
-
-                return favorites;
+                return m_favorites.GetFavorites(serverId, userName.ToLowerInvariant()).Select(favorite => ClonePersistedFavorite(favorite)).ToList();
             }
         }
 
