@@ -13,7 +13,7 @@ namespace Lantedor.ScMobile.Core
         LostConnection = 8,
         ServerError = 9,
         NoBoundary = 10, 
-        // Names 005 uses for the same reasons.
+        // Names Lantedor.ScMobile.Android.Core uses for the same reasons.
         NoArchiveBoundary = NoBoundary, NotReachable = NetworkNotReachable, ConnectionLost = LostConnection, Unauthorized = InvalidCredentials,
         InsufficientLivePrivilege = InsufficientLivePrivileges, InsufficientPlaybackPrivilege = InsufficientPlaybackPrivileges,
     }

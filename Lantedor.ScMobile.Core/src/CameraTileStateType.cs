@@ -14,7 +14,7 @@ namespace Lantedor.ScMobile.Core
         EndReached = 9,
         Stopped = 10,
         Error = 11,     
-        // Names 005 uses for the same states.
+        // Names Lantedor.ScMobile.Android.Core uses for the same states.
         StreamStarted = Streaming, Playing = Streaming, PlaybackFeedReady = Streaming, DisplayingStream = Streaming, VideoStateGranted = Streaming,
         InitialisingPlayback = Contacting, StartingVideo = Starting, Disconnected = None, InitializingStream = Starting, FirstStart = ConnectedWaiting,
         Standby = CameraOffline, Paused = Stopped, StopButCamAvailable = Stopped, Blocked = CameraBlocked, NoVideoAvailable = NoVideo, VideoUnavailable = NoVideo,

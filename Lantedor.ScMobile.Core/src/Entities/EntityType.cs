@@ -51,7 +51,7 @@ namespace Lantedor.ScMobile.Core.Entities
         [StringValue(StringValue = "alarm")]
         Alarm,
 
-        // Entity kinds 005's lists name beside the ones above; the mobile server sends none of them.
+        // Entity kinds Lantedor.ScMobile.Android.Core's lists name beside the ones above; the mobile server sends none of them.
         Server, IOLinkable, Archive, Exit, LogicalView
     }
 }
