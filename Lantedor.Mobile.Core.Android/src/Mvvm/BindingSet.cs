@@ -322,15 +322,15 @@ namespace Lantedor.Mobile.Core.Android.Mvvm
 			//On UI changes, update the source.
 			if (twoWay)
 			{
-				EventHandler<global::Android.Text.TextChangedEventArgs> action = (object send, global::Android.Text.TextChangedEventArgs args) =>
+				EventHandler<global::Android.Text.TextChangedEventArgs> action = (object sender, global::Android.Text.TextChangedEventArgs args) =>
 				{
 					var sourcePropertyInfo = sourceMemberExpression.Member as PropertyInfo;
 					if (sourcePropertyInfo != null)
 					{
 						var sourceValue = sourcePropertyInfo.GetValue(m_source) as string;
-						// Text is read through TextView because the comparison with the source
-						// string is by value, and an equal string ends the round trip.
-						var targetText = ((global::Android.Widget.TextView)target).Text;
+						// The comparison with the source string is by value, and an equal string
+						// ends the round trip.
+						var targetText = target.Text;
 						if (sourceValue == targetText)
 							return;
 

@@ -55,9 +55,8 @@ namespace Lantedor.ScMobile.Core.RestCommands
 
                 // The entity is taken from the first descendant element. A reply with no
                 // descendants passes null to the deserializer.
-                var fistDescendant = xElementResult.Descendants().FirstOrDefault();
-                // The cast throws if the deserialized object does not implement IEntity.
-                var result = (IEntity)ScMobileRestApiSerializationHelper.XmlDeserialize(fistDescendant);
+                var firstDescendant = xElementResult.Descendants().FirstOrDefault();
+                var result = ScMobileRestApiSerializationHelper.XmlDeserialize(firstDescendant);
                 return new RestApiCommandResult<IEntity>(result, "");
             }
 
