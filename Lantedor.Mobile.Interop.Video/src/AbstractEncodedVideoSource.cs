@@ -193,18 +193,18 @@ namespace Lantedor.Mobile.Interop.Video
                 foreach (int startSlice in indexOfStartCodes)
                 {
                     byte[] unit;
-                    int lenght;
+                    int length;
                     if (i == indexOfStartCodes.Length - 1)
                     {
-                        lenght = frameData.Length - startSlice - 4;
-                        unit = new byte[lenght];
-                        Buffer.BlockCopy(frameData, startSlice + 4, unit, 0, lenght);
+                        length = frameData.Length - startSlice - 4;
+                        unit = new byte[length];
+                        Buffer.BlockCopy(frameData, startSlice + 4, unit, 0, length);
                     }
                     else
                     {
-                        lenght = indexOfStartCodes[i + 1] - startSlice - 4;
-                        unit = new byte[lenght];
-                        Buffer.BlockCopy(frameData, startSlice + 4, unit, 0, lenght);
+                        length = indexOfStartCodes[i + 1] - startSlice - 4;
+                        unit = new byte[length];
+                        Buffer.BlockCopy(frameData, startSlice + 4, unit, 0, length);
                     }
                     nalUnits.Add(unit);
                     i++;
@@ -237,13 +237,13 @@ namespace Lantedor.Mobile.Interop.Video
 
             if (indices.Length == 2)
             {
-                int lenght1 = indices[1] - indices[0] - 4;
-                var nal1 = new byte[lenght1];
-                Buffer.BlockCopy(decoderParameters, indices[0] + 4, nal1, 0, lenght1);
+                int length1 = indices[1] - indices[0] - 4;
+                var nal1 = new byte[length1];
+                Buffer.BlockCopy(decoderParameters, indices[0] + 4, nal1, 0, length1);
 
-                int lenght2 = decoderParameters.Length - indices[1] -4;
-                var nal2 = new byte[lenght2];
-                Buffer.BlockCopy(decoderParameters, indices[1] + 4, nal2, 0, lenght2);
+                int length2 = decoderParameters.Length - indices[1] -4;
+                var nal2 = new byte[length2];
+                Buffer.BlockCopy(decoderParameters, indices[1] + 4, nal2, 0, length2);
 
                 m_decoderParams = new Tuple<byte[], byte[]>(nal1, nal2);
             }

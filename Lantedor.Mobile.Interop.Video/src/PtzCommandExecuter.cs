@@ -536,10 +536,10 @@ namespace Lantedor.Mobile.Interop.Video
 						}
 						else
 						{
-							OwnerlessActivityTrailInfo info2 = new OwnerlessActivityTrailInfo(securityCenterEventType, activityTrailDescription, m_cameraEntity.Guid);
+							OwnerlessActivityTrailInfo ownerlessInfo = new OwnerlessActivityTrailInfo(securityCenterEventType, activityTrailDescription, m_cameraEntity.Guid);
 							// An event without a user action has no session, so it is logged with
 							// an empty session id.
-							activityTrailNotification = new ActivityTrailNotification(string.Empty, info2);
+							activityTrailNotification = new ActivityTrailNotification(string.Empty, ownerlessInfo);
 						}
 						m_activityTrailNotificationPort.Post(activityTrailNotification);
 					}

@@ -138,23 +138,23 @@ namespace Lantedor.Mobile.Interop.Video.FLV
 
             // The low nibble 7 is the AVC codec id. The high nibble is 1 for a keyframe and 2 for
             // an inter frame, so a keyframe gives 0x17 and an inter frame 0x27.
-            int tmp = 7;
-            tmp |= packet.IsKeyFrame ? 1 << 4 : 1 << 5;   // see header
+            int frameTypeAndCodecId = 7;
+            frameTypeAndCodecId |= packet.IsKeyFrame ? 1 << 4 : 1 << 5;   // see header
 
             // see flv spec, data size = Frame payload size + 1 (video data header)
             //                         + 4 * nb Nal units (video data header) (4 bytes for size)
             //                         + bytes count for each Nal unit
-            int tmp2 = packet.NalUnits.Sum(nalUnit => nalUnit.Length) + 4 * packet.NalUnits.Count;
+            int videoDataSize = packet.NalUnits.Sum(nalUnit => nalUnit.Length) + 4 * packet.NalUnits.Count;
 
             // Add 5 for the frame/codec byte, the packet-type byte and the 3-byte composition
             // time. For example, two NAL units of 100 and 20 bytes give 128 + 5 = 133.
-            WriteUInt24((uint)tmp2 + 5);  // DATASIZE
+            WriteUInt24((uint)videoDataSize + 5);  // DATASIZE
             WriteUInt24(packet.Timestamp);  // TIMESTAMP
             // The extended byte carries timestamp bits 24 to 30, masked to 7 bits.
             WriteUInt08((byte)((packet.Timestamp >> 24) & 0x7F));  // TIMESTAMP (EXTENTED)
             WriteUInt24(0);        // STREAMID
 
-            WriteUInt08((byte)tmp);   // FRAMETYPE (0x1 == 1: keyframe - 0x2 = 2: intraframe) & CODECID (0x7 == 7: AVC) => FRMAETYPE (4bits) | CODECID (4bits)
+            WriteUInt08((byte)frameTypeAndCodecId);   // FRAMETYPE (0x1 == 1: keyframe - 0x2 = 2: intraframe) & CODECID (0x7 == 7: AVC) => FRMAETYPE (4bits) | CODECID (4bits)
             // AVC packet type 1 marks NAL unit data, as opposed to 0 for the sequence header and 2
             // for end of sequence.
             WriteUInt08(1);   // see Flv spec

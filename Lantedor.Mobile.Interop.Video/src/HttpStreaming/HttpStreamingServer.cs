@@ -239,20 +239,20 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
         {
             // Clean up Pending Connections
             DateTime minTimeForTimeout = DateTime.Now - ConnectionTimeout;
-            var list = new List<IHttpConnection>();
+            var expiredConnections = new List<IHttpConnection>();
             foreach (IHttpConnection conn in m_pendingConnections.Values)
             {
                 if (conn.Disposed)
                 {
-                    list.Add(conn);
+                    expiredConnections.Add(conn);
                 }
                 else if (conn.WaitingForRequestBytes && conn.LastReadTime <= minTimeForTimeout)
                 {
-                    list.Add(conn);
+                    expiredConnections.Add(conn);
                 }
             }
 
-            foreach (IHttpConnection conn in list)
+            foreach (IHttpConnection conn in expiredConnections)
             {
                 Logger.TraceDebug("Remove expired context");
                 RemovePendingHttpConnection(conn);
@@ -502,8 +502,8 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             //Reads all the HttpStreamingHandler attributes of the current assembly
             foreach (Type type in Assembly.GetExecutingAssembly().GetTypes())
             {
-                object[] tmp = type.GetCustomAttributes(typeof(HttpStreamingHandlerAttribute), false);
-                if (tmp.Length == 1)
+                object[] handlerAttributes = type.GetCustomAttributes(typeof(HttpStreamingHandlerAttribute), false);
+                if (handlerAttributes.Length == 1)
                 {
                     handlersList.Add(type);
                 }

@@ -346,7 +346,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                                     newList.Enqueue(item);
                                 }
 
-                                int tmpIndex = 0;
+                                int packetIndex = 0;
 
                                 // The PAT and PMT are prepended to every batch, so each batch can
                                 // be decoded on its own. Their packets join the count used to
@@ -357,41 +357,41 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                         {
                             while (true)
                             {
-                                int tmpIndex2 = -1;
+                                int earliestInputIndex = -1;
                                 {
-                                    long tmpDts2 = 0;
+                                    long earliestDts = 0;
 
-                                    for (int tmpIndex3 = 0; tmpIndex3 < m_inputs.Count; tmpIndex3++)
+                                    for (int inputIndex = 0; inputIndex < m_inputs.Count; inputIndex++)
                                     {
-                                        var stream2 = m_inputs[tmpIndex3].TsStream;
+                                        var inputStream = m_inputs[inputIndex].TsStream;
 
-                                        if (stream2.PesDts != 0)
+                                        if (inputStream.PesDts != 0)
                                         {
                                             // Each step emits a packet from the stream whose next
                                             // byte has the earliest time, which interleaves the
                                             // streams in decode order.
-                                            if (tmpIndex2 == -1 || stream2.PesDts < tmpDts2)
+                                            if (earliestInputIndex == -1 || inputStream.PesDts < earliestDts)
                                             {
-                                                tmpIndex2 = tmpIndex3;
-                                                tmpDts2 = stream2.PesDts;
+                                                earliestInputIndex = inputIndex;
+                                                earliestDts = inputStream.PesDts;
                                             }
                                         }
 
                                     }
                                     // The loop stops at the end of the PCR window. Data queued
                                     // beyond it waits for the next call.
-                                    if (tmpIndex2 == -1 || tmpDts2 > pcrDts + pcrLength)
+                                    if (earliestInputIndex == -1 || earliestDts > pcrDts + pcrLength)
                                         break;
 
-                                    var stream = m_inputs[tmpIndex2].TsStream;
-                                    TraceDebug("streamIndex=" + tmpIndex2 + " PES data count " + stream.PesDatas.Count + " packetCount " + packetCount + " pcrLength " + pcrLength);
+                                    var stream = m_inputs[earliestInputIndex].TsStream;
+                                    TraceDebug("streamIndex=" + earliestInputIndex + " PES data count " + stream.PesDatas.Count + " packetCount " + packetCount + " pcrLength " + pcrLength);
 
 
                                     bool pcr = false;
                                     // This estimates this packet's time by its position in the
                                     // batch. A PCR is inserted when at least PcrDelay has passed
                                     // since the last one, or on the very first packet.
-                                    var possiblePcr = pcrDts + tmpIndex * pcrLength / packetCount;
+                                    var possiblePcr = pcrDts + packetIndex * pcrLength / packetCount;
                                     var sendPcr = m_lastPcrEmitted + PcrDelay;
 
                                     TraceDebug("Possible PCR " + possiblePcr + "  NextPCR " + sendPcr);
@@ -403,18 +403,18 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                                         {
                                             TraceDebug("PCR is true ");
                                             pcr = true;
-                                            m_lastPcrEmitted = pcrDts + tmpIndex * pcrLength / packetCount;
+                                            m_lastPcrEmitted = pcrDts + packetIndex * pcrLength / packetCount;
                                         }
                                     }
 
-                                    var tmpBlock = TsNew(stream, pcr);
+                                    var tsPacket = TsNew(stream, pcr);
 
-                                    tmpIndex++;
+                                    packetIndex++;
 
                                     if (!isKeyFrame)
-                                        isKeyFrame = tmpBlock.Flags.HasFlag(DataBlockFlags.TypeI);
+                                        isKeyFrame = tsPacket.Flags.HasFlag(DataBlockFlags.TypeI);
 
-                                    newList.Enqueue(tmpBlock);
+                                    newList.Enqueue(tsPacket);
                                 }
 
                             }

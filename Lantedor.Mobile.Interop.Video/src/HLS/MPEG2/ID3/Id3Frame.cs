@@ -30,8 +30,8 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2.ID3
         {
             // The frame is rendered first so the tag header can state its length.
             var frameBytes = RenderFrame();
-            var lst = new byte[10];
-            var writer = new BitWriter(lst);
+            var tagHeader = new byte[10];
+            var writer = new BitWriter(tagHeader);
             writer.Write(8, (byte)'I');
             writer.Write(8, (byte)'D');
             writer.Write(8, (byte)'3');
@@ -42,7 +42,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2.ID3
             writer.Write(32, ToSyncSafe((uint)(frameBytes.Length)));
             writer.Align();
             List<byte> output = new List<byte>();
-            output.AddRange(lst);
+            output.AddRange(tagHeader);
             output.AddRange(frameBytes);
             return output.ToArray();
         }
