@@ -51,7 +51,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
             // metadata filler
             {
                 // metadata section
-                WriteUInt08(0x12);      // METADATATAGTYPE (0x12 == 18)
+                WriteUInt08(FlvTagType.Meta);      // METADATATAGTYPE (0x12 == 18)
                 // s0 marks the 3-byte size field, which is patched once the AMF body length is
                 // known.
                 long s0 = Position;
@@ -82,7 +82,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
                 WriteAmfDouble(0.0);            // PACKAGEARR VALUE
                 // An empty key followed by 0x09 ends the AMF object.
                 WriteAmfString("");             // PACKAGEARR KEY length
-                WriteUInt08(0x09);              // PACKAGEARR MARKER (0x09 means end of object)
+                WriteUInt08(Constants.AmfEndOfObject);              // PACKAGEARR MARKER (0x09 means end of object)
                 long s2 = Position;
 
                 // metadata header filling
@@ -97,7 +97,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
             
             // Write Avcc header
             {
-                WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+                WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
                 long s0 = Position;
                 WriteUInt24(0);        // DATASIZE
                 WriteUInt24(0);        // TIMESTAMP
@@ -134,7 +134,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
         public void WritePacket(FlvPacket packet)
         {
             // see header
-            WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+            WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
 
             // The low nibble 7 is the AVC codec id. The high nibble is 1 for a keyframe and 2 for
             // an inter frame, so a keyframe gives 0x17 and an inter frame 0x27.
@@ -182,7 +182,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
         public void WriteTrailer(uint timestamp) 
         {
             // see header
-            WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+            WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
 
             WriteUInt24(5);        // DATASIZE
             WriteUInt24(timestamp);// TIMESTAMP

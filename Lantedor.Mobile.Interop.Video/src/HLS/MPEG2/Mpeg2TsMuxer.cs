@@ -321,7 +321,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
                                 }
 
-                                packetCount += (length + 184 - 1) / 184;
+                                packetCount += (length + TSPacket.MaxPayloadSize - 1) / TSPacket.MaxPayloadSize;
                             }
                         }
                         // This reserves space for PCR-bearing packets: one every PcrDelay ticks (7
@@ -472,7 +472,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
                         case Codec.ID3:
                             stream.StreamType = 0x15;
-                            stream.StreamId = 0xbd;
+                            stream.StreamId = PESPacket.PrivateStream1;
                             break;
                         default:
                             throw new ArgumentException("unsupported codec", "input");
@@ -570,9 +570,9 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             // A zero limit means the default of 65500, which keeps the 16-bit PES length field
             // valid. Video may exceed this only when a caller passes a larger limit, in which case
             // PESHeader writes length 0.
-            if (maxPesSize == 0 || (inputFormat.Category != EsFormatCategory.Video && maxPesSize > 65500))
+            if (maxPesSize == 0 || (inputFormat.Category != EsFormatCategory.Video && maxPesSize > PESPacket.MaxPayloadSize))
             {
-                maxPesSize = 65500;
+                maxPesSize = PESPacket.MaxPayloadSize;
             }
 
 
@@ -762,20 +762,20 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
             // Extended ids are passed with the base id in the upper byte. Plain one-byte ids such
             // as 0xbd and 0xE0 shift to 0 and skip both branches.
-            if ((streamId >> 8) == 0xBD)
+            if ((streamId >> 8) == PESPacket.PrivateStream1)
             {
                 subStreamId = streamId & 0xff;
-                streamId = 0xbd;
+                streamId = PESPacket.PrivateStream1;
                 extStreamId = 1;
                 if ((subStreamId & 0xf0) == 0x80)
                 {
                     extStreamId += 3;
                 }
             }
-            else if ((streamId >> 8) == 0xFD)
+            else if ((streamId >> 8) == PESPacket.ExtendedStreamId)
             {
                 priStreamId = streamId & 0x7f;
-                streamId = 0xfd;
+                streamId = PESPacket.ExtendedStreamId;
             }
 
             /*
@@ -784,20 +784,20 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
             BitWriter bitWriter = new BitWriter(header);
 
-            bitWriter.Write(24, 0x1);
+            bitWriter.Write(24, PESPacket.StartCode);
             bitWriter.Write(8, (ulong)streamId);
 
             // These stream ids carry no optional PES header, only the length after the start code.
             switch (streamId)
             {
-                case 0xB0:
-                case 0xB1:
-                case 0xBC:
-                case 0xBE:
-                case 0xBF:
-                case 0xF2:
-                case 0xF8:
-                case 0xFF:
+                case PESPacket.Ecm:
+                case PESPacket.Emm:
+                case PESPacket.ProgramStreamMap:
+                case PESPacket.Padding:
+                case PESPacket.PrivateStream2:
+                case PESPacket.DsmccStream:
+                case PESPacket.ItuTH222_1TypeEStream:
+                case PESPacket.ProgramStreamDirectory:
                     bitWriter.Write(16, (ulong)esSize);
                     bitWriter.Align();
                     return bitWriter.DataLength;
@@ -973,14 +973,14 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
                 while (remaining > 0)
                 {
-                    DataBlock ts = new DataBlock(188);
+                    DataBlock ts = new DataBlock(TSPacket.TotalLength);
 
-                    int write = Math.Min(remaining, 184);
+                    int write = Math.Min(remaining, TSPacket.MaxPayloadSize);
                     // Only the final, shorter chunk needs an adaptation field for stuffing. The
                     // PSI payload sits at the tail of the 188 bytes.
-                    bool adaptationField = (remaining < 184);
+                    bool adaptationField = (remaining < TSPacket.MaxPayloadSize);
 
-                    ts.Buffer[0] = 0x47;
+                    ts.Buffer[0] = TSPacket.SyncByte;
                     ts.Buffer[1] = (byte)((unitStart ? 0x40 : (byte)0x00) | ((tsStream.PId >> 8) & 0x1F));
                     ts.Buffer[2] = (byte)(tsStream.PId & 0xff);
                     ts.Buffer[3] = (byte)((adaptationField ? 0x30 : (byte)0x10) | tsStream.ContinuityCounter);
@@ -993,7 +993,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
                     if (adaptationField)
                     {
-                        int stuffingLength = 184 - write;
+                        int stuffingLength = TSPacket.MaxPayloadSize - write;
                         ts.Buffer[4] = (byte)(stuffingLength - 1);
                         if (stuffingLength > 1)
                         {
@@ -1013,7 +1013,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                         }
                     }
 
-                    Array.Copy(srcBuffer, offset, ts.Buffer, 188 - write, write);
+                    Array.Copy(srcBuffer, offset, ts.Buffer, TSPacket.TotalLength - write, write);
 
 
                     tsPackets.Add(ts);
@@ -1128,7 +1128,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             // per packet, so each packet still gets a distinct Dts.
             if (pcrLength / 1000 > 0) //avoid divide by 0 error.
             {
-                int rate = (int)(packetCount * 188 * 8000 / (pcrLength / 1000));
+                int rate = (int)(packetCount * TSPacket.TotalLength * 8000 / (pcrLength / 1000));
                 TraceDebug("bitrate " + rate + "bi/s");
             }
             else
@@ -1184,8 +1184,8 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             bool adaptationField = false;
             // A PCR-bearing packet spends 8 bytes on the adaptation field: the length byte, the
             // flags byte and 6 PCR bytes. That leaves 176 of the 184 payload bytes.
-            const int PAYLOAD_SIZE_WITH_PCR = 184 - 8;
-            const int PAYLOAD_SIZE_NO_PCR = 184;
+            const int PAYLOAD_SIZE_WITH_PCR = TSPacket.MaxPayloadSize - 8;
+            const int PAYLOAD_SIZE_NO_PCR = TSPacket.MaxPayloadSize;
 
             /* Maximum size possible we can get */
             int maxWrite = pcr ? PAYLOAD_SIZE_WITH_PCR : PAYLOAD_SIZE_NO_PCR;
@@ -1204,7 +1204,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                 adaptationField = true;
             }
 
-            DataBlock ts = new DataBlock(188);
+            DataBlock ts = new DataBlock(TSPacket.TotalLength);
 
 
             if (start && !block.Flags.HasFlag(DataBlockFlags.NoKeyFrame) && block.Flags.HasFlag(DataBlockFlags.TypeI))
@@ -1213,7 +1213,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             }
             ts.Dts = block.Dts;
 
-            ts.Buffer[0] = 0x47;
+            ts.Buffer[0] = TSPacket.SyncByte;
             ts.Buffer[1] = (byte)((start ? 0x40 : (byte)0x00) | ((stream.PId >> 8) & 0x1F));
             ts.Buffer[2] = (byte)(stream.PId & 0xff);
             ts.Buffer[3] = (byte)((adaptationField ? 0x30 : (byte)0x10) | stream.ContinuityCounter);
@@ -1277,7 +1277,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                 }
             }
 
-            Array.Copy(block.Buffer, stream.PesUsed, ts.Buffer, 188 - write, write);
+            Array.Copy(block.Buffer, stream.PesUsed, ts.Buffer, TSPacket.TotalLength - write, write);
 
             stream.PesUsed += write;
 
