@@ -436,7 +436,7 @@ namespace Lantedor.Mobile.Interop.Video
                     }
 
                     var result = new PlaybackGetLastFrameTimeResponse(dateOfLastFrame, webStreamer.NewSegmentStartedSinceLastRequest,
-                        Lantedor.Mobile.Resources.StringManager.GetTimeZoneAbbreviation((CultureInfo)webStreamer.UserCulture, timeZone, dateOfLastUpdatedFrame),
+                        Lantedor.Mobile.Resources.StringManager.GetTimeZoneAbbreviation(webStreamer.UserCulture, timeZone, dateOfLastUpdatedFrame),
                         dateOfLastUpdatedFrame.Ticks);
                     // The segment flag is cleared after being reported, so each new segment is
                     // signalled to the client exactly once.

@@ -626,9 +626,9 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             do
             {
                 int size;
-                var blockSize = (int)Math.Min(length,(long) maxPesSize);
+                var blockSize = (int)Math.Min(length, maxPesSize);
 
-                PTSDTSlength = PESHeader(pesHeader, pts, dts, (int) blockSize, inputFormat, streamId, dataAlignment, headerSize);
+                PTSDTSlength = PESHeader(pesHeader, pts, dts, blockSize, inputFormat, streamId, dataAlignment, headerSize);
                 // Only the first PES block of a frame carries PTS/DTS. Continuation blocks get
                 // flag 0.
                 dts = 0;
@@ -659,7 +659,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
 
                 length -= blockSize;
 
-                dataOffset += (int)blockSize;
+                dataOffset += blockSize;
 
             }
             while (length > 0);
@@ -968,7 +968,7 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                 UInt32 offset = 0;
 
 
-                int remaining = (int) packet.Buffer.Length;
+                int remaining = packet.Buffer.Length;
                 byte[] srcBuffer = packet.Buffer;
 
                 while (remaining > 0)
@@ -981,9 +981,9 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                     bool adaptationField = (remaining < TSPacket.MaxPayloadSize);
 
                     ts.Buffer[0] = TSPacket.SyncByte;
-                    ts.Buffer[1] = (byte)((unitStart ? 0x40 : (byte)0x00) | ((tsStream.PId >> 8) & 0x1F));
+                    ts.Buffer[1] = (byte)((unitStart ? 0x40 : 0x00) | ((tsStream.PId >> 8) & 0x1F));
                     ts.Buffer[2] = (byte)(tsStream.PId & 0xff);
-                    ts.Buffer[3] = (byte)((adaptationField ? 0x30 : (byte)0x10) | tsStream.ContinuityCounter);
+                    ts.Buffer[3] = (byte)((adaptationField ? 0x30 : 0x10) | tsStream.ContinuityCounter);
 
                     unitStart = false;
 
@@ -1214,9 +1214,9 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
             ts.Dts = block.Dts;
 
             ts.Buffer[0] = TSPacket.SyncByte;
-            ts.Buffer[1] = (byte)((start ? 0x40 : (byte)0x00) | ((stream.PId >> 8) & 0x1F));
+            ts.Buffer[1] = (byte)((start ? 0x40 : 0x00) | ((stream.PId >> 8) & 0x1F));
             ts.Buffer[2] = (byte)(stream.PId & 0xff);
-            ts.Buffer[3] = (byte)((adaptationField ? 0x30 : (byte)0x10) | stream.ContinuityCounter);
+            ts.Buffer[3] = (byte)((adaptationField ? 0x30 : 0x10) | stream.ContinuityCounter);
 
             stream.ContinuityCounter = (stream.ContinuityCounter + 1) % 16;
 
