@@ -25,8 +25,7 @@ namespace Lantedor.Mobile.Interop.Video
             var delta = frameTicks - m_currentImageTick;
             m_currentImageTick = frameTicks;
             CurrentImageSystemTick = Environment.TickCount;
-            var needToProcess = NeedToProcessComputation(delta);
-            return needToProcess;
+            return NeedToProcessComputation(delta);
         }
 
         internal bool NeedToProcessComputation(long delta)
