@@ -315,7 +315,7 @@ namespace Lantedor.Mobile.Net
                 var webRequest = (HttpWebRequest)WebRequest.Create(url);
                 // The farm member answers at its IP address with its own, often self-signed,
                 // certificate: it is accepted for this request only, not for the whole process.
-                webRequest.ServerCertificateValidationCallback = (param0, param1, param2, param3) => true;
+                webRequest.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
                 webRequest.Method = context.Request.HttpMethod;
                 if (context.Request.Headers.AllKeys.Contains(HttpRequestHeader.Accept.ToString()))
                     webRequest.Accept = context.Request.Headers[HttpRequestHeader.Accept.ToString()];

@@ -259,7 +259,7 @@ namespace Lantedor.Mobile.Net.HttpStreaming
         /// <summary>
         /// m_disposed is read here without the lock, so it only guards the logging.
         /// </summary>
-        private void OnStartSuccess(ActionDone notused)
+        private void OnStartSuccess(ActionDone actionDone)
         {
             if (!m_disposed)
             {
@@ -267,7 +267,7 @@ namespace Lantedor.Mobile.Net.HttpStreaming
             }
             if (UnitTestNotificationPort != null)
             {
-                UnitTestNotificationPort.Post(notused);
+                UnitTestNotificationPort.Post(actionDone);
             }
         }
 

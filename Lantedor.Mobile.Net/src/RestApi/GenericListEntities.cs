@@ -173,13 +173,13 @@ namespace Lantedor.Mobile.Net.RestApi
             }
             else
             {
-                var seachRequest = new SearchEntitiesAction(user.Id, name, typeDefinitions, guid);
+                var searchRequest = new SearchEntitiesAction(user.Id, name, typeDefinitions, guid);
 
-                m_searchEntitiesPort.Post(seachRequest);
+                m_searchEntitiesPort.Post(searchRequest);
 
-                seachRequest.ActivateChoice(m_queue,
-                    success => OnListEntitiesByUserSuccess(context, seachRequest.Result, uriStart, uriCount),
-                    error => OnListEntitiesByUserFailed(context, session, seachRequest.Error),
+                searchRequest.ActivateChoice(m_queue,
+                    success => OnListEntitiesByUserSuccess(context, searchRequest.Result, uriStart, uriCount),
+                    error => OnListEntitiesByUserFailed(context, session, searchRequest.Error),
                     timeout => context.SendHttpError(HttpStatusCode.ServiceUnavailable));
             }
         }
@@ -264,14 +264,14 @@ namespace Lantedor.Mobile.Net.RestApi
         {
             // Reads the raw query "filter" value rather than the template's {criteria} variable,
             // so both names refer to the same query parameter.
-            string criteerion = uriTemplateMatch.QueryParameters["filter"];
-            if (string.IsNullOrEmpty(criteerion))
+            string criterion = uriTemplateMatch.QueryParameters["filter"];
+            if (string.IsNullOrEmpty(criterion))
             {
                 return SupportedTypes;
             }
 
             //  "Types:area,door,unit;Qualifier:value": semi-column-separated, first part is always types. 
-            var filters = criteerion.Split(";".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
+            var filters = criterion.Split(";".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
             if (filters.Length == 0)
             {
                 // Return all objects

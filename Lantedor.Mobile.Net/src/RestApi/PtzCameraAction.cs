@@ -319,9 +319,9 @@ namespace Lantedor.Mobile.Net.RestApi
                 return false;
             }
 
-            var coll = HttpUtility.ParseQueryString(request.RawUrl.Substring(pos));
-            var args = coll.Get("RouteTo");
-            return !String.IsNullOrEmpty(args);
+            var queryParameters = HttpUtility.ParseQueryString(request.RawUrl.Substring(pos));
+            var routeTo = queryParameters.Get("RouteTo");
+            return !String.IsNullOrEmpty(routeTo);
         }
 
 

@@ -158,14 +158,14 @@ namespace Lantedor.Mobile.Net.Web
             }
             // Uses the first ';'-separated segment containing "Android". In the example that is "
             // Android 2.3.4".
-            var array = userAgent.Split(new char[]
+            var segments = userAgent.Split(new char[]
             {
                 ';'
             });
 
             var androidVersion = string.Empty;
 
-            foreach (var item in array)
+            foreach (var item in segments)
             {
                 if (item.Contains("Android"))
                 {
@@ -175,10 +175,10 @@ namespace Lantedor.Mobile.Net.Web
             }
             // Takes the text after the word "Android" in the segment and trims surrounding
             // spaces, so " Android 2.3.4" gives "2.3.4".
-            var trim = androidVersion.IndexOf("Android", StringComparison.Ordinal) + "Android".Length;
-            var num = androidVersion.Length - trim;
+            var versionStart = androidVersion.IndexOf("Android", StringComparison.Ordinal) + "Android".Length;
+            var versionLength = androidVersion.Length - versionStart;
 
-            androidVersion = androidVersion.Substring(trim, num).Trim();
+            androidVersion = androidVersion.Substring(versionStart, versionLength).Trim();
 
             if (androidVersion.IndexOf('.') < 0)
             {

@@ -558,9 +558,9 @@ namespace Lantedor.Mobile.Net.Web
                 var restApiSessions = from dbSession in request.Result
                                       select Convert(dbSession);
 
-                var restApiSesssions = new RestApiSessions(restApiSessions.ToArray());
+                var result = new RestApiSessions(restApiSessions.ToArray());
 
-                command.PostResult(restApiSesssions);
+                command.PostResult(result);
             }
             else
             {
