@@ -131,7 +131,7 @@ namespace Lantedor.Mobile.Interop.Video
 			rootElement.Add(new XElement(FlagsElementName, ((byte)flags).ToString(CultureInfo.InvariantCulture)));
 			rootElement.Add(new XElement(DateTimeElementName, timestamp.ToString(CultureInfo.InvariantCulture)));
 			if (!VideoFrame.IsHidden)
-				rootElement.Add(new XElement(DataElementName, Convert.ToBase64String((byte[])VideoFrame.Data)));
+				rootElement.Add(new XElement(DataElementName, Convert.ToBase64String(VideoFrame.Data)));
 
 			// The offset element is left out when the offset is null, while the binary form writes
 			// -1.

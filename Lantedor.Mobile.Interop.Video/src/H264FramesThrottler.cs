@@ -83,7 +83,7 @@ namespace Lantedor.Mobile.Interop.Video
 				m_h264Frames.Clear();
 			}
 
-			m_h264Frames.Enqueue((EncodedVideoFrameContent)videoFrameContent );
+			m_h264Frames.Enqueue(encodedVideoFrame);
 			return true;
 		}
 
