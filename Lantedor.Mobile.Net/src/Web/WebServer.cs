@@ -509,7 +509,7 @@ namespace Lantedor.Mobile.Net.Web
             // counter returns 0.
             var serverState = new ServerState
                 {
-                    CpuLevel = (int)Math.Round((double)m_cpuPerformance.NextValue()),
+                    CpuLevel = (int)Math.Round(m_cpuPerformance.NextValue()),
                 };
 
             var request = new GetMobileSessionsSummaryAction();
