@@ -304,8 +304,7 @@ namespace Lantedor.Mobile.AspNetHost
                 }
             }
 
-            string[][] result = pairs.ToArray();
-            return result;
+            return pairs.ToArray();
         }
 
         public override string GetUriPath()
@@ -391,8 +390,7 @@ namespace Lantedor.Mobile.AspNetHost
 
             try
             {
-                int bytesRead = m_request.RequestStream.Read(buffer, offset, size);
-                return bytesRead;
+                return m_request.RequestStream.Read(buffer, offset, size);
             }
             catch (Exception e)
             {
