@@ -87,14 +87,14 @@ namespace Lantedor.Mobile.Interop.Video
 
         protected override void StreamVideoFrame(VideoFrameContent videoFrame)
         {
-            var fecvfc = videoFrame as FlvEncodedVideoFrameContent;
+            var flvFrameContent = videoFrame as FlvEncodedVideoFrameContent;
 
             // The header needs decoder parameters, so frames that arrive before them are dropped
             // rather than queued.
             if (!m_headerSent)
             {
                 // if we don't have a decoder param, we can't send a valid packet. postpone until we get it
-                if (fecvfc.DecoderParams == null)
+                if (flvFrameContent.DecoderParams == null)
                 {
                     return;
                 }
@@ -105,7 +105,7 @@ namespace Lantedor.Mobile.Interop.Video
                     var flv = new FlvStream(memory);
                     // The 30 passed here does not drive timing; packet timestamps come from the
                     // fixed 33 ms step in SendFrame.
-                    var flvHeader = new FlvHeader(0, 0, 30, fecvfc.DecoderParams);
+                    var flvHeader = new FlvHeader(0, 0, 30, flvFrameContent.DecoderParams);
                     flv.WriteHeader(flvHeader);
 
                     header = memory.ToArray();
@@ -115,8 +115,8 @@ namespace Lantedor.Mobile.Interop.Video
                 m_headerSent = true;
             }
 
-            SendFrame(fecvfc.NalUnits, fecvfc.IsKeyFrame);
-            this.LastFrameDateTime = fecvfc.DateTime;
+            SendFrame(flvFrameContent.NalUnits, flvFrameContent.IsKeyFrame);
+            this.LastFrameDateTime = flvFrameContent.DateTime;
         }
 
         /// <summary>

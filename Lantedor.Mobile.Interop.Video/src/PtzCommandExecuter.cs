@@ -474,19 +474,19 @@ namespace Lantedor.Mobile.Interop.Video
 
 		private void RaisePtzActivated(DoConverterPtzAction action)
 		{
-			PtzActivatedEvent obj = PtzActivatedEvent.CreateInstance();
-			obj.SourceEntity = m_cameraEntity.Guid;
-			obj.Timestamp = DateTime.UtcNow;
-			obj.UserGuid = action.UserId;
-			RaiseEvent(obj, action);
+			PtzActivatedEvent ptzActivatedEvent = PtzActivatedEvent.CreateInstance();
+			ptzActivatedEvent.SourceEntity = m_cameraEntity.Guid;
+			ptzActivatedEvent.Timestamp = DateTime.UtcNow;
+			ptzActivatedEvent.UserGuid = action.UserId;
+			RaiseEvent(ptzActivatedEvent, action);
 		}
 
 		private void RaisePtzStopped()
 		{
-			PtzStoppedEvent obj = PtzStoppedEvent.CreateInstance();
-			obj.SourceEntity = m_cameraEntity.Guid;
-			obj.Timestamp = DateTime.UtcNow;
-			RaiseEvent(obj, m_lastActivatedPtzAction);
+			PtzStoppedEvent ptzStoppedEvent = PtzStoppedEvent.CreateInstance();
+			ptzStoppedEvent.SourceEntity = m_cameraEntity.Guid;
+			ptzStoppedEvent.Timestamp = DateTime.UtcNow;
+			RaiseEvent(ptzStoppedEvent, m_lastActivatedPtzAction);
 		}
 
 		private void RaisePtzZoomEvent(DoConverterPtzAction action)

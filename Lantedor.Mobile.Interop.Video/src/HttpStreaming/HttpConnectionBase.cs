@@ -287,19 +287,19 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 			// Ok first, we need to find out how many bytes the header takes.
 			do
 			{
-				var parse = new ByteParser(m_bufferedData.ToArray());
+				var parser = new ByteParser(m_bufferedData.ToArray());
 				{
-					line = parse.ReadLine();
+					line = parser.ReadLine();
 
 					while (line != null)
 					{
 						if (line.IsEmpty)
 						{
-							endOffset = parse.CurrentOffset;
+							endOffset = parser.CurrentOffset;
 							break;
 						}
 
-						line = parse.ReadLine();
+						line = parser.ReadLine();
 					}
 				}
 			} while (false);

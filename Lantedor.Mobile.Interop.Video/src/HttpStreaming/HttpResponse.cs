@@ -194,9 +194,9 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
         {
             // the size need to be send as a hexadecimal chain followed by a \r\n (see https://developer.mozilla.org/En/HTTP_chunked_encoding for more information.)
             // if the size is 0 the chunk is interpreted to be the last one.
-            string communication = String.Format(CultureInfo.InvariantCulture, "{0}\r\n", size.ToString("X", CultureInfo.InvariantCulture));
+            string chunkSizeLine = String.Format(CultureInfo.InvariantCulture, "{0}\r\n", size.ToString("X", CultureInfo.InvariantCulture));
 
-            return Encoding.UTF8.GetBytes(communication);
+            return Encoding.UTF8.GetBytes(chunkSizeLine);
         }
 
         /// <summary>

@@ -523,10 +523,10 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
                 var handlerInstance = Activator.CreateInstance(t);
 
                 var kvp = new KeyValuePair<UriTemplate, object>(uriTemplate, handlerInstance);
-                var iHHandler = handlerInstance as IStreamingHandler;
-                if (iHHandler != null)
+                var streamingHandler = handlerInstance as IStreamingHandler;
+                if (streamingHandler != null)
                 {
-                    m_handlers.Add(iHHandler);
+                    m_handlers.Add(streamingHandler);
                     m_uriTemplates.KeyValuePairs.Add(kvp);
                 }
             }

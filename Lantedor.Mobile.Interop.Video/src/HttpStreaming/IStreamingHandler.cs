@@ -25,7 +25,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
     /// </summary>
     public interface IWebStreamingHandler
     {
-        void Initialize(String serverId, WebClientConfiguration config, HttpStreamingConfiguration config2, IPortManager ports);
+        void Initialize(String serverId, WebClientConfiguration config, HttpStreamingConfiguration httpStreamingConfig, IPortManager ports);
         void Activate(IPortManager ports);
         Boolean SessionRequired { get; }
         void OnProcess(HttpListenerContext context, UriTemplateMatch result, SessionInfo sessionInfo);

@@ -100,11 +100,11 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
         /// </summary>
         /// <param name="serverId"></param>
         /// <param name="config"></param>
-        /// <param name="config2"></param>
+        /// <param name="httpStreamingConfig"></param>
         /// <param name="ports"></param>
-        public void Initialize(string serverId, WebClientConfiguration config, HttpStreamingConfiguration config2, IPortManager ports)
+        public void Initialize(string serverId, WebClientConfiguration config, HttpStreamingConfiguration httpStreamingConfig, IPortManager ports)
         {
-            m_disableMjpegStreaming = config2.DisableMjpegStreaming;
+            m_disableMjpegStreaming = httpStreamingConfig.DisableMjpegStreaming;
         }
 
         public void OnConfigurationChanged(HttpStreamingConfiguration newConfig)

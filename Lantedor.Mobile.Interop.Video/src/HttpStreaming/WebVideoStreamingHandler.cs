@@ -78,7 +78,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
             m_videoRequestNotificationPort.Post(webVideoRequest);
         }
 
-        public void Initialize(string serverId, WebClientConfiguration config, HttpStreamingConfiguration config2, IPortManager ports)
+        public void Initialize(string serverId, WebClientConfiguration config, HttpStreamingConfiguration httpStreamingConfig, IPortManager ports)
         {
         }
 

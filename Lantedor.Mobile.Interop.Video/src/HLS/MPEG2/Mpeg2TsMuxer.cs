@@ -312,12 +312,12 @@ namespace Lantedor.Mobile.Interop.Video.HLS.MPEG2
                                 // for that stream.
                                 if (packet.Dts + packet.Length > pcrStream.PesDts + pcrStream.PesLength)
                                 {
-                                    long reste = pcrStream.PesDts + pcrStream.PesLength - packet.Dts;
+                                    long remainingDuration = pcrStream.PesDts + pcrStream.PesLength - packet.Dts;
 
-                                    if (reste < 0)
+                                    if (remainingDuration < 0)
                                         break;
 
-                                    length = packet.Buffer.Length * reste / packet.Length;
+                                    length = packet.Buffer.Length * remainingDuration / packet.Length;
 
                                 }
 
