@@ -595,14 +595,14 @@ namespace Lantedor.Mobile.Interop.Video
       // A stream limit of -1 means unlimited, so the stream count then adds no load.
       if (FailSafeEnforcer.MaximumNumberOfConcurrentVideoStreams != -1)
       {
-        double totalSessionStreammer;
+        double totalSessionStreamers;
         lock (SessionStreamingPorts)
         {
-          totalSessionStreammer = SessionStreamingPorts.Values.Sum(videoStreams => videoStreams.VideoStreamers.Count);
+          totalSessionStreamers = SessionStreamingPorts.Values.Sum(videoStreams => videoStreams.VideoStreamers.Count);
         }
         // For example, 30 streamers with a limit of 40 give level 7 after truncation. The higher
         // of the CPU and stream levels is reported.
-        sessionStreamingLevel = (int)((totalSessionStreammer * 10) /
+        sessionStreamingLevel = (int)((totalSessionStreamers * 10) /
                                       FailSafeEnforcer.MaximumNumberOfConcurrentVideoStreams);
       }
 
