@@ -79,7 +79,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 
 			// wait 10 seconds before timeout during read / write
 			m_tcpClient.SendTimeout = 10 * 1000;
-			m_tcpClient.ReceiveTimeout = 10 * 1000;
+			m_tcpClient.ReceiveTimeout = SocketReceiveTimeoutSeconds * 1000;
 
 			BytesReceived = 0;
 			BytesSent = 0;
