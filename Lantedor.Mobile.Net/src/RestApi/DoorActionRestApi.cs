@@ -244,14 +244,14 @@ namespace Lantedor.Mobile.Net.RestApi
                         break;
 
                     case "OVERRIDE":
-                        var neverExpired = command.Descendants("locked").FirstOrDefault();
-                        if (neverExpired == null)
+                        var lockedElement = command.Descendants("locked").FirstOrDefault();
+                        if (lockedElement == null)
                         {
                             throw new XmlException("No <locked> element found.");
                         }
 
                         // Any value other than "true" means the override keeps the door unlocked.
-                        var locked = "TRUE".Equals(neverExpired.Value.ToUpperInvariant());
+                        var locked = "TRUE".Equals(lockedElement.Value.ToUpperInvariant());
 
                         // An explicit <duration> wins over startTime/endTime. The time window is
                         // used only when there is no duration.
