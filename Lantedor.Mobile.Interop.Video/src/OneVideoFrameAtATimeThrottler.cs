@@ -48,7 +48,7 @@ namespace Lantedor.Mobile.Interop.Video
                 ));
         }
 
-        protected void OnDataAvailable(DataAvailable parameter0)
+        protected void OnDataAvailable(DataAvailable dataAvailable)
         {
             // Takes only the newest frame, so frames posted while the consumer was busy are
             // skipped.
@@ -61,7 +61,7 @@ namespace Lantedor.Mobile.Interop.Video
 
         }
 
-        private void OnClosed(bool parameter0)
+        private void OnClosed(bool closed)
         {
             if (Closed != null)
             {
