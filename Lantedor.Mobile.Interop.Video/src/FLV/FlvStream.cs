@@ -51,7 +51,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
             // metadata filler
             {
                 // metadata section
-                WriteUInt08(0x12);      // METADATATAGTYPE (0x12 == 18)
+                WriteUInt08(FlvTagType.Meta);      // METADATATAGTYPE (0x12 == 18)
                 // s0 marks the 3-byte size field, which is patched once the AMF body length is
                 // known.
                 long s0 = Position;
@@ -82,7 +82,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
                 WriteAmfDouble(0.0);            // PACKAGEARR VALUE
                 // An empty key followed by 0x09 ends the AMF object.
                 WriteAmfString("");             // PACKAGEARR KEY length
-                WriteUInt08(0x09);              // PACKAGEARR MARKER (0x09 means end of object)
+                WriteUInt08(Constants.AmfEndOfObject);              // PACKAGEARR MARKER (0x09 means end of object)
                 long s2 = Position;
 
                 // metadata header filling
@@ -97,7 +97,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
             
             // Write Avcc header
             {
-                WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+                WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
                 long s0 = Position;
                 WriteUInt24(0);        // DATASIZE
                 WriteUInt24(0);        // TIMESTAMP
@@ -134,27 +134,27 @@ namespace Lantedor.Mobile.Interop.Video.FLV
         public void WritePacket(FlvPacket packet)
         {
             // see header
-            WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+            WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
 
             // The low nibble 7 is the AVC codec id. The high nibble is 1 for a keyframe and 2 for
             // an inter frame, so a keyframe gives 0x17 and an inter frame 0x27.
-            int tmp = 7;
-            tmp |= packet.IsKeyFrame ? 1 << 4 : 1 << 5;   // see header
+            int frameTypeAndCodecId = 7;
+            frameTypeAndCodecId |= packet.IsKeyFrame ? 1 << 4 : 1 << 5;   // see header
 
             // see flv spec, data size = Frame payload size + 1 (video data header)
             //                         + 4 * nb Nal units (video data header) (4 bytes for size)
             //                         + bytes count for each Nal unit
-            int tmp2 = packet.NalUnits.Sum(nalUnit => nalUnit.Length) + 4 * packet.NalUnits.Count;
+            int videoDataSize = packet.NalUnits.Sum(nalUnit => nalUnit.Length) + 4 * packet.NalUnits.Count;
 
             // Add 5 for the frame/codec byte, the packet-type byte and the 3-byte composition
             // time. For example, two NAL units of 100 and 20 bytes give 128 + 5 = 133.
-            WriteUInt24((uint)tmp2 + 5);  // DATASIZE
+            WriteUInt24((uint)videoDataSize + 5);  // DATASIZE
             WriteUInt24(packet.Timestamp);  // TIMESTAMP
             // The extended byte carries timestamp bits 24 to 30, masked to 7 bits.
             WriteUInt08((byte)((packet.Timestamp >> 24) & 0x7F));  // TIMESTAMP (EXTENTED)
             WriteUInt24(0);        // STREAMID
 
-            WriteUInt08((byte)tmp);   // FRAMETYPE (0x1 == 1: keyframe - 0x2 = 2: intraframe) & CODECID (0x7 == 7: AVC) => FRMAETYPE (4bits) | CODECID (4bits)
+            WriteUInt08((byte)frameTypeAndCodecId);   // FRAMETYPE (0x1 == 1: keyframe - 0x2 = 2: intraframe) & CODECID (0x7 == 7: AVC) => FRMAETYPE (4bits) | CODECID (4bits)
             // AVC packet type 1 marks NAL unit data, as opposed to 0 for the sequence header and 2
             // for end of sequence.
             WriteUInt08(1);   // see Flv spec
@@ -182,7 +182,7 @@ namespace Lantedor.Mobile.Interop.Video.FLV
         public void WriteTrailer(uint timestamp) 
         {
             // see header
-            WriteUInt08(0x09);     // TAGTYPE (0x09 == 9: video)
+            WriteUInt08(FlvTagType.Video);     // TAGTYPE (0x09 == 9: video)
 
             WriteUInt24(5);        // DATASIZE
             WriteUInt24(timestamp);// TIMESTAMP

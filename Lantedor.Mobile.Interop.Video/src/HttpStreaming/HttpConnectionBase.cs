@@ -79,7 +79,7 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 
 			// wait 10 seconds before timeout during read / write
 			m_tcpClient.SendTimeout = 10 * 1000;
-			m_tcpClient.ReceiveTimeout = 10 * 1000;
+			m_tcpClient.ReceiveTimeout = SocketReceiveTimeoutSeconds * 1000;
 
 			BytesReceived = 0;
 			BytesSent = 0;
@@ -287,19 +287,19 @@ namespace Lantedor.Mobile.Interop.Video.HttpStreaming
 			// Ok first, we need to find out how many bytes the header takes.
 			do
 			{
-				var parse = new ByteParser(m_bufferedData.ToArray());
+				var parser = new ByteParser(m_bufferedData.ToArray());
 				{
-					line = parse.ReadLine();
+					line = parser.ReadLine();
 
 					while (line != null)
 					{
 						if (line.IsEmpty)
 						{
-							endOffset = parse.CurrentOffset;
+							endOffset = parser.CurrentOffset;
 							break;
 						}
 
-						line = parse.ReadLine();
+						line = parser.ReadLine();
 					}
 				}
 			} while (false);

@@ -509,7 +509,7 @@ namespace Lantedor.Mobile.Net.Web
             // counter returns 0.
             var serverState = new ServerState
                 {
-                    CpuLevel = (int)Math.Round((double)m_cpuPerformance.NextValue()),
+                    CpuLevel = (int)Math.Round(m_cpuPerformance.NextValue()),
                 };
 
             var request = new GetMobileSessionsSummaryAction();
@@ -558,9 +558,9 @@ namespace Lantedor.Mobile.Net.Web
                 var restApiSessions = from dbSession in request.Result
                                       select Convert(dbSession);
 
-                var restApiSesssions = new RestApiSessions(restApiSessions.ToArray());
+                var result = new RestApiSessions(restApiSessions.ToArray());
 
-                command.PostResult(restApiSesssions);
+                command.PostResult(result);
             }
             else
             {
