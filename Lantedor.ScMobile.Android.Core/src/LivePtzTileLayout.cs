@@ -1325,8 +1325,8 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             bindingSet.BindOneWay<RelativeLayout, ViewStates, CameraTileStateType>(m_progressMessageLayout, obj => obj.Visibility, vm => vm.StateType, m_progressLayoutVisibilityConverter);
 
             // Progress bar visibility
-            ViewStates progressImageageVisibilityValue = m_progressImage.Visibility;
-            m_progressImage.Visibility = progressImageageVisibilityValue;
+            ViewStates progressImageVisibilityValue = m_progressImage.Visibility;
+            m_progressImage.Visibility = progressImageVisibilityValue;
             bindingSet.BindOneWay<ProgressBar, ViewStates, CameraTileStateType>(m_progressImage, obj => obj.Visibility, vm => vm.StateType, m_progressVisibilityConverter);
 
             // Progress machine overlay message

@@ -738,7 +738,7 @@ namespace Lantedor.ScMobile.Android.Core
             m_viewModel.ToggleFullScreenCommand.Execute();
         }
 
-        private void OnLiveOverviewButtonClicked(object sender, System.EventArgs agrs)
+        private void OnLiveOverviewButtonClicked(object sender, System.EventArgs args)
         {
             var viewModel = ViewModel;
             if (viewModel != null)

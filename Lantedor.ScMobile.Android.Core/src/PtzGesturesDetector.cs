@@ -90,7 +90,7 @@ namespace Lantedor.ScMobile.Android.Core
 
         #endregion
 
-        #region Event Handler Methodd
+        #region Event Handler Methods
 
         /// <summary>
         /// This method is automatically called when touch input is received.

@@ -145,9 +145,9 @@ namespace Lantedor.ScMobile.Android.Core.Dialogs
         {
             // ViewModel is cleared before it is disposed. A click arriving late then sees null,
             // which OnConfirm checks, instead of a disposed object.
-            var viewMmodel = ViewModel;
+            var viewModel = ViewModel;
             ViewModel = null;
-            viewMmodel?.Dispose();
+            viewModel?.Dispose();
 
             base.OnDestroy();
         }

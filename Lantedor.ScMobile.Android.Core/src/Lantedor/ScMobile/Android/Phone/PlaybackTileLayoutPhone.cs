@@ -48,7 +48,7 @@ namespace Lantedor.ScMobile.Android.Phone
         /// <summary>
         /// The current timezone abbreviation.
         /// </summary>
-        private string m_timezoneAbbrieviation;
+        private string m_timezoneAbbreviation;
 
         #endregion
 
