@@ -162,12 +162,12 @@ namespace Lantedor.ScMobile.Android.Core
                         layout.Dispose();
                     }
 
-                    var button1 = m_bigPlayButton;
+                    var bigPlayButton = m_bigPlayButton;
                     m_bigPlayButton = null;
-                    if (button1 != null)
+                    if (bigPlayButton != null)
                     {
-                        button1.Click -= OnBigPlayButtonClicked;
-                        button1.Dispose();
+                        bigPlayButton.Click -= OnBigPlayButtonClicked;
+                        bigPlayButton.Dispose();
                     }
 
                     var view = m_cameraNameTextView;
@@ -177,12 +177,12 @@ namespace Lantedor.ScMobile.Android.Core
                         view.Dispose();
                     }
 
-                    var button2 = m_clearTileButton;
+                    var clearTileButton = m_clearTileButton;
                     m_clearTileButton = null;
-                    if (button2 != null)
+                    if (clearTileButton != null)
                     {
-                        button2.Click -= OnClearTileButtonClicked;
-                        button2.Dispose();
+                        clearTileButton.Click -= OnClearTileButtonClicked;
+                        clearTileButton.Dispose();
                     }
 
                     if (m_snapshotButton != null)
@@ -195,11 +195,11 @@ namespace Lantedor.ScMobile.Android.Core
                         m_snapshotButtonWrapper.Dispose();
                     }
 
-                    var view1 = m_entityImageView;
+                    var entityImageView = m_entityImageView;
                     m_entityImageView = null;
-                    if (view1 != null)
+                    if (entityImageView != null)
                     {
-                        view1.Dispose();
+                        entityImageView.Dispose();
                     }
 
                     var imageView = m_entitySyncImageView;
@@ -209,34 +209,34 @@ namespace Lantedor.ScMobile.Android.Core
                         imageView.Dispose();
                     }
 
-                    var view2 = m_errorMessage;
+                    var errorMessage = m_errorMessage;
                     m_errorMessage = null;
-                    if (view2 != null)
+                    if (errorMessage != null)
                     {
-                        view2.Dispose();
+                        errorMessage.Dispose();
                     }
 
-                    var layout1 = m_errorMessageLayout;
+                    var errorMessageLayout = m_errorMessageLayout;
                     m_errorMessageLayout = null;
-                    if (layout1 != null)
+                    if (errorMessageLayout != null)
                     {
-                        layout1.Dispose();
+                        errorMessageLayout.Dispose();
                     }
 
-                    var button3 = m_digitalZoomButton;
+                    var digitalZoomButton = m_digitalZoomButton;
                     m_digitalZoomButton = null;
-                    if (button3 != null)
+                    if (digitalZoomButton != null)
                     {
-                        button3.Click -= OnDigitalZoomClicked;
-                        button3.Dispose();
+                        digitalZoomButton.Click -= OnDigitalZoomClicked;
+                        digitalZoomButton.Dispose();
                     }
 
-                    var button4 = m_expandButton;
+                    var expandButton = m_expandButton;
                     m_expandButton = null;
-                    if (button4 != null)
+                    if (expandButton != null)
                     {
-                        button4.Click -= OnExpandButtonClicked;
-                        button4.Dispose();
+                        expandButton.Click -= OnExpandButtonClicked;
+                        expandButton.Dispose();
                     }
 
                     var seekBar = m_jumpBackSlider;
@@ -246,18 +246,18 @@ namespace Lantedor.ScMobile.Android.Core
                         seekBar.Dispose();
                     }
 
-                    var layout2 = m_jumpBackSliderLayout;
+                    var jumpBackSliderLayout = m_jumpBackSliderLayout;
                     m_jumpBackSliderLayout = null;
-                    if (layout2 != null)
+                    if (jumpBackSliderLayout != null)
                     {
-                        layout2.Dispose();
+                        jumpBackSliderLayout.Dispose();
                     }
 
-                    var button5 = m_playbackJumpBackButton;
+                    var playbackJumpBackButton = m_playbackJumpBackButton;
                     m_playbackJumpBackButton = null;
-                    if (button5 != null)
+                    if (playbackJumpBackButton != null)
                     {
-                        button5.Dispose();
+                        playbackJumpBackButton.Dispose();
                     }
 
                     var bar = m_progressImage;
@@ -267,84 +267,84 @@ namespace Lantedor.ScMobile.Android.Core
                         bar.Dispose();
                     }
 
-                    var view3 = m_progressJumpBackTextView;
+                    var progressJumpBackTextView = m_progressJumpBackTextView;
                     m_progressJumpBackTextView = null;
-                    if (view3 != null)
+                    if (progressJumpBackTextView != null)
                     {
-                        view3.Dispose();
+                        progressJumpBackTextView.Dispose();
                     }
 
-                    var layout3 = m_progressMessageLayout;
+                    var progressMessageLayout = m_progressMessageLayout;
                     m_progressMessageLayout = null;
-                    if (layout3 != null)
+                    if (progressMessageLayout != null)
                     {
-                        layout3.Dispose();
+                        progressMessageLayout.Dispose();
                     }
 
-                    var view4 = m_progressMessageTextView;
+                    var progressMessageTextView = m_progressMessageTextView;
                     m_progressMessageTextView = null;
-                    if (view4 != null)
+                    if (progressMessageTextView != null)
                     {
-                        view4.Dispose();
+                        progressMessageTextView.Dispose();
                     }
 
-                    var button6 = m_shrinkButton;
+                    var shrinkButton = m_shrinkButton;
                     m_shrinkButton = null;
-                    if (button6 != null)
+                    if (shrinkButton != null)
                     {
-                        button6.Click -= OnShrinkButtonClicked;
-                        button6.Dispose();
+                        shrinkButton.Click -= OnShrinkButtonClicked;
+                        shrinkButton.Dispose();
                     }
 
-                    var layout4 = m_tileContentLayout;
+                    var tileContentLayout = m_tileContentLayout;
                     m_tileContentLayout = null;
-                    if (layout4 != null)
+                    if (tileContentLayout != null)
                     {
-                        layout4.Click -= OnTileContentLayoutClick;
-                        layout4.Dispose();
+                        tileContentLayout.Click -= OnTileContentLayoutClick;
+                        tileContentLayout.Dispose();
                     }
 
-                    var button7 = m_enablePtzModeButton;
+                    var enablePtzModeButton = m_enablePtzModeButton;
                     m_enablePtzModeButton = null;
-                    if (button7 != null)
+                    if (enablePtzModeButton != null)
                     {
-                        button7.Click -= OnEnablePtzModeButtonClicked;
-                        button7.Dispose();
+                        enablePtzModeButton.Click -= OnEnablePtzModeButtonClicked;
+                        enablePtzModeButton.Dispose();
                     }
 
-                    var view5 = m_tileControlsFooterSeparator;
+                    var tileControlsFooterSeparator = m_tileControlsFooterSeparator;
                     m_tileControlsFooterSeparator = null;
-                    if (view5 != null)
+                    if (tileControlsFooterSeparator != null)
                     {
-                        view5.Dispose();
+                        tileControlsFooterSeparator.Dispose();
                     }
 
-                    var view6 = m_tileControlsHeaderSeparator;
+                    var tileControlsHeaderSeparator = m_tileControlsHeaderSeparator;
                     m_tileControlsHeaderSeparator = null;
-                    if (view6 != null)
+                    if (tileControlsHeaderSeparator != null)
                     {
-                        view6.Dispose();
+                        tileControlsHeaderSeparator.Dispose();
                     }
 
-                    var layout5 = m_tileFooterControlsLayout;
+                    var tileFooterControlsLayout = m_tileFooterControlsLayout;
                     m_tileFooterControlsLayout = null;
-                    if (layout5 != null)
+                    if (tileFooterControlsLayout != null)
                     {
-                        layout5.Dispose();
+                        tileFooterControlsLayout.Dispose();
                     }
 
-                    var layout6 = m_tileHeaderControlsLayout;
+                    var tileHeaderControlsLayout = m_tileHeaderControlsLayout;
                     m_tileHeaderControlsLayout = null;
-                    if (layout6 != null)
+                    if (tileHeaderControlsLayout != null)
                     {
-                        layout6.Dispose();
+                        tileHeaderControlsLayout.Dispose();
                     }
 
-                    var layout7 = m_tileHeaderLayout;
+                    var tileHeaderLayout = m_tileHeaderLayout;
                     m_tileHeaderLayout = null;
-                    if (layout7 != null)
+                    if (tileHeaderLayout != null)
                     {
-                        layout7.Dispose();
+                        tileHeaderLayout.Dispose();
                     }
 
                     var drawable = m_tileHeaderBackground;
@@ -354,11 +354,11 @@ namespace Lantedor.ScMobile.Android.Core
                         drawable.Dispose();
                     }
 
-                    var drawable1 = m_tileHeaderControlsBackground;
+                    var tileHeaderControlsBackground = m_tileHeaderControlsBackground;
                     m_tileHeaderControlsBackground = null;
-                    if (drawable1 != null)
+                    if (tileHeaderControlsBackground != null)
                     {
-                        drawable1.Dispose();
+                        tileHeaderControlsBackground.Dispose();
                     }
 
                     var level = m_zoomLevel;
@@ -369,21 +369,21 @@ namespace Lantedor.ScMobile.Android.Core
                         level.Dispose();
                     }
 
-                    var view7 = m_frameResolutionTextView;
+                    var frameResolutionTextView = m_frameResolutionTextView;
                     m_frameResolutionTextView = null;
-                    if (view7 != null)
+                    if (frameResolutionTextView != null)
                     {
-                        view7.Dispose();
+                        frameResolutionTextView.Dispose();
                     }
                 }
 
                 // This runs even from the finalizer path, so the timer's Elapsed handler no longer
                 // holds a reference to this layout once Dispose has run.
-                var timer1 = m_controlsDisplayTimer;
+                var controlsDisplayTimer = m_controlsDisplayTimer;
                 m_controlsDisplayTimer = null;
-                if (timer1 != null)
+                if (controlsDisplayTimer != null)
                 {
-                    timer1.Elapsed -= OnControlsDisplayTimerElapsed;
+                    controlsDisplayTimer.Elapsed -= OnControlsDisplayTimerElapsed;
                 }
 
                 // Dropping all subscribers keeps listeners from keeping the disposed tile alive or

@@ -1361,13 +1361,13 @@ namespace Lantedor.ScMobile.Android.Core
                             return;
                         }
 
-                        var b = m_expandButton;
-                        if (b == null)
+                        var expandButton = m_expandButton;
+                        if (expandButton == null)
                         {
                             return;
                         }
 
-                        b.Visibility = !localViewModel.FullScreen && !localViewModel.CanUseDigitalZoom && !localViewModel.DigitalZoom
+                        expandButton.Visibility = !localViewModel.FullScreen && !localViewModel.CanUseDigitalZoom && !localViewModel.DigitalZoom
                                        && localViewModel.StateType != CameraTileStateType.Inactive
                             ? ViewStates.Visible
                             : ViewStates.Gone;

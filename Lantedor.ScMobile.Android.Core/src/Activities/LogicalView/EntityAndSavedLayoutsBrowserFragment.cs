@@ -223,8 +223,8 @@ namespace Lantedor.ScMobile.Android.Core.Activities.LogicalView
                 // DataContractSerializer type.
                 var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(BrowserFragmentIdentifier));
                 
-                var tmp = (BrowserFragmentIdentifier) serializer.DeserializeFromXElement(System.Xml.Linq.XDocument.Parse(stringSerializedFragmentState).Root);
-                SetActiveBrowserFragment(tmp, true);
+                var savedBrowserFragment = (BrowserFragmentIdentifier) serializer.DeserializeFromXElement(System.Xml.Linq.XDocument.Parse(stringSerializedFragmentState).Root);
+                SetActiveBrowserFragment(savedBrowserFragment, true);
             }
 
             // restore the root of the browser navigation tree when it was saved

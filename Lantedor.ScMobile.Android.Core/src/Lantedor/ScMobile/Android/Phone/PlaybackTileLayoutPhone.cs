@@ -371,16 +371,16 @@ namespace Lantedor.ScMobile.Android.Phone
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
-            SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
-            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            SlidingButton jumpBackSlidingButton = m_playbackJumpBackButton as SlidingButton;
+            jumpBackSlidingButton.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackSlidingButton.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
-            ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
-            SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
-            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            jumpBackSlidingButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            SlidingButton jumpForwardSlidingButton = m_playbackJumpForwardButton as SlidingButton;
+            jumpForwardSlidingButton.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardSlidingButton.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardSlidingButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
             // The gesture detector is attached only when digital zoom is on at binding time.
             // Otherwise the video frame keeps its existing touch handling.
