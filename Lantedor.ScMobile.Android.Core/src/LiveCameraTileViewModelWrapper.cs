@@ -99,7 +99,7 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // Entity as Camera yields null for a non-camera entity, and LastFrameReceived is null
             // before the first frame. The event is published either way.
-            RequestBus.Publish(new SaveSnapshotEvent((object) this, Entity as Camera, LastFrameReceived));
+            RequestBus.Publish(new SaveSnapshotEvent(this, Entity as Camera, LastFrameReceived));
         }
 
         private void OnDisplayPlaybackSeekDialogCommand()
@@ -228,7 +228,7 @@ namespace Lantedor.ScMobile.Android.Core
             Stop(); // Stop Live
 
             // Notify attached views that SwitchToPlaybackEvent is occuring
-            RequestBus.Publish(new SwitchToPlaybackEvent((object) this, Entity as Camera, utcSeekTime));
+            RequestBus.Publish(new SwitchToPlaybackEvent(this, Entity as Camera, utcSeekTime));
         }
 
         protected override CameraTileViewModel RetrieveCameraTileViewModel(System.Guid cameraId)

@@ -73,7 +73,7 @@ namespace Lantedor.ScMobile.Android.Phone
                 return;
             }
 
-            ((ITileViewModelWrapper)m_viewModel).Stop();
+            m_viewModel.Stop();
             // Captured before Clear() so the view model is still reachable for the timestamp and
             // the event.
             var localViewModel = m_viewModel;
@@ -87,7 +87,7 @@ namespace Lantedor.ScMobile.Android.Phone
             // For example, a last frame at 12:00:30 and a 15-second level request playback from
             // 12:00:15.
             timestamp = timestamp.Subtract(timeSpan);
-            ((ITileViewModelWrapper)localViewModel).RequestBus.Publish(new SwitchToPlaybackEvent(localViewModel, ((ITileViewModelWrapper)localViewModel).Entity as Camera, timestamp));
+            localViewModel.RequestBus.Publish(new SwitchToPlaybackEvent(localViewModel, localViewModel.Entity as Camera, timestamp));
         }
 
         private void OnPlaybackSeekButtonClicked(object sender, EventArgs args)

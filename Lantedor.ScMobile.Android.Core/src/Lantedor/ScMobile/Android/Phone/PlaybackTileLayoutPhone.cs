@@ -287,7 +287,7 @@ namespace Lantedor.ScMobile.Android.Phone
         /// <param name="timelineVisible">if set to <c>true</c> [timeline visible].</param>
         private void OnTimelineVisibilityChanged(bool timelineVisible)
         {
-            ((ITileViewModelWrapper)m_viewModel).RequestBus.Publish(new SetTouchInterceptionExemptionEvent(this, timelineVisible ? (View)m_playbackTimeline : m_playbackTimelineOld));
+            m_viewModel.RequestBus.Publish(new SetTouchInterceptionExemptionEvent(this, timelineVisible ? (View)m_playbackTimeline : m_playbackTimelineOld));
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace Lantedor.ScMobile.Android.Phone
             // Otherwise the video frame keeps its existing touch handling.
             if (ViewModel.DigitalZoom)
             {
-                ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+                m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
             ViewStates viewState2 = m_frameResolutionTextView.Visibility;
