@@ -37,8 +37,7 @@ namespace Lantedor.ScMobile.Android.Core
                     // A Buffering state must be a CameraTileStateBuffering instance, or the cast
                     // throws. The label's {0} placeholder receives Progress, formatted with the
                     // invariant culture.
-                    buffered = string.Format(CultureInfo.InvariantCulture, buffered, ((CameraTileStateBuffering)source).Progress);
-                    return buffered;
+                    return string.Format(CultureInfo.InvariantCulture, buffered, ((CameraTileStateBuffering)source).Progress);
                 case CameraTileStateType.NoVideoAvailable:
                     return global::Android.App.Application.Context.GetString(Resource.String.LabelCameraNoVideo);
                 case CameraTileStateType.EndOfStreamReached:

@@ -1360,9 +1360,7 @@ namespace Lantedor.ScMobile.Android.Core
 			var deltaXAbs = Math.Abs(deltaX);
 
 			var undistortedFactorToTimelineRange = m_currentTimelineRange.TotalMilliseconds/Width;
-			var deltaDistortedToSpan = TimeSpan.FromMilliseconds(deltaXAbs*undistortedFactorToTimelineRange);
-
-			return deltaDistortedToSpan;
+			return TimeSpan.FromMilliseconds(deltaXAbs*undistortedFactorToTimelineRange);
 		}
 
 		/// <summary>

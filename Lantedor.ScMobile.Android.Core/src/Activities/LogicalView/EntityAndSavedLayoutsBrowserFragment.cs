@@ -368,9 +368,7 @@ namespace Lantedor.ScMobile.Android.Core.Activities.LogicalView
                 throw new InvalidOperationException("Current root entity is unexpectedly null");
             }
 
-            var title = entity.GetTruncatedTitle(25);
-
-            return title;
+            return entity.GetTruncatedTitle(25);
         }
 
         /// <summary>
