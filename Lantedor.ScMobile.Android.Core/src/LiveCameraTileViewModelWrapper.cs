@@ -79,7 +79,7 @@ namespace Lantedor.ScMobile.Android.Core
 
         #region Command implementations
 
-        private void OnClearTiClearAllTilesCommand()
+        private void OnClearAllTilesCommand()
         {
             RequestBus.Publish(new EntitiesUnselectedEvent(this));
         }

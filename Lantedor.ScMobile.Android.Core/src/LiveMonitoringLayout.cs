@@ -260,7 +260,7 @@ namespace Lantedor.ScMobile.Android.Core
             private readonly Drawable m_tileDragTargetBackGround;
             private readonly Drawable m_tileNormalBackGround;
             private readonly Lantedor.Mobile.Core.Messaging.IMessageBus m_requestBus;
-            private bool m_diposed;
+            private bool m_disposed;
 
             /// <summary>
             /// This is a tile layout including Tile View, no native platform object dependencies, so we can test drag / drop
@@ -300,7 +300,7 @@ namespace Lantedor.ScMobile.Android.Core
             protected override void Dispose(bool disposing)
             {
                 // Guards against disposing the views and drawables twice.
-                if (!m_diposed)
+                if (!m_disposed)
                 {
                     if (disposing)
                     {
@@ -314,7 +314,7 @@ namespace Lantedor.ScMobile.Android.Core
                     CellView = null;
                     CellContent = null;
 
-                    m_diposed = true;
+                    m_disposed = true;
                 }
 
                 base.Dispose(disposing);

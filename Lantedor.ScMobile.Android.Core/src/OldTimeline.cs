@@ -268,11 +268,11 @@ namespace Lantedor.ScMobile.Android.Core
                     m_cursorOutOfBoundsOnLastDraw = false;
                     // The cursor keeps the drawable's aspect ratio at band height. Example: a
                     // 20×60 drawable in a 90 px band is 30 px wide.
-                    int cursurWidth =
+                    int cursorWidth =
                         Convert.ToInt32(Convert.ToDouble(m_drawableCursor.IntrinsicWidth)/
                                         Convert.ToDouble(m_drawableCursor.IntrinsicHeight)*rectTimeline.Height());
-                    int cursorLeft = curX - cursurWidth/2;
-                    m_drawableCursor.SetBounds(cursorLeft, rectTimeline.Top, cursorLeft + cursurWidth,
+                    int cursorLeft = curX - cursorWidth/2;
+                    m_drawableCursor.SetBounds(cursorLeft, rectTimeline.Top, cursorLeft + cursorWidth,
                         rectTimeline.Bottom);
                     m_drawableCursor.Draw(canvas);
                 }
@@ -304,12 +304,12 @@ namespace Lantedor.ScMobile.Android.Core
 
             if (seekTime != null)
             {
-                var cursurWidth =
+                var cursorWidth =
                     Convert.ToInt32(Convert.ToDouble(m_drawableSeekingCursor.IntrinsicWidth)/
                                     Convert.ToDouble(m_drawableSeekingCursor.IntrinsicHeight)*rectTimeline.Height());
                 var x = GetRelativeXPosFor(seekTime.Value);
-                var cursorLeft = x - cursurWidth/2;
-                m_drawableSeekingCursor.SetBounds(cursorLeft, rectTimeline.Top, cursorLeft + cursurWidth,
+                var cursorLeft = x - cursorWidth/2;
+                m_drawableSeekingCursor.SetBounds(cursorLeft, rectTimeline.Top, cursorLeft + cursorWidth,
                     rectTimeline.Bottom);
                 m_drawableSeekingCursor.Draw(canvas);
             }
@@ -527,38 +527,38 @@ namespace Lantedor.ScMobile.Android.Core
                 return;
             }
 
-            var ttt = m_endTime - m_startTime;
-            if (ttt.TotalMinutes < 1) // UNDER 1 MINUTE
+            var visibleRange = m_endTime - m_startTime;
+            if (visibleRange.TotalMinutes < 1) // UNDER 1 MINUTE
             {
                 m_majorTickMarkEvery = TimeSpan.FromSeconds(10);
                 m_minorTickMarkEvery = TimeSpan.FromSeconds(2);
                 m_funcTimeMarkerFormatter = DateTimeFormat.ToLongTime;
             }
-            else if (ttt.TotalMinutes >= 1 && ttt.TotalMinutes < 2.5) // 1:00 TO 2:29
+            else if (visibleRange.TotalMinutes >= 1 && visibleRange.TotalMinutes < 2.5) // 1:00 TO 2:29
             {
                 m_majorTickMarkEvery = TimeSpan.FromSeconds(30);
                 m_minorTickMarkEvery = TimeSpan.FromSeconds(5);
                 m_funcTimeMarkerFormatter = DateTimeFormat.ToLongTime;
             }
-            else if (ttt.TotalMinutes >= 2.5 && ttt.TotalMinutes < 5) // 2:30 TO 4:59
+            else if (visibleRange.TotalMinutes >= 2.5 && visibleRange.TotalMinutes < 5) // 2:30 TO 4:59
             {
                 m_majorTickMarkEvery = TimeSpan.FromMinutes(1);
                 m_minorTickMarkEvery = TimeSpan.FromSeconds(15);
                 m_funcTimeMarkerFormatter = DateTimeFormat.ToShortTime;
             }
-            else if (ttt.TotalMinutes >= 5 && ttt.TotalMinutes < 15) // 5 TO 14
+            else if (visibleRange.TotalMinutes >= 5 && visibleRange.TotalMinutes < 15) // 5 TO 14
             {
                 m_majorTickMarkEvery = TimeSpan.FromMinutes(2);
                 m_minorTickMarkEvery = TimeSpan.FromSeconds(30);
                 m_funcTimeMarkerFormatter = DateTimeFormat.ToShortTime;
             }
-            else if (ttt.TotalMinutes >= 15 && ttt.TotalMinutes < 30) // 15TO 29
+            else if (visibleRange.TotalMinutes >= 15 && visibleRange.TotalMinutes < 30) // 15TO 29
             {
                 m_majorTickMarkEvery = TimeSpan.FromMinutes(5);
                 m_minorTickMarkEvery = TimeSpan.FromMinutes(1);
                 m_funcTimeMarkerFormatter = DateTimeFormat.ToShortTime;
             }
-            else if (ttt.TotalMinutes >= 30 && ttt.TotalHours < 1) // 30 TO 59
+            else if (visibleRange.TotalMinutes >= 30 && visibleRange.TotalHours < 1) // 30 TO 59
             {
                 m_majorTickMarkEvery = TimeSpan.FromMinutes(10);
                 m_minorTickMarkEvery = TimeSpan.FromMinutes(2);

@@ -1276,8 +1276,8 @@ namespace Lantedor.ScMobile.Android.Core
                 // streaming before new frames arrive.
                 UpdateVideoBitmap(null, null);
 
-                var iconRessourceId = entity.GetIconResourceId();
-                m_entityImageView.SetImageResource(iconRessourceId);
+                var iconResourceId = entity.GetIconResourceId();
+                m_entityImageView.SetImageResource(iconResourceId);
 
                 if (entity.IsSynchronized)
                 {

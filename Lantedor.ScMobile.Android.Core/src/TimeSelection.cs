@@ -500,13 +500,13 @@ public class TimeSelection : global::Android.Views.View
                 // Level is a percentage of the band height, measured up from the bottom. For
                 // example, an 80 px band at level 50 gives a 40 px bar.
                 var height = Convert.ToInt32((bottom - top) * (long)motion.Level / 100L);
-                var topy = bottom - height;
+                var topY = bottom - height;
                 // A block too short to span a pixel is widened to one pixel so it stays visible.
                 if (startX == endX)
                 {
                     endX++;
                 }
-                m_motion.Bounds = new Rect(startX, topy, endX, bottom);
+                m_motion.Bounds = new Rect(startX, topY, endX, bottom);
                 m_motion.Draw(canvas);
             });
         }
