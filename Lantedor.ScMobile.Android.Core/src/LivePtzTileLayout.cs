@@ -1355,8 +1355,8 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             {
                 m_snapshotButton.Click -= OnSnapshotButtonClicked;
                 m_snapshotButton.Click += OnSnapshotButtonClicked;
-                bool m_snapshotButtonEnabledValue = m_snapshotButton.Enabled;
-                m_snapshotButton.Enabled = m_snapshotButtonEnabledValue;
+                bool snapshotButtonEnabledValue = m_snapshotButton.Enabled;
+                m_snapshotButton.Enabled = snapshotButtonEnabledValue;
                 bindingSet.BindOneWay<ImageButton, bool, CameraTileStateType>(m_snapshotButton, ctrl => ctrl.Enabled, vm => vm.StateType, m_videoFrameDependentControlConverter);
 
                 bindingSet.BindOneWay<LinearLayout, bool, CameraTileStateType>(m_snapshotButtonWrapper, ctrl => ctrl.Enabled, vm => vm.StateType, m_videoFrameDependentControlConverter);
@@ -1380,8 +1380,8 @@ public abstract partial class LivePtzTileLayout : LinearLayout, ILivePtzTileLayo
             // Stop ptz mode button
             m_stopPtzModeButton.Click -= OnStopPtzModeButtonClicked;
             m_stopPtzModeButton.Click += OnStopPtzModeButtonClicked;
-            var m_stopPtzModeButtonVisibilityValue = m_stopPtzModeButton.Visibility;
-            m_stopPtzModeButton.Visibility = m_stopPtzModeButtonVisibilityValue;
+            var stopPtzModeButtonVisibilityValue = m_stopPtzModeButton.Visibility;
+            m_stopPtzModeButton.Visibility = stopPtzModeButtonVisibilityValue;
             bindingSet.BindOneWay<ImageButton, ViewStates, bool>(m_stopPtzModeButton, obj => obj.Visibility, vm => vm.DigitalZoom, m_stopPtzModeVisibilityConverter);
 
             m_ptzPresetLayout.Click -= OnPtzPresetClicked;

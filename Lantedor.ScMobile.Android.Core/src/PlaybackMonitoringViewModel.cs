@@ -448,8 +448,8 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // Only a SwitchToPlaybackEvent is accepted. The values come from the event, not from
             // the state argument.
-            var playE = e as SwitchToPlaybackEvent;
-            if (playE == null)
+            var switchToPlaybackEvent = e as SwitchToPlaybackEvent;
+            if (switchToPlaybackEvent == null)
             {
                 throw new ArgumentException("Supplied IPlayerModeSwitchEvent is invalid");
             }
@@ -457,10 +457,10 @@ namespace Lantedor.ScMobile.Android.Core
             m_initiallyPaused = false;
             // Original and latest start as the same camera. The original survives later camera
             // switches so going back to live can refer to it.
-            m_originalEntity = m_latestEntity = playE.PlaybackCamera;
-            m_latestTimestamp = playE.UtcPlaybackTimestamp;
+            m_originalEntity = m_latestEntity = switchToPlaybackEvent.PlaybackCamera;
+            m_latestTimestamp = switchToPlaybackEvent.UtcPlaybackTimestamp;
             m_latestConnectionId = Guid.Empty;
-            m_requestedLiveTileOverview = playE.LiveTileOverview;
+            m_requestedLiveTileOverview = switchToPlaybackEvent.LiveTileOverview;
         }
 
         /// <summary>

@@ -957,13 +957,13 @@ namespace Lantedor.ScMobile.Android.Core
 			if (Width <= 0 || startTimeUtc == default(DateTime) || endTimeUtc == default(DateTime))
 				return;
 
-			var rangeInMs = endTimeUtc - startTimeUtc;
+			var visibleRange = endTimeUtc - startTimeUtc;
 			Func<DateTime, string> timeMarkerFormatter = d => string.Empty;
 			TimeSpan majorTickMarkEvery;
 			TimeSpan minorTickMarkEvery;
 
 			// For the moment show tags only when the cursor is down to avoid spamming the user while it's not interacting.
-			if (rangeInMs.TotalMinutes < 1)
+			if (visibleRange.TotalMinutes < 1)
 			{
 				majorTickMarkEvery = TimeSpan.FromSeconds(10);
 				minorTickMarkEvery = TimeSpan.FromSeconds(2);
@@ -971,7 +971,7 @@ namespace Lantedor.ScMobile.Android.Core
 				if (currentTimeUtc != null)
 					timeMarkerFormatter = DateTimeFormat.ToLongTime;
 			}
-			else if (rangeInMs.TotalMinutes >= 1 && rangeInMs.TotalMinutes < 2.5)
+			else if (visibleRange.TotalMinutes >= 1 && visibleRange.TotalMinutes < 2.5)
 			{
 				majorTickMarkEvery = TimeSpan.FromSeconds(30);
 				minorTickMarkEvery = TimeSpan.FromSeconds(5);
@@ -979,7 +979,7 @@ namespace Lantedor.ScMobile.Android.Core
 				if (currentTimeUtc != null)
 					timeMarkerFormatter = DateTimeFormat.ToLongTime;
 			}
-			else if (rangeInMs.TotalMinutes >= 2.5 && rangeInMs.TotalMinutes < 5)
+			else if (visibleRange.TotalMinutes >= 2.5 && visibleRange.TotalMinutes < 5)
 			{
 				majorTickMarkEvery = TimeSpan.FromMinutes(1);
 				minorTickMarkEvery = TimeSpan.FromSeconds(15);
@@ -987,7 +987,7 @@ namespace Lantedor.ScMobile.Android.Core
 				if (currentTimeUtc != null)
 					timeMarkerFormatter = DateTimeFormat.ToShortTime;
 			}
-			else if (rangeInMs.TotalMinutes >= 5 && rangeInMs.TotalMinutes < 15)
+			else if (visibleRange.TotalMinutes >= 5 && visibleRange.TotalMinutes < 15)
 			{
 				majorTickMarkEvery = TimeSpan.FromMinutes(2);
 				minorTickMarkEvery = TimeSpan.FromSeconds(30);
@@ -995,7 +995,7 @@ namespace Lantedor.ScMobile.Android.Core
 				if (currentTimeUtc != null)
 					timeMarkerFormatter = DateTimeFormat.ToShortTime;
 			}
-			else if (rangeInMs.TotalMinutes >= 15 && rangeInMs.TotalMinutes < 30)
+			else if (visibleRange.TotalMinutes >= 15 && visibleRange.TotalMinutes < 30)
 			{
 				majorTickMarkEvery = TimeSpan.FromMinutes(5);
 				minorTickMarkEvery = TimeSpan.FromMinutes(1);
@@ -1003,7 +1003,7 @@ namespace Lantedor.ScMobile.Android.Core
 				if (currentTimeUtc != null)
 					timeMarkerFormatter = DateTimeFormat.ToShortTime;
 			}
-			else if (rangeInMs.TotalMinutes >= 30 && rangeInMs.TotalHours < 1)
+			else if (visibleRange.TotalMinutes >= 30 && visibleRange.TotalHours < 1)
 			{
 				majorTickMarkEvery = TimeSpan.FromMinutes(10);
 				minorTickMarkEvery = TimeSpan.FromMinutes(2);
