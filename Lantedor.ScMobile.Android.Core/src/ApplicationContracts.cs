@@ -18,7 +18,6 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using FragmentArgs = Android.OS.Bundle;
 
 #pragma warning disable S1133 // Deprecated code should be removed
 #pragma warning disable RCS1163 // Unused parameter.
