@@ -30,7 +30,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// Menu id 1006, no icon, never shown as an action.
         /// </summary>
         public BetaFeedbackMenuItem(INavigationProvider navProvider)
-            : base(navProvider, 1006, Resource.String.MenuBetaFeedback, 0, ShowAsAction.Never)
+            : base(navProvider, (int)MenuItemIdentifiers.BetaFeedback, Resource.String.MenuBetaFeedback, 0, ShowAsAction.Never)
         {
         }
 

@@ -30,7 +30,7 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         public ClearAllTilesMenuItem(INavigationProvider navProvider)
-            : base(navProvider, 1007, Resource.String.MenuClearAllTiles, 0, ShowAsAction.Never)
+            : base(navProvider, (int)MenuItemIdentifiers.ClearAllTiles, Resource.String.MenuClearAllTiles, 0, ShowAsAction.Never)
         {
         }
 

@@ -208,7 +208,7 @@ namespace Lantedor.ScMobile.Android.Core
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == 1005)
+            if (item.ItemId == (int)MenuItemIdentifiers.SecureCommunication)
             {
                 var secureCommunicationMenuItem = MenuItems.FirstOrDefault(x => x.Id == item.ItemId);
                 if (secureCommunicationMenuItem is CheckableNavMenuItem)
@@ -231,7 +231,7 @@ namespace Lantedor.ScMobile.Android.Core
 
         public override bool OnPrepareOptionsMenu(IMenu menu)
         {
-            var secureCommunicationMenuItem = MenuItems.FirstOrDefault(x => x.Id == 1005);
+            var secureCommunicationMenuItem = MenuItems.FirstOrDefault(x => x.Id == (int)MenuItemIdentifiers.SecureCommunication);
             if (secureCommunicationMenuItem is SecureCommunicationMenuItem)
             {
                 ((SecureCommunicationMenuItem)secureCommunicationMenuItem).IsChecked = ViewModel.SecurityRequired;

@@ -30,7 +30,7 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         public SaveEngLogsMenuItem(INavigationProvider navProvider)
-            : base(navProvider, 1003, Resource.String.MenuSaveEngLogs, 0, ShowAsAction.Never)
+            : base(navProvider, (int)MenuItemIdentifiers.SaveEngLogs, Resource.String.MenuSaveEngLogs, 0, ShowAsAction.Never)
         {
             // Check for required components and dependencies.
             // This will throw an exception if a failure is detected.

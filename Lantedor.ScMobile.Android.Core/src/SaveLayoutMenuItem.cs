@@ -29,7 +29,7 @@ namespace Lantedor.ScMobile.Android.Core
         }
 
         public SaveLayoutMenuItem(INavigationProvider navProvider)
-            : base(navProvider, 1008, Resource.String.MenuSaveLayout, 0, ShowAsAction.Never)
+            : base(navProvider, (int)MenuItemIdentifiers.SaveLayout, Resource.String.MenuSaveLayout, 0, ShowAsAction.Never)
         {
         }
 

@@ -8,7 +8,7 @@ namespace Lantedor.ScMobile.Android.Core
     public class SecureCommunicationMenuItem : CheckableNavMenuItem
     {
         public SecureCommunicationMenuItem(INavigationProvider navProvider)
-            : base(navProvider, 1005, Resource.String.LabelRequireSecureCommunications, 0, ShowAsAction.Never)
+            : base(navProvider, (int)MenuItemIdentifiers.SecureCommunication, Resource.String.LabelRequireSecureCommunications, 0, ShowAsAction.Never)
         {
         }
 

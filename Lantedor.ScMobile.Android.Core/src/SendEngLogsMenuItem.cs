@@ -28,7 +28,7 @@ namespace Lantedor.ScMobile.Android.Core
 		}
 
 		public SendEngLogsMenuItem(INavigationProvider navProvider)
-			: base(navProvider, 1004, Resource.String.MenuEmailEngLogs, 0, ShowAsAction.Never)
+			: base(navProvider, (int)MenuItemIdentifiers.SendEngLogs, Resource.String.MenuEmailEngLogs, 0, ShowAsAction.Never)
 		{
             // Check for required components and dependencies.
             // This will throw an exception if a failure is detected.
