@@ -200,7 +200,7 @@ namespace Lantedor.ScMobile.Android.Core {
             else {
                 // Servers that provide time zone info get the newer seek dialog, which works in
                 // UTC plus a zone id. Older servers get a camera-local time instead.
-                if (((EntityTileViewModel)ViewModel).ServerSideTimeZoneInfoAvailable) {
+                if (ViewModel.ServerSideTimeZoneInfoAvailable) {
                     OnDisplayPlaybackSeekDialogCommand_MobileServer1_3();
                 }
                 else {
@@ -620,7 +620,7 @@ namespace Lantedor.ScMobile.Android.Core {
             InternalModel.VideoSequenceSkippedEvent += OnVideoSequenceSkippedEvent;
             // The timeline is shown only when the server gives time zone info, matching the newer
             // seek dialog.
-            TimelineVisible = ((EntityTileViewModel)viewModel).ServerSideTimeZoneInfoAvailable;
+            TimelineVisible = viewModel.ServerSideTimeZoneInfoAvailable;
 
             if (DependencyResolver.Container.Resolve<ISecurityCenterPersistentStore>().DefaultLiveTileOverview.IsDefaultOverviewEnabled) {
                 ShowLiveOverview();
