@@ -17,7 +17,7 @@ namespace Lantedor.ScMobile.Android.Core
         public virtual string ErrorMessage { get { return string.Empty; } }
         public bool LoginInProgress { get; private set; }
         public bool LoggedIn { get; private set; }
-        public virtual string ProgessMessage { get { return string.Empty; } }
+        public virtual string ProgressMessage { get { return string.Empty; } }
         public LoginStateType StateType { get; private set; }
 
         protected LoginStateBase(LoginStateType stateType, bool loginInProgress, bool loggedIn)

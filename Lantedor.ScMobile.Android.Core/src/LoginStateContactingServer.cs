@@ -17,7 +17,7 @@ namespace Lantedor.ScMobile.Android.Core
         private static LoginStateContactingServer m_instance;
         public static LoginStateContactingServer Instance => m_instance ?? (m_instance = new LoginStateContactingServer());
 
-        public override string ProgessMessage => Application.Context.GetString(Resource.String.LoginStateContactingServer);
+        public override string ProgressMessage => Application.Context.GetString(Resource.String.LoginStateContactingServer);
 
         public LoginStateContactingServer()
             : base(LoginStateType.ContactingServer, loginInProgress: true, loggedIn: false)

@@ -26,7 +26,7 @@ namespace Lantedor.ScMobile.Android.Core
     {
         public string Convert(LoginStateBase value)
         {
-            return value.ProgessMessage;
+            return value.ProgressMessage;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Lantedor.ScMobile.Android.Core
         private static LoginStatePending m_instance;
         public static LoginStatePending Instance => m_instance ?? (m_instance = new LoginStatePending());
 
-        public override string ProgessMessage => Application.Context.GetString(Resource.String.LoginStateValidatingUserInputs);
+        public override string ProgressMessage => Application.Context.GetString(Resource.String.LoginStateValidatingUserInputs);
 
         public LoginStatePending()
             : base(LoginStateType.Pending, loginInProgress: true, loggedIn: false)

@@ -352,7 +352,7 @@ namespace Lantedor.ScMobile.Android.Core
             {
             }
 
-            public override string ProgessMessage => Application.Context.GetString(Resource.String.LoginStateValidatingCredentials);
+            public override string ProgressMessage => Application.Context.GetString(Resource.String.LoginStateValidatingCredentials);
 
             public override async Task OnLogin(ILoginContext context)
             {
