@@ -95,7 +95,7 @@ namespace Lantedor.ScMobile.Android.Core
 
             var switchEnabled = switchAllowDataButton.Enabled;
 
-            var switchEnabled2 = switchDefaultOverviewButton.Enabled;
+            var defaultOverviewSwitchEnabled = switchDefaultOverviewButton.Enabled;
 
             //// Because some launch screens reset this between restarts
             switchAllowDataButton.Enabled = switchEnabled;
@@ -117,7 +117,7 @@ namespace Lantedor.ScMobile.Android.Core
             // CheckedChange handler above.
             bindingSet.BindOneWay(switchAllowDataButton, (sw) => sw.Checked, (vm) => vm.AllowUsageTracking);
 
-            switchDefaultOverviewButton.Enabled = switchEnabled2;
+            switchDefaultOverviewButton.Enabled = defaultOverviewSwitchEnabled;
             // Every CheckedChange assigns and saves here, including one raised when the binding
             // sets Checked from the view model.
             switchDefaultOverviewButton.CheckedChange += (object sender, CompoundButton.CheckedChangeEventArgs e) =>
@@ -138,8 +138,8 @@ namespace Lantedor.ScMobile.Android.Core
             };
 
             var layoutDefaultOverview = FindViewById<RelativeLayout>(Resource.Id.LayoutDefaultOverview);
-            var enabled2 = layoutDefaultOverview.Enabled;
-            layoutDefaultOverview.Enabled = enabled2;
+            var defaultOverviewLayoutEnabled = layoutDefaultOverview.Enabled;
+            layoutDefaultOverview.Enabled = defaultOverviewLayoutEnabled;
             layoutDefaultOverview.Click += (object sender, EventArgs e) =>
             {
                 switchDefaultOverviewButton.Checked = !switchDefaultOverviewButton.Checked;

@@ -161,8 +161,8 @@ namespace Lantedor.ScMobile.Android.Phone
             // One-way, so Enabled tracks CanViewPlayback, and the Enabled check in the jump-back
             // handler depends on it.
             bindingSet.BindOneWay(m_seekPlaybackButton, obj => obj.Enabled, vm => vm.CanViewPlayback);
-            var enable1 = m_playbackJumpBackButton.Enabled;
-            m_playbackJumpBackButton.Enabled = enable1;
+            var playbackJumpBackButtonEnabled = m_playbackJumpBackButton.Enabled;
+            m_playbackJumpBackButton.Enabled = playbackJumpBackButtonEnabled;
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.CanViewPlayback);
 
             var slidingButton = m_playbackJumpBackButton as SlidingButton;

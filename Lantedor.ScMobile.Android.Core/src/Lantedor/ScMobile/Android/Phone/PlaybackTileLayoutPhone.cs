@@ -389,10 +389,10 @@ namespace Lantedor.ScMobile.Android.Phone
                 m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
-            ViewStates viewState2 = m_frameResolutionTextView.Visibility;
+            ViewStates frameResolutionVisibility = m_frameResolutionTextView.Visibility;
             // Writing back the current visibility leaves it unchanged before the binding takes
             // over.
-            m_frameResolutionTextView.Visibility = viewState2;
+            m_frameResolutionTextView.Visibility = frameResolutionVisibility;
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution,
                             m_frameResolutionVisibilityConverter);
 
@@ -415,13 +415,13 @@ namespace Lantedor.ScMobile.Android.Phone
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
-            ViewStates viewState2 = m_playbackJumpForwardButton.Visibility;
-            m_playbackJumpForwardButton.Visibility = viewState2;
+            ViewStates playbackJumpForwardButtonVisibility = m_playbackJumpForwardButton.Visibility;
+            m_playbackJumpForwardButton.Visibility = playbackJumpForwardButtonVisibility;
             bindingSet.BindOneWay(m_playbackJumpForwardButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
-            ViewStates viewState3 = m_playPauseInPlayback.Visibility;
-            m_playPauseInPlayback.Visibility = viewState3;
+            ViewStates playPauseInPlaybackVisibility = m_playPauseInPlayback.Visibility;
+            m_playPauseInPlayback.Visibility = playPauseInPlaybackVisibility;
             bindingSet.BindOneWay(m_pauseButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
