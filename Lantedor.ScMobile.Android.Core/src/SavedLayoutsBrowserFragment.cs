@@ -196,7 +196,7 @@ namespace Lantedor.ScMobile.Android.Core
                 this.m_viewModel = viewModel;
 
                 // Subscribe to the message indicating that the saved tile layouts changed.
-                this.m_handlerTileLayoutChanged = new MessageBusHandler<SavedTileLayoutChangedMessage>(temp => this.RefreshMessageForEmptyList(temp));
+                this.m_handlerTileLayoutChanged = new MessageBusHandler<SavedTileLayoutChangedMessage>(message => this.RefreshMessageForEmptyList(message));
                 // The token is kept so Dispose can unsubscribe from the same message bus.
                 this.m_tokenTileLayoutChanged = this.m_viewModel.SavedTileLayoutsProvider.MessageBus.Subscribe(this.m_handlerTileLayoutChanged);
             }
