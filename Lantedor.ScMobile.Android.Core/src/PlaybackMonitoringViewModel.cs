@@ -275,11 +275,11 @@ namespace Lantedor.ScMobile.Android.Core
                             // The live overview view model is detached and handed to the object
                             // relay before the playback tile is stopped and disposed.
                             var liveOverView = existingViewModel.LiveOverviewViewModel as CameraTileViewModelWrapper;
-                            var liveOverviewViewodel = liveOverView?.DetachViewModel();
-                            if (liveOverviewViewodel != null)
+                            var liveOverviewViewModel = liveOverView?.DetachViewModel();
+                            if (liveOverviewViewModel != null)
                             {
                                 ObjectRelayHelper.RegisterCameraTileViewModel(DependencyResolver.Container.Resolve<IObjectRelay>(),
-                                    liveOverviewViewodel,
+                                    liveOverviewViewModel,
                                     15);
                             }
 
@@ -448,8 +448,8 @@ namespace Lantedor.ScMobile.Android.Core
         {
             // Only a SwitchToPlaybackEvent is accepted. The values come from the event, not from
             // the state argument.
-            var playE = e as SwitchToPlaybackEvent;
-            if (playE == null)
+            var switchToPlaybackEvent = e as SwitchToPlaybackEvent;
+            if (switchToPlaybackEvent == null)
             {
                 throw new ArgumentException("Supplied IPlayerModeSwitchEvent is invalid");
             }
@@ -457,10 +457,10 @@ namespace Lantedor.ScMobile.Android.Core
             m_initiallyPaused = false;
             // Original and latest start as the same camera. The original survives later camera
             // switches so going back to live can refer to it.
-            m_originalEntity = m_latestEntity = playE.PlaybackCamera;
-            m_latestTimestamp = playE.UtcPlaybackTimestamp;
+            m_originalEntity = m_latestEntity = switchToPlaybackEvent.PlaybackCamera;
+            m_latestTimestamp = switchToPlaybackEvent.UtcPlaybackTimestamp;
             m_latestConnectionId = Guid.Empty;
-            m_requestedLiveTileOverview = playE.LiveTileOverview;
+            m_requestedLiveTileOverview = switchToPlaybackEvent.LiveTileOverview;
         }
 
         /// <summary>

@@ -738,7 +738,7 @@ namespace Lantedor.ScMobile.Android.Core
             m_viewModel.ToggleFullScreenCommand.Execute();
         }
 
-        private void OnLiveOverviewButtonClicked(object sender, System.EventArgs agrs)
+        private void OnLiveOverviewButtonClicked(object sender, System.EventArgs args)
         {
             var viewModel = ViewModel;
             if (viewModel != null)
@@ -1276,8 +1276,8 @@ namespace Lantedor.ScMobile.Android.Core
                 // streaming before new frames arrive.
                 UpdateVideoBitmap(null, null);
 
-                var iconRessourceId = entity.GetIconResourceId();
-                m_entityImageView.SetImageResource(iconRessourceId);
+                var iconResourceId = entity.GetIconResourceId();
+                m_entityImageView.SetImageResource(iconResourceId);
 
                 if (entity.IsSynchronized)
                 {
@@ -1361,13 +1361,13 @@ namespace Lantedor.ScMobile.Android.Core
                             return;
                         }
 
-                        var b = m_expandButton;
-                        if (b == null)
+                        var expandButton = m_expandButton;
+                        if (expandButton == null)
                         {
                             return;
                         }
 
-                        b.Visibility = !localViewModel.FullScreen && !localViewModel.CanUseDigitalZoom && !localViewModel.DigitalZoom
+                        expandButton.Visibility = !localViewModel.FullScreen && !localViewModel.CanUseDigitalZoom && !localViewModel.DigitalZoom
                                        && localViewModel.StateType != CameraTileStateType.Inactive
                             ? ViewStates.Visible
                             : ViewStates.Gone;

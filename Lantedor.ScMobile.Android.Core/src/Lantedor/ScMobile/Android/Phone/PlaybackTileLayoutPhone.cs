@@ -48,7 +48,7 @@ namespace Lantedor.ScMobile.Android.Phone
         /// <summary>
         /// The current timezone abbreviation.
         /// </summary>
-        private string m_timezoneAbbrieviation;
+        private string m_timezoneAbbreviation;
 
         #endregion
 
@@ -287,7 +287,7 @@ namespace Lantedor.ScMobile.Android.Phone
         /// <param name="timelineVisible">if set to <c>true</c> [timeline visible].</param>
         private void OnTimelineVisibilityChanged(bool timelineVisible)
         {
-            ((ITileViewModelWrapper)m_viewModel).RequestBus.Publish(new SetTouchInterceptionExemptionEvent(this, timelineVisible ? (View)m_playbackTimeline : m_playbackTimelineOld));
+            m_viewModel.RequestBus.Publish(new SetTouchInterceptionExemptionEvent(this, timelineVisible ? (View)m_playbackTimeline : m_playbackTimelineOld));
         }
 
         /// <summary>
@@ -371,28 +371,28 @@ namespace Lantedor.ScMobile.Android.Phone
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
-            SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
-            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            SlidingButton jumpBackSlidingButton = m_playbackJumpBackButton as SlidingButton;
+            jumpBackSlidingButton.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackSlidingButton.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
-            ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
-            SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
-            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            jumpBackSlidingButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            SlidingButton jumpForwardSlidingButton = m_playbackJumpForwardButton as SlidingButton;
+            jumpForwardSlidingButton.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardSlidingButton.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardSlidingButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
             // The gesture detector is attached only when digital zoom is on at binding time.
             // Otherwise the video frame keeps its existing touch handling.
             if (ViewModel.DigitalZoom)
             {
-                ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+                m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
-            ViewStates viewState2 = m_frameResolutionTextView.Visibility;
+            ViewStates frameResolutionVisibility = m_frameResolutionTextView.Visibility;
             // Writing back the current visibility leaves it unchanged before the binding takes
             // over.
-            m_frameResolutionTextView.Visibility = viewState2;
+            m_frameResolutionTextView.Visibility = frameResolutionVisibility;
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution,
                             m_frameResolutionVisibilityConverter);
 
@@ -415,13 +415,13 @@ namespace Lantedor.ScMobile.Android.Phone
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
-            ViewStates viewState2 = m_playbackJumpForwardButton.Visibility;
-            m_playbackJumpForwardButton.Visibility = viewState2;
+            ViewStates playbackJumpForwardButtonVisibility = m_playbackJumpForwardButton.Visibility;
+            m_playbackJumpForwardButton.Visibility = playbackJumpForwardButtonVisibility;
             bindingSet.BindOneWay(m_playbackJumpForwardButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
-            ViewStates viewState3 = m_playPauseInPlayback.Visibility;
-            m_playPauseInPlayback.Visibility = viewState3;
+            ViewStates playPauseInPlaybackVisibility = m_playPauseInPlayback.Visibility;
+            m_playPauseInPlayback.Visibility = playPauseInPlaybackVisibility;
             bindingSet.BindOneWay(m_pauseButton, obj => obj.Enabled, vm => vm.StateType,
                                     m_playbackControlsEnableConverter);
 
