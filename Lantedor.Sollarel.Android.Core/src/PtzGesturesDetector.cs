@@ -175,31 +175,31 @@ namespace Lantedor.Sollarel.Android.Core
       int bitmapWidth = bitmapBounds.Width();
       int bitmapHeight = bitmapBounds.Height();
 
-      int spinnerWidth = imageView.MeasuredWidth;
-      int spinnerheight = imageView.MeasuredHeight;
+      int viewWidth = imageView.MeasuredWidth;
+      int viewHeight = imageView.MeasuredHeight;
 
-      // Despite the names, this is the width ratio (view width / picture width) and the next one
+      // This is the width ratio (view width / picture width) and the next one
       // is the height ratio. A picture with zero width or height gives an infinite or NaN ratio.
-      float heightScaleRatio = (float)spinnerWidth / bitmapWidth;
-      float widthScaleRatio = (float)spinnerheight / bitmapHeight;
+      float widthScaleRatio = (float)viewWidth / bitmapWidth;
+      float heightScaleRatio = (float)viewHeight / bitmapHeight;
 
       // The smaller ratio limits the scale. Example: a 1000x500 view and a 400x300 picture give
       // 2.5 and about 1.67, so the picture is 666x500 and centred at x = 167.
-      if (heightScaleRatio < widthScaleRatio)
+      if (widthScaleRatio < heightScaleRatio)
       {
-        imageWidth = spinnerWidth;
-        imageHeight = (int)(heightScaleRatio * bitmapHeight);
+        imageWidth = viewWidth;
+        imageHeight = (int)(widthScaleRatio * bitmapHeight);
 
         imagePosX = 0;
-        imagePosY = (int)(spinnerheight - imageHeight) / 2;
+        imagePosY = (int)(viewHeight - imageHeight) / 2;
       }
       else
       {
-        imageWidth = (int)(widthScaleRatio * bitmapWidth);
-        imageHeight = spinnerheight;
+        imageWidth = (int)(heightScaleRatio * bitmapWidth);
+        imageHeight = viewHeight;
 
         imagePosY = 0;
-        imagePosX = (int)(spinnerWidth - imageWidth) / 2;
+        imagePosX = (int)(viewWidth - imageWidth) / 2;
       }
 
       m_currentPtzSurface = new Rectangle(new Point(imagePosX, imagePosY), new Size(imageWidth, imageHeight));
