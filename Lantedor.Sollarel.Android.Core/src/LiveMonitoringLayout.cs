@@ -272,7 +272,7 @@ namespace Lantedor.Sollarel.Android.Core
             private readonly Drawable m_tileDragTargetBackGround;
             private readonly Drawable m_tileNormalBackGround;
             private readonly Lantedor.Mobile.Core.Messaging.IMessageBus m_requestBus;
-            private bool m_diposed;
+            private bool m_disposed;
 
             /// <summary>
             /// This is a tile layout including Tile View, no native platform object dependencies, so we can test drag / drop
@@ -312,7 +312,7 @@ namespace Lantedor.Sollarel.Android.Core
             protected override void Dispose(bool disposing)
             {
                 // Guards against disposing the views and drawables twice.
-                if (!m_diposed)
+                if (!m_disposed)
                 {
                     if (disposing)
                     {
@@ -326,7 +326,7 @@ namespace Lantedor.Sollarel.Android.Core
                     CellView = null;
                     CellContent = null;
 
-                    m_diposed = true;
+                    m_disposed = true;
                 }
 
                 base.Dispose(disposing);

@@ -870,8 +870,8 @@ namespace Lantedor.Sollarel.Android.Core
                 m_addBookmarkButton.Click -= OnAddBookmark;
                 m_addBookmarkButton.Click += OnAddBookmark;
                 // Enabled
-                var addBookmarkBtnEnebled = m_addBookmarkButton.Enabled;
-                m_addBookmarkButton.Enabled = addBookmarkBtnEnebled;
+                var addBookmarkBtnEnabled = m_addBookmarkButton.Enabled;
+                m_addBookmarkButton.Enabled = addBookmarkBtnEnabled;
                 viewSet.BindOneWay(m_addBookmarkButton, btn => btn.Enabled, vm => vm.StateType,
                     m_addBookmarkButtonConverter);
 

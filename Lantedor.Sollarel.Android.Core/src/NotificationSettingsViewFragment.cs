@@ -70,13 +70,13 @@ namespace Lantedor.Sollarel.Android.Core
         /// The serialized entity may be null or empty, and then the browser starts with no parent
         /// entity.
         /// </summary>
-        public NotificationSettingsViewFragment(string seralizedEntity)
+        public NotificationSettingsViewFragment(string serializedEntity)
         {
             // Runs first so that RequestsBus is set before OnActivityCreated subscribes to it.
             this.ResolveAllDependencies();
-            if (!string.IsNullOrEmpty(seralizedEntity))
+            if (!string.IsNullOrEmpty(serializedEntity))
             {
-                m_currentParentEntity = CameraBrowserViewModel.XmlDeserialize(seralizedEntity);
+                m_currentParentEntity = CameraBrowserViewModel.XmlDeserialize(serializedEntity);
             }
             // The slider width is the first Dimension attribute of the entity browser slider
             // style, in pixels for the current display metrics. If the style has no Dimension, 240
@@ -115,12 +115,12 @@ namespace Lantedor.Sollarel.Android.Core
             base.OnActivityCreated(savedInstanceState);
             // This local is always null, so the selector never receives the entity that was passed
             // to the constructor. That entity reaches only the browser view model.
-            string seralizedEntity = null;
+            string serializedEntity = null;
             // The null checks keep the selector, view models and panel from being rebuilt when the
             // activity is created again for the same fragment instance.
             if (m_cameraSelector == null)
             {
-                m_cameraSelector = new CameraNotificationSelector(seralizedEntity, RequestsBus);
+                m_cameraSelector = new CameraNotificationSelector(serializedEntity, RequestsBus);
             }
             Selector = m_cameraSelector;
             if (m_viewModelEntityBrowser == null)

@@ -275,11 +275,11 @@ namespace Lantedor.Sollarel.Android.Core
                             // The live overview view model is detached and handed to the object
                             // relay before the playback tile is stopped and disposed.
                             var liveOverView = existingViewModel.LiveOverviewViewModel as CameraTileViewModelWrapper;
-                            var liveOverviewViewodel = liveOverView?.DetachViewModel();
-                            if (liveOverviewViewodel != null)
+                            var liveOverviewViewModel = liveOverView?.DetachViewModel();
+                            if (liveOverviewViewModel != null)
                             {
                                 ObjectRelayHelper.RegisterCameraTileViewModel(DependencyResolver.Container.Resolve<IObjectRelay>(),
-                                    liveOverviewViewodel,
+                                    liveOverviewViewModel,
                                     15);
                             }
 

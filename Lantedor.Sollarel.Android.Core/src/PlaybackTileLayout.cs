@@ -565,7 +565,7 @@ namespace Lantedor.Sollarel.Android.Core
             m_viewModel.ToggleFullScreenCommand.Execute();
         }
 
-        private void OnLiveOverviewButtonClicked(object sender, EventArgs agrs)
+        private void OnLiveOverviewButtonClicked(object sender, EventArgs args)
         {
             var playbackViewModel = ViewModel;
 

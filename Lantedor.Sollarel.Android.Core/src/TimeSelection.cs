@@ -271,10 +271,10 @@ namespace Lantedor.Sollarel.Android.Core
                 if (m_timelinewidthPixels.HasValue)
                 {
                     Int32 closestBookmarkDensityPixels = ScreenUtils.ConvertToPixels(ClosestBookmarkDensityPixels);
-                    Double totalSecondesInRange = (dayEndUtc - dayStartUtc).TotalSeconds;
+                    Double totalSecondsInRange = (dayEndUtc - dayStartUtc).TotalSeconds;
                     // Converts the snap radius from pixels to seconds. Example: a 10 px radius on
                     // a 1080 px timeline over 86400 s gives 800 s.
-                    Double resultingSecondsMargin = totalSecondesInRange * closestBookmarkDensityPixels / m_timelinewidthPixels.Value;
+                    Double resultingSecondsMargin = totalSecondsInRange * closestBookmarkDensityPixels / m_timelinewidthPixels.Value;
                     m_closestBookmarkTimespan = TimeSpan.FromSeconds(resultingSecondsMargin);
                 }
 
@@ -416,8 +416,8 @@ namespace Lantedor.Sollarel.Android.Core
             m_bookmarkHeightPixels = ScreenUtils.ConvertToPixels(10);
             // Bookmark icons have a fixed height of 10 units. Their width keeps the drawable's
             // intrinsic aspect ratio.
-            Double iconWidthToHeightRation = (Double)m_bookmark.IntrinsicWidth /m_bookmark.IntrinsicHeight;
-            m_bookmarkWidthPixels = Convert.ToInt32(iconWidthToHeightRation * m_bookmarkHeightPixels);
+            Double iconWidthToHeightRatio = (Double)m_bookmark.IntrinsicWidth /m_bookmark.IntrinsicHeight;
+            m_bookmarkWidthPixels = Convert.ToInt32(iconWidthToHeightRatio * m_bookmarkHeightPixels);
             m_background = ContextCompat.GetDrawable(Context, Resource.Drawable.timeselection_background);
             m_backgroundHeightToWidthRatio = (Double)m_background.IntrinsicHeight / m_background.IntrinsicWidth;
             m_tick = ContextCompat.GetDrawable(Context, Resource.Drawable.timeselection_tick);

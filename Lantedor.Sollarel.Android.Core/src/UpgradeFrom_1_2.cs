@@ -178,8 +178,8 @@ namespace Lantedor.Sollarel.Android.Core
         private void Upgrade(int index)
         {
             var logger = this.Logger;
-            var persistentStry = this.PersistentStore;
-            if (persistentStry == null)
+            var persistentStore = this.PersistentStore;
+            if (persistentStore == null)
             {
                 if (logger != null)
                 {
@@ -200,7 +200,7 @@ namespace Lantedor.Sollarel.Android.Core
                 {
                     String decryptedPass = DecryptFromLegacy(pass);
                     // The third argument is passed as false.
-                    persistentStry.Save("SollarelCredential", new SollarelCredential(user, decryptedPass, false));
+                    persistentStore.Save("SollarelCredential", new SollarelCredential(user, decryptedPass, false));
                 }
             }
         }

@@ -121,7 +121,7 @@ namespace Lantedor.Sollarel.Android.Phone
 				if (jumpbackMessageTextView != null)
                 {
 					jumpbackMessageTextView.Visibility = ViewStates.Visible;
-					jumpbackMessageTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(jumpBackDateTime), m_timezoneAbbrieviation);
+					jumpbackMessageTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(jumpBackDateTime), m_timezoneAbbreviation);
 				}
             }
 		}
@@ -141,7 +141,7 @@ namespace Lantedor.Sollarel.Android.Phone
 
 		private DateTime m_timestampToJumpFrom;
         private DateTime m_timestampForPreview;
-        private string m_timezoneAbbrieviation;
+        private string m_timezoneAbbreviation;
 
 		/// <summary>
 		/// Captures the reference time once per slide so the preview and the final jump both
@@ -164,7 +164,7 @@ namespace Lantedor.Sollarel.Android.Phone
 				if (timeZoneHelper != null)
 				{
 					m_timestampForPreview = await timeZoneHelper.ConvertToEntityLocalAsync(liveViewModel.LastFrameReceived.Timestamp);
-					m_timezoneAbbrieviation = await timeZoneHelper.GetTimezoneAbbreviationFromUtcAsync(liveViewModel.LastFrameReceived.Timestamp);
+					m_timezoneAbbreviation = await timeZoneHelper.GetTimezoneAbbreviationFromUtcAsync(liveViewModel.LastFrameReceived.Timestamp);
 				}
 			}
 		}

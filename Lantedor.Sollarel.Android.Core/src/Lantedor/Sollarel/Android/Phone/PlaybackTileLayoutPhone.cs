@@ -35,7 +35,7 @@ namespace Lantedor.Sollarel.Android.Phone
         /// the seek itself stays in UTC.
         /// </summary>
         DateTime m_timestampForPreview;
-        string m_timezoneAbbrieviation;
+        string m_timezoneAbbreviation;
 
         public PlaybackTileLayoutPhone(Context context)
             : base(context)
@@ -146,13 +146,13 @@ namespace Lantedor.Sollarel.Android.Phone
             if (m_timestampForPreview != DateTime.MinValue)
             {
                 DateTime previewTimespan = m_timestampForPreview;
-                var timespanToJumpFromPreViousTimestamp = TimeSpan.FromSeconds(timespanInSeconds);
+                var timespanToJumpFromPreviousTimestamp = TimeSpan.FromSeconds(timespanInSeconds);
 
                 // Subtracting from MinValue or adding to MaxValue would throw
                 // ArgumentOutOfRangeException, so those extremes are shown unchanged.
                 if (previewTimespan != DateTime.MinValue && previewTimespan != DateTime.MaxValue)
                 {
-                    previewTimespan = previewTimespan.Subtract(timespanToJumpFromPreViousTimestamp);
+                    previewTimespan = previewTimespan.Subtract(timespanToJumpFromPreviousTimestamp);
                 }
 
                 // Preview tracks the slider live, e.g. local 14:05:00 and level 90 shows "Jumping
@@ -326,7 +326,7 @@ namespace Lantedor.Sollarel.Android.Phone
                     // .Result blocks the calling thread until the asynchronous time zone conversion
                     // completes.
                     m_timestampForPreview = timezoneHelper.ConvertToEntityLocalAsync(m_timestampToJumpFrom).Result;
-                    m_timezoneAbbrieviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
+                    m_timezoneAbbreviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace Lantedor.Sollarel.Android.Phone
             {
                 // Preview text is built from a fixed English format string plus the abbreviation
                 // captured when the slider started.
-                targetPreviewTimestampTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(timeToJumpTo), m_timezoneAbbrieviation);
+                targetPreviewTimestampTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(timeToJumpTo), m_timezoneAbbreviation);
                 targetPreviewTimestampTextView.Visibility = ViewStates.Visible;
             }
 
