@@ -157,7 +157,7 @@ namespace Lantedor.Sollarel.Android.Core
 		/// <returns>An entity from its serialized representation</returns>
 		public static ISollarelEntity XmlDeserialize(string xml)
 		{
-			XElement xml2 = XDocument.Parse(xml).Root;
+			XElement rootElement = XDocument.Parse(xml).Root;
 
 			// The root element name chooses the type, so the XmlRoot names of the site and client
 			// account types must stay distinct from each other and from the SDK entity format.
@@ -165,14 +165,14 @@ namespace Lantedor.Sollarel.Android.Core
 
 			var rootClientAccount = typeof(SollarelClientAccountEntity).GetCustomTypeAttribute<XmlRootAttribute>().ElementName;
 			
-			if (xml2.Name.LocalName.Equals(rootSite))
+			if (rootElement.Name.LocalName.Equals(rootSite))
 			{
-				return xml2.ConvertToXmlObject<SollarelUserSiteEntity>();
+				return rootElement.ConvertToXmlObject<SollarelUserSiteEntity>();
 			}
 			
-			if (xml2.Name.LocalName.Equals(rootClientAccount))
+			if (rootElement.Name.LocalName.Equals(rootClientAccount))
 			{
-				return xml2.ConvertToXmlObject<SollarelClientAccountEntity>();
+				return rootElement.ConvertToXmlObject<SollarelClientAccountEntity>();
 			}
 
 			// Try to read a security center entity (Default)

@@ -20,10 +20,10 @@ namespace Lantedor.Sollarel.Android.Core
         public DebugOptionsActivity()
             : base(Resource.Id.DebugRootLayout)
         {
-            //Remove the debug menu item
-            var debugActivity = MenuItems.Where(m => m.Id == 1002).FirstOrDefault();
-            if (debugActivity != null)
-                MenuItems.Remove(debugActivity);
+            //Remove the log out menu item
+            var logOutMenuItem = MenuItems.Where(m => m.Id == 1002).FirstOrDefault();
+            if (logOutMenuItem != null)
+                MenuItems.Remove(logOutMenuItem);
         }
 
         /// <summary>
@@ -118,8 +118,8 @@ namespace Lantedor.Sollarel.Android.Core
 
             var switchPushNotificationsProd = FindViewById<Switch>(Resource.Id.SwitchProdDevSetup);
 
-            var theState = switchPushNotificationsProd.Enabled;
-            switchPushNotificationsProd.Enabled = theState;
+            var pushNotificationsProdEnabled = switchPushNotificationsProd.Enabled;
+            switchPushNotificationsProd.Enabled = pushNotificationsProdEnabled;
 
             switchPushNotificationsProd.CheckedChange += (object sender, CompoundButton.CheckedChangeEventArgs e) =>
             {

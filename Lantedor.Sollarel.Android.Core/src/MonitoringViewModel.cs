@@ -180,20 +180,20 @@ namespace Lantedor.Sollarel.Android.Core
         {
             // Restores the live state saved by the last switch away from live. When the previous
             // view was not live, the cast gives null and initialization uses the event alone.
-            var alm = new LiveMonitoringViewModel(NavigationProvider, Selector);
-            alm.Initialize(m_previousState as LiveMonitoringViewModel.LiveMonitoringState, e);
+            var liveViewModel = new LiveMonitoringViewModel(NavigationProvider, Selector);
+            liveViewModel.Initialize(m_previousState as LiveMonitoringViewModel.LiveMonitoringState, e);
             // Stops the outgoing view model's timer before the setter saves its state and disposes
             // it.
             MonitoringFragmentViewModel.StopResolutionTimer();
-            MonitoringFragmentViewModel = alm;
+            MonitoringFragmentViewModel = liveViewModel;
         }
         
         private void OnSwitchToPlayback(SwitchToPlaybackEvent e)
         {
-            var alm = new PlaybackMonitoringViewModel(NavigationProvider, Selector);
-            alm.Initialize(m_previousState as PlaybackMonitoringViewModel.PlaybackMonitoringState, e);
+            var playbackViewModel = new PlaybackMonitoringViewModel(NavigationProvider, Selector);
+            playbackViewModel.Initialize(m_previousState as PlaybackMonitoringViewModel.PlaybackMonitoringState, e);
             MonitoringFragmentViewModel.StopResolutionTimer();
-            MonitoringFragmentViewModel = alm;
+            MonitoringFragmentViewModel = playbackViewModel;
         }
 
         /// <summary>

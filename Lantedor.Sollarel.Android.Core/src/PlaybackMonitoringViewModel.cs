@@ -302,7 +302,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                 if (existingViewModel == null)
                 {
-                    var selP = new CameraSelectionProperties(
+                    var cameraSelectionProperties = new CameraSelectionProperties(
                         m_latestEntity,
                         isLive: false,
                         timestamp: m_latestTimestamp,
@@ -310,7 +310,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                     // With isLive false and CameraSelectionProperties, the factory builds a
                     // PlaybackCameraTileViewModelWrapper, so the cast matches.
-                    existingViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
+                    existingViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
                     existingViewModel.OriginalEntity = m_originalEntity;
 
                     if (shouldShowLiveOverview.HasValue)
@@ -456,8 +456,8 @@ namespace Lantedor.Sollarel.Android.Core
         {
             // Only a SwitchToPlaybackEvent is accepted. The values come from the event, not from
             // the state argument.
-            var playE = e as SwitchToPlaybackEvent;
-            if (playE == null)
+            var playbackEvent = e as SwitchToPlaybackEvent;
+            if (playbackEvent == null)
             {
                 throw new ArgumentException("Supplied IPlayerModeSwitchEvent is invalid");
             }
@@ -465,10 +465,10 @@ namespace Lantedor.Sollarel.Android.Core
             m_initiallyPaused = false;
             // Original and latest start as the same camera. The original survives later camera
             // switches so going back to live can refer to it.
-            m_originalEntity = m_latestEntity = playE.PlaybackCamera;
-            m_latestTimestamp = playE.UtcPlaybackTimestamp;
-            m_latestConnectionId = playE.CameraConnectionId;
-            m_requestedLiveTileOverview = playE.LiveTileOverview;
+            m_originalEntity = m_latestEntity = playbackEvent.PlaybackCamera;
+            m_latestTimestamp = playbackEvent.UtcPlaybackTimestamp;
+            m_latestConnectionId = playbackEvent.CameraConnectionId;
+            m_requestedLiveTileOverview = playbackEvent.LiveTileOverview;
         }
 
         /// <summary>
@@ -539,12 +539,12 @@ namespace Lantedor.Sollarel.Android.Core
                 }
             }
 
-            var selP = new CameraSelectionProperties(entitySelectionProperties.Entity,
+            var cameraSelectionProperties = new CameraSelectionProperties(entitySelectionProperties.Entity,
                 isLive: false,
                 timestamp: viewModelTimestamp,
                 connectionId: ((CameraSelectionProperties)entitySelectionProperties).ConnectionId);
 
-            var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
+            var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
             newTileViewModel.OriginalEntity = m_originalEntity;
 
             if (currentTileViewModel != null)

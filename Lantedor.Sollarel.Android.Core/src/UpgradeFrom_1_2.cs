@@ -123,11 +123,11 @@ namespace Lantedor.Sollarel.Android.Core
             SecretKeyFactory keyFac = SecretKeyFactory.GetInstance("PBEWithMD5AndDES");
             PBEKeySpec pbeSpecEnc = new PBEKeySpec(SEKRIT);
             ISecretKey secretKey = keyFac.GenerateSecret(pbeSpecEnc);
-            Cipher ciphy = Cipher.GetInstance("PBEWithMD5AndDES");
+            Cipher cipher = Cipher.GetInstance("PBEWithMD5AndDES");
             var androidId = global::Android.Provider.Settings.Secure.GetString(global::Android.App.Application.Context.ContentResolver, global::Android.Provider.Settings.Secure.AndroidId);
             byte[] saltBytes = Encoding.UTF8.GetBytes(androidId);
-            ciphy.Init(CipherMode.DecryptMode, secretKey, new PBEParameterSpec(saltBytes, 20));
-            byte[] clearMessage = ciphy.DoFinal(encData);
+            cipher.Init(CipherMode.DecryptMode, secretKey, new PBEParameterSpec(saltBytes, 20));
+            byte[] clearMessage = cipher.DoFinal(encData);
             return Encoding.UTF8.GetString(clearMessage);
         }
 

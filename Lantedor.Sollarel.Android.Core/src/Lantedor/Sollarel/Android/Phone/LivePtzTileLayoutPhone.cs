@@ -73,14 +73,14 @@ namespace Lantedor.Sollarel.Android.Phone
 
         protected override void UpdateDeviceSpecificBindings([NotNull] IBindingSet<LivePtzCameraTileViewModelWrapper> bindingSet)
         {
-            var temp = m_frameResolutionTextView.Visibility;
-            m_frameResolutionTextView.Visibility = temp;
+            var frameResolutionVisibility = m_frameResolutionTextView.Visibility;
+            m_frameResolutionTextView.Visibility = frameResolutionVisibility;
             // Resolution text visibility follows the view model's ShowFrameResolution flag through
             // the converter.
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution, m_frameResolutionVisibilityConverter);
 
-            var tempText = m_frameResolutionTextView.Text;
-            m_frameResolutionTextView.Text = tempText;
+            var frameResolutionText = m_frameResolutionTextView.Text;
+            m_frameResolutionTextView.Text = frameResolutionText;
             // Text is bound one way, so changes made in the view are never written back to the
             // view model.
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Text, vm => vm.FrameResolutionText);

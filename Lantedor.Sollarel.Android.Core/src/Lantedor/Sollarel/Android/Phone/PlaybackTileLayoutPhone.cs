@@ -267,17 +267,17 @@ namespace Lantedor.Sollarel.Android.Phone
 
         void UpdatePlaybackViewModelBindings(IBindingSet<PlaybackCameraTileViewModelWrapper> bindingSet)
         {
-            var temp1 = m_playbackJumpBackButton.Enabled;
-            m_playbackJumpBackButton.Enabled = temp1;
+            var jumpBackEnabled = m_playbackJumpBackButton.Enabled;
+            m_playbackJumpBackButton.Enabled = jumpBackEnabled;
             // Enabled state of the playback controls follows the tile state through the converter.
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
-            var temp2 = m_playbackJumpForwardButton.Enabled;
-            m_playbackJumpForwardButton.Enabled = temp2;
+            var jumpForwardEnabled = m_playbackJumpForwardButton.Enabled;
+            m_playbackJumpForwardButton.Enabled = jumpForwardEnabled;
             bindingSet.BindOneWay(m_playbackJumpForwardButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
-            var temp3 = m_playPauseInPlayback.Enabled;
-            m_playPauseInPlayback.Enabled = temp3;
+            var playPauseEnabled = m_playPauseInPlayback.Enabled;
+            m_playPauseInPlayback.Enabled = playPauseEnabled;
             bindingSet.BindOneWay(m_pauseButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
             // Resume starts hidden; the pause and resume click handlers swap the two buttons'
@@ -476,10 +476,10 @@ namespace Lantedor.Sollarel.Android.Phone
                 ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
-            ViewStates viewState2 = m_frameResolutionTextView.Visibility;
+            ViewStates frameResolutionVisibility = m_frameResolutionTextView.Visibility;
             // Writing back the current visibility leaves it unchanged before the binding takes
             // over.
-            m_frameResolutionTextView.Visibility = viewState2;
+            m_frameResolutionTextView.Visibility = frameResolutionVisibility;
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution,
                             m_frameResolutionVisibilityConverter);
 
