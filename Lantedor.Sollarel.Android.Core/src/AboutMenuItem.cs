@@ -13,7 +13,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// an action-bar action.
         /// </summary>
         public AboutMenuItem( INavigationProvider navProvider )
-            : base( navProvider, 1001, Resource.String.MenuAbout, 0, ShowAsAction.Never )
+            : base( navProvider, (int)NavMenu.About, Resource.String.MenuAbout, 0, ShowAsAction.Never )
         {
 
         }

@@ -21,7 +21,7 @@ namespace Lantedor.Sollarel.Android.Core
             : base(Resource.Id.DebugRootLayout)
         {
             //Remove the log out menu item
-            var logOutMenuItem = MenuItems.Where(m => m.Id == 1002).FirstOrDefault();
+            var logOutMenuItem = MenuItems.Where(m => m.Id == (int)NavMenu.LogOut).FirstOrDefault();
             if (logOutMenuItem != null)
                 MenuItems.Remove(logOutMenuItem);
         }

@@ -370,7 +370,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// <summary>
         /// Menu item ids removed from this screen in the constructor.
         /// </summary>
-        private readonly int[] m_menuItemsToRemove = new[] { 1002 };
+        private readonly int[] m_menuItemsToRemove = new[] { (int)NavMenu.LogOut };
         private readonly LoginStateProgressConverter m_progressConverter = new LoginStateProgressConverter();
         /// <summary>
         /// This lock object is used only by OnBackPressed.
