@@ -172,7 +172,7 @@ namespace Lantedor.Sollarel.Android.Core
             newMatrix = new Matrix();
             newMatrix.SetRectToRect(fullFrameSourceRect, viewDestinationRect, Matrix.ScaleToFit.Center);
             newMatrix.PostTranslate(currentZoomParams.TranslationXPixels, currentZoomParams.TranslationYPixels);
-            newMatrix.PostScale(currentZoomParams.Magnification, currentZoomParams.Magnification, (float)viewDestinationRect.CenterX(), (float)viewDestinationRect.CenterY());
+            newMatrix.PostScale(currentZoomParams.Magnification, currentZoomParams.Magnification, viewDestinationRect.CenterX(), viewDestinationRect.CenterY());
 
             // Transform test points to view coordinates
             testPoints = new float[] {

@@ -191,7 +191,7 @@ namespace Lantedor.Sollarel.Android.Core
         imageHeight = (int)(widthScaleRatio * bitmapHeight);
 
         imagePosX = 0;
-        imagePosY = (int)(viewHeight - imageHeight) / 2;
+        imagePosY = (viewHeight - imageHeight) / 2;
       }
       else
       {
@@ -199,7 +199,7 @@ namespace Lantedor.Sollarel.Android.Core
         imageHeight = viewHeight;
 
         imagePosY = 0;
-        imagePosX = (int)(viewWidth - imageWidth) / 2;
+        imagePosX = (viewWidth - imageWidth) / 2;
       }
 
       m_currentPtzSurface = new Rectangle(new Point(imagePosX, imagePosY), new Size(imageWidth, imageHeight));

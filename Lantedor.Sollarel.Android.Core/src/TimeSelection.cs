@@ -223,7 +223,7 @@ namespace Lantedor.Sollarel.Android.Core
             // Unless the parent fixes the height exactly, the height follows the background
             // drawable's aspect ratio applied to the given width.
             if (heightSpecMode != MeasureSpecMode.Exactly)
-                minHeight = Convert.ToInt32((Double)widthSpecSize * m_backgroundHeightToWidthRatio);
+                minHeight = Convert.ToInt32(widthSpecSize * m_backgroundHeightToWidthRatio);
 
             SetMeasuredDimension(widthSpecSize, minHeight);
         }

@@ -28,7 +28,7 @@ namespace Lantedor.Sollarel.Android.Core.Notifications
 
         public NotificationsReceiver(IBroadcastInterruptionHandler interruptionHandler)
         {
-            m_interruptionHandler = (IBroadcastInterruptionHandler)interruptionHandler;
+            m_interruptionHandler = interruptionHandler;
         }
 
         public override void OnReceive(Context context, Intent intent)

@@ -473,7 +473,7 @@ namespace Lantedor.Sollarel.Android.Phone
             // Otherwise the video frame keeps its existing touch handling.
             if (ViewModel.DigitalZoom)
             {
-                ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+                m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
             ViewStates frameResolutionVisibility = m_frameResolutionTextView.Visibility;
