@@ -30,7 +30,7 @@ namespace Lantedor.Sollarel.Android.Core.Notifications
         {
             // Notification channels exist only from API 26 (Android O); older versions skip
             // creation.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
             {
                 var normalImportanceChannel = new NotificationChannel(
                     NotificationsHelper.PrimaryChannel, GetString(Resource.String.noti_channel_default),
