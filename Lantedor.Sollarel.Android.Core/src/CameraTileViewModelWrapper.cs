@@ -46,7 +46,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// <summary>
         /// The default abandonned time
         /// </summary>
-        private readonly TimeSpan DefaultAbandonnedTime = TimeSpan.FromSeconds(5);
+        private readonly TimeSpan DefaultAbandonedTime = TimeSpan.FromSeconds(5);
 
         /// <summary>
         /// The object lock
@@ -388,7 +388,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// <summary>
         /// Gets a value indicating whether the current state is valid for an abandonned state
         /// </summary>
-        protected bool IsValidAbandonnedState
+        protected bool IsValidAbandonedState
         {
             // Error states (Forbidden, NotFound, server streaming error, network error) explain
             // why no frame arrived, so they are left out of the abandoned-stream statistic.
@@ -568,13 +568,13 @@ namespace Lantedor.Sollarel.Android.Core
             {
                 var streamingDuration = viewModel.StreamingDuration;
 
-                // A stream counts as abandoned only after at least DefaultAbandonnedTime (5 s)
+                // A stream counts as abandoned only after at least DefaultAbandonedTime (5 s)
                 // with no frame ever received, and only when the tile is not in an error state.
                 // For example, 7 s on a live stream with no frame sends a live-abandoned event; a
                 // 3 s stream sends nothing.
-                if (streamingDuration >= this.DefaultAbandonnedTime &&
+                if (streamingDuration >= this.DefaultAbandonedTime &&
                     this.LastFrameReceived == null &&
-                    this.IsValidAbandonnedState)
+                    this.IsValidAbandonedState)
                 {
                     if (viewModel.IsLive)
                     {
