@@ -17,19 +17,18 @@ namespace Lantedor.Sollarel.Android.Phone
         public Drawable SplashScreenLogo { get; }
 
         /// <summary>
-        /// Resource ids are literals, so they must match this build's generated resources;
-        /// regenerating resources can shift them and load the wrong image.
+        /// Resource ids are this app's generated Resource.Drawable constants.
         /// </summary>
         public SollarelDrawables(Context ctx)
         {
-            SplashScreenLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131100079);
+            SplashScreenLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.title_stratos);
             // Kept as an id; no drawable is loaded for it.
-            NotificationLogoId = 2131100010;
-            AboutLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131099976);
-            Site = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131100053);
-            SiteSuspended = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131100055);
-            SiteInactive = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131100054);
-            LoginTitleLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, 2131100080);
+            NotificationLogoId = Resource.Drawable.notification;
+            AboutLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.ic_stratos_launch);
+            Site = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.sollarel_site);
+            SiteSuspended = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.sollarel_site_suspended);
+            SiteInactive = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.sollarel_site_inactive);
+            LoginTitleLogo = global::Android.Support.V4.Content.ContextCompat.GetDrawable(ctx, Resource.Drawable.title_stratos_small);
             // Null; readers must treat it as no override.
             BaseTitleLogoOverride = null;
         }
