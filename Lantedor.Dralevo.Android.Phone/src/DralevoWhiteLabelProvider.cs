@@ -21,7 +21,7 @@ namespace Lantedor.Dralevo.Android.Phone
         /// </summary>
         public Uri LocatorServiceUri { get; }
 
-        public string HockeyAppIp { get; }
+        public string HockeyAppId { get; }
 
         /// <summary>
         /// The snapshop save path.
@@ -64,7 +64,7 @@ namespace Lantedor.Dralevo.Android.Phone
             // System.Uri rejects a malformed string with UriFormatException, so a bad address
             // fails when the provider is built rather than on first use.
             LocatorServiceUri = new Uri("https://locatorservice.example");
-            HockeyAppIp = "00000000-0000-0000-0000-000000000000"; // placeholder in GUID form (HockeyAppDataProvider requires a GUID)
+            HockeyAppId = "00000000-0000-0000-0000-000000000000"; // placeholder in GUID form (HockeyAppDataProvider requires a GUID)
             SnapshotSavePath = "/DCIM/SmartOffice/";
             SenderId = "<GCM_SENDER_ID>";
             SenderIdDev = "<GCM_SENDER_ID_DEV>";

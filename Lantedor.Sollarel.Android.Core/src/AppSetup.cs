@@ -190,7 +190,7 @@ namespace Lantedor.Sollarel.Android.Core
             var info = ctx.PackageManager.GetPackageInfo(ctx.PackageName, 0);
             // The last two values are 300000 ms (5 minutes) and 21600000 ms (6 hours).
             var hockeyAppDataProvider = new HockeyAppDataProvider(
-                whiteLabelProvider.Constants.HockeyAppIp,
+                whiteLabelProvider.Constants.HockeyAppId,
                 ctx.PackageName,
                 info.VersionCode.ToString(),
                 Build.VERSION.Release,

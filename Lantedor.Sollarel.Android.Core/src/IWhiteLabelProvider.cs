@@ -20,7 +20,7 @@ namespace Lantedor.Sollarel.Android.Core
     public interface IWhiteLabelConstants
     {
         string AppCenterAppId { get; }
-        string HockeyAppIp { get; }
+        string HockeyAppId { get; }
         Uri LocatorServiceUri { get; }
         string SenderId { get; }
         string SenderIdDev { get; }

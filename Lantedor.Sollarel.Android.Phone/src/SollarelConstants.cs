@@ -7,7 +7,7 @@ namespace Lantedor.Sollarel.Android.Phone
     public class SollarelConstants : IWhiteLabelConstants
     {
         public string AppCenterAppId { get; }
-        public string HockeyAppIp { get; }
+        public string HockeyAppId { get; }
         public Uri LocatorServiceUri { get; }
         public string SenderId { get; }
         public string SenderIdDev { get; }
@@ -28,7 +28,7 @@ namespace Lantedor.Sollarel.Android.Phone
             // A malformed address throws UriFormatException here; the trailing slash keeps the
             // base path when relative URIs resolve against it.
             LocatorServiceUri = new Uri("https://locator.vendor.example/");
-            HockeyAppIp = "00000000-0000-0000-0000-000000000000"; // placeholder in GUID form (HockeyAppDataProvider requires a GUID)
+            HockeyAppId = "00000000-0000-0000-0000-000000000000"; // placeholder in GUID form (HockeyAppDataProvider requires a GUID)
             SnapshotSavePath = "/DCIM/Sollarel/";
             SenderId = "YOUR_SENDER_ID";
             SenderIdDev = "YOUR_DEV_SENDER_ID";
