@@ -28,8 +28,8 @@ namespace Lantedor.Sollarel.Android.Core
                 if ( authProvider == null )
                     return false;
 
-                // Despite its name, this flag is true only at LevelFour.
-                var isLevelOne        = NavigationProvider.CurrentEntityBrowserLevel == SollarelEntityBrowserLevel.SecurityCenterEntity;
+                // True only at the Security Center entity level.
+                var isSecurityCenterEntityLevel = NavigationProvider.CurrentEntityBrowserLevel == SollarelEntityBrowserLevel.SecurityCenterEntity;
 
                 var roleAllowed       = true;
                 // With no parent entity the role check passes; with a parent, only an Admin role
@@ -64,7 +64,7 @@ namespace Lantedor.Sollarel.Android.Core
                 // notification settings screen.
                 var noFilterMenu      = !NavigationProvider.GetType().Equals(typeof(CameraNotificationSettingsActivity));
 
-                return authProvider.CurrentSollarelCredentials != null && isLevelOne && noFilterMenu && roleAllowed;
+                return authProvider.CurrentSollarelCredentials != null && isSecurityCenterEntityLevel && noFilterMenu && roleAllowed;
             }
         }
 

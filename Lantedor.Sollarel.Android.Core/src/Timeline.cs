@@ -1274,13 +1274,13 @@ namespace Lantedor.Sollarel.Android.Core
 
         private void QueryTimelineData()
         {
-            // Despite its name this is twice the visible range, so the request covers the visible
+            // This margin is twice the visible range, so the request covers the visible
             // window plus two full ranges on each side. Example: 3 minutes visible from 10:00 to
             // 10:03 queries 09:54 to 10:09.
-            var halfLength = m_currentTimelineRange + m_currentTimelineRange;
+            var queryMargin = m_currentTimelineRange + m_currentTimelineRange;
 
-            var calculatedStartTimeUtc = m_startTimeUtc - halfLength;
-            var calculatedEndTimeUtc = m_endTimeUtc + halfLength;
+            var calculatedStartTimeUtc = m_startTimeUtc - queryMargin;
+            var calculatedEndTimeUtc = m_endTimeUtc + queryMargin;
 
             Action<DateTime, DateTime> handler = m_timelineDataQueryHandler;
             if (handler != null)
