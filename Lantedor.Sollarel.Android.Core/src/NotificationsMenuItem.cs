@@ -50,7 +50,7 @@ namespace Lantedor.Sollarel.Android.Core
                     }
                     else if( NavigationProvider.CurrentParentEntity.SollarelEntityType == SollarelEntityType.Unknown )
                     {
-                        // A MyCloudSystem parent always counts as admin (010 knows no such entity: never met).
+                        // A MyCloudSystem parent always counts as admin (the Sollarel core has no such entity: never met).
                         role = SollarelUserRole.EndUser;
                     }
 
