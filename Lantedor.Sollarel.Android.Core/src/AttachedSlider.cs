@@ -374,7 +374,7 @@ namespace Lantedor.Sollarel.Android.Core
 			return offsets;
 		}
 
-		private void BuildLevelDrawables(LevelListDrawable levelDrawable, IEnumerable<SlidingButtonLevelDescription> listLevelDescriptions, int tickerguiderId, int tickerId, int sliderId)
+		private void BuildLevelDrawables(LevelListDrawable levelDrawable, IEnumerable<SlidingButtonLevelDescription> listLevelDescriptions, int tickerguideId, int tickerId, int sliderId)
 		{
 			// At least two ticks are needed because the spacing divides by numTicks - 1.
 			int numTicks = listLevelDescriptions.Count();
@@ -383,18 +383,18 @@ namespace Lantedor.Sollarel.Android.Core
 				throw new Exception($"Unsupported slider tick count: {numTicks}");
 			}
 
-			var tickerguiderDrawable = ContextCompat.GetDrawable(Context, tickerguiderId);
+			var tickerguideDrawable = ContextCompat.GetDrawable(Context, tickerguideId);
 			var tickerDrawable = ContextCompat.GetDrawable(Context, tickerId);
 			var sliderDrawable = ContextCompat.GetDrawable(Context, sliderId);
 
-			var height = tickerguiderDrawable.IntrinsicHeight;
-			var width = tickerguiderDrawable.IntrinsicWidth;
+			var height = tickerguideDrawable.IntrinsicHeight;
+			var width = tickerguideDrawable.IntrinsicWidth;
 			// The width-to-height ratio of the guide image drives the view's measured width.
 			m_ratio = (double)width / height;
 
 			m_sliderPositions = BuildDrawableSliderRelativePositions(numTicks, height);
 
-			var levelDrawablesToAdd = GenerateDrawables(m_sliderPositions, width, height, tickerguiderDrawable, tickerDrawable, sliderDrawable);
+			var levelDrawablesToAdd = GenerateDrawables(m_sliderPositions, width, height, tickerguideDrawable, tickerDrawable, sliderDrawable);
 
 			for (int levelIndex = 0; levelIndex < levelDrawablesToAdd.Length; levelIndex++)
 			{

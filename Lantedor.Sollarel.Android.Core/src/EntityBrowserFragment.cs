@@ -31,7 +31,7 @@ namespace Lantedor.Sollarel.Android.Core
         /// </summary>
         /// <param name="entityBrowserLevel">The new entity browser level.</param>
         /// <param name="parentEntity">Navigatd parent entity.</param>
-        public delegate void NavigationOccuredDelegate(SollarelEntityBrowserLevel entityBrowserLevel, ISollarelEntity parentEntity);
+        public delegate void NavigationOccurredDelegate(SollarelEntityBrowserLevel entityBrowserLevel, ISollarelEntity parentEntity);
 
         /// <summary>
         /// Delegate for when a navigate is started.
@@ -80,7 +80,7 @@ namespace Lantedor.Sollarel.Android.Core
 
         #region Events
 
-        public event NavigationOccuredDelegate NavigationOccured;
+        public event NavigationOccurredDelegate NavigationOccurred;
         public event NavigationStartedDelegate NavigationStarted;
 
         #endregion
@@ -600,7 +600,7 @@ namespace Lantedor.Sollarel.Android.Core
                             m_adapter.NotifyDataSetChanged();
 
                             // Navigation listeners fire only after a successful load.
-                            NavigationOccured?.Invoke(m_adapter.ViewModel.CurrentLevel, m_adapter.ViewModel.NavigatedParentEntity);
+                            NavigationOccurred?.Invoke(m_adapter.ViewModel.CurrentLevel, m_adapter.ViewModel.NavigatedParentEntity);
                         }
                         else
                         {

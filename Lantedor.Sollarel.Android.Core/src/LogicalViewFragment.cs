@@ -283,7 +283,7 @@ namespace Lantedor.Sollarel.Android.Core
             // Handlers are attached for every created view and removed in OnDestroyView, so the
             // +=/-= pairs must stay balanced.
             EntityBrowser.NavigationStarted += OnEntityNavigationStarted;
-            EntityBrowser.NavigationOccured += OnEntityNavigationOccured;
+            EntityBrowser.NavigationOccurred += OnEntityNavigationOccurred;
 
             m_rootView.ViewTreeObserver.GlobalLayout += OnGlobalLayout;
             return m_rootView;
@@ -314,7 +314,7 @@ namespace Lantedor.Sollarel.Android.Core
             if (m_lazyEntityBrowserFragment != null)
             {
                 m_lazyEntityBrowserFragment.NavigationStarted -= OnEntityNavigationStarted;
-                m_lazyEntityBrowserFragment.NavigationOccured -= OnEntityNavigationOccured;
+                m_lazyEntityBrowserFragment.NavigationOccurred -= OnEntityNavigationOccurred;
             }
             if (m_lazyEntityBrowserLayout != null)
             {
@@ -603,7 +603,7 @@ namespace Lantedor.Sollarel.Android.Core
             }
         }
 
-        private void OnEntityNavigationOccured(SollarelEntityBrowserLevel browserLevel, ISollarelEntity parentEntity)
+        private void OnEntityNavigationOccurred(SollarelEntityBrowserLevel browserLevel, ISollarelEntity parentEntity)
         {
             NavigationProvider.CurrentEntityBrowserLevel = browserLevel;
             NavigationProvider.CurrentParentEntity = parentEntity;
