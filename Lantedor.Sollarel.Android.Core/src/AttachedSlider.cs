@@ -436,8 +436,8 @@ namespace Lantedor.Sollarel.Android.Core
 		/// </summary>
 		private Drawable GenerateDrawable(int level, int[] sliderPositions, int width, int height, Drawable tickGuide, Drawable tick, Drawable slider)
 		{
-			Bitmap b = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
-			Canvas canvas = new Canvas(b);
+			Bitmap bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
+			Canvas canvas = new Canvas(bitmap);
 
 			// The guide is scaled to the full bitmap height, keeping its own aspect ratio.
 			int guideWidth = height;
@@ -470,7 +470,7 @@ namespace Lantedor.Sollarel.Android.Core
 				drawable.Draw(canvas);
 			}
 
-			return new BitmapDrawable(b);
+			return new BitmapDrawable(bitmap);
 		}
 
 		private Drawable[] GenerateDrawables(int[] sliderPositions, int width, int height, Drawable tickGuide, Drawable tick, Drawable slider)

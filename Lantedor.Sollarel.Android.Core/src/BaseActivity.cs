@@ -207,8 +207,8 @@ namespace Lantedor.Sollarel.Android.Core
                 alert.SetPositiveButton("View App", (senderAlert, args) =>
                 {
                     UpdateLastShownDate();
-                    var i = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(SollarelAppStoreURL));
-                    this.StartActivity(i);
+                    var intent = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(SollarelAppStoreURL));
+                    this.StartActivity(intent);
                 });
 
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>

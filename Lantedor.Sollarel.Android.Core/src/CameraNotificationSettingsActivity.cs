@@ -67,12 +67,12 @@ namespace Lantedor.Sollarel.Android.Core
             // A fragment restored with the activity is kept; only a missing one is added.
             if (NotificationSettingsViewFragment == null)
             {
-                var t = SupportFragmentManager.BeginTransaction();
+                var transaction = SupportFragmentManager.BeginTransaction();
                 // Created before the subscription below, because the bus is reached through this
                 // fragment, whose constructor resolves it.
                 m_lazyNotificationSettingsViewFragment = new NotificationSettingsViewFragment(serializedParentEntity);
-                t.Add(Resource.Id.NotificationRootLayout, m_lazyNotificationSettingsViewFragment);
-                t.Commit();
+                transaction.Add(Resource.Id.NotificationRootLayout, m_lazyNotificationSettingsViewFragment);
+                transaction.Commit();
             }
 
             m_tokenNotificationDirtyStateChanged = NotificationSettingsViewFragment.RequestsBus.Subscribe(m_handlerNotificationDirtyStateChangedEvent);

@@ -625,9 +625,9 @@ namespace Lantedor.Sollarel.Android.Core
             FragmentActivity activity = Activity;
             if (activity is not null)
             {
-                var d = new DisplayMetrics();
-                activity.WindowManager.DefaultDisplay.GetMetrics(d);
-                int width = d.WidthPixels;
+                var displayMetrics = new DisplayMetrics();
+                activity.WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
+                int width = displayMetrics.WidthPixels;
                 Resize(width);
             }
         }

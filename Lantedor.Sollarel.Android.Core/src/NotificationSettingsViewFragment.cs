@@ -355,13 +355,13 @@ namespace Lantedor.Sollarel.Android.Core
             if (savedInstanceState == null)
             {
                 //EntityBrowser Fragment
-                var t = ChildFragmentManager.BeginTransaction();
+                var transaction = ChildFragmentManager.BeginTransaction();
                 m_lazyEntityBrowserFragment = new EntityBrowserFragment();
-                t.Add(Resource.Id.EntityBrowserLayout, m_lazyEntityBrowserFragment);
+                transaction.Add(Resource.Id.EntityBrowserLayout, m_lazyEntityBrowserFragment);
                 //Layout Fragment
                 m_lazyLayoutFragment = new NotificationsLayoutFragment();
-                t.Add(Resource.Id.NotificationSettingsScheduleLayout, m_lazyLayoutFragment);
-                t.Commit();
+                transaction.Add(Resource.Id.NotificationSettingsScheduleLayout, m_lazyLayoutFragment);
+                transaction.Commit();
             }
                         
             // EntityBrowser may be found by id here; the transaction above is only committed, not

@@ -34,9 +34,9 @@ namespace Lantedor.Sollarel.Android.Core.Notifications
         public override void OnReceive(Context context, Intent intent)
         {
             // The payload sits under the "notification" extra; if absent, nothing happens.
-            Bundle b = intent.GetBundleExtra("notification");
+            Bundle notificationData = intent.GetBundleExtra("notification");
 
-            HandleNotification(b, context);
+            HandleNotification(notificationData, context);
         }
 
         public void TurnOffNotificationHandler()

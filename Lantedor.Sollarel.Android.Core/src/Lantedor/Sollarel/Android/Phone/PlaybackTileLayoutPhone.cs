@@ -446,28 +446,28 @@ namespace Lantedor.Sollarel.Android.Phone
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
-            SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
-            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
-            ev.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
-            ev.SliderHidden -= OnPlaybackJumpbackSliderHidden;
-            ev.SliderHidden += OnPlaybackJumpbackSliderHidden;
-            ev.SliderStarted -= OnPlaybackJumpbackSliderStarted;
-            ev.SliderStarted += OnPlaybackJumpbackSliderStarted;
+            SlidingButton jumpBackButton = m_playbackJumpBackButton as SlidingButton;
+            jumpBackButton.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackButton.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackButton.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
+            jumpBackButton.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+            jumpBackButton.SliderHidden -= OnPlaybackJumpbackSliderHidden;
+            jumpBackButton.SliderHidden += OnPlaybackJumpbackSliderHidden;
+            jumpBackButton.SliderStarted -= OnPlaybackJumpbackSliderStarted;
+            jumpBackButton.SliderStarted += OnPlaybackJumpbackSliderStarted;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
-            ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
-            SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
-            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelChanged -= OnPlaybackJumpForwardSlidingLevelChanged;
-            v.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
-            v.SliderHidden -= OnPlaybackJumpForwardSliderHidden;
-            v.SliderHidden += OnPlaybackJumpForwardSliderHidden;
-            v.SliderStarted -= OnPlaybackJumpForwardSliderStarted;
-            v.SliderStarted += OnPlaybackJumpForwardSliderStarted;
-            v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            jumpBackButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            SlidingButton jumpForwardButton = m_playbackJumpForwardButton as SlidingButton;
+            jumpForwardButton.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardButton.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardButton.SlidingLevelChanged -= OnPlaybackJumpForwardSlidingLevelChanged;
+            jumpForwardButton.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
+            jumpForwardButton.SliderHidden -= OnPlaybackJumpForwardSliderHidden;
+            jumpForwardButton.SliderHidden += OnPlaybackJumpForwardSliderHidden;
+            jumpForwardButton.SliderStarted -= OnPlaybackJumpForwardSliderStarted;
+            jumpForwardButton.SliderStarted += OnPlaybackJumpForwardSliderStarted;
+            jumpForwardButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
             // The gesture detector is attached only when digital zoom is on at binding time.
             // Otherwise the video frame keeps its existing touch handling.
