@@ -915,7 +915,7 @@ namespace Lantedor.Sollarel.Android.Core
                     {
                         Logger.TraceDebug("Patching for the \"n/a\" timezone abbreviation");
 
-                        // Patch the time zone abbreviation so that it is empty, so that we recalculate in SMC-22374
+                        // Patch the time zone abbreviation so that it is empty, so that it is recalculated
                         FrameData = new VideoFrameData(eventArgs.FrameReceived.Frame, eventArgs.FrameReceived.Timestamp, eventArgs.FrameReceived.UtcOffset, string.Empty);
                     }
                     else
