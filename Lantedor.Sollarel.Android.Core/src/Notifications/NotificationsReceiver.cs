@@ -28,15 +28,15 @@ namespace Lantedor.Sollarel.Android.Core.Notifications
 
         public NotificationsReceiver(IBroadcastInterruptionHandler interruptionHandler)
         {
-            m_interruptionHandler = (IBroadcastInterruptionHandler)interruptionHandler;
+            m_interruptionHandler = interruptionHandler;
         }
 
         public override void OnReceive(Context context, Intent intent)
         {
             // The payload sits under the "notification" extra; if absent, nothing happens.
-            Bundle b = intent.GetBundleExtra("notification");
+            Bundle notificationData = intent.GetBundleExtra("notification");
 
-            HandleNotification(b, context);
+            HandleNotification(notificationData, context);
         }
 
         public void TurnOffNotificationHandler()

@@ -35,7 +35,7 @@ namespace Lantedor.Sollarel.Android.Phone
         /// the seek itself stays in UTC.
         /// </summary>
         DateTime m_timestampForPreview;
-        string m_timezoneAbbrieviation;
+        string m_timezoneAbbreviation;
 
         public PlaybackTileLayoutPhone(Context context)
             : base(context)
@@ -146,13 +146,13 @@ namespace Lantedor.Sollarel.Android.Phone
             if (m_timestampForPreview != DateTime.MinValue)
             {
                 DateTime previewTimespan = m_timestampForPreview;
-                var timespanToJumpFromPreViousTimestamp = TimeSpan.FromSeconds(timespanInSeconds);
+                var timespanToJumpFromPreviousTimestamp = TimeSpan.FromSeconds(timespanInSeconds);
 
                 // Subtracting from MinValue or adding to MaxValue would throw
                 // ArgumentOutOfRangeException, so those extremes are shown unchanged.
                 if (previewTimespan != DateTime.MinValue && previewTimespan != DateTime.MaxValue)
                 {
-                    previewTimespan = previewTimespan.Subtract(timespanToJumpFromPreViousTimestamp);
+                    previewTimespan = previewTimespan.Subtract(timespanToJumpFromPreviousTimestamp);
                 }
 
                 // Preview tracks the slider live, e.g. local 14:05:00 and level 90 shows "Jumping
@@ -267,17 +267,17 @@ namespace Lantedor.Sollarel.Android.Phone
 
         void UpdatePlaybackViewModelBindings(IBindingSet<PlaybackCameraTileViewModelWrapper> bindingSet)
         {
-            var temp1 = m_playbackJumpBackButton.Enabled;
-            m_playbackJumpBackButton.Enabled = temp1;
+            var jumpBackEnabled = m_playbackJumpBackButton.Enabled;
+            m_playbackJumpBackButton.Enabled = jumpBackEnabled;
             // Enabled state of the playback controls follows the tile state through the converter.
             bindingSet.BindOneWay(m_playbackJumpBackButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
-            var temp2 = m_playbackJumpForwardButton.Enabled;
-            m_playbackJumpForwardButton.Enabled = temp2;
+            var jumpForwardEnabled = m_playbackJumpForwardButton.Enabled;
+            m_playbackJumpForwardButton.Enabled = jumpForwardEnabled;
             bindingSet.BindOneWay(m_playbackJumpForwardButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
-            var temp3 = m_playPauseInPlayback.Enabled;
-            m_playPauseInPlayback.Enabled = temp3;
+            var playPauseEnabled = m_playPauseInPlayback.Enabled;
+            m_playPauseInPlayback.Enabled = playPauseEnabled;
             bindingSet.BindOneWay(m_pauseButton, obj => obj.Enabled, vm => vm.StateType, m_playbackControlsEnableConverter);
 
             // Resume starts hidden; the pause and resume click handlers swap the two buttons'
@@ -326,7 +326,7 @@ namespace Lantedor.Sollarel.Android.Phone
                     // .Result blocks the calling thread until the asynchronous time zone conversion
                     // completes.
                     m_timestampForPreview = timezoneHelper.ConvertToEntityLocalAsync(m_timestampToJumpFrom).Result;
-                    m_timezoneAbbrieviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
+                    m_timezoneAbbreviation = timezoneHelper.GetTimezoneAbbreviationFromUtcAsync(viewModel.LastFrameReceived.Timestamp).Result;
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace Lantedor.Sollarel.Android.Phone
             {
                 // Preview text is built from a fixed English format string plus the abbreviation
                 // captured when the slider started.
-                targetPreviewTimestampTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(timeToJumpTo), m_timezoneAbbrieviation);
+                targetPreviewTimestampTextView.Text = string.Format("Jumping to {0} ({1})", DateTimeFormat.ToLongTime(timeToJumpTo), m_timezoneAbbreviation);
                 targetPreviewTimestampTextView.Visibility = ViewStates.Visible;
             }
 
@@ -446,40 +446,40 @@ namespace Lantedor.Sollarel.Android.Phone
             m_playbackJumpBackButton.Click += OnPlaybackJumpBackButtonClicked;
             // Both jump buttons must be SlidingButton instances. The as casts are not
             // null-checked, so any other type throws here.
-            SlidingButton ev = m_playbackJumpBackButton as SlidingButton;
-            ev.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
-            ev.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
-            ev.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
-            ev.SliderHidden -= OnPlaybackJumpbackSliderHidden;
-            ev.SliderHidden += OnPlaybackJumpbackSliderHidden;
-            ev.SliderStarted -= OnPlaybackJumpbackSliderStarted;
-            ev.SliderStarted += OnPlaybackJumpbackSliderStarted;
+            SlidingButton jumpBackButton = m_playbackJumpBackButton as SlidingButton;
+            jumpBackButton.SlidingLevelSelected -= OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackButton.SlidingLevelSelected += OnPlaybackJumpBackSlidingLevelSelected;
+            jumpBackButton.SlidingLevelChanged -= OnPlaybackJumpBackSlidingLevelChanged;
+            jumpBackButton.SlidingLevelChanged += OnPlaybackJumpBackSlidingLevelChanged;
+            jumpBackButton.SliderHidden -= OnPlaybackJumpbackSliderHidden;
+            jumpBackButton.SliderHidden += OnPlaybackJumpbackSliderHidden;
+            jumpBackButton.SliderStarted -= OnPlaybackJumpbackSliderStarted;
+            jumpBackButton.SliderStarted += OnPlaybackJumpbackSliderStarted;
             // The cast drops any fractional seconds of the default, so 10.5 s becomes a default
             // level of 10.
-            ev.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
-            SlidingButton v = m_playbackJumpForwardButton as SlidingButton;
-            v.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
-            v.SlidingLevelChanged -= OnPlaybackJumpForwardSlidingLevelChanged;
-            v.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
-            v.SliderHidden -= OnPlaybackJumpForwardSliderHidden;
-            v.SliderHidden += OnPlaybackJumpForwardSliderHidden;
-            v.SliderStarted -= OnPlaybackJumpForwardSliderStarted;
-            v.SliderStarted += OnPlaybackJumpForwardSliderStarted;
-            v.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            jumpBackButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
+            SlidingButton jumpForwardButton = m_playbackJumpForwardButton as SlidingButton;
+            jumpForwardButton.SlidingLevelSelected -= OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardButton.SlidingLevelSelected += OnPlaybackJumpForwardSlidingLevelSelected;
+            jumpForwardButton.SlidingLevelChanged -= OnPlaybackJumpForwardSlidingLevelChanged;
+            jumpForwardButton.SlidingLevelChanged += OnPlaybackJumpForwardSlidingLevelChanged;
+            jumpForwardButton.SliderHidden -= OnPlaybackJumpForwardSliderHidden;
+            jumpForwardButton.SliderHidden += OnPlaybackJumpForwardSliderHidden;
+            jumpForwardButton.SliderStarted -= OnPlaybackJumpForwardSliderStarted;
+            jumpForwardButton.SliderStarted += OnPlaybackJumpForwardSliderStarted;
+            jumpForwardButton.SetDefaultValueOnShow((int)(CameraTileViewModelWrapper.DefaultJumpBackForwardTime.TotalSeconds));
 
             // The gesture detector is attached only when digital zoom is on at binding time.
             // Otherwise the video frame keeps its existing touch handling.
             if (ViewModel.DigitalZoom)
             {
-                ((View)m_videoFrameView).SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
+                m_videoFrameView.SetOnTouchListener(ViewModel.DigitalZoomGesturesDetector);
             }
 
-            ViewStates viewState2 = m_frameResolutionTextView.Visibility;
+            ViewStates frameResolutionVisibility = m_frameResolutionTextView.Visibility;
             // Writing back the current visibility leaves it unchanged before the binding takes
             // over.
-            m_frameResolutionTextView.Visibility = viewState2;
+            m_frameResolutionTextView.Visibility = frameResolutionVisibility;
             bindingSet.BindOneWay(m_frameResolutionTextView, t => t.Visibility, vm => vm.ShowFrameResolution,
                             m_frameResolutionVisibilityConverter);
 
