@@ -371,7 +371,7 @@ namespace Android.Support.V4.App
 			lock (m_fragments)
 				m_fragments.Add(fragment);
 			fragment.IsAdded = true;
-			fragment.OnAttach((Android.App.Activity)Host);
+			fragment.OnAttach(Host);
 			fragment.OnAttach((Context)Host);
 			fragment.OnCreate(null);
 			var container = containerId == 0 ? null : FindContainer(containerId);
