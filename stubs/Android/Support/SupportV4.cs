@@ -263,8 +263,7 @@ namespace Android.Support.V4.App
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var list = new ListView(inflater.Context) { Id = Android.Resource.Id.List };
-			return list;
+			return new ListView(inflater.Context) { Id = Android.Resource.Id.List };
 		}
 
 		public virtual void OnListItemClick(ListView l, View v, int position, long id) { }

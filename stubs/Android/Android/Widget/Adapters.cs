@@ -194,7 +194,6 @@ namespace Android.Widget
 		internal void Rebuild()
 		{
 			var adapter = RawAdapter;
-			var old = Children.ToList();
 			RemoveAllViews();
 			if (adapter == null)
 				return;
