@@ -256,7 +256,7 @@ namespace Android.Support.V4.App
 			}
 		}
 
-		public int SelectedItemPosition => ListView?.SelectedItemPosition ?? -1;
+		public int SelectedItemPosition => ListView?.SelectedItemPosition ?? AdapterView.InvalidPosition;
 		public void SetSelection(int position) => ListView?.SetSelection(position);
 		public void SetListShown(bool shown) { if (ListView != null) ListView.Visibility = shown ? ViewStates.Visible : ViewStates.Gone; }
 		public void SetEmptyText(string text) { }
