@@ -373,16 +373,16 @@ namespace AndroidHost
 							return;
 						}
 				}
-				else if (dialog is AndroidX.AppCompat.App.AlertDialog x)
+				else if (dialog is AndroidX.AppCompat.App.AlertDialog compatAlert)
 				{
-					if (name == "positive" || string.Equals(x.PositiveText, name, StringComparison.OrdinalIgnoreCase))
+					if (name == "positive" || string.Equals(compatAlert.PositiveText, name, StringComparison.OrdinalIgnoreCase))
 					{
-						x.Click(AndroidX.AppCompat.App.AlertDialog.ButtonPositive);
+						compatAlert.Click(AndroidX.AppCompat.App.AlertDialog.ButtonPositive);
 						return;
 					}
-					if (name == "negative" || string.Equals(x.NegativeText, name, StringComparison.OrdinalIgnoreCase))
+					if (name == "negative" || string.Equals(compatAlert.NegativeText, name, StringComparison.OrdinalIgnoreCase))
 					{
-						x.Click(AndroidX.AppCompat.App.AlertDialog.ButtonNegative);
+						compatAlert.Click(AndroidX.AppCompat.App.AlertDialog.ButtonNegative);
 						return;
 					}
 				}
