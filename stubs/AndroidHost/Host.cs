@@ -245,7 +245,7 @@ namespace AndroidHost
 
 		static string Quote(string text) => string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"";
 
-		static string ButtonName(int which) => which == -1 ? "positive" : which == -2 ? "negative" : which == -3 ? "neutral" : which.ToString(CultureInfo.InvariantCulture);
+		static string ButtonName(int which) => which == Android.App.AlertDialog.ButtonPositive ? "positive" : which == Android.App.AlertDialog.ButtonNegative ? "negative" : which == Android.App.AlertDialog.ButtonNeutral ? "neutral" : which.ToString(CultureInfo.InvariantCulture);
 
 		static string IdName(int id)
 		{

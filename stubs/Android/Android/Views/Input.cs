@@ -61,7 +61,7 @@ namespace Android.Views
 		public long EventTime { get; }
 		public MotionEventActions Action { get; private set; }
 		public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
-		public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> 8;
+		public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
 		public int PointerCount => m_x.Length;
 
 		public float RawX { get; private set; }
