@@ -52,7 +52,7 @@ namespace Lantedor.Sdk.Entities
                 { StreamingType.Playback, Attr(element, "playbackStream") ?? "Recording" },
                 { StreamingType.PlaybackAndExport, Attr(element, "playbackStream") ?? "Recording" }
             };
-            PtzCapabilities = IsPtz ? new PtzCapabilities(GuidFreeList(Attr(element, "ptzUnsupported"))) : null;
+            PtzCapabilities = IsPtz ? new PtzCapabilities(NameList(Attr(element, "ptzUnsupported"))) : null;
             var ptzElement = element.Element("ptz");
             m_ptzInfo = new PtzCoordinatesInfo(ptzElement ?? new XElement("ptz"));
             m_blocks = element.Elements("block").Select(block => Tuple.Create(
@@ -319,7 +319,7 @@ namespace Lantedor.Sdk.Entities
             m_zoom = Math.Max(1, Math.Min(info.MaxZoomFactor, m_zoom));
         }
 
-        private static IEnumerable<string> GuidFreeList(string text)
+        private static IEnumerable<string> NameList(string text)
         {
             return (text ?? string.Empty).Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
