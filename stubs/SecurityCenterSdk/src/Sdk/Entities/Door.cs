@@ -64,7 +64,7 @@ namespace Lantedor.Sdk.Entities
                     m_relockTimer.Dispose();
                 }
                 m_relockTimer = new Timer(state => Engine.Raise(new DoorEvent(EventType.DoorRelocked, Guid, Guid.Empty, Guid.Empty)),
-                                          null, UnlockDuration, TimeSpan.FromMilliseconds(-1));
+                                          null, UnlockDuration, Timeout.InfiniteTimeSpan);
             }
             Engine.Raise(new DoorEvent(EventType.DoorManuallyUnlocked, Guid, Guid.Empty, user));
         }
