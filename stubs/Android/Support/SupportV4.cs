@@ -707,8 +707,8 @@ namespace Android.Support.V4.Widget
 
 		public class DrawerOpenedEventArgs : EventArgs { public DrawerOpenedEventArgs(View v) { DrawerView = v; } public View DrawerView { get; } }
 		public class DrawerClosedEventArgs : EventArgs { public DrawerClosedEventArgs(View v) { DrawerView = v; } public View DrawerView { get; } }
-		public class DrawerSlideEventArgs : EventArgs { public DrawerSlideEventArgs(View v, float o) { DrawerView = v; SlideOffset = o; } public View DrawerView { get; } public float SlideOffset { get; } }
-		public class DrawerStateChangedEventArgs : EventArgs { public DrawerStateChangedEventArgs(int s) { NewState = s; } public int NewState { get; } }
+		public class DrawerSlideEventArgs : EventArgs { public DrawerSlideEventArgs(View drawerView, float slideOffset) { DrawerView = drawerView; SlideOffset = slideOffset; } public View DrawerView { get; } public float SlideOffset { get; } }
+		public class DrawerStateChangedEventArgs : EventArgs { public DrawerStateChangedEventArgs(int newState) { NewState = newState; } public int NewState { get; } }
 	}
 
 	/// <summary>Two panes: the first slides over the second; open/closed is a flag and the listener hears of changes.</summary>
@@ -758,9 +758,9 @@ namespace Android.Support.V4.Widget
 			void OnPanelSlide(View panel, float slideOffset);
 		}
 
-		public class PanelOpenedEventArgs : EventArgs { public PanelOpenedEventArgs(View p) { Panel = p; } public View Panel { get; } }
-		public class PanelClosedEventArgs : EventArgs { public PanelClosedEventArgs(View p) { Panel = p; } public View Panel { get; } }
-		public class PanelSlideEventArgs : EventArgs { public PanelSlideEventArgs(View p, float o) { Panel = p; SlideOffset = o; } public View Panel { get; } public float SlideOffset { get; } }
+		public class PanelOpenedEventArgs : EventArgs { public PanelOpenedEventArgs(View panel) { Panel = panel; } public View Panel { get; } }
+		public class PanelClosedEventArgs : EventArgs { public PanelClosedEventArgs(View panel) { Panel = panel; } public View Panel { get; } }
+		public class PanelSlideEventArgs : EventArgs { public PanelSlideEventArgs(View panel, float slideOffset) { Panel = panel; SlideOffset = slideOffset; } public View Panel { get; } public float SlideOffset { get; } }
 	}
 
 	public class SwipeRefreshLayout : ViewGroup
