@@ -439,9 +439,9 @@ namespace Android.Support.V4.App
 				if (!m_fragments.Remove(fragment))
 					return;
 			fragment.IsRemoving = true;
-			var menu = fragment.HasOptionsMenu;
+			var hadOptionsMenu = fragment.HasOptionsMenu;
 			Teardown(fragment);
-			if (menu)
+			if (hadOptionsMenu)
 				Host?.InvalidateOptionsMenu();
 		}
 
