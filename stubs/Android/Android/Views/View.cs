@@ -399,9 +399,9 @@ namespace Android.Views
 
 		public class LayoutChangeEventArgs : EventArgs
 		{
-			public LayoutChangeEventArgs(int l, int t, int r, int b, int ol, int ot, int or, int ob)
+			public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
 			{
-				Left = l; Top = t; Right = r; Bottom = b; OldLeft = ol; OldTop = ot; OldRight = or; OldBottom = ob;
+				Left = left; Top = top; Right = right; Bottom = bottom; OldLeft = oldLeft; OldTop = oldTop; OldRight = oldRight; OldBottom = oldBottom;
 			}
 			public int Left { get; } public int Top { get; } public int Right { get; } public int Bottom { get; }
 			public int OldLeft { get; } public int OldTop { get; } public int OldRight { get; } public int OldBottom { get; }
@@ -680,8 +680,8 @@ namespace Android.Views.Animations
 			AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
 			AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
 		}
-		public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
-		public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+		public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation animation) { Animation = animation; } public Animation Animation { get; } }
+		public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation animation) { Animation = animation; } public Animation Animation { get; } }
 	}
 
 	public static class AnimationUtils
