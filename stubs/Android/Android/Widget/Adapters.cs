@@ -121,9 +121,9 @@ namespace Android.Widget
 				var layoutName = Android.Content.Res.AppResources.GetName("Layout", m_resource);
 				view = layoutName == null ? new TextView(m_context) : LayoutInflater.From(m_context).Inflate(m_resource, parent, false);
 			}
-			var text = m_textViewId == 0 ? view as TextView : view.FindViewById<TextView>(m_textViewId);
-			if (text != null)
-				text.Text = m_items[position]?.ToString();
+			var textView = m_textViewId == 0 ? view as TextView : view.FindViewById<TextView>(m_textViewId);
+			if (textView != null)
+				textView.Text = m_items[position]?.ToString();
 			return view;
 		}
 	}
