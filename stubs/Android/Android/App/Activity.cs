@@ -134,13 +134,13 @@ namespace Android.App
 			if (IsDestroyed)
 				return;
 			var menu = new Menu();
-			var fragments = this as Android.Support.V4.App.FragmentActivity;
+			var fragmentActivity = this as Android.Support.V4.App.FragmentActivity;
 			var show = OnCreateOptionsMenu(menu);
-			show |= fragments?.CreateFragmentMenus(menu) ?? false;
+			show |= fragmentActivity?.CreateFragmentMenus(menu) ?? false;
 			if (show)
 			{
 				OnPrepareOptionsMenu(menu);
-				fragments?.PrepareFragmentMenus(menu);
+				fragmentActivity?.PrepareFragmentMenus(menu);
 			}
 			m_menu = show ? menu : new Menu();
 		}
@@ -171,7 +171,7 @@ namespace Android.App
 		internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 		internal void PerformNewIntent(Intent intent) { Intent = intent; OnNewIntent(intent); }
 		internal void PerformLowMemory() => OnLowMemory();
-		internal void PerformConfigurationChanged(Android.Content.Res.Configuration c) => OnConfigurationChanged(c);
+		internal void PerformConfigurationChanged(Android.Content.Res.Configuration newConfig) => OnConfigurationChanged(newConfig);
 
 		public void RunOnUiThread(Action action)
 		{
