@@ -149,8 +149,8 @@ namespace Android.OS
 		readonly System.IO.DriveInfo m_drive;
 		public StatFs(string path) { m_drive = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(System.IO.Path.GetFullPath(path))); }
 		public long BlockSizeLong => 4096;
-		public long AvailableBlocksLong => m_drive.AvailableFreeSpace / 4096;
-		public long BlockCountLong => m_drive.TotalSize / 4096;
+		public long AvailableBlocksLong => m_drive.AvailableFreeSpace / BlockSizeLong;
+		public long BlockCountLong => m_drive.TotalSize / BlockSizeLong;
 		public long AvailableBytes => m_drive.AvailableFreeSpace;
 		public long TotalBytes => m_drive.TotalSize;
 		public int BlockSize => 4096;
