@@ -90,11 +90,11 @@ namespace Lantedor.Stubs.SollarelCloud
             // Every known resource is served by this same program, at its root.
             app.MapGet("/api/v1/public/Services/{provider}", (HttpContext ctx, string provider) =>
             {
-                var q = ctx.Request.Query;
-                string resource = q["ResourceName"];
-                if (string.IsNullOrEmpty(resource) || !string.Equals(q["ProviderName"], provider, StringComparison.OrdinalIgnoreCase))
+                var query = ctx.Request.Query;
+                string resource = query["ResourceName"];
+                if (string.IsNullOrEmpty(resource) || !string.Equals(query["ProviderName"], provider, StringComparison.OrdinalIgnoreCase))
                     return Results.Text("ProviderName and ResourceName are required.", statusCode: 400);
-                var known = q["ServiceName"] == "baseurl" && q["Accessibility"] == "public"
+                var known = query["ServiceName"] == "baseurl" && query["Accessibility"] == "public"
                     && Data.LocatorResources.Contains(resource, StringComparer.OrdinalIgnoreCase);
                 var value = $"http://127.0.0.1:{ctx.Connection.LocalPort}/";
                 return Json(known ? new[] { new { IsPublic = true, Name = "baseurl", ResourceName = resource, Value = value } } : Array.Empty<object>());
@@ -103,12 +103,12 @@ namespace Lantedor.Stubs.SollarelCloud
             app.MapPost("/connect/token", async (HttpContext ctx) =>
             {
                 var form = QueryHelpers.ParseQuery(await Body(ctx.Request));
-                string F(string key) => form.TryGetValue(key, out var v) ? v.ToString() : null;
-                if (!Data.StsClients.Any(c => c.ClientId == F("client_id") && c.ClientSecret == F("client_secret")))
+                string FormField(string key) => form.TryGetValue(key, out var v) ? v.ToString() : null;
+                if (!Data.StsClients.Any(c => c.ClientId == FormField("client_id") && c.ClientSecret == FormField("client_secret")))
                     return Json(new { error = "invalid_client" }, 401);
-                if (F("grant_type") != "mobilekey")
+                if (FormField("grant_type") != "mobilekey")
                     return Json(new { error = "unsupported_grant_type" }, 400);
-                var person = FindPerson(F("username"), F("mobilekey"));
+                var person = FindPerson(FormField("username"), FormField("mobilekey"));
                 if (person == null || !person.Enabled)
                     return Json(new { error = "invalid_grant", error_description = "Unknown e-mail address or mobile key." }, 400);
                 var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
