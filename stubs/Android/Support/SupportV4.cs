@@ -256,15 +256,14 @@ namespace Android.Support.V4.App
 			}
 		}
 
-		public int SelectedItemPosition => ListView?.SelectedItemPosition ?? -1;
+		public int SelectedItemPosition => ListView?.SelectedItemPosition ?? AdapterView.InvalidPosition;
 		public void SetSelection(int position) => ListView?.SetSelection(position);
 		public void SetListShown(bool shown) { if (ListView != null) ListView.Visibility = shown ? ViewStates.Visible : ViewStates.Gone; }
 		public void SetEmptyText(string text) { }
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var list = new ListView(inflater.Context) { Id = Android.Resource.Id.List };
-			return list;
+			return new ListView(inflater.Context) { Id = Android.Resource.Id.List };
 		}
 
 		public virtual void OnListItemClick(ListView l, View v, int position, long id) { }
@@ -371,7 +370,7 @@ namespace Android.Support.V4.App
 			lock (m_fragments)
 				m_fragments.Add(fragment);
 			fragment.IsAdded = true;
-			fragment.OnAttach((Android.App.Activity)Host);
+			fragment.OnAttach(Host);
 			fragment.OnAttach((Context)Host);
 			fragment.OnCreate(null);
 			var container = containerId == 0 ? null : FindContainer(containerId);
@@ -440,9 +439,9 @@ namespace Android.Support.V4.App
 				if (!m_fragments.Remove(fragment))
 					return;
 			fragment.IsRemoving = true;
-			var menu = fragment.HasOptionsMenu;
+			var hadOptionsMenu = fragment.HasOptionsMenu;
 			Teardown(fragment);
-			if (menu)
+			if (hadOptionsMenu)
 				Host?.InvalidateOptionsMenu();
 		}
 
@@ -706,10 +705,10 @@ namespace Android.Support.V4.Widget
 			void OnDrawerStateChanged(int newState);
 		}
 
-		public class DrawerOpenedEventArgs : EventArgs { public DrawerOpenedEventArgs(View v) { DrawerView = v; } public View DrawerView { get; } }
-		public class DrawerClosedEventArgs : EventArgs { public DrawerClosedEventArgs(View v) { DrawerView = v; } public View DrawerView { get; } }
-		public class DrawerSlideEventArgs : EventArgs { public DrawerSlideEventArgs(View v, float o) { DrawerView = v; SlideOffset = o; } public View DrawerView { get; } public float SlideOffset { get; } }
-		public class DrawerStateChangedEventArgs : EventArgs { public DrawerStateChangedEventArgs(int s) { NewState = s; } public int NewState { get; } }
+		public class DrawerOpenedEventArgs : EventArgs { public DrawerOpenedEventArgs(View drawerView) { DrawerView = drawerView; } public View DrawerView { get; } }
+		public class DrawerClosedEventArgs : EventArgs { public DrawerClosedEventArgs(View drawerView) { DrawerView = drawerView; } public View DrawerView { get; } }
+		public class DrawerSlideEventArgs : EventArgs { public DrawerSlideEventArgs(View drawerView, float slideOffset) { DrawerView = drawerView; SlideOffset = slideOffset; } public View DrawerView { get; } public float SlideOffset { get; } }
+		public class DrawerStateChangedEventArgs : EventArgs { public DrawerStateChangedEventArgs(int newState) { NewState = newState; } public int NewState { get; } }
 	}
 
 	/// <summary>Two panes: the first slides over the second; open/closed is a flag and the listener hears of changes.</summary>
@@ -759,9 +758,9 @@ namespace Android.Support.V4.Widget
 			void OnPanelSlide(View panel, float slideOffset);
 		}
 
-		public class PanelOpenedEventArgs : EventArgs { public PanelOpenedEventArgs(View p) { Panel = p; } public View Panel { get; } }
-		public class PanelClosedEventArgs : EventArgs { public PanelClosedEventArgs(View p) { Panel = p; } public View Panel { get; } }
-		public class PanelSlideEventArgs : EventArgs { public PanelSlideEventArgs(View p, float o) { Panel = p; SlideOffset = o; } public View Panel { get; } public float SlideOffset { get; } }
+		public class PanelOpenedEventArgs : EventArgs { public PanelOpenedEventArgs(View panel) { Panel = panel; } public View Panel { get; } }
+		public class PanelClosedEventArgs : EventArgs { public PanelClosedEventArgs(View panel) { Panel = panel; } public View Panel { get; } }
+		public class PanelSlideEventArgs : EventArgs { public PanelSlideEventArgs(View panel, float slideOffset) { Panel = panel; SlideOffset = slideOffset; } public View Panel { get; } public float SlideOffset { get; } }
 	}
 
 	public class SwipeRefreshLayout : ViewGroup
