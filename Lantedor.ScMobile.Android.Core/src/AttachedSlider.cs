@@ -442,7 +442,7 @@ namespace Lantedor.ScMobile.Android.Core
         /// </summary>
         private void BuildLevelDrawables(
             IEnumerable<SlidingButtonLevelDescription> listLevelDescriptions,
-            int tickerguiderId, int tickerId, int sliderId)
+            int tickerguideId, int tickerId, int sliderId)
         {
             var listCount = listLevelDescriptions.Count();
             // Fewer than two ticks would divide by zero when spacing the ticks.
@@ -451,7 +451,7 @@ namespace Lantedor.ScMobile.Android.Core
                 throw new Exception(string.Format("Unsupported slider tick count: {0}", listCount));
             }
 
-            var info = GetDrawingInfo(listCount, tickerguiderId, tickerId, sliderId);
+            var info = GetDrawingInfo(listCount, tickerguideId, tickerId, sliderId);
 
             m_sliderPositions = info.SliderPositions.ToArray();
             m_ratio = (double)info.Width / info.Height;
@@ -546,15 +546,15 @@ namespace Lantedor.ScMobile.Android.Core
             return level;
         }
 
-        private DrawingInfo GetDrawingInfo(int numTicks, int tickerguiderId, int tickerId, int sliderId)
+        private DrawingInfo GetDrawingInfo(int numTicks, int tickerguideId, int tickerId, int sliderId)
         {
             // Guards the shared static cache so only one instance generates the bitmaps.
             lock (s_lockDrawingInfo)
             {
-                var key = Tuple.Create(numTicks, tickerguiderId, tickerId, sliderId);
+                var key = Tuple.Create(numTicks, tickerguideId, tickerId, sliderId);
                 if (s_drawingInfo == null || !key.Equals(s_drawingInfoKey))
                 {
-                    var tickGuide = Resources.GetDrawable(tickerguiderId);
+                    var tickGuide = Resources.GetDrawable(tickerguideId);
                     var tick = Resources.GetDrawable(tickerId);
                     var slider = Resources.GetDrawable(sliderId);
 
