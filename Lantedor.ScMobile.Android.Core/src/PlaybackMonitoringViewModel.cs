@@ -302,11 +302,11 @@ namespace Lantedor.ScMobile.Android.Core
 
                 if (existingViewModel == null)
                 {
-                    var selP = new CameraSelectionProperties(m_latestEntity, false, new DateTimeInformation(m_latestTimestamp));
+                    var cameraSelectionProperties = new CameraSelectionProperties(m_latestEntity, false, new DateTimeInformation(m_latestTimestamp));
 
                     // With isLive false and CameraSelectionProperties, the factory builds a
                     // PlaybackCameraTileViewModelWrapper, so the cast matches.
-                    existingViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
+                    existingViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
                     existingViewModel.OriginalEntity = m_originalEntity;
 
                     if (shouldShowLiveOverview.HasValue)
@@ -539,9 +539,9 @@ namespace Lantedor.ScMobile.Android.Core
                 }
             }
 
-            var selP = new CameraSelectionProperties(entitySelectionProperties.Entity, false, new DateTimeInformation(viewModelTimestamp));
+            var cameraSelectionProperties = new CameraSelectionProperties(entitySelectionProperties.Entity, false, new DateTimeInformation(viewModelTimestamp));
 
-            var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, selP, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
+            var newTileViewModel = TileViewModelFactory.Build(NavigationProvider, cameraSelectionProperties, RequestsBus) as IPlaybackCameraTileViewModelWrapper;
             newTileViewModel.OriginalEntity = m_originalEntity;
 
             TileViewModel = newTileViewModel;
