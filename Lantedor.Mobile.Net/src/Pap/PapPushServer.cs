@@ -77,7 +77,7 @@ namespace Lantedor.Mobile.Net.Pap
             {
                 // AutoFlush makes the text writer flush to the stream before the binary write, so
                 // the parts stay in order.
-                var writer = new StreamWriter(stream, Encoding.UTF8) { AutoFlush = true };
+                var writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
                 var binaryWriter = new BinaryWriter(stream, Encoding.UTF8);
 
                 // Write start boundary

@@ -53,6 +53,7 @@ namespace Lantedor.Server.Tests.MobileNet
             }
             Assert.Contains("Forced+door", received.First(p => p.Key == "/gcm/send" && p.Value.Contains("registration_id=fcm-token-1&")).Value);
             Assert.Contains("\"alert\":\"Forced door\"", received.First(p => p.Key == "/3/device/apns-token-1").Value);
+            Assert.StartsWith("--OfDJwwYmBxdzItfR\r\n", received.First(p => p.Key == "/pap" && p.Value.Contains("2100000A")).Value, StringComparison.Ordinal);
         }
 
         [Fact]

@@ -175,7 +175,7 @@ namespace Lantedor.Server.Tests.MobileNet
             {
                 return;
             }
-            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            string body = new StreamReader(context.Request.InputStream, new UTF8Encoding(false), false).ReadToEnd();
             Pushes.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
             string path = context.Request.Url.AbsolutePath;
             byte[] answer = Encoding.ASCII.GetBytes(path.StartsWith("/gcm", StringComparison.Ordinal) ? "id=1:42" : path == "/pap" ? "<?xml version=\"1.0\"?><pap><push-response push-id=\"1\"><response-result code=\"1001\" desc=\"Accepted for processing\"/></push-response></pap>" : "ok");
