@@ -115,9 +115,9 @@ namespace Lantedor.Mobile.Core.Android.Security
 
 							outStream.Flush();
 
-							// GetBuffer returns the whole internal array, which can be longer than
-							// the written data.
-							return Convert.ToBase64String(outStream.GetBuffer());
+							// ToArray returns only the written bytes, not the unused end of the
+							// internal array.
+							return Convert.ToBase64String(outStream.ToArray());
 						}
 					}
 					finally
