@@ -53,9 +53,8 @@ sealed internal class VoIPPushNotificationHandler : IVoIPPushNotificationHandler
         IsCallAnswered = true;
         _androidNativeCallService.ReportPushNotificationCallAnswered(_callDetails.CallId);
         // The completion is null when the request was already answered. A second answer or decline
-        // on the same pending request makes SetResult throw, because the task is already
-        // completed.
-        _incomingCallCompletion?.SetResult(IncomingCallResponseCode.Accepted);
+        // on the same pending request leaves the first result in place.
+        _incomingCallCompletion?.TrySetResult(IncomingCallResponseCode.Accepted);
     }
 
     public void DeclineCall()
@@ -70,7 +69,7 @@ sealed internal class VoIPPushNotificationHandler : IVoIPPushNotificationHandler
         // The result is set only after the native service finishes reporting the decline.
         // ContinueWith runs even if that report faults, so the request still completes as denied.
         _androidNativeCallService.ReportPushNotificationCallDeclinedAsync(_callDetails.CallId)
-            .ContinueWith(_ => _incomingCallCompletion?.SetResult(IncomingCallResponseCode.DeniedByUser));
+            .ContinueWith(_ => _incomingCallCompletion?.TrySetResult(IncomingCallResponseCode.DeniedByUser));
     }
 
     public void Initialize(bool isCallAnswered)

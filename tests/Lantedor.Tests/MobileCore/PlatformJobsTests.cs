@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Lantedor.Client;
 using Lantedor.Mobile.Core.Attributes;
 using Lantedor.Mobile.Core.Biometrics;
+using Lantedor.Mobile.Core.Enums;
 using Lantedor.Mobile.Core.Geolocation;
 using Lantedor.Mobile.Core.Medias;
 using Lantedor.Mobile.Core.Permissions;
+using Lantedor.Mobile.Core.Platforms.Android.Services;
 using Lantedor.Mobile.Core.Services;
 using Lantedor.Mobile.Core.Services.Analytics;
 using Lantedor.Mobile.Core.Services.FeatureFlags;
@@ -82,6 +85,28 @@ namespace Lantedor.Tests.MobileCore
             Assert.Equal(SignalingState.HaveLocalOffer, connection.SignalingState);
             Assert.Contains("typ host", Assert.Single(candidates).Candidate);
             await Assert.ThrowsAsync<ErrorStringException>(() => connection.CreateAnswer());
+        }
+
+        /// <summary>The app's native call service: reports are accepted and do nothing.</summary>
+        public class NativeCallService : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args) => method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+        }
+
+        [Fact]
+        public async Task VoIPCall_AnsweredTwiceThenDeclined_StaysAccepted()
+        {
+            var container = MobileCoreHost.Create();
+            container.RegisterInstance(DispatchProxy.Create<IAndroidNativeCallService, NativeCallService>());
+            var handler = container.Resolve<IVoIPPushNotificationHandler>();
+            var callId = Guid.NewGuid();
+
+            var response = handler.RequestIncomingCallAsync(callId, new WebRtcCallDetails(callId, "Reception", 12, false), false);
+            handler.AnswerCall();
+            handler.AnswerCall();
+            handler.DeclineCall();
+
+            Assert.Equal(IncomingCallResponseCode.Accepted, await response);
         }
 
         [Fact]
