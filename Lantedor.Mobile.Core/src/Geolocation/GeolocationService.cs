@@ -175,9 +175,9 @@ internal sealed class GeolocationService : IGeolocationService
             _tokenSource = new CancellationTokenSource();
 
             // Uses the last known position if there is one. Otherwise it waits for a fresh fix for
-            // at most 25 ms. Returns null on any failure.
+            // at most 25 s. Returns null on any failure.
             return await Lantedor.Mobile.Geolocation.Geolocation.GetLastKnownPositionAsync() ??
-                   await Lantedor.Mobile.Geolocation.Geolocation.GetPositionAsync(TimeSpan.FromMilliseconds(25), _tokenSource.Token);
+                   await Lantedor.Mobile.Geolocation.Geolocation.GetPositionAsync(TimeSpan.FromSeconds(25), _tokenSource.Token);
         }
         catch (Exception exc)
         {

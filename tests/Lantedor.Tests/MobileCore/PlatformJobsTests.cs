@@ -124,6 +124,17 @@ namespace Lantedor.Tests.MobileCore
             geolocation.RemoveListener(listener);
         }
 
+        [Fact]
+        public async Task Geolocation_WithoutAKnownPosition_GivesTheNextFix()
+        {
+            Geolocation.SetPosition(null); // no position known yet
+            var position = MobileCoreHost.Create().Resolve<IGeolocationService>().GetPositionAsync();
+            await Task.Delay(100);
+            Geolocation.SetPosition(new DeviceGeolocation { Latitude = 46.8, Longitude = -71.2, Accuracy = 5, Timestamp = DateTimeOffset.UtcNow });
+
+            Assert.Equal(46.8, (await position)?.Latitude);
+        }
+
         private sealed class Listener(Action<DeviceGeolocation> onPositionUpdated) : IGeolocationListener
         {
             public Action<DeviceGeolocation> OnPositionUpdated { get; } = onPositionUpdated;
