@@ -30,8 +30,6 @@ namespace Lantedor.ScMobile.Core.RestCommands
             QueryStringParameters.Add(new KeyValuePair<string, string>("count", count.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             QueryStringParameters.Add(new KeyValuePair<string, string>("start", start.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
-            // The name filter is added only inside this block. A search string passed with a null
-            // or empty type filter is never sent.
             if (typeFilter != null && typeFilter.Count > 0)
             {
                 var filter = new StringBuilder();
@@ -61,12 +59,12 @@ namespace Lantedor.ScMobile.Core.RestCommands
                 {
                     QueryStringParameters.Add(new KeyValuePair<string, string>("filter", filter.ToString()));
                 }
+            }
 
-                // Add the name filter, if specified
-                if (!string.IsNullOrEmpty(searchFilter))
-                {
-                    QueryStringParameters.Add(new KeyValuePair<string, string>("name", searchFilter));
-                }
+            // Add the name filter, if specified
+            if (!string.IsNullOrEmpty(searchFilter))
+            {
+                QueryStringParameters.Add(new KeyValuePair<string, string>("name", searchFilter));
             }
         }
 

@@ -43,6 +43,9 @@ namespace Lantedor.Tests.ScMobileCore
                 var door = Assert.IsType<Door>(vm.Entities.Single());
                 Assert.True(door.IsLocked);
 
+                await vm.LoadPageAsync(0, "Lobby"); // no type filter: the name is still sent
+                Assert.Equal("Lobby camera", vm.Entities.Single().Name);
+
                 vm.EntityFilter.Add(EntityType.Camera);
                 await vm.LoadPageAsync(0, "Lobby");
                 var search = server.Seen("GET", "Root/Entities").Last();
