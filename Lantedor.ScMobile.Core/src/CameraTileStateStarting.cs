@@ -20,8 +20,6 @@ namespace Lantedor.ScMobile.Core
         /// </summary>
         public override void HandlePlayerStateEvent(PlayerStateStreamEvent playerStateEvent, ICameraTileContext context)
         {
-            // Unlike the other streaming states, Starting does not handle NoVideoSequenceAvailable
-            // or EndReached player states; only Closed and Error reach the base.
             switch (playerStateEvent.PlayerState)
             {
                 case PlayerState.ConnectedWaitingForVideo:
@@ -30,6 +28,14 @@ namespace Lantedor.ScMobile.Core
                     break;
                 case PlayerState.Buffering:
                     context.SetNextState(CameraTileStateType.Buffering);
+                    Complete();
+                    break;
+                case PlayerState.NoVideoSequenceAvailable:
+                    context.SetNextState(CameraTileStateType.NoVideo);
+                    Complete();
+                    break;
+                case PlayerState.EndReached:
+                    context.SetNextState(CameraTileStateType.EndReached);
                     Complete();
                     break;
                 default:

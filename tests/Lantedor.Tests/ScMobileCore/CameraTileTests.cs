@@ -163,6 +163,26 @@ namespace Lantedor.Tests.ScMobileCore
             }
         }
 
+        [Theory]
+        [InlineData(PlayerState.NoVideoSequenceAvailable, CameraTileStateType.NoVideo)]
+        [InlineData(PlayerState.EndReached, CameraTileStateType.EndReached)]
+        public async Task PlaybackTile_NoVideoOrEndReachedWhileStarting_LeavesStarting(PlayerState player, CameraTileStateType shown)
+        {
+            ScMobileSetup.Setup();
+            using (var server = await ScMobileSetup.LoggedInServer())
+            {
+                var stream = ServeCamera(server);
+                var vm = new PlaybackCameraTileViewModel(Camera(), T0);
+
+                _ = vm.Stream();
+                stream.Video("playerstate", Bin(w => { w.Write((byte)player); Str(w, ""); }));
+                await ScMobileSetup.Until(() => vm.StateType == shown);
+
+                stream.Finish();
+                await ScMobileSetup.Until(() => vm.StateType == CameraTileStateType.Stopped);
+            }
+        }
+
         [Fact]
         public async Task Tile_ServerRefusalAndUnreachableServer_EndInTheErrorState()
         {
