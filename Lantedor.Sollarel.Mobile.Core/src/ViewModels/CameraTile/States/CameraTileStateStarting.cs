@@ -28,6 +28,16 @@ namespace Lantedor.Sollarel.Mobile.Core.ViewModels.CameraTile.States
                     Complete();
                     break;
 
+                case PlayerState.NoVideoSequenceAvailable:
+                    context.SetNextState(CameraTileStateType.NoVideo);
+                    Complete();
+                    break;
+
+                case PlayerState.EndReached:
+                    context.SetNextState(CameraTileStateType.EndReached);
+                    Complete();
+                    break;
+
                 default:
                     base.HandlePlayerStateEvent(playerStateEvent, context);
                     break;
