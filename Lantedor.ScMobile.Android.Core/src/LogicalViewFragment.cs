@@ -102,7 +102,7 @@ namespace Lantedor.ScMobile.Android.Core
 
 
         /// <summary>
-        /// Subscriptions are made once per fragment instance, here, and released in OnDestroyView.
+        /// Subscriptions are made once per fragment instance, here, and released in OnDestroy.
         /// </summary>
         public LogicalViewFragment()
         {
@@ -223,6 +223,30 @@ namespace Lantedor.ScMobile.Android.Core
             Resize(ScreenUtils.ConvertToPixels(newConfig.ScreenWidthDp));
         }
 
+        public override void OnDestroy()
+        {
+            // These tokens come from the constructor subscriptions. Nothing in this class
+            // subscribes again afterwards.
+            ViewModel.RequestsBus.Unsubscribe<EntityDragEnteredEvent>(m_tokenDragEnteredTile);
+            m_tokenDragEnteredTile.Dispose();
+
+            ViewModel.RequestsBus.Unsubscribe<SetTouchInterceptionExemptionEvent>(m_tokenTouchInterceptionExemption);
+            m_tokenTouchInterceptionExemption.Dispose();
+
+            ViewModel.RequestsBus.Unsubscribe<LayoutSelectedEvent>(m_tokenLayoutSelected);
+            m_tokenLayoutSelected.Dispose();
+
+            ViewModel.RequestsBus.Unsubscribe<LayoutUnselectedEvent>(m_tokenLayoutUnselected);
+            m_tokenLayoutUnselected.Dispose();
+
+            // ensure the ViewModel is disposed
+            LogicalViewModelWrapper viewModel = ViewModel;
+            ViewModel = null;
+            viewModel?.Dispose();
+
+            base.OnDestroy();
+        }
+
         public override void OnDestroyView()
         {
             if (m_lazyEntityAndSavedLayoutsBrowserFragment != null)
@@ -252,25 +276,6 @@ namespace Lantedor.ScMobile.Android.Core
             // next view.
             m_lazyEntityAndSavedLayoutsBrowserFragment = null;
             m_lazyMonitoringLayoutFragment = null;
-
-            // These tokens come from the constructor subscriptions. Nothing in this class
-            // subscribes again afterwards.
-            ViewModel.RequestsBus.Unsubscribe<EntityDragEnteredEvent>(m_tokenDragEnteredTile);
-            m_tokenDragEnteredTile.Dispose();
-
-            ViewModel.RequestsBus.Unsubscribe<SetTouchInterceptionExemptionEvent>(m_tokenTouchInterceptionExemption);
-            m_tokenTouchInterceptionExemption.Dispose();
-
-            ViewModel.RequestsBus.Unsubscribe<LayoutSelectedEvent>(m_tokenLayoutSelected);
-            m_tokenLayoutSelected.Dispose();
-
-            ViewModel.RequestsBus.Unsubscribe<LayoutUnselectedEvent>(m_tokenLayoutUnselected);
-            m_tokenLayoutUnselected.Dispose();
-
-            // ensure the ViewModel is disposed
-            LogicalViewModelWrapper viewModel = ViewModel;
-            ViewModel = null;
-            viewModel?.Dispose();
 
             base.OnDestroyView();
         }
