@@ -268,7 +268,7 @@ namespace Lantedor.ScMobile.Android.Core.Controls.SavedLayoutsBrowser
         /// </summary>
         private void RefreshAfterSelectionUpdate()
         {
-            SetFlagScreenOn();
+            m_context.RunOnUiThread(SetFlagScreenOn);
 
             MainThreadHelper.Post(() =>
             {
