@@ -694,7 +694,7 @@ namespace Lantedor.Sollarel.Android.Core
 
                     // Without KeepLatestCamera, the latest camera's tile is dropped from the
                     // restored state.
-                    if (!switchToLive.KeepLatestCamera)
+                    if (!switchToLive.KeepLatestCamera && switchToLive.LatestCamera != null)
                     {
                         state.TileStates = state.TileStates.Where(t => !t.EntitySelectionProperties.Entity.Guid.Equals(switchToLive.LatestCamera.Guid)).ToArray();
                     }

@@ -169,6 +169,33 @@ namespace Lantedor.Tests.SollarelAndroidCore
                 Stop(host);
             }
         }
+
+        [Fact]
+        public void TheMonitoring_BackFromAPlaybackEnteredFromLive_TakesASwitchToLiveWithNoCamera()
+        {
+            var host = StartSollarel();
+            try
+            {
+                WaitFor(host, "== Lantedor.Sollarel.Android.Core.LoginActivity");
+                var monitoring = OnUiThread(() =>
+                {
+                    // As the logical view joins it: a camera live, then in playback, then the live switch its Cancel sends.
+                    var selector = new EntitySelector(null, DependencyResolver.Container.Resolve<Lantedor.Mobile.Core.Messaging.IMessageBus>());
+                    var model = new MonitoringViewModel((INavigationProvider)host.CurrentActivity, selector);
+                    model.Initialize(null, null);
+                    var camera = new ScMobile.Core.Entities.Camera(Guid.NewGuid(), "Lobby", "Running", "", true, false, false, true, false, true);
+                    selector.SelectItem(new CameraSelectionProperties(camera, true, DateTime.MinValue, Guid.NewGuid()));
+                    selector.EventsBus.Publish(new SwitchToPlaybackEvent(host, camera, Guid.NewGuid(), DateTime.UtcNow));
+                    selector.EventsBus.Publish(new SwitchToLiveEvent(host, null, null, Guid.Empty, false));
+                    return model;
+                });
+                Assert.IsType<LiveMonitoringViewModel>(monitoring.MonitoringFragmentViewModel);
+            }
+            finally
+            {
+                Stop(host);
+            }
+        }
     }
 }
 
