@@ -138,6 +138,70 @@ namespace Lantedor.Tests.SollarelAndroidCore
         }
 
         [Fact]
+        public void TheSeekView_OnADayChangedWhileThePreviousDaysQueryRuns_ShowsTheNewDay()
+        {
+            var server = m_cloud.MobileServer;
+            var year = DateTime.UtcNow.Year;
+            server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-8</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
+            server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
+                $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
+            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
+            {
+                c.Response.StatusCode = 302;
+                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
+                c.Response.Close();
+            };
+            server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
+            {
+                var stream = new PartStream();
+                stream.Video("camerainfo", PartStream.Bin(w => { PartStream.Str(w, "Eastern Standard Time"); w.Write((byte)1); }));
+                stream.Serve(c, server.Stopping);
+            };
+            server.Xml($"GET Cameras/{Camera}/Bookmarks", "<rsp status=\"ok\"><bookmarks/></rsp>");
+            server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");
+            // The camera (in EST) has recorded from 1 to 2 a.m. each day; today's answer waits until the day before is asked for.
+            var today = DateTime.UtcNow.AddHours(-5).Date.AddHours(5);
+            using var dayBeforeAsked = new System.Threading.ManualResetEventSlim();
+            server.Routes[$"GET Cameras/{Camera}/Playback/Sequences"] = (c, r) =>
+            {
+                var start = DateTime.Parse(r.Query["startTime"]);
+                if (start == today)
+                    dayBeforeAsked.Wait(TimeSpan.FromSeconds(30));
+                else
+                    dayBeforeAsked.Set();
+                FakeMobileServer.Reply(c, 200, "application/xml", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{start.AddHours(1):s}</start><end>{start.AddHours(2):s}</end>" +
+                    "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
+            };
+            SignIn(SollarelMobileCore.SollarelSetup.Alice, SollarelMobileCore.SollarelSetup.AliceKey);
+            SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
+            m_host.Execute("tap Dock camera");
+            SollarelAppTests.WaitFor(m_host, "PlaybackSeek ImageButton");
+            for (int i = 0; i < 60 && !m_host.Screen().Contains("SeekButton Button"); i++)
+                m_host.Execute("tap PlaybackSeek");
+
+            // The day before is picked while today's recordings are still asked for.
+            m_host.Execute("tap TextDate");
+            m_host.Execute("wait 0.5");
+            SollarelAppTests.OnUiThread(() =>
+            {
+                var picker = m_host.CurrentActivity.FindViewById<global::Android.Widget.DatePicker>(Resource.Id.DatePicker);
+                picker.DateTime = picker.DateTime.AddDays(-1);
+                return 0;
+            });
+            m_host.Execute("tap DoneButton");
+            Assert.True(dayBeforeAsked.Wait(TimeSpan.FromSeconds(30)));
+
+            TimelineDataQueryResult State() => SollarelAppTests.OnUiThread(() => ((PlaybackSeek)m_host.CurrentActivity).ViewModel.SequenceQueryState);
+            for (int i = 0; i < 40 && State().State != TimelineDataQueryState.DataAvailable; i++)
+                m_host.Execute("wait 0.5");
+            m_host.Execute("wait 1");
+            var state = State();
+            Assert.Equal(TimelineDataQueryState.DataAvailable, state.State);
+            Assert.Equal(today.AddDays(-1), state.QueryRangeFromUtc);
+            Assert.Equal(today.AddDays(-1).AddHours(1), state.RecordingSequences.Single().StartTimeUtc);
+        }
+
+        [Fact]
         public void ASite_ThenAnAccount_OpenWithTheirEntities()
         {
             SignIn(SollarelMobileCore.SollarelSetup.Bruno, SollarelMobileCore.SollarelSetup.BrunoKey);
