@@ -172,5 +172,25 @@ namespace Lantedor.Tests.SollarelMobileCore
 
             Assert.IsType<OperationCanceledException>(login.Error);
         }
+
+        [Fact]
+        public async Task ReLogin_WhoseCredentialRequestThrows_IsAnswered_AndTheNextReLoginForTheIdRenews()
+        {
+            await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            m_cloud.MobileServer.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-12</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            var auth = new SollarelAuthenticationProvider();
+            Assert.True((await auth.LoginToAdminPortalAsync(new SollarelLoginCredentials(SollarelSetup.Alice, SollarelSetup.AliceKey), default)).Succeeded);
+            var id = (await auth.LoginToMobileServerAsync(101, 1, "Head office", default)).Result.ConnectionId;
+            var failedConnection = auth.GetConnectionInfo(id).ConnectionInfo;
+
+            // The locator stops answering, so the credential request throws.
+            Get<IPersistentStore>().Save(SollarelSettings.StoreKey, new SollarelSettings { LocatorServiceUri = new Uri($"http://127.0.0.1:{FakeMobileServer.FreePort()}/") });
+            var failed = await auth.ReLoginAsync(id, failedConnection, default).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.IsType<SollarelEndPointException>(failed.Error);
+
+            Get<IPersistentStore>().Save(SollarelSettings.StoreKey, new SollarelSettings { LocatorServiceUri = m_cloud.Url });
+            var renewed = await auth.ReLoginAsync(id, failedConnection, default).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.True(renewed.Succeeded, renewed.Error?.ToString());
+        }
     }
 }

@@ -403,14 +403,16 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 {
                     m_reloginCancellationTokenSources[connectionId] = new CancellationTokenSource();
                     // The inner task returned by ReLoginInternalAsync is not unwrapped; faults are
-                    // logged by the continuation and not passed on to callers.
+                    // logged by the continuation and not passed on to callers. It is started
+                    // without the shared token, so its cleanup runs even when the last waiter has
+                    // already cancelled that token.
                     Task.Factory.StartNew(() =>
                     {
                         return ReLoginInternalAsync(connectionId).ContinueWith(t =>
                         {
                             Logger.TraceError(t.Exception);
                         }, TaskContinuationOptions.OnlyOnFaulted);
-                    }, m_reloginCancellationTokenSources[connectionId].Token);
+                    });
                 }
                 return reloginTask;
             }
@@ -491,59 +493,66 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
         private async Task ReLoginInternalAsync(Guid connectionId)
         {
-            // Throws KeyNotFoundException if the connection was removed, for example by logout,
-            // before this ran; the fault is logged by ReLoginAsync.
-            var mobileUser = m_connections[connectionId];
+            // A throw here, for example from a connection removed by logout or a credential request
+            // that fails, becomes the result of every waiter, so the cleanup below always runs.
             RestApiCommandResult<LoginCommandResult> commandResult;
-
-            // Asks the API about the server info
-            var credentialResult = await PortalApi.GetSecurityCenterCredentialAsync(CurrentSollarelCredentials, mobileUser.UserId, mobileUser.AccountId, m_reloginCancellationTokenSources[connectionId].Token);
-            if (credentialResult.Succeeded)
+            try
             {
-                var mobileServer = credentialResult.Result.Credential.MobileServer;
-                if (mobileServer.EndsWith("/"))
-                    mobileServer = mobileServer.Remove(mobileServer.Length - 1, 1);
+                var mobileUser = m_connections[connectionId];
 
-                var serverUrl = new Uri($"{mobileServer}:{credentialResult.Result.Credential.Port}");
-
-                var loginInfo = new ScMobileLoginCredentials(
-                    credentialResult.Result.Credential.UserName,
-                    credentialResult.Result.Credential.Password,
-                    passwordVerified: true,
-                    pushAlarms: false,
-                    serverUri: serverUrl);
-
-                // Uses the shared token source, so the login is abandoned once every waiter has
-                // gone.
-                commandResult = await new LoginCommand(loginInfo).ExecuteAsync(m_reloginCancellationTokenSources[connectionId].Token);
-                if (commandResult.Succeeded)
+                // Asks the API about the server info
+                var credentialResult = await PortalApi.GetSecurityCenterCredentialAsync(CurrentSollarelCredentials, mobileUser.UserId, mobileUser.AccountId, m_reloginCancellationTokenSources[connectionId].Token);
+                if (credentialResult.Succeeded)
                 {
-                    var newConnectionInfo = new ConnectionInfo(
-                        new MobileSession(loginInfo.Username, loginInfo.Password, commandResult.Result.SessionId),
-                        new ScMobileServerInformation(loginInfo.ServerUri, commandResult.Result.ServerApiVersion, commandResult.Result.ApiLevel, commandResult.Result.FullVersion));
+                    var mobileServer = credentialResult.Result.Credential.MobileServer;
+                    if (mobileServer.EndsWith("/"))
+                        mobileServer = mobileServer.Remove(mobileServer.Length - 1, 1);
 
-                    Logger.TraceInformation($"channelId: {commandResult.ChannelId} - Successfully logged-in to {loginInfo.ServerUri.Host} (apiLevel {commandResult.Result.ApiLevel})({(string.IsNullOrEmpty(commandResult.Result.FullVersion) ? "unknown version" : commandResult.Result.FullVersion)})");
+                    var serverUrl = new Uri($"{mobileServer}:{credentialResult.Result.Credential.Port}");
 
-                    mobileUser.ConnectionInfo = newConnectionInfo;
-                    // Keeps the same connection id, so callers holding that id go on using it with
-                    // the new session.
-                    m_connections[connectionId] = mobileUser;
+                    var loginInfo = new ScMobileLoginCredentials(
+                        credentialResult.Result.Credential.UserName,
+                        credentialResult.Result.Credential.Password,
+                        passwordVerified: true,
+                        pushAlarms: false,
+                        serverUri: serverUrl);
 
-                    commandResult.Result.ConnectionId = connectionId;
+                    // Uses the shared token source, so the login is abandoned once every waiter has
+                    // gone.
+                    commandResult = await new LoginCommand(loginInfo).ExecuteAsync(m_reloginCancellationTokenSources[connectionId].Token);
+                    if (commandResult.Succeeded)
+                    {
+                        var newConnectionInfo = new ConnectionInfo(
+                            new MobileSession(loginInfo.Username, loginInfo.Password, commandResult.Result.SessionId),
+                            new ScMobileServerInformation(loginInfo.ServerUri, commandResult.Result.ServerApiVersion, commandResult.Result.ApiLevel, commandResult.Result.FullVersion));
 
-                    // Allow analytics to report a successful login.
-                    LoginSuccessfulHandler?.Invoke(this, new MobileServerLogonSucceeded(this));
+                        Logger.TraceInformation($"channelId: {commandResult.ChannelId} - Successfully logged-in to {loginInfo.ServerUri.Host} (apiLevel {commandResult.Result.ApiLevel})({(string.IsNullOrEmpty(commandResult.Result.FullVersion) ? "unknown version" : commandResult.Result.FullVersion)})");
+
+                        mobileUser.ConnectionInfo = newConnectionInfo;
+                        // Keeps the same connection id, so callers holding that id go on using it with
+                        // the new session.
+                        m_connections[connectionId] = mobileUser;
+
+                        commandResult.Result.ConnectionId = connectionId;
+
+                        // Allow analytics to report a successful login.
+                        LoginSuccessfulHandler?.Invoke(this, new MobileServerLogonSucceeded(this));
+                    }
+                    else
+                    {
+                        Logger.TraceWarning($"channelId: {commandResult.ChannelId} - Could not login to {loginInfo.ServerUri.ToString()}");
+                        SendReloginFailedEvent(isPortalFailure: false, commandResult.Error);
+                    }
                 }
                 else
                 {
-                    Logger.TraceWarning($"channelId: {commandResult.ChannelId} - Could not login to {loginInfo.ServerUri.ToString()}");
-                    SendReloginFailedEvent(isPortalFailure: false, commandResult.Error);
+                    commandResult = new RestApiCommandResult<LoginCommandResult>(credentialResult.Error);
+                    SendReloginFailedEvent(isPortalFailure: true, credentialResult.Error);
                 }
             }
-            else
+            catch (Exception ex)
             {
-                commandResult = new RestApiCommandResult<LoginCommandResult>(credentialResult.Error);
-                SendReloginFailedEvent(isPortalFailure: true, credentialResult.Error);
+                commandResult = new RestApiCommandResult<LoginCommandResult>(ex);
             }
 
             lock (m_lock)
