@@ -459,7 +459,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 if (Task.WaitAny(childTask.Task, cancellationToken.AsTask()) == 0 && !childTask.Task.IsCanceled)
                 {
                     // Result is read only after the child task ended without cancellation;
-                    // ReLoginInternalAsync always completes it with SetResult, so this does not
+                    // ReLoginInternalAsync always completes it with a result, so this does not
                     // throw.
                     parentTask.TrySetResult(childTask.Task.Result);
                 }
@@ -558,11 +558,10 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
             lock (m_lock)
             {
                 // Completes every waiter with the same result; ToList allows the list to be
-                // cleared afterwards. SetResult throws if a source was already cancelled by
-                // logout.
+                // cleared afterwards. TrySetResult skips a source that logout already cancelled.
                 foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
                 {
-                    taskCompletionSource.SetResult(commandResult);
+                    taskCompletionSource.TrySetResult(commandResult);
                 }
                 m_pendingReLoginTasks[connectionId].Clear();
                 m_pendingReLoginTasks.Remove(connectionId);
