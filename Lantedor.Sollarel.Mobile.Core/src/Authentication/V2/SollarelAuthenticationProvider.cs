@@ -116,12 +116,15 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 connections.Add(mobileUser.ConnectionInfo);
 
                 // Waiting ReLoginAsync callers are cancelled here so they stop waiting for the
-                // session being dropped; this lookup does not take m_lock.
-                if (m_pendingReLoginTasks.ContainsKey(connectionId))
+                // session being dropped.
+                lock (m_lock)
                 {
-                    foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
+                    if (m_pendingReLoginTasks.ContainsKey(connectionId))
                     {
-                        taskCompletionSource.TrySetCanceled();
+                        foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
+                        {
+                            taskCompletionSource.TrySetCanceled();
+                        }
                     }
                 }
             }
@@ -337,11 +340,14 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 var mobileUser = m_connections[connectionId];
                 connections.Add(mobileUser.ConnectionInfo);
 
-                if (m_pendingReLoginTasks.ContainsKey(connectionId))
+                lock (m_lock)
                 {
-                    foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
+                    if (m_pendingReLoginTasks.ContainsKey(connectionId))
                     {
-                        taskCompletionSource.TrySetCanceled();
+                        foreach (var taskCompletionSource in m_pendingReLoginTasks[connectionId].ToList())
+                        {
+                            taskCompletionSource.TrySetCanceled();
+                        }
                     }
                 }
             }
