@@ -192,5 +192,26 @@ namespace Lantedor.Tests.SollarelMobileCore
             var renewed = await auth.ReLoginAsync(id, failedConnection, default).WaitAsync(TimeSpan.FromSeconds(20));
             Assert.True(renewed.Succeeded, renewed.Error?.ToString());
         }
+
+        [Fact]
+        public async Task MobileServerLogin_StartedWhileACancelledOneForTheSameAccountEnds_GetsItsOwnResult()
+        {
+            var auth = await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            m_cloud.MobileServer.Routes["POST users"] = (c, r) =>
+            {
+                Thread.Sleep(3000);
+                FakeMobileServer.Reply(c, 200, "application/xml", "<rsp status=\"ok\"><sessionId>S-23</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            };
+            var before = m_cloud.MobileServer.Seen("POST", "users").Length;
+            var leaving = new CancellationTokenSource();
+            var first = auth.LoginToMobileServerAsync(101, 1, "Head office", leaving.Token);
+            await ScMobileCore.ScMobileSetup.Until(() => m_cloud.MobileServer.Seen("POST", "users").Length > before);
+            leaving.Cancel();
+            Assert.IsType<OperationCanceledException>((await first).Error);
+
+            var second = await auth.LoginToMobileServerAsync(101, 1, "Head office", CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(20));
+
+            Assert.True(second.Succeeded, second.Error?.ToString());
+        }
     }
 }

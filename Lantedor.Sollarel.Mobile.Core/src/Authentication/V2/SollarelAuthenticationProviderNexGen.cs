@@ -406,7 +406,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                 // the post step completes all of them. The internal login uses the shared token
                 // source, not any single caller's token.
                 InternalLoginToMobileServerAsync(userId, accountId, accountName, internalToken)
-                    .ContinueWith(t => PostInternalLoginToMobileServerAsync(t, userId, accountId, accountName))
+                    .ContinueWith(t => PostInternalLoginToMobileServerAsync(t, userId, accountId, accountName, cts))
                     .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
 
@@ -515,7 +515,7 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
                     mobileUserConnectionInfo.UserId,
                     mobileUserConnectionInfo.AccountId,
                     mobileUserConnectionInfo.AccountName,
-                    internalToken).ContinueWith(t => PostInternalReloginAsync(t, connectionId))
+                    internalToken).ContinueWith(t => PostInternalReloginAsync(t, connectionId, cts))
                     .ContinueWith(t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
 
@@ -722,9 +722,10 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         /// Detaches the waiting list and the shared token source for this key under the lock, then
         /// completes every waiter outside the lock with the outcome of the internal task. A later
         /// call with the same key will then start a fresh attempt. If the list is already gone
-        /// because of cancellation or a forced logout, there is nothing to complete.
+        /// because of cancellation or a forced logout, there is nothing to complete; if a fresh
+        /// attempt has replaced it, it holds another token source and is left to that attempt.
         /// </summary>
-        private Task PostInternalLoginToMobileServerAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, int userId, int accountId, string accountName)
+        private Task PostInternalLoginToMobileServerAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, int userId, int accountId, string accountName, CancellationTokenSource cts)
         {
             ICollection<PendingMobileServerConnection> list = null;
 
@@ -732,12 +733,14 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
 
             lock (m_lockPendingLoginToMobileServer)
             {
-                if (m_dictPendingLoginToMobileServer.TryGetValue(key, out list))
+                var ownAttempt = m_dictCancellationInternalLoginToMobileServer.TryGetValue(key, out var current) && current == cts;
+
+                if (ownAttempt && m_dictPendingLoginToMobileServer.TryGetValue(key, out list))
                 {
                     m_dictPendingLoginToMobileServer.Remove(key);
                 }
 
-                if (m_dictCancellationInternalLoginToMobileServer.ContainsKey(key))
+                if (ownAttempt)
                 {
                     m_dictCancellationInternalLoginToMobileServer[key].Dispose();
                     m_dictCancellationInternalLoginToMobileServer.Remove(key);
@@ -765,18 +768,20 @@ namespace Lantedor.Sollarel.Mobile.Core.Authentication.V2
         /// <summary>
         /// Mirrors the post step for mobile server logins, keyed by connection ID.
         /// </summary>
-        private Task PostInternalReloginAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, Guid connectionId)
+        private Task PostInternalReloginAsync(Task<RestApiCommandResult<LoginCommandResult>> previousTask, Guid connectionId, CancellationTokenSource cts)
         {
             ICollection<PendingRelogin> list = null;
 
             lock (m_lockPendingRelogin)
             {
-                if (m_dictPendingRelogin.TryGetValue(connectionId, out list))
+                var ownAttempt = m_dictCancellationRelogin.TryGetValue(connectionId, out var current) && current == cts;
+
+                if (ownAttempt && m_dictPendingRelogin.TryGetValue(connectionId, out list))
                 {
                     m_dictPendingRelogin.Remove(connectionId);
                 }
 
-                if (m_dictCancellationRelogin.ContainsKey(connectionId) && m_dictCancellationRelogin.ContainsKey(connectionId))
+                if (ownAttempt)
                 {
                     m_dictCancellationRelogin[connectionId].Dispose();
                     m_dictCancellationRelogin.Remove(connectionId);
