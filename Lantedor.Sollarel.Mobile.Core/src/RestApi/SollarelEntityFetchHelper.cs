@@ -516,12 +516,13 @@ namespace Lantedor.Sollarel.Mobile.Core.RestApi
         m_reloginCts = new CancellationTokenSource();
       }
 
-      // The relogin uses its own token, so cancelling the fetch token alone does not stop
-      // ReLoginAsync. Cancel and CancelAsync cancel both.
-      loginCmd = await AuthenticationProvider.ReLoginAsync(CurrentMobileConnectionId, failedConnectionInfo, m_reloginCts.Token).ConfigureAwait(false);
-
       try
       {
+        // The relogin uses its own token, so cancelling the fetch token alone does not stop
+        // ReLoginAsync. Cancel and CancelAsync cancel both. It sits in the try so that a throw
+        // from it still clears the relogin state below.
+        loginCmd = await AuthenticationProvider.ReLoginAsync(CurrentMobileConnectionId, failedConnectionInfo, m_reloginCts.Token).ConfigureAwait(false);
+
         if (m_reloginCts.Token.IsCancellationRequested)
         {
           CallWasCancelled = true;

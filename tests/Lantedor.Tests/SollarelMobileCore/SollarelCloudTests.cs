@@ -213,5 +213,30 @@ namespace Lantedor.Tests.SollarelMobileCore
 
             Assert.True(second.Succeeded, second.Error?.ToString());
         }
+
+        [Fact]
+        public async Task EntityFetch_WhoseReLoginThrows_LeavesNothingForCancelToWaitOn()
+        {
+            var auth = await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            var server = m_cloud.MobileServer;
+            var camera = Guid.NewGuid();
+            var before = server.Seen("POST", "users").Length;
+            server.Routes["POST users"] = (c, r) =>
+            {
+                if (server.Seen("POST", "users").Length > before + 1)
+                    Thread.Sleep(2000);
+                FakeMobileServer.Reply(c, 200, "application/xml", "<rsp status=\"ok\"><sessionId>S-13</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            };
+            server.Routes[$"GET entity/{camera}"] = (c, r) => FakeMobileServer.Reply(c, 401, "text/plain", "session expired");
+            var helper = new SollarelEntityFetchHelper();
+
+            // The session has expired; the user logs out while the fetch re-logs in.
+            var fetch = helper.GetSollarelEntityAsync(camera, 1);
+            await ScMobileCore.ScMobileSetup.Until(() => server.Seen("POST", "users").Length > before + 1);
+            auth.ForceLogout(false);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => fetch);
+
+            await helper.CancelAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        }
     }
 }
