@@ -172,5 +172,71 @@ namespace Lantedor.Tests.SollarelMobileCore
 
             Assert.IsType<OperationCanceledException>(login.Error);
         }
+
+        [Fact]
+        public async Task ReLogin_WhoseCredentialRequestThrows_IsAnswered_AndTheNextReLoginForTheIdRenews()
+        {
+            await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            m_cloud.MobileServer.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-12</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            var auth = new SollarelAuthenticationProvider();
+            Assert.True((await auth.LoginToAdminPortalAsync(new SollarelLoginCredentials(SollarelSetup.Alice, SollarelSetup.AliceKey), default)).Succeeded);
+            var id = (await auth.LoginToMobileServerAsync(101, 1, "Head office", default)).Result.ConnectionId;
+            var failedConnection = auth.GetConnectionInfo(id).ConnectionInfo;
+
+            // The locator stops answering, so the credential request throws.
+            Get<IPersistentStore>().Save(SollarelSettings.StoreKey, new SollarelSettings { LocatorServiceUri = new Uri($"http://127.0.0.1:{FakeMobileServer.FreePort()}/") });
+            var failed = await auth.ReLoginAsync(id, failedConnection, default).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.IsType<SollarelEndPointException>(failed.Error);
+
+            Get<IPersistentStore>().Save(SollarelSettings.StoreKey, new SollarelSettings { LocatorServiceUri = m_cloud.Url });
+            var renewed = await auth.ReLoginAsync(id, failedConnection, default).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.True(renewed.Succeeded, renewed.Error?.ToString());
+        }
+
+        [Fact]
+        public async Task MobileServerLogin_StartedWhileACancelledOneForTheSameAccountEnds_GetsItsOwnResult()
+        {
+            var auth = await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            m_cloud.MobileServer.Routes["POST users"] = (c, r) =>
+            {
+                Thread.Sleep(3000);
+                FakeMobileServer.Reply(c, 200, "application/xml", "<rsp status=\"ok\"><sessionId>S-23</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            };
+            var before = m_cloud.MobileServer.Seen("POST", "users").Length;
+            var leaving = new CancellationTokenSource();
+            var first = auth.LoginToMobileServerAsync(101, 1, "Head office", leaving.Token);
+            await ScMobileCore.ScMobileSetup.Until(() => m_cloud.MobileServer.Seen("POST", "users").Length > before);
+            leaving.Cancel();
+            Assert.IsType<OperationCanceledException>((await first).Error);
+
+            var second = await auth.LoginToMobileServerAsync(101, 1, "Head office", CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(20));
+
+            Assert.True(second.Succeeded, second.Error?.ToString());
+        }
+
+        [Fact]
+        public async Task EntityFetch_WhoseReLoginThrows_LeavesNothingForCancelToWaitOn()
+        {
+            var auth = await SollarelSetup.SignedIn(m_cloud, SollarelSetup.Alice, SollarelSetup.AliceKey);
+            var server = m_cloud.MobileServer;
+            var camera = Guid.NewGuid();
+            var before = server.Seen("POST", "users").Length;
+            server.Routes["POST users"] = (c, r) =>
+            {
+                if (server.Seen("POST", "users").Length > before + 1)
+                    Thread.Sleep(2000);
+                FakeMobileServer.Reply(c, 200, "application/xml", "<rsp status=\"ok\"><sessionId>S-13</sessionId><apiVersion>5.10</apiVersion></rsp>");
+            };
+            server.Routes[$"GET entity/{camera}"] = (c, r) => FakeMobileServer.Reply(c, 401, "text/plain", "session expired");
+            var helper = new SollarelEntityFetchHelper();
+
+            // The session has expired; the user logs out while the fetch re-logs in.
+            var fetch = helper.GetSollarelEntityAsync(camera, 1);
+            await ScMobileCore.ScMobileSetup.Until(() => server.Seen("POST", "users").Length > before + 1);
+            auth.ForceLogout(false);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => fetch);
+
+            await helper.CancelAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        }
     }
 }
