@@ -68,6 +68,29 @@ namespace Lantedor.Tests.SollarelMobileCore
         }
 
         [Fact]
+        public async Task PlaybackTile_NoVideoWhileStarting_LeavesStarting()
+        {
+            var camera = Guid.NewGuid();
+            var server = m_cloud.MobileServer;
+            var stream = new PartStream();
+            server.Routes[$"GET Cameras/{camera}/Stream/mjpeg"] = (c, r) =>
+            {
+                c.Response.StatusCode = 302;
+                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{camera}";
+                c.Response.Close();
+            };
+            server.Routes[$"GET streaming/{camera}"] = (c, r) => stream.Serve(c, server.Stopping);
+            var live = await Tile(camera);
+            var vm = new PlaybackCameraTileViewModel(live.Camera, T0, live.ConnectionId);
+
+            _ = vm.Stream();
+            stream.Video("serverid", Bin(w => Str(w, "srv-2")));
+            stream.Video("playerstate", Bin(w => { w.Write((byte)PlayerState.NoVideoSequenceAvailable); Str(w, ""); }));
+            await ScMobileCore.ScMobileSetup.Until(() => vm.StateType == CameraTileStateType.NoVideo);
+            vm.Cancel();
+        }
+
+        [Fact]
         public async Task LiveTile_TheServerRefusingTheStream_IsRetriedOnce_ThenAnErrorWithItsMessage()
         {
             var camera = Guid.NewGuid();
