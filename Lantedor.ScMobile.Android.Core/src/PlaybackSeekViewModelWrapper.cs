@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
 using Lantedor.ScMobile.Core;
@@ -26,6 +27,7 @@ namespace Lantedor.ScMobile.Android.Core
         private bool m_seekEnabled;
         private DateTime m_seekTimeUtc;
         private TimelineDataQueryResult m_sequenceQueryState;
+        private readonly CancellationTokenSource m_timelineDataQueriesCancellation = new CancellationTokenSource();
         private DateTime? m_startInvalidTimeUtc;
         private string m_timezoneAbbr;
         private PlaybackCameraTileViewModel m_viewModel;
@@ -182,6 +184,7 @@ namespace Lantedor.ScMobile.Android.Core
                 var vm = m_viewModel;
                 m_viewModel = null;
                 vm?.Dispose();
+                m_timelineDataQueriesCancellation.Cancel();
             }
 
             base.Dispose(disposing);
@@ -198,10 +201,12 @@ namespace Lantedor.ScMobile.Android.Core
 
         /// <summary>
         /// The three completion handlers share one m_sequenceQueryState, and each one fills in only
-        /// its own list.
+        /// its own list. A result for another day than the state's query range is dropped.
         /// </summary>
         private void OnQueryBookmarksCompleted(RestApiCommandResult<GetBookmarksCommandResult> result, DateTime utcQueryFrom, DateTime utcQueryTo)
         {
+            if (utcQueryFrom != m_sequenceQueryState.QueryRangeFromUtc || utcQueryTo != m_sequenceQueryState.QueryRangeToUtc)
+                return;
             if (result.Succeeded)
                 OnQueryBookmarksRestApiSuccess(result.Result, utcQueryFrom, utcQueryTo);
             else
@@ -222,6 +227,8 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnQueryCameraPlaybackSequencesCompleted(RestApiCommandResult<CameraPlaybackSequencesCommandResult> result, DateTime utcQueryFrom, DateTime utcQueryTo)
         {
+            if (utcQueryFrom != m_sequenceQueryState.QueryRangeFromUtc || utcQueryTo != m_sequenceQueryState.QueryRangeToUtc)
+                return;
             if (result.Succeeded)
                 OnQueryCameraPlaybackSequencesRestApiSuccess(result.Result, utcQueryFrom, utcQueryTo);
             else
@@ -240,6 +247,8 @@ namespace Lantedor.ScMobile.Android.Core
 
         private void OnQueryMotionCompleted(RestApiCommandResult<MotionEventsResult> result, DateTime utcQueryFrom, DateTime utcQueryTo)
         {
+            if (utcQueryFrom != m_sequenceQueryState.QueryRangeFromUtc || utcQueryTo != m_sequenceQueryState.QueryRangeToUtc)
+                return;
             if (result.Succeeded)
                 OnQueryMotionRestApiSuccess(result.Result, utcQueryFrom, utcQueryTo);
             else
@@ -352,13 +361,13 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 RunOnUiThread(() =>
                 {
-                    m_viewModel.QueryBookmarksAsync(utcRecordingQueryStart, utcRecordingQueryEnd)
+                    m_viewModel.QueryBookmarksAsync(utcRecordingQueryStart, utcRecordingQueryEnd, m_timelineDataQueriesCancellation.Token)
                                .ContinueWith(t => ContinuationQueryBookmarks(t, utcRecordingQueryStart, utcRecordingQueryEnd));
 
-                    // Whichever of the three launches runs first sets InProgress. The others leave
-                    // the state alone so the pending one-second promotion to Lengthy is not
-                    // restarted.
-                    if (m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy)
+                    // Whichever of the three launches for a day runs first sets InProgress for that
+                    // day. The others leave the state alone so the pending one-second promotion to
+                    // Lengthy is not restarted.
+                    if ((m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy) || m_sequenceQueryState.QueryRangeFromUtc != utcRecordingQueryStart)
                         SequenceQueryState = new TimelineDataQueryResult(TimelineDataQueryState.InProgress, utcRecordingQueryStart, utcRecordingQueryEnd);
                 });
             }
@@ -379,10 +388,10 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 RunOnUiThread(() =>
                 {
-                    m_viewModel.QueryCameraPlaybackSequencesAsync(utcRecordingQueryStart, utcRecordingQueryEnd, precision)
+                    m_viewModel.QueryCameraPlaybackSequencesAsync(utcRecordingQueryStart, utcRecordingQueryEnd, precision, m_timelineDataQueriesCancellation.Token)
                                .ContinueWith(t => ContinuationQueryCameraPlaybackSequences(t, utcRecordingQueryStart, utcRecordingQueryEnd));
 
-                    if (m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy)
+                    if ((m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy) || m_sequenceQueryState.QueryRangeFromUtc != utcRecordingQueryStart)
                         SequenceQueryState = new TimelineDataQueryResult(TimelineDataQueryState.InProgress, utcRecordingQueryStart, utcRecordingQueryEnd);
                 });
             }
@@ -400,10 +409,10 @@ namespace Lantedor.ScMobile.Android.Core
             {
                 RunOnUiThread(() =>
                 {
-                    m_viewModel.QueryMotionEventsAsync(utcRecordingQueryStart, utcRecordingQueryEnd, precision)
+                    m_viewModel.QueryMotionEventsAsync(utcRecordingQueryStart, utcRecordingQueryEnd, precision, m_timelineDataQueriesCancellation.Token)
                                .ContinueWith(t => ContinuationQueryMotion(t, utcRecordingQueryStart, utcRecordingQueryEnd));
 
-                    if (m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy)
+                    if ((m_sequenceQueryState.State != TimelineDataQueryState.InProgress && m_sequenceQueryState.State != TimelineDataQueryState.InProgressLengthy) || m_sequenceQueryState.QueryRangeFromUtc != utcRecordingQueryStart)
                         SequenceQueryState = new TimelineDataQueryResult(TimelineDataQueryState.InProgress, utcRecordingQueryStart, utcRecordingQueryEnd);
                 });
             }

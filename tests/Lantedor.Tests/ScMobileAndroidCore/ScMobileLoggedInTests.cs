@@ -150,6 +150,61 @@ namespace Lantedor.Tests.ScMobileAndroidCore
         }
 
         [Fact]
+        public void PlaybackSeek_OnADayChangedWhileThePreviousDaysQueryRuns_ShowsTheNewDay()
+        {
+            using var server = Server();
+            AnswerAsANewerServerInEst(server);
+            server.Xml($"GET Cameras/{Camera}/Bookmarks", "<rsp status=\"ok\"><bookmarks/></rsp>");
+            server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");
+            // The camera (in EST) has recorded from 1 to 2 a.m. each day; today's answer waits until the day before is asked for.
+            var today = DateTime.UtcNow.AddHours(-5).Date.AddHours(5);
+            using var dayBeforeAsked = new System.Threading.ManualResetEventSlim();
+            server.Routes[$"GET Cameras/{Camera}/Playback/Sequences"] = (c, r) =>
+            {
+                var start = DateTime.Parse(r.Query["startTime"]);
+                if (start == today)
+                    dayBeforeAsked.Wait(TimeSpan.FromSeconds(30));
+                else
+                    dayBeforeAsked.Set();
+                FakeMobileServer.Reply(c, 200, "application/xml", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{start.AddHours(1):s}</start><end>{start.AddHours(2):s}</end>" +
+                    "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
+            };
+            var host = LiveTile(server);
+            try
+            {
+                WaitFor(host, "      PlaybackSeek ImageButton\n");
+                host.Execute("tap PlaybackSeek");
+                WaitFor(host, "    SeekButton Button");
+
+                // The day before is picked while today's recordings are still asked for.
+                host.Execute("tap TextDate");
+                host.Execute("wait 0.5");
+                ScMobileAppTests.OnUiThread(() =>
+                {
+                    var picker = host.CurrentActivity.FindViewById<global::Android.Widget.DatePicker>(Lantedor.ScMobile.Android.Phone.Resource.Id.DatePicker);
+                    picker.DateTime = picker.DateTime.AddDays(-1);
+                });
+                host.Execute("tap DoneButton");
+                Assert.True(dayBeforeAsked.Wait(TimeSpan.FromSeconds(30)));
+
+                Lantedor.ScMobile.Android.Core.TimelineDataQueryResult state = null;
+                void Read() => ScMobileAppTests.OnUiThread(() => state = ((Lantedor.ScMobile.Android.Core.PlaybackSeek)host.CurrentActivity).ViewModel.SequenceQueryState);
+                Read();
+                for (int i = 0; i < 40 && state.State != Lantedor.ScMobile.Android.Core.TimelineDataQueryState.DataAvailable; i++, Read())
+                    host.Execute("wait 0.5");
+                host.Execute("wait 1");
+                Read();
+                Assert.Equal(Lantedor.ScMobile.Android.Core.TimelineDataQueryState.DataAvailable, state.State);
+                Assert.Equal(today.AddDays(-1), state.QueryRangeFromUtc);
+                Assert.Equal(today.AddDays(-1).AddHours(1), state.RecordingSequences.Single().StartTimeUtc);
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void PlaybackSeek_BackFromTheTimePicker_DropsTheEdit_SoDoneOnTheDateKeepsTheShownTime()
         {
             using var server = Server();
