@@ -131,12 +131,13 @@ namespace Lantedor.ScMobile.Core.Authentication
                     this.m_reloginCancellationTokenSource = new CancellationTokenSource();
 
                     // ReLogin in Task.Factory.StartNew and not with await inside this lock 
-                    // block since StartNew will run async.
+                    // block since StartNew will run async. It is started without the shared token,
+                    // so the source is cleared even when the last waiter has already cancelled it.
                     Task.Factory.StartNew(() =>
                     {
                         return this.ReLoginInternalAsync(this.ConnectionInfo).ContinueWith(
                             t => Logger.TraceError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
-                    }, this.m_reloginCancellationTokenSource.Token);
+                    });
                 }
 
                 return retryTask;
