@@ -72,6 +72,26 @@ namespace Lantedor.Tests.ScMobileCore
 
         public void Xml(string key, string xml) => Routes[key] = (c, r) => Reply(c, 200, "application/xml", xml);
 
+        /// <summary>
+        /// Answers the camera's recordings with one sequence each day, from 1 to 2 a.m. EST; today's answer waits until
+        /// another day is asked for, which sets the returned event.
+        /// </summary>
+        public ManualResetEventSlim HoldTodaysSequencesUntilAnotherDay(Guid camera, DateTime today)
+        {
+            var anotherDayAsked = new ManualResetEventSlim();
+            Routes[$"GET Cameras/{camera}/Playback/Sequences"] = (c, r) =>
+            {
+                var start = DateTime.Parse(r.Query["startTime"]);
+                if (start == today)
+                    anotherDayAsked.Wait(TimeSpan.FromSeconds(30));
+                else
+                    anotherDayAsked.Set();
+                Reply(c, 200, "application/xml", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{start.AddHours(1):s}</start><end>{start.AddHours(2):s}</end>" +
+                    "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
+            };
+            return anotherDayAsked;
+        }
+
         public static void Reply(HttpListenerContext c, int status, string contentType, string body)
         {
             var bytes = Encoding.UTF8.GetBytes(body);

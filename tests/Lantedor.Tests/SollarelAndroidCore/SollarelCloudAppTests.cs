@@ -161,17 +161,7 @@ namespace Lantedor.Tests.SollarelAndroidCore
             server.Xml($"GET Cameras/{Camera}/MotionEvents", "<rsp status=\"ok\"><motionevents/></rsp>");
             // The camera (in EST) has recorded from 1 to 2 a.m. each day; today's answer waits until the day before is asked for.
             var today = DateTime.UtcNow.AddHours(-5).Date.AddHours(5);
-            using var dayBeforeAsked = new System.Threading.ManualResetEventSlim();
-            server.Routes[$"GET Cameras/{Camera}/Playback/Sequences"] = (c, r) =>
-            {
-                var start = DateTime.Parse(r.Query["startTime"]);
-                if (start == today)
-                    dayBeforeAsked.Wait(TimeSpan.FromSeconds(30));
-                else
-                    dayBeforeAsked.Set();
-                FakeMobileServer.Reply(c, 200, "application/xml", $"<rsp status=\"ok\"><videoSequences><sequence><timeRange><start>{start.AddHours(1):s}</start><end>{start.AddHours(2):s}</end>" +
-                    "<offsetInMinutes>-300</offsetInMinutes><abbreviation>EST</abbreviation></timeRange></sequence></videoSequences></rsp>");
-            };
+            using var dayBeforeAsked = server.HoldTodaysSequencesUntilAnotherDay(Camera, today);
             SignIn(SollarelMobileCore.SollarelSetup.Alice, SollarelMobileCore.SollarelSetup.AliceKey);
             SollarelAppTests.WaitFor(m_host, "[0] Dock camera");
             m_host.Execute("tap Dock camera");

@@ -34,10 +34,9 @@ namespace Lantedor.Tests.SollarelMobileCore
             return new LiveCameraTileViewModel(new Camera(camera, "Dock camera", "online", "mjpeg", false, false, false, true, false, true), login.Result.ConnectionId);
         }
 
-        [Fact]
-        public async Task LiveTile_ContactsStartsAndStreams_IsBlocked_ThenStops()
+        /// <summary>Serves the camera's stream as the mobile server does: a redirect to its streaming location.</summary>
+        private PartStream ServeCamera(Guid camera)
         {
-            var camera = Guid.NewGuid();
             var server = m_cloud.MobileServer;
             var stream = new PartStream();
             server.Routes[$"GET Cameras/{camera}/Stream/mjpeg"] = (c, r) =>
@@ -47,6 +46,14 @@ namespace Lantedor.Tests.SollarelMobileCore
                 c.Response.Close();
             };
             server.Routes[$"GET streaming/{camera}"] = (c, r) => stream.Serve(c, server.Stopping);
+            return stream;
+        }
+
+        [Fact]
+        public async Task LiveTile_ContactsStartsAndStreams_IsBlocked_ThenStops()
+        {
+            var camera = Guid.NewGuid();
+            var stream = ServeCamera(camera);
             var vm = await Tile(camera);
             var states = new ConcurrentQueue<CameraTileStateType>();
             var frames = new ConcurrentQueue<VideoFrameData>();
@@ -71,15 +78,7 @@ namespace Lantedor.Tests.SollarelMobileCore
         public async Task PlaybackTile_NoVideoWhileStarting_LeavesStarting()
         {
             var camera = Guid.NewGuid();
-            var server = m_cloud.MobileServer;
-            var stream = new PartStream();
-            server.Routes[$"GET Cameras/{camera}/Stream/mjpeg"] = (c, r) =>
-            {
-                c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{camera}";
-                c.Response.Close();
-            };
-            server.Routes[$"GET streaming/{camera}"] = (c, r) => stream.Serve(c, server.Stopping);
+            var stream = ServeCamera(camera);
             var live = await Tile(camera);
             var vm = new PlaybackCameraTileViewModel(live.Camera, T0, live.ConnectionId);
 
