@@ -33,12 +33,7 @@ namespace Lantedor.Tests.ScMobileAndroidCore
             server.Xml("GET Root/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{ScMobileCore.ScMobileSetup.AreaXml(ScMobileCore.ScMobileSetup.AreaGuid, "Head office")}</entities></rsp>");
             server.Xml($"GET Areas/{ScMobileCore.ScMobileSetup.AreaGuid}/Entities", $"<rsp status=\"ok\"><entities total=\"1\">{ScMobileCore.ScMobileSetup.CameraXml(Camera, "Lobby")}</entities></rsp>");
             server.Xml($"GET Cameras/{Camera}/Info", ScMobileCore.ScMobileSetup.CameraInfoXml);
-            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
-            {
-                c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
-                c.Response.Close();
-            };
+            server.RedirectStream(Camera);
             server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
             {
                 var stream = new PartStream();

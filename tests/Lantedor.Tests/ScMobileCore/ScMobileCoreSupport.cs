@@ -72,6 +72,14 @@ namespace Lantedor.Tests.ScMobileCore
 
         public void Xml(string key, string xml) => Routes[key] = (c, r) => Reply(c, 200, "application/xml", xml);
 
+        /// <summary>Answers the camera's stream request as the mobile server does: a redirect to streaming/{camera}.</summary>
+        public void RedirectStream(Guid camera) => Routes[$"GET Cameras/{camera}/Stream/mjpeg"] = (c, r) =>
+        {
+            c.Response.StatusCode = 302;
+            c.Response.RedirectLocation = $"http://{Address}/streaming/{camera}";
+            c.Response.Close();
+        };
+
         /// <summary>
         /// Answers the camera's recordings with one sequence each day, from 1 to 2 a.m. EST; today's answer waits until
         /// another day is asked for, which sets the returned event.

@@ -145,12 +145,7 @@ namespace Lantedor.Tests.SollarelAndroidCore
             server.Xml("POST users", "<rsp status=\"ok\"><sessionId>S-8</sessionId><apiVersion>5.10</apiVersion><apiLevel>4</apiLevel></rsp>");
             server.Xml($"GET timezone/Eastern+Standard+Time/{year}", $"<rsp status=\"ok\"><timezoneinfo><spans><span><utcstart>{year}-01-01T05:00:00</utcstart><utcend>{year + 1}-01-01T04:59:59</utcend>" +
                 $"<utcoffset>-300</utcoffset><abbr>EST</abbr></span></spans><timezoneid>Eastern Standard Time</timezoneid><year>{year}</year></timezoneinfo></rsp>");
-            server.Routes[$"GET Cameras/{Camera}/Stream/mjpeg"] = (c, r) =>
-            {
-                c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{Camera}";
-                c.Response.Close();
-            };
+            server.RedirectStream(Camera);
             server.Routes[$"GET streaming/{Camera}"] = (c, r) =>
             {
                 var stream = new PartStream();

@@ -39,12 +39,7 @@ namespace Lantedor.Tests.SollarelMobileCore
         {
             var server = m_cloud.MobileServer;
             var stream = new PartStream();
-            server.Routes[$"GET Cameras/{camera}/Stream/mjpeg"] = (c, r) =>
-            {
-                c.Response.StatusCode = 302;
-                c.Response.RedirectLocation = $"http://{server.Address}/streaming/{camera}";
-                c.Response.Close();
-            };
+            server.RedirectStream(camera);
             server.Routes[$"GET streaming/{camera}"] = (c, r) => stream.Serve(c, server.Stopping);
             return stream;
         }
